@@ -1,0 +1,30 @@
+using Xamarin.Forms;
+using Prometheus.Core.Entities;
+using Prometheus.Core.Models;
+using Prometheus.Core.Utils;
+using Prometheus.Core.HttpResponses;
+using Prometheus.UI.Pages;
+using Valsaria.UI.Pages;
+using Valsaria.UI.Pages.ProductsTabs;
+using Prometheus.UI.Pages.ProductsTabs;
+using Valsaria.UI.Themes;
+using Valsaria.UI.Widgets;
+using Valsaria.Utils;
+using Prometheus.Helpers;
+
+namespace Prometheus
+{
+    /// <summary>
+    /// Theme adapter that always returns the FirstTheme calendar page and ignores args.
+    /// </summary>
+    public class CalendarPage : IThemedPage
+    {
+        public Page GetThemedPage(params object[] args)
+        {
+            return new global::Prometheus.FirstTheme.Product.CalendarPage();
+        }
+    }
+    
+ 
+        
+}

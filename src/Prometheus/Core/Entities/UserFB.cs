@@ -1,0 +1,15 @@
+using Prometheus.Core.HttpResponses;
+using Newtonsoft.Json;
+using Valsaria.Entities;
+
+namespace Prometheus.Core.Entities
+{
+    /// <summary>
+    /// User with the business token from the social login.
+    /// </summary>
+    public class UserFB : User
+    {
+        public string token_for_business { get; set; }
+        
+    }
+}

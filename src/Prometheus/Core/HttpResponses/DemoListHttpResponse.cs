@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Prometheus.Core.Entities;
+using Valsaria.Utils;
+
+namespace Prometheus.Core.HttpResponses
+{
+    /// <summary>
+    /// Demo activities.
+    /// </summary>
+    public class DemoListHttpResponse : HttpResponse
+    {
+        public List<Activity> activities { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using Prometheus.Core.Entities;
+using Prometheus.Helpers;
+using Xamarin.Forms;
+using Prometheus.Core.Response;
+
+namespace Prometheus.Core
+{
+	public interface ICartDetailPage
+	{
+		string ResId { get; set; }
+		/// <summary>
+		/// Title and message are optional and default to null.
+		/// </summary>
+		void ForceRefresh(string title = null, string message = null);
+	}
+
+}

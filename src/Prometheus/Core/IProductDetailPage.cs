@@ -1,0 +1,15 @@
+using Prometheus.Core.Entities;
+using Prometheus.Helpers;
+using Xamarin.Forms;
+using Xamarin.Essentials;
+
+namespace Prometheus.Core
+{
+    public interface IProductDetailPage
+    {
+        /// <summary>
+        /// A method rather than a property. It returns the page's current Product.
+        /// </summary>
+        Product GetProduct();
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Prometheus.FirstTheme.Product.Core
+{
+	public partial class ReservationCell : ViewCell
+	{
+		public ReservationCell()
+		{
+			InitializeComponent();
+		}
+	}
+}

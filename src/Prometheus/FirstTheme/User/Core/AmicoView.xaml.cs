@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Prometheus.Core.Entities;
+
+namespace Prometheus.FirstTheme.User.Core
+{
+    public partial class AmicoView : ContentView
+    {
+        /// <summary>
+        /// Row view for a friend, bound to the passed user.
+        /// </summary>
+        public AmicoView(User amico)
+        {
+            InitializeComponent();
+
+            BindingContext = amico;
+        }
+    }
+}

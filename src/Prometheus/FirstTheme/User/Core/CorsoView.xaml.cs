@@ -1,0 +1,58 @@
+using System;
+using Xamarin.Forms;
+using Valsaria.Utils;
+using Valsaria.UI.Widgets;
+using Valsaria.Utils.FuncHelper;
+using Prometheus.Core.Entities;
+using Xamarin.Forms.Xaml;
+using Valsaria.UI.Forms;
+using Valsaria.Resources;
+using Prometheus.Core;
+using Prometheus.Navigation;
+using Rg.Plugins.Popup.Services;
+using Prometheus.Core.Utils.UI;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup;
+using System.Net.Http;
+
+using Valsaria.Utils.NetHelper;
+using Prometheus.Views.Nuoto;
+using Prometheus.Core.ApiManager;
+using Prometheus.Resources;
+
+namespace Prometheus.FirstTheme.User.Core
+{
+	public partial class CorsoView : ContentView
+	{
+		/// <summary>
+		/// Shows one enrolled course: its name, expiry date as dd/MM/yyyy and amount.
+		/// </summary>
+		public CorsoView(Corsi corso)
+		{
+			InitializeComponent ();
+
+			corsoTitle.Text = Resources.Strings.Get("Course", null) + ": ";
+			corsoTitle.TextColor = Configs.MainColors [0];
+
+			corsoValue.Text = corso.corso;
+
+			dataTitle.Text = Resources.Strings.Get("ExpirationDate", null) + ": ";
+			dataTitle.TextColor = Configs.MainColors [0];
+			// When data_scadenza is empty or cannot be parsed the date label stays unset instead
+			// of throwing; parsing follows the device culture.
+			try
+			{
+				dataValue.Text = DateTime.Parse(corso.data_scadenza).ToString("dd/MM/yyyy");
+			}
+			catch 
+			{
+				
+			}
+
+			importoTitle.Text = Resources.Strings.Get("Amount2", null) + ": ";
+			importoTitle.TextColor = Configs.MainColors [0];
+			// The total is shown exactly as received, with no number formatting.
+			importoValue.Text = corso.totale;
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using Valsaria.UI.Pages;
+using Valsaria.Resources;
+using Rg.Plugins.Popup.Extensions;
+
+using Xamarin.Forms;
+using Prometheus.Core;
+
+namespace Prometheus.FirstTheme.User
+{
+	public partial class ReminderDetailPage : BaseContentPage
+	{
+
+		/// <summary>
+		/// Only builds the XAML layout; the page has no behaviour of its own.
+		/// </summary>
+		public ReminderDetailPage()
+		{
+			InitializeComponent();
+		}
+
+	}
+}

@@ -1,0 +1,28 @@
+namespace Prometheus.UI.Forms {
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+    
+    
+    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("UI\\Forms\\XFTaggedSwitch.xaml")]
+    public partial class XFTaggedSwitch : global::Xamarin.Forms.StackLayout, global::Valsaria.UI.Forms.ITaggedField {
+        
+        private global::Xamarin.Forms.StackLayout TitleContainer;
+        
+        private global::Prometheus.UI.Widgets.PLabel TitleLabelView;
+        
+        private global::Xamarin.Forms.Switch Switch;
+        
+        private global::Prometheus.UI.Widgets.PLabel RequiredLabelView;
+        
+        private global::Xamarin.Forms.StackLayout Separator;
+        
+        private void InitializeComponent() {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(XFTaggedSwitch));
+            TitleContainer = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "TitleContainer");
+            TitleLabelView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Prometheus.UI.Widgets.PLabel>(this, "TitleLabelView");
+            Switch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "Switch");
+            RequiredLabelView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Prometheus.UI.Widgets.PLabel>(this, "RequiredLabelView");
+            Separator = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "Separator");
+        }
+    }
+}

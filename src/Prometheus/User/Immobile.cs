@@ -1,0 +1,28 @@
+using FFImageLoading.Forms;
+using Prometheus.Core;
+using Prometheus.Core.Entities;
+using Prometheus.Core.HttpResponses;
+using Prometheus.Core.Utils;
+using Prometheus.FirstTheme;
+using Prometheus.FirstTheme.UI;
+using Prometheus.Navigation;
+using Rg.Plugins.Popup.Extensions;
+using Lorvara;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Valsaria;
+using Valsaria.UI.Pages;
+using Valsaria.UI.Popups;
+using Valsaria.UI.Themes;
+using Valsaria.Utils;
+
+namespace Prometheus.User
+{
+	/// <summary>
+	/// Holds only the address of a property.
+	/// </summary>
+	public class Immobile
+	{
+		public string indirizzo { get; set; }
+	}
+}

@@ -1,0 +1,45 @@
+using System;
+
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Media;
+using Android.Provider;
+using Android.Runtime;
+using Android.Util;
+using AndroidX.Core.Content;
+using ExifLib;
+using Valsaria.Services.Media.Core;
+using Environment = Android.OS.Environment;
+
+namespace Valsaria.Services.Media
+{
+    /// <summary>
+    /// Pairs the picked file with the hash code of the picker that produced it.
+    /// </summary>
+    public class MediaPickerArgs : EventArgs
+    {
+        public MediaPickerArgs(MediaFile mf, int pickerHashCode)
+        {
+            MediaFile = mf;
+            PickerHashCode = pickerHashCode;
+        }
+
+        public MediaFile MediaFile { get; private set; }
+
+        public int PickerHashCode { get; private set; }
+    }
+
+    /// <summary>
+    /// Carries the exception from a failed pick.
+    /// </summary>
+    public class MediaPickerErrorArgs : EventArgs
+    {
+        public MediaPickerErrorArgs(Exception ex)
+        {
+            Error = ex;
+        }
+
+        public Exception Error { get; private set; }
+    }
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Valsaria.UI.Popups;
+
+namespace Valsaria.UI.Pages
+{
+    /// <summary>
+    /// LoadingPage used for card payment screens, with no added behaviour.
+    /// </summary>
+    public class StripePage : LoadingPage
+    {
+        public StripePage()
+        {
+        }
+    }
+}

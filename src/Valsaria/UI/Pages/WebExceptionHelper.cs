@@ -1,0 +1,7 @@
+namespace Valsaria.UI.Pages
+{
+    public interface WebExceptionHelper
+    {
+        void ShowCourtesyPage();
+    }
+}

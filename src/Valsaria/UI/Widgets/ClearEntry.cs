@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Valsaria.UI.Widgets
+{
+    public class ClearEntry : Entry
+    {
+        public ClearEntry()
+        {
+        }
+    }
+}
