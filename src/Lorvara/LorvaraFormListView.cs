@@ -10,6 +10,7 @@ using System.Reflection;
 using Valsaria.UI.Widgets;
 using Lorvara.Core.Pages;
 using Lorvara.Core;
+using Lorvara.Core.Cells;
 
 namespace Lorvara
 {
@@ -310,6 +311,14 @@ namespace Lorvara
 
         //==========================-- Constructors --============================
 
+        public LorvaraFormListView()
+        {
+            LorvaraListView = new FormListView();
+            // The inner list clears its selection after each tap, so this runs once per tap.
+            LorvaraListView.CellSelected += LorvaraListView_ItemSelected;
+            Content = LorvaraListView;
+        }
+
         void InitializeIfNeeded()
         {
             if(!IsInitiallized)
@@ -577,6 +586,12 @@ namespace Lorvara
                 Options = options,
             };
 
+            // Options that start selected give the first Value before valueChanged is attached.
+            if (options != null && options.Any(o => o.IsSelected))
+            {
+                field.Value = ListCheckFormCell.SelectedValue(field);
+            }
+
             if (hide)
             {
                 field.IsVisible = false;
@@ -615,6 +630,11 @@ namespace Lorvara
                 SecondValue = toValue,
                 KeyboardType = keyboard,
             };
+
+            if (hide)
+            {
+                field.IsVisible = false;
+            }
 
             AddToForm(field);
         }

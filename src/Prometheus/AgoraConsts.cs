@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Prometheus.Agora;
 using Prometheus.Core.Entities;
 using Prometheus.Videocall;
 

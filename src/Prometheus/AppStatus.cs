@@ -10,7 +10,8 @@ namespace Prometheus
         Sleeping,
         Resumed,
         Launching,
-        ProcessingPush
+        ProcessingPush,
+        Closed
     }
 
 }

@@ -1,16 +1,11 @@
 using Xamarin.Forms;
 using Prometheus.Core.Entities;
-using Prometheus.Core.Models;
 using Prometheus.Core.Utils;
 using Prometheus.Core.HttpResponses;
-using Prometheus.UI.Pages;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Pages.ProductsTabs;
-using Prometheus.UI.Pages.ProductsTabs;
 using Valsaria.UI.Themes;
 using Valsaria.UI.Widgets;
 using Valsaria.Utils;
-using Prometheus.Helpers;
 
 namespace Prometheus
 {

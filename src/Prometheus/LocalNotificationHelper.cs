@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Prometheus.Notifiche;
-using Prometheus.Notifiche.Prenotazioni;
 using Xamarin.Forms;
 
 namespace Prometheus

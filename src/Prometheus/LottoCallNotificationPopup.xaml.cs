@@ -1,17 +1,10 @@
-using Android.Hardware.Lights;
-using CarouselView.FormsPlugin.Abstractions;
-using FFImageLoading.Forms;
 using Prometheus.Admin.Chat;
 using Prometheus.Admin.Customers;
-using Prometheus.CassaReception;
 using Prometheus.CodaCasse;
-using Prometheus.FiscalQueue;
 using Prometheus.FirstTheme.Community;
-using Prometheus.Lotto;
 using Prometheus.UI;
 using Prometheus.UI.InstantWin;
 using Prometheus.Videocall.Views;
-using Rg.Plugins.Popup.Pages;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
@@ -51,7 +44,7 @@ namespace Prometheus
 
                     // SetRootPage replaces the whole navigation root with the themed block page,
                     // so pages pushed above the queue page are discarded.
-                    var currentpage = new UtilityPages.DynamicBlockPage().GetThemedPage();
+                    var currentpage = new UtilityPages.DynamicBlockPage(null, "homepage", "0").GetThemedPage();
                     Navigation.ControllerPage.SetRootPage(currentpage);
                 }
             // These two assignments run on every path, confirmed or not, so the app never stays
@@ -60,11 +53,6 @@ namespace Prometheus
             AppStatusWhenPush = AppStatus.Active;
         }
 
-        /// <summary>
-        /// Holds the call id of the last missed-call popup shown, shared by all instances, so a
-        /// repeated push for the same call is not shown twice.
-        /// </summary>
-        static string last_call_id_cancel = "";
         /// <summary>
         /// processa la notifica e apre popup a richiamare la chiamata
         /// </summary>

@@ -51,6 +51,7 @@ public partial class Prometheus
         // Read once here and used by every branch. A page pushed later in this call is not
         // reflected in PageOnScreen.
         PageOnScreen = GetPageOnScreen();
+        this.UserInfo = UserInfo;
 
         // During an admin video call every push is dropped, and the status is not set to
         // ProcessingPush. The "new_call" branch below handles a live admin call only because, once
@@ -384,7 +385,7 @@ public partial class Prometheus
 
                     // The popup is kept in callTxtPopup so later pushes can see through its Opened
                     // flag that it is on screen.
-                    callTxtPopup = new Popups.AcceptCancelTextPopup(title, message, Valsaria.Resources.Strings.Get("Open"), "Rifiuta");
+                    callTxtPopup = new Popups.AcceptCancelTextPopup(title, message, Valsaria.Resources.Strings.Get("Open"), "Rifiuta", null);
                     var result = await DisplayTxtAlert(callTxtPopup, title, message, Valsaria.Resources.Strings.Get("Open"), "Rifiuta");
                     if (result)
                     {
@@ -472,7 +473,7 @@ public partial class Prometheus
                     var title = UserInfo["title_it"];
                     var message = UserInfo["message_it"];
 
-                    callTxtPopup = new Popups.AcceptCancelTextPopup(title, message, Valsaria.Resources.Strings.Get("Open"), "Rifiuta");
+                    callTxtPopup = new Popups.AcceptCancelTextPopup(title, message, Valsaria.Resources.Strings.Get("Open"), "Rifiuta", null);
                     var result = await DisplayTxtAlert(callTxtPopup, title, message, Valsaria.Resources.Strings.Get("Open"), "Rifiuta");
                     if (result)
                     {
@@ -1262,14 +1263,16 @@ public partial class Prometheus
                 if (AppStatusWhenPush == AppStatus.Launching || AppStatusWhenPush == AppStatus.Closed)
                 {
                     // The community user list is chosen only for a logged-in community member,
-                    // otherwise the intro page. Either page is built but not pushed.
+                    // otherwise the intro page.
                     if (global::Prometheus.Core.Configs.IsUserLogged && global::Prometheus.Core.Configs.GetCurrentUser() != null && global::Prometheus.Core.Configs.GetCurrentUser().Community == true)
                     {
                         var pageMoov = new Community.CommunityUsersListPage().GetThemedPage(id_user_community);
+                        Navigation.ControllerPage.PushNewRootPage(pageMoov);
                     }
                     else
                     {
                         var pageMoov = new Community.CommunityIntroPage().GetThemedPage();
+                        Navigation.ControllerPage.PushNewRootPage(pageMoov);
                     }
                     CurrentApplicationStatus = AppStatus.Active;
                     AppStatusWhenPush = AppStatus.Active;

@@ -3,48 +3,24 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
-using CarouselView.FormsPlugin.Abstractions;
-using FFImageLoading.Forms;
 using Newtonsoft.Json;
-using Plugin.CurrentActivity;
-using Plugin.Share;
 using Prometheus.Activity;
-using Prometheus.Authentication;
-using Prometheus.BeautySport;
-using Prometheus.BoxPersonalTrainingApp;
-using Prometheus.Chat;
 using Prometheus.Core;
-using Prometheus.Core.Attributes;
-using Prometheus.Core.Database;
-using Prometheus.Core.DataContracts.Requests;
-using Prometheus.Core.DataContracts.Responses;
-using Prometheus.Core.FiscalCode;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
-using Prometheus.DataMobile.Views;
 using Prometheus.Documents;
-using Prometheus.DocUtility;
-using Prometheus.FiscalVerification;
-using Prometheus.FirstTheme.Chat;
 using Prometheus.FirstTheme.Messages.ChatWD;
-using Prometheus.FirstTheme.MyTester;
 using Prometheus.FirstTheme.Product;
-using Prometheus.Gallery;
 using Prometheus.Helpers;
 using Prometheus.Navigation;
 using Prometheus.Product;
-using Prometheus.Reservations;
 using Prometheus.Services;
 using Prometheus.UI.Lotteria;
 using Prometheus.User;
 using Prometheus.UtilityPages;
-using Prometheus.Videocall.Dependencies;
-using Prometheus.Videocall.Interfaces;
 using Prometheus.Videocall.Utils;
 using Prometheus.Videocall.ViewModels;
 using Prometheus.Videocall.Views;
-using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Valsaria.UI.Pages;
@@ -55,18 +31,10 @@ using Page = Xamarin.Forms.Page;
 using Strings = Prometheus.Resources.Strings;
 using StringsN = Valsaria.Resources.Strings;
 using Valsaria.Resources;
-using ZXing.Net.Mobile.Forms;
-using Prometheus.Core.DataContracts.Responses.Stripe;
 using System.Net.Http;
 using Prometheus.Popups;
-using Prometheus.Core.DataContracts;
 using System.Linq.Expressions;
-using ZXing;
-using Prometheus.Common;
-using ZXing.Net.Mobile.Forms.Android;
-using Prometheus.Rewards;
 using HtmlAgilityPack;
-using Prometheus.UI.Delivery;
 
 namespace Prometheus
 {
@@ -247,7 +215,7 @@ namespace Prometheus
                     {"id",page_id}
                 };
 
-                helper.Get<WebPageHttpResponse>("api_banner.php", httpRequest, showLoading: true);
+                helper.Get<WebPageHttpResponse>("api_banner.php", httpRequest);
                 helper.OnResult += (sender, e) =>
                 {
                     try
@@ -307,7 +275,7 @@ namespace Prometheus
                     {"id",page_id}
                 };
 
-                helper.Get<WebPageHttpResponse>("api_new_qrcode.php", httpRequest, showLoading: true);
+                helper.Get<WebPageHttpResponse>("api_new_qrcode.php", httpRequest);
                 helper.OnResult += (sender, e) =>
                 {
                     try
@@ -430,19 +398,16 @@ namespace Prometheus
                                     StringSplitOptions.None);
 
 
-             values2 = Url.ToLower().Split(new string[] {
-                                    "/" },
-                                    StringSplitOptions.None);
-
-
             if (values.Length > 1)
             {
-               
+                values2 = values[1].Split(new string[] {
+                                    "/" },
+                                    StringSplitOptions.None);
                 string prodId = "";
-                if (values2.Length > 3)
+                if (values2.Length > 1)
                 {
-                    prodId = values2[2].Replace("/", "");
-                    string flag = values2[3].Replace("/", "");
+                    prodId = values2[0].Replace("/", "");
+                    string flag = values2[1].Replace("/", "");
 
                     if(flag == "qty")
                     {
@@ -456,7 +421,7 @@ namespace Prometheus
                                 {"action","get_product" }
                             };
 
-                        helper.Get<Core.HttpResponses.GetProductHttpResponse>("api_add_item.php", httpRequest, showLoading: true);
+                        helper.Get<Core.HttpResponses.GetProductHttpResponse>("api_add_item.php", httpRequest);
                         helper.OnResult += async (sender, e) =>
                         {
                             var args = e as HttpHelperEventArgs<Core.HttpResponses.GetProductHttpResponse>;
@@ -617,7 +582,7 @@ namespace Prometheus
                     {"id",idAgente}
                 };
 
-                helper.Get<ChatAgenteHttpResponse>("api_new_qrcode.php", httpRequest, showLoading: true);
+                helper.Get<ChatAgenteHttpResponse>("api_new_qrcode.php", httpRequest);
                 helper.OnResult += (sender, e) =>
                 {
                     try
@@ -1326,7 +1291,7 @@ namespace Prometheus
                     });
                 } else
                 {
-                    var page = new NewOrderPage(false,false,null).GetThemedPage();
+                    var page = new Product.NewOrderPage(false,false,null).GetThemedPage();
 
 
                     if (!overrideRootPage)

@@ -2,39 +2,26 @@ using System;
 
 using Xamarin.Forms;
 using System.Net.Http;
-using ModernHttpClient;
 using System.Net.Http.Headers;
 using Prometheus.Core;
 using Prometheus.Core.Utils;
 using Valsaria.UI.Pages;
 using Valsaria.Utils;
-using Plugin.Share;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Prometheus.Core.HttpResponses;
-using Prometheus.UI.Pages;
 using Prometheus.Activity;
-using Prometheus.Filters;
 using Prometheus.Product;
-using Prometheus.Natives;
 using System.IO.Compression;
 using System.Linq;
 
 using StringResources = Prometheus.Resources.Strings;
-using Prometheus.Home.UI;
 using Prometheus.UtilityPages;
 using Prometheus.Admin.Customers;
 using Prometheus.User;
-using CocosSharp.Forms;
-using Prometheus.Home;
-using Prometheus.BaseClasses;
 using Prometheus.UI;
-using Prometheus.UI.Mappers;
-using Prometheus.Admin.Mappers;
-using Prometheus.Structures;
 using Prometheus.UI.Widgets;
 using Prometheus.Navigation;
-using Prometheus.Product.OrderProductDetailDataSource;
 
 namespace Prometheus
 {
@@ -326,7 +313,7 @@ namespace Prometheus
         /// <summary>
         /// Nothing is awaited here. The work is done by the HTTP callbacks.
         /// </summary>
-        public static async void LoadSurvey(string surveyId, string codiceInvio, string codiceInvioUrlScheme, bool overrideRootPage = false)
+        public static async void LoadSurvey(string surveyId, string codiceInvio, string codiceInvioUrlScheme = null, bool overrideRootPage = false)
         {
             var PageOnScreen = GetPageOnScreen();
             if (PageOnScreen is LoadingPage) ((LoadingPage)PageOnScreen).IsLoading = true;
@@ -389,7 +376,7 @@ namespace Prometheus
             {
                 if (queryParams == null || queryParams.Count == 0 || !queryParams.ContainsKey("action"))
                 {
-                    ControllerPage.ReturnToRootPage(animated: false, forceBackward: false);
+                    ControllerPage.ReturnToRootPage(false, false);
                     return;
                 }
 
@@ -403,7 +390,7 @@ namespace Prometheus
                             // returns the user to the root page.
                             string id_prenotazione = queryParams["id_prenotazione"];
 
-                            OrderDetailPage prenotazione_view = new OrderDetailPage(null, id_prenotazione, showPaySaveButtons:true);
+                            OrderDetailPage prenotazione_view = new OrderDetailPage(null, id_prenotazione);
                             ControllerPage.PushNewRootPage(prenotazione_view.GetThemedPage());
                         }
                         break;
@@ -419,16 +406,14 @@ namespace Prometheus
                         {
                             string id_prenotazione = queryParams["id"];
 
-                            OrderDetailPage prenotazione_view = new OrderDetailPage(null, id_prenotazione, payNow: true);
+                            OrderDetailPage prenotazione_view = new OrderDetailPage(null, id_prenotazione);
                             ControllerPage.PushNewRootPage(prenotazione_view.GetThemedPage());
                         }
                         break;
 
                     default:
                         {
-                            // On every platform other than iOS, the flag is passed as
-                            // HandleOpenUrl's second argument. The third argument is always false
-                            // here.
+                            // On every platform other than iOS, the new page replaces the root page.
                             bool overrideRootPage = !(Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS);
                             // Builds "/action/id[/type][/id_elemento][/qty]". For example,
                             // action=prodotto, id=5, type=x and qty=3 give "/prodotto/5/x/qty".
@@ -440,14 +425,14 @@ namespace Prometheus
                                 url = url + "/" + queryParams["id_elemento"];
                             if (queryParams.ContainsKey("qty"))
                                 url = url + "/qty";
-                            HandleOpenUrl(url, overrideRootPage, false);
+                            HandleOpenUrl(url, false, overrideRootPage);
                         }
                         break;
                 }
             }
             catch (Exception)
             {
-                ControllerPage.ReturnToRootPage(animated: false, forceBackward: false);
+                ControllerPage.ReturnToRootPage(false, false);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xamarin.Forms;
 using Valsaria.Utils;
 // ------------------------------------------------------------------------------
@@ -172,7 +173,7 @@ namespace Prometheus
             txtPopup.Opened = true;
             return tcs.Task;
         }
-        public static System.Threading.Tasks.Task DisplayAlert(string title, string message, string cancel, AlertKind alertKind)
+        public static System.Threading.Tasks.Task DisplayAlert(string title, string message, string cancel, AlertKind alertKind = AlertKind.Undefined)
         {
             lock (locker)
             {

@@ -1,26 +1,14 @@
 using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Plugin.CurrentActivity;
-using Prometheus.Agora;
-using Prometheus.Chat;
-using Prometheus.Checkout;
-using Prometheus.Corsi;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
-using Prometheus.Core.Events;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Prometheus.FirstTheme.Product;
-using Prometheus.GiveFeedback.EmojiFeedback;
-using Prometheus.Helpers;
-using Prometheus.Location;
 using Prometheus.Navigation;
-using Prometheus.Notifiche;
-using Prometheus.Notifiche.Prenotazioni;
 using Prometheus.Popups;
 using Prometheus.Videocall;
-using Rg.Plugins.Popup.Services;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;
 using Valsaria.Utils;
@@ -30,7 +18,6 @@ using Newtonsoft.Json;
 using Prometheus.Admin;
 using Xamarin.Essentials;
 using Valsaria.UI.Widgets;
-using Prometheus.VerticalScrollingCards;
 using CalendarPage = Prometheus.FirstTheme.Product.CalendarPage;
 
 namespace Prometheus {

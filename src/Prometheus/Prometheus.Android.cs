@@ -133,7 +133,7 @@ namespace Prometheus
                     // is passed as the raw string.
                     if (!string.IsNullOrWhiteSpace(response.product))
                     {
-                        FBAppEventName eventName = FBAppEventName.addedToCart;
+                        FBAppEventName eventName = FBAppEventName.AddedToCart;
                         Dictionary<string, object> parameters = new Dictionary<string, object>();
                         parameters.Add("product", response.product);
                         parameters.Add("product_id", IdProdotto);
@@ -223,14 +223,10 @@ namespace Prometheus
             };
         }
           
-        public static Popups.AcceptCancelTextPopup turnoTxtPopup;
-        
         private static bool _isLoading = false;
 
         private static bool IsLoadingStatusChanging = false;
         private static bool IsShowingToastStatusChanging = false;
-
-        public bool IsLoading { get; set; }
 
         public static bool IsDisplayingFormsAlert { get; set; } = false;
 

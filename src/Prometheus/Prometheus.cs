@@ -4,11 +4,8 @@ using System.Linq;
 
 using Xamarin.Forms;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Layouts;
 using Xamarin.Forms.Xaml;
 using Valsaria.Utils;
-using Valsaria.UI.Controls;
-using Acr.UserDialogs;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;

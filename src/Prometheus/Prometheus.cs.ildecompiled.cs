@@ -22,7 +22,6 @@ using Valsaria.UI.Pages;
 using Valsaria.Utils;
 using ZXing;
 using FirstThemeRegistrationPage = Prometheus.FirstTheme.User.RegistrationPage;
-using HttpHelper = Prometheus.Core.Utils.HttpHelper;
 using NavigationPage = Valsaria.UI.Pages.NavigationPage;
 using RegistrationPage = Prometheus.User.RegistrationPage;
 using Strings = Prometheus.Resources.Strings;
@@ -314,7 +313,7 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				{
 					// The detail page opens only if the user presses the alert's button, and it is
 					// keyed by the booking id returned by the server.
-					await ControllerPage.PushNewPage(new InvitoDetailPage(null, response.id_prenotazione, false).GetThemedPage());
+					await ControllerPage.PushNewPage(new Product.InvitoDetailPage(null, response.id_prenotazione, false).GetThemedPage());
 				}
 			}
 			else

@@ -1,18 +1,8 @@
-using Android.Views;
-using AndroidX.Core.View;
-using CarouselView.FormsPlugin.Abstractions;
-using FFImageLoading.Forms;
-using Microsoft.AppCenter.Analytics;
 using Prometheus.Admin.Chat;
 using Prometheus.Admin.Customers;
-using Prometheus.CassaReception;
-using Prometheus.CodaCasse;
-using Prometheus.FiscalQueue;
 using Prometheus.FirstTheme.Community;
-using Prometheus.Lotto;
 using Prometheus.UI;
 using Prometheus.UI.InstantWin;
-using Rg.Plugins.Popup.Pages;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
@@ -228,7 +218,7 @@ namespace Prometheus
                 }
                 else
                 {
-                    Page p = new UtilityPages.DynamicBlockPage().GetThemedPage();
+                    Page p = new UtilityPages.DynamicBlockPage(null, "homepage", "0").GetThemedPage();
                     await Navigation.ControllerPage.PushNewPage(p, null);
                 }
             }
@@ -259,7 +249,7 @@ namespace Prometheus
                 }
                 else
                 {
-                    p = new UtilityPages.DynamicBlockPage().GetThemedPage();
+                    p = new UtilityPages.DynamicBlockPage(null, "homepage", "0").GetThemedPage();
                 }
                 await Navigation.ControllerPage.PushNewPage(p, null);
             }

@@ -1,4 +1,4 @@
-// Stand-in of Xam.Plugin.Media (not served here): the members the app calls.
+// Stand-in of package Xam.Plugin.Media (not served here) for the headless host.
 namespace Plugin.Media.Abstractions
 {
     public class StoreCameraMediaOptions

@@ -68,7 +68,7 @@ namespace Prometheus.Activity
                         } else if (resultEventArgs.Result.telefono_2 != null && resultEventArgs.Result.telefono_2 != "") {
                             phoneService.DialNumber(resultEventArgs.Result.telefono_2);
                         } else {
-                            Core.Prometheus.DisplayAlert(Strings.Get("Attention"), Strings.Get("NoPhoneNumber"), Valsaria.Resources.Strings.Get("Close"), Valsaria.Utils.AlertKind.Generic);
+                            global::Prometheus.Prometheus.DisplayAlert(Strings.Get("Attention"), Strings.Get("NoPhoneNumber"), Valsaria.Resources.Strings.Get("Close"), Valsaria.Utils.AlertKind.Generic);
                         }
                     };
                     ControllerPage.ShowPopup(popup);
@@ -80,10 +80,10 @@ namespace Prometheus.Activity
                     } else if (resultEventArgs.Result.telefono_2 != null && resultEventArgs.Result.telefono_2 != "") {
                         phoneService.DialNumber(resultEventArgs.Result.telefono_2);
                     } else {
-                        Core.Prometheus.DisplayAlert(Strings.Get("Attention"), Strings.Get("NoPhoneNumber"), Valsaria.Resources.Strings.Get("Close"), Valsaria.Utils.AlertKind.Generic);
+                        global::Prometheus.Prometheus.DisplayAlert(Strings.Get("Attention"), Strings.Get("NoPhoneNumber"), Valsaria.Resources.Strings.Get("Close"), Valsaria.Utils.AlertKind.Generic);
                     }
                 } else {
-                    Core.Prometheus.DisplayUnknownError();
+                    global::Prometheus.Prometheus.DisplayUnknownError();
                 }
             };
             showcasePage.LogoImageClicked += (sender, eventArgs) => {
@@ -109,7 +109,7 @@ namespace Prometheus.Activity
                         ControllerPage.RefreshMenu();
                     }
 
-                    Core.Prometheus.FirstResponderIsLoading = false;
+                    global::Prometheus.Prometheus.FirstResponderIsLoading = false;
                 }catch(Exception){}
             };
 
@@ -204,18 +204,18 @@ namespace Prometheus.Activity
                     if (response.Success != 1)
                     {
                         page.IsFavourite = !page.IsFavourite;
-                        Core.Prometheus.DisplayUnknownError();
+                        global::Prometheus.Prometheus.DisplayUnknownError();
                     }
                 }
                 catch (Exception ex)
                 {
                     page.IsFavourite = !page.IsFavourite;
-                    Core.Prometheus.DisplayUnknownError(ex);
+                    global::Prometheus.Prometheus.DisplayUnknownError(ex);
                 }
             };
             httpHelper.OnError += (sender, e) => {
                 page.IsFavourite = !page.IsFavourite;
-                Core.Prometheus.DisplayUnknownError(e);
+                global::Prometheus.Prometheus.DisplayUnknownError(e);
             };
         }
     }

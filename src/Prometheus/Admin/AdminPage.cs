@@ -23,7 +23,6 @@ using Valsaria.UI.Pages;
 using Xamarin.Essentials;
 using Valsaria.Utils;
 using Prometheus.Product;
-using ZXing.Net.Mobile.Forms;
 using System.Linq;
 
 namespace Prometheus.Admin
@@ -107,7 +106,7 @@ namespace Prometheus.Admin
 				{
 					_pageItems.Add(new AdminItemObject(Strings.Get("calendario"), "\uF073", () => 
 					{
-						CalendarPage page = new CalendarPage();
+						var page = new Reservation.CalendarPage();
 						ControllerPage.PushNewPage(page);
 						Prometheus.TrackEvent("(ADMIN) Page: \"Calendar Page\" visited (CalendarPage)");
 					}));
@@ -304,7 +303,7 @@ namespace Prometheus.Admin
 			};
 			// The request is started before the OnResult and OnError handlers are attached.
 			// Results are only seen if the helper raises them after this method returns.
-			var response = http.Get<CallHttpResponse>("api_videocall_utils.php", dictionary, null, true);
+			http.Get<CallHttpResponse>("api_videocall_utils.php", dictionary, null, true);
 			http.OnResult += async (sender, e) =>
 			{
 				var httpArgs = (HttpHelperEventArgs<CallHttpResponse>)e;
@@ -451,7 +450,7 @@ namespace Prometheus.Admin
 				{ "customer_code", customerCode }
 			};
 
-			var response = http.Get<ClientiHttpResponse>("api_azienda_clienti_v2.php", dictionary, null, true);
+			http.Get<ClientiHttpResponse>("api_azienda_clienti_v2.php", dictionary, null, true);
 			http.OnResult += (sender, e) =>
 			{
 				var httpArgs = (HttpHelperEventArgs<ClientiHttpResponse>)e;
@@ -488,7 +487,7 @@ namespace Prometheus.Admin
 				{ "customer_id", customerId },
 				{ "customer_id_attivita", idAttivita }
 			};
-			var response = http.Get<ClientiHttpResponse>("api_azienda_clienti_v2.php", dictionary, null, true);
+			http.Get<ClientiHttpResponse>("api_azienda_clienti_v2.php", dictionary, null, true);
 			
 			http.OnResult += (sender, e) =>
 			{
@@ -573,7 +572,7 @@ namespace Prometheus.Admin
 				{ "product_code", prodCode },
 				{"selected_activity_id", idAttivita}
 			};
-			var response = http.Get<AdminChooseProductsHttpResponse>("api_azienda_get_ordinable_products.php", dictionary, null, true);
+			http.Get<AdminChooseProductsHttpResponse>("api_azienda_get_ordinable_products.php", dictionary, null, true);
 			http.OnResult += (sender, e) =>
 			{
 				var httpArgs = (HttpHelperEventArgs<AdminChooseProductsHttpResponse>)e;

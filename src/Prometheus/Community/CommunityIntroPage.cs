@@ -1,10 +1,7 @@
 using System;
 using Valsaria.UI.Themes;
 using Xamarin.Forms;
-using Prometheus.Core.Validations;
 using Prometheus.Core;
-using Prometheus.Core.Validations.Constraints;
-using Prometheus.Core.Services;
 using Prometheus.Resources;
 using Prometheus.Helpers;
 using Prometheus.Navigation;
@@ -21,7 +18,7 @@ namespace Prometheus.Community
     {
         public Page GetThemedPage(params object[] args)
         {
-            var page = new Prometheus.FirstTheme.Community.CommunityIntroPage();
+            var page = new global::Prometheus.FirstTheme.Community.CommunityIntroPage();
             var currentTheme = Configs.CurrentTheme;
 
             // Opening the community runs only after the membership check passes.

@@ -16,7 +16,7 @@ namespace Prometheus.Community
         public Page GetThemedPage(params object[] args)
         {
             // The arguments are ignored; the themed page takes none.
-            var page = new Prometheus.FirstTheme.Community.CommunityPrivateChatList();
+            var page = new global::Prometheus.FirstTheme.Community.CommunityPrivateChatList();
             var currentTheme = Configs.CurrentTheme;
              
             return page;

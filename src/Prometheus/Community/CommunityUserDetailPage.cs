@@ -19,12 +19,12 @@ namespace Prometheus.Community
     /// </summary>
     public class CommunityUserDetailPage : IThemedPage
     {
-        User _userToDisplay { get; set; }
+        Core.Entities.User _userToDisplay { get; set; }
 
         /// <summary>
         /// A null user falls back to the currently signed-in user.
         /// </summary>
-        public CommunityUserDetailPage(User userToDisplay = null)
+        public CommunityUserDetailPage(Core.Entities.User userToDisplay = null)
         {
             if (userToDisplay == null)
                 userToDisplay = Configs.GetCurrentUser();
@@ -36,7 +36,7 @@ namespace Prometheus.Community
         /// </summary>
         public Page GetThemedPage(params object[] args)
         {
-            var page = new Prometheus.FirstTheme.Community.CommunityUserDetailPage(_userToDisplay);
+            var page = new global::Prometheus.FirstTheme.Community.CommunityUserDetailPage(_userToDisplay);
             var currentTheme = Configs.CurrentTheme;
     
             return page;

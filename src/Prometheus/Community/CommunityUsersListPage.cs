@@ -15,7 +15,7 @@ namespace Prometheus.Community
         public Page GetThemedPage(params object[] args)
         {
             // The arguments are passed through unchanged to the themed list page.
-            var page = new Prometheus.FirstTheme.Community.CommunityUsersListPage(args);
+            var page = new global::Prometheus.FirstTheme.Community.CommunityUsersListPage(args);
             var currentTheme = Configs.CurrentTheme;
              
             return page;

@@ -1,11 +1,7 @@
 using Prometheus.Activity;
-using Prometheus.Activity.Attendies;
-using Prometheus.Activity.Buttons;
 using Prometheus.Appeal.Search;
 using Prometheus.Appeal.Search.Core;
 using Prometheus.Core.Entities;
-using Prometheus.Helpers;
-using Prometheus.Resx;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -21,6 +21,6 @@ namespace Prometheus.Core
 
 		public string oggetto { get; set; }
 
-		public User user { get; set; }
+		public Entities.User user { get; set; }
 	}
 }

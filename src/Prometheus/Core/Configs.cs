@@ -12,11 +12,9 @@ using Prometheus.Core.Entities;
 using Prometheus.Core.Utils;
 using Prometheus.Core.HttpResponses.Converters;
 using Prometheus.Core.HttpResponses;
-using Prometheus.Core.Database;
 using Prometheus.Resources;
 using Prometheus.Core;
 using Prometheus.Activity;
-using Prometheus.Social;
 using Prometheus.Popups;
 using Prometheus.Navigation;
 using Valsaria.UI.Pages;
@@ -74,6 +72,11 @@ namespace Prometheus.Core
         public const string AppCenterAndroidId = "YOUR_APPCENTER_ANDROID_ID";
 
         private const string ApiKey = "YOUR_API_KEY";
+
+        /// <summary>
+        /// Preference key of the flag telling that the native location permission was granted.
+        /// </summary>
+        public const string KEY_PREF_HAS_NATIVE_LOCATION_PERMISSION = "_hasnativelocationpermission";
 
         /// <summary>
         /// Id (as string) of the iOS app on AppStore
@@ -238,7 +241,7 @@ namespace Prometheus.Core
                 }
                 var curr_activity = Configs.CurrentActivity;
                 if (curr_activity != null)
-                    return "https://" + curr_activity.Htaccess + ".console.example";
+                    return ServerUrl(curr_activity.Htaccess);
                 else
                     return OriginalBaseUrl;
             }
@@ -254,13 +257,21 @@ namespace Prometheus.Core
             }
         }
 
-        public static string DefaultBaseUrl = "https://default.console.example";
-        public static string DefaultWssUrl = "wss://console.example/ws/";
+        /// <summary>
+        /// Address of the backend; null means the console's own hosts. When set (e.g. "http://127.0.0.1:5080"),
+        /// each console host becomes a path on it: https://x.console.example is Server + "/x".
+        /// </summary>
+        public static string Server { get; set; }
+
+        static string ServerUrl(string host) => Server == null ? "https://" + host + ".console.example" : Server + "/" + host;
+
+        public static string DefaultBaseUrl => ServerUrl("default");
+        public static string DefaultWssUrl => Server == null ? "wss://console.example/ws/" : "ws" + Server.Substring(4) + "/ws/";
 
         public static string OriginalBaseUrl
         {
             get { 
-            return "https://sampleapp.console.example"; 
+            return ServerUrl("sampleapp"); 
             }
         }
         
@@ -643,6 +654,22 @@ namespace Prometheus.Core
                 return colors;
             }
         }
+        /// <summary>
+        /// The third of the main colours.
+        /// </summary>
+        public static Color TertiaryColor
+        {
+            get { return MainColors[2]; }
+        }
+
+        /// <summary>
+        /// The logged user, the Guest user when nobody is logged.
+        /// </summary>
+        public static Entities.User Utente
+        {
+            get { return GetCurrentUser(); }
+        }
+
         private static List<string> _mainColors
         {
             get { return UserPreferences.JsonGet<List<string>>("_mainColors", null); }
@@ -1483,6 +1510,15 @@ namespace Prometheus.Core
         }
 
         /// <summary>
+        /// Link shared by the "Condividi CalbeVia" menu entry; the entry is hidden while it is empty.
+        /// </summary>
+        public static string CalbeViaUrl
+        {
+            get { return UserPreferences.Get<string>("_calbeviaurl", null); }
+            set { UserPreferences.Save<string>("_calbeviaurl", value); }
+        }
+
+        /// <summary>
         /// Stringa per Condividi in Invita Amico
         /// </summary>
         public static string InviteFriendText
@@ -1873,7 +1909,7 @@ namespace Prometheus.Core
             if (IsAppeal)
                 QueryParams["activity_id"] = CurrentAppId;
 
-            helper.Get<ConfigsHttpResponse>("api_app_configuration.php", QueryParams, useCache: true);
+            helper.Get<ConfigsHttpResponse>("api_app_configuration.php", QueryParams);
             helper.OnResult += async (sender, e) =>
             {
                 try
@@ -1996,7 +2032,7 @@ namespace Prometheus.Core
 
             // When all conditions hold, no dialog is shown and onCancel is not called. The chain
             // therefore stops at this point and only the asked flag is set.
-            if (ShowPreferenceConsegna && !askedpreferences && Prometheus.AppStatusWhenPush == AppStatusWhenPushed.ON_APP_OPEN)
+            if (ShowPreferenceConsegna && !askedpreferences && Prometheus.AppStatusWhenPush == AppStatus.Undefined)
             {
                 askedpreferences = true;
             }
@@ -2022,7 +2058,7 @@ namespace Prometheus.Core
             // The admin prompt needs a retailer activity, a logged-in admin, the panel enabled,
             // and an app opened normally rather than from a push. It is shown at most once per
             // process.
-            if (IsRetailer && IsUserLogged && IsAdmin && ViewPanel && !asked && Prometheus.AppStatusWhenPush == AppStatusWhenPushed.ON_APP_OPEN)
+            if (IsRetailer && IsUserLogged && IsAdmin && ViewPanel && !asked && Prometheus.AppStatusWhenPush == AppStatus.Undefined)
             {
                 asked = true;
                 Prometheus.IsDisplayingFormsAlert = true;
@@ -2095,7 +2131,7 @@ namespace Prometheus.Core
 
             // Only a live stream that is currently online triggers this prompt, and only on a
             // normal app open.
-            if (OnlineLive && !askedlive && Prometheus.AppStatusWhenPush == AppStatusWhenPushed.ON_APP_OPEN)
+            if (OnlineLive && !askedlive && Prometheus.AppStatusWhenPush == AppStatus.Undefined)
             {
                 askedlive = true;
                 Prometheus.IsDisplayingFormsAlert = true;
@@ -2197,7 +2233,7 @@ namespace Prometheus.Core
             // The prompt needs a logged-in user whose instant-win data reports an available play.
             // It is shown at most once per process and only on a normal app open.
             if (IsUserLogged && GetCurrentUser() != null && GetCurrentUser().instant_win != null
-                && GetCurrentUser().instant_win.win_play && !askedplay && Prometheus.AppStatusWhenPush == AppStatusWhenPushed.ON_APP_OPEN)
+                && GetCurrentUser().instant_win.win_play && !askedplay && Prometheus.AppStatusWhenPush == AppStatus.Undefined)
             {
                 askedplay = true;
                 Prometheus.IsDisplayingFormsAlert = true;
@@ -2257,7 +2293,7 @@ namespace Prometheus.Core
             // app open.
             if (IsUserLogged && HasCredit && UserData != null && UserData.iscritto != null &&
                 UserData.iscritto.tessera_fidelity != null && GetCurrentUser().customer_code != null && !string.IsNullOrWhiteSpace(GetCurrentUser().customer_code) && !askedscan
-                && Prometheus.AppStatusWhenPush == AppStatusWhenPushed.ON_APP_OPEN)
+                && Prometheus.AppStatusWhenPush == AppStatus.Undefined)
             {
                 askedscan = true;
                 Prometheus.IsDisplayingFormsAlert = true;
@@ -2321,7 +2357,7 @@ namespace Prometheus.Core
             // Only logged-in users who are not yet community members and have community reminders
             // enabled see this prompt.
             if (HasCommunity && IsUserLogged && !GetCurrentUser().Community 
-                && GetCurrentUser().community_avvisa && !askedcomm && Prometheus.AppStatusWhenPush == AppStatusWhenPushed.ON_APP_OPEN)
+                && GetCurrentUser().community_avvisa && !askedcomm && Prometheus.AppStatusWhenPush == AppStatus.Undefined)
             {
                 askedcomm = true;
                 Prometheus.IsDisplayingFormsAlert = true;
@@ -2646,9 +2682,9 @@ namespace Prometheus.Core
             CurrentMenuTheme = int.Parse(response.IdTemplateMenuApp);
             // Blank background colours are replaced with "#545454" by the setter, which also edits
             // the response list in place.
-            _mainColors = response.BackgroundColors;
+            _mainColors = (List<string>)response.BackgroundColors;
             // Blank text colours are replaced with "#FFFFFF" by the setter, in place.
-            _textColors = response.TextColors;
+            _textColors = (List<string>)response.TextColors;
             Disclaimer = response.Disclaimer;
             LogInMessage = response.LogInMessage;
             SignUpMessage = response.SignUpMessage;
@@ -2915,13 +2951,13 @@ namespace Prometheus.Core
         /// This never returns null. With no stored user, a new User named "Guest" is returned, and
         /// each call deserializes a fresh copy.
         /// </summary>
-        public static User GetCurrentUser()
+        public static Entities.User GetCurrentUser()
         {
-            var currentUser = UserPreferences.JsonGet<User>("user", null);
+            var currentUser = UserPreferences.JsonGet<Entities.User>("user", null);
 
             if (currentUser == null)
             {
-                currentUser = new User();
+                currentUser = new Entities.User();
                 currentUser.nome = "Guest";
             }
 
@@ -2931,9 +2967,9 @@ namespace Prometheus.Core
         /// <summary>
         /// Passing null stores a null user, which later reads back as the Guest user.
         /// </summary>
-        public static void SaveCurrentUser(User currentUser)
+        public static void SaveCurrentUser(Entities.User currentUser)
         {
-            UserPreferences.JsonSave<User>("user", currentUser);
+            UserPreferences.JsonSave<Entities.User>("user", currentUser);
         }
 
 

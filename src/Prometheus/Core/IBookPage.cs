@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Plugin.SimpleAudioPlayer;
 using Prometheus.Core.Entities;
-using Prometheus.Helpers;
 using Xamarin.Forms;
 
 namespace Prometheus.Core

@@ -1,7 +1,5 @@
 using Prometheus.Core.Entities;
-using Prometheus.Helpers;
 using Xamarin.Forms;
-using Prometheus.Core.Response;
 
 namespace Prometheus.Core
 {

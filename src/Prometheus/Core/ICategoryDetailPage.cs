@@ -1,14 +1,7 @@
 using Prometheus.Core.Entities;
-using Prometheus.Helpers;
 using System;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using FFImageLoading.Svg.Forms;
-using FFImageLoading.Forms;
-using FFImageLoading.Work;
-using FFImageLoading.Source;
-using FFImageLoading;
-using Prometheus.Resx;
 
 namespace Prometheus.Core
 {

@@ -1,5 +1,4 @@
 using Prometheus.Core.Entities;
-using Prometheus.Helpers;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
@@ -10,6 +9,6 @@ namespace Prometheus.Core
         /// <summary>
         /// A method rather than a property. It returns the page's current Product.
         /// </summary>
-        Product GetProduct();
+        Entities.Product GetProduct();
     }
 }

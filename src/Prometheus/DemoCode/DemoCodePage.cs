@@ -178,7 +178,7 @@ namespace Prometheus.DemoCode
                 Prometheus.FirstResponderIsLoading = false;
                 if (response.Success == 1)
                 {
-                    var activityData = new Activity
+                    var activityData = new Core.Entities.Activity
                     {
                         Id = response.app_id,
                         Htaccess = response.app_name,

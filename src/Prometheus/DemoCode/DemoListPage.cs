@@ -53,7 +53,7 @@ namespace Prometheus.DemoCode
                 d["id"] = app.Id;
                 (DemoList as LoadingPage).IsLoading = true;
                 var helper = new HttpHelper();
-                helper.Get<HttpResponse>(url: "api_delete_demo.php", parameters: d);
+                helper.Get<HttpResponse>("api_delete_demo.php", d);
                 helper.OnResult += (sender, e) =>
                 {
                     var args = (Valsaria.Utils.HttpHelperEventArgs<HttpResponse>)e;

@@ -77,7 +77,7 @@ namespace Prometheus.DemoCode
             {
                 // The stored user must exist; if it does not, the exception is caught and shown as
                 // an unknown error.
-                var user = UserPreferences.JsonGet<User>("user");
+                var user = UserPreferences.JsonGet<Core.Entities.User>("user");
                 postData["email_utente"] = user.email;
                 postData["codice_agente"] = user.id;
 

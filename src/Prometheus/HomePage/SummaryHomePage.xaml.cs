@@ -3,8 +3,6 @@ using System.Collections.ObjectModel;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
-using Prometheus.Core.Response;
-using Prometheus.HomePage.Coupons.Core;
 using Prometheus.HomePage.Core;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

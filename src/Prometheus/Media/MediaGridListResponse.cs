@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Net.Http;
 
-using Rg.Plugins.Popup.Contracts;
-using Rg.Plugins.Popup.Pages;
 using Prometheus.Core.Entities;
 using Prometheus.Resources;
 

@@ -1,4 +1,5 @@
 using Prometheus.Utils;
+using MvvmHelpers;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -136,7 +136,7 @@ namespace Prometheus.MenuSecondTheme
                 // no info line.
                 if(Valsaria.Utils.UserPreferences.Get<bool>("logged", false)) {
 					
-					var user = Valsaria.Utils.UserPreferences.JsonGet<User>("user", null);
+					var user = Valsaria.Utils.UserPreferences.JsonGet<global::Prometheus.Core.Entities.User>("user", null);
 					if (user != null)
 					{
 						SetUserData(user);
@@ -283,7 +283,7 @@ namespace Prometheus.MenuSecondTheme
         /// Uses the current TextColor, so calling this before TextColor is assigned paints the
         /// frame with the default colour.
         /// </summary>
-        void SetUserData(User user) 
+        void SetUserData(global::Prometheus.Core.Entities.User user) 
 		{
             ImageFrame.OutlineColor =TextColor;
 

@@ -92,7 +92,7 @@ namespace Prometheus.MenuThirdTheme
                 var isLogged = UserPreferences.Get("logged", false);
                 if (isLogged)
                 {
-                    var user = UserPreferences.JsonGet<User>("user");
+                    var user = UserPreferences.JsonGet<global::Prometheus.Core.Entities.User>("user");
                     if (user == null)
                         SetUserPlaceholder();
                     else
@@ -220,7 +220,7 @@ namespace Prometheus.MenuThirdTheme
                     profilePic.IsVisible = false;
         }
 
-        void SetUserData(User user)
+        void SetUserData(global::Prometheus.Core.Entities.User user)
         {
 
                     // Uses whatever TextColor holds at this point; inside the constructor that is

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Acr.UserDialogs;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Core.Navigation;
@@ -10,7 +9,6 @@ using Prometheus.Core.Utils;
 using Prometheus.FirstTheme.Messages.ChatWD;
 using Prometheus.Navigation;
 using Prometheus.Resources;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
@@ -45,7 +43,7 @@ namespace Prometheus.Messages
             try
             {
                 IsLoading = true;
-                User loggedUser = Configs.GetCurrentUser();
+                Core.Entities.User loggedUser = Configs.GetCurrentUser();
 
                 Dictionary<string, string> param = new Dictionary<string, string>();
                 param["action"] = "get_agenti";

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Prometheus.Core;
-using Prometheus.Core.Api;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Prometheus.FirstTheme.Product;
-using Prometheus.FirstTheme.Properties;
 using Prometheus.Popups;
 using Prometheus.Product;
 using Prometheus.User;
@@ -19,6 +17,10 @@ using Valsaria.UI.Themes;
 using Valsaria.Utils;
 using Application = Xamarin.Forms.Application;
 using NavigationPage = Xamarin.Forms.NavigationPage;
+using NewOrderPage = Prometheus.FirstTheme.Product.NewOrderPage;
+using OrderDetailPage = Prometheus.FirstTheme.Product.OrderDetailPage;
+using NewCartPage = Prometheus.Product.NewCartPage;
+using NewBookPage = Prometheus.Product.NewBookPage;
 
 namespace Prometheus.Navigation
 {
@@ -657,6 +659,25 @@ namespace Prometheus.Navigation
         public static void RemovePageFromNavStack(Page page)
         {
             _controllerPage.RemovePageFromNavStack(page);
+        }
+
+        public static Page GetCurrentPage()
+        {
+            return Prometheus.GetPageOnScreen();
+        }
+
+        public static Task DisplayAlert(string title, string message, string cancel)
+        {
+            return Prometheus.DisplayAlert(title, message, cancel);
+        }
+
+        /// <summary>
+        /// Accept/cancel alert for pushes received while the app is open. The message is always
+        /// shown whole; expandable is taken only because callers pass it.
+        /// </summary>
+        public static Task<bool> DisplayExpandableAlert(string title, string message, string accept, string cancel, bool expandable = true)
+        {
+            return Prometheus.DisplayAlert(title, message, accept, cancel);
         }
 
         public static bool IsPresented

@@ -327,7 +327,7 @@ namespace Prometheus.Navigation
                     Configs.ConfigurationLoaded -= Configs_ConfigurationLoaded;
                     Configs.ConfigurationLoaded = null;
                     ShowcasePage.ActivityLoadedAsyncError = null;
-                    ShowcasePage.ActivityLoadedAsyncError = null;
+                    ShowcasePage.ActivityLoadedAsync = null;
                 }
             } catch (Exception e)
             { }

@@ -1,6 +1,4 @@
-using ExifLib;
 using HtmlAgilityPack;
-using Java.Text;
 using Newtonsoft.Json;
 using Prometheus.Activity;
 using Prometheus.Admin;
@@ -14,7 +12,6 @@ using Prometheus.Core.Entities;
 using Prometheus.Core.Navigation;
 using Prometheus.DemoCode;
 using Prometheus.Documents;
-using Prometheus.Googleplus;
 using Prometheus.Helpers;
 using Prometheus.Messages;
 using Prometheus.Navigation;
@@ -23,35 +20,24 @@ using Prometheus.Resources;
 using Prometheus.User;
 using Prometheus.UtilityPages;
 using Prometheus.Videocall.Utils;
-using Rg.Plugins.Popup.Services;
-using Stripe;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Net.Http;
-using XLabs.Forms;
-using XLabs.Ioc;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using Valsaria.MobilePayment;
-using Valsaria.Network;
 using Valsaria.Services;
-using Valsaria.Services.OpenMap;
-using Valsaria.UI.Components;
 using Valsaria.UI.Forms;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;
-using Valsaria.UI.Themes.Instantiator;
+using static Valsaria.UI.Themes.Instantiator;
 using Valsaria.UI.Widgets;
 using Valsaria.Utils;
-using Plugin.Share;
 using Prometheus.Admin.CodaCasse;
 using Prometheus.Admin.AdminUsers;
-using Acr.UserDialogs;
 using Prometheus.Admin.Tables;
-using Prometheus.Star;
 
 namespace Prometheus.Navigation
 {
@@ -570,7 +556,7 @@ namespace Prometheus.Navigation
                                     Text = "Calendario",
                                     FAImage = "\uf073",
                                     PageToPush = new InstanceNewPage(() => {
-                                        var page = new CalendarPage();
+                                        var page = new Admin.Reservation.CalendarPage();
                                         return page;
                                     }),
                                     ShowAdminActivities = true
@@ -602,7 +588,7 @@ namespace Prometheus.Navigation
                                 Text = "Contatti Ricevuti",
                                 PageToPush = new InstanceNewPage(() => {
                                     Prometheus.TrackEvent("(ADMIN) Page: \"Forms List Page\" visited (FormsListPage)");
-                                    return new FormsListPage("", false);
+                                    return new Admin.Forms.FormsListPage("", false);
                                 }),
                                 FAImage = "\uf2bc",
                                 non_letti = Configs.DaLeggereFormsAdmin,
@@ -865,7 +851,7 @@ namespace Prometheus.Navigation
                             Text = "Preventivi",
                             FAImage = "\uf114",
                             PageToPush = new InstanceNewPage(() => { 
-                                var preventivi = new FormsListPage("Preventivi", true);  
+                                var preventivi = new Admin.Forms.FormsListPage("Preventivi", true);  
                                 return preventivi; 
                             }),
                         });
@@ -978,7 +964,7 @@ namespace Prometheus.Navigation
                                     ControllerPage.OpenCartModal();
                                 }
                                 else {
-                                    var page = new UtilityPages.DynamicBlockPage(null, "homepage").GetThemedPage();
+                                    var page = new UtilityPages.DynamicBlockPage(null, "homepage", "0").GetThemedPage();
                                     ControllerPage.PushNewRootPage(page);
                                 }
                             },
@@ -1001,7 +987,7 @@ namespace Prometheus.Navigation
                                     return new NewOrderPage(false, false).GetThemedPage();
                                 }
                                 else {
-                                    return new DynamicBlockPage(null, "homepage").GetThemedPage();
+                                    return new DynamicBlockPage(null, "homepage", "0").GetThemedPage();
                                 }
                             })
                         });
@@ -1100,7 +1086,7 @@ namespace Prometheus.Navigation
                                     ControllerPage.OpenCartModal();
                                 }
                                 else {
-                                    var page = new UtilityPages.DynamicBlockPage(null, "homepage").GetThemedPage();
+                                    var page = new UtilityPages.DynamicBlockPage(null, "homepage", "0").GetThemedPage();
                                     ControllerPage.PushNewRootPage(page);
                                 }
                             },
@@ -1257,7 +1243,7 @@ namespace Prometheus.Navigation
                                         Text = Strings.Get("calendario"),
                                         FAImage = "\uf073",
                                         PageToPush = new InstanceNewPage(() => {
-                                            var page = new CalendarPage();
+                                            var page = new Admin.Reservation.CalendarPage();
                                             return page;
                                         }),
                                         ShowAdminActivities = false

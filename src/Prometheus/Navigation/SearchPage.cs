@@ -7,7 +7,6 @@ using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Prometheus.Media;
 using Prometheus.Resources;
-using Prometheus.Utility;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;

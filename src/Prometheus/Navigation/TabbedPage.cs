@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using Valsaria;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;
-using Valsaria.UI.Transitions;
 using Valsaria.Utils;
 
 namespace Prometheus.Navigation

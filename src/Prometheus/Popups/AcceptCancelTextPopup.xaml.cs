@@ -1,5 +1,4 @@
 using System;
-using Prometheus.Helpers;
 using Prometheus.FirstTheme.Popups;
 using Prometheus.Resources;
 using Xamarin.Forms;
@@ -50,7 +49,7 @@ namespace Prometheus.Popups
             }
             catch { imageStack.IsVisible = false; }
 
-            RoundButton okButton = new RoundButton() { MainColor = (Color)Xamarin.Forms.Application.Current.Resources["Primary"], Text = DismissText };
+            RoundButton okButton = new RoundButton() { MainColor = Configs.MainColors[0], Text = DismissText };
             okButton.Clicked += (sender, e) =>
             {
                 OnDismiss?.Invoke(this, new OrderSummaryPopup.PopupEventArgs(true));

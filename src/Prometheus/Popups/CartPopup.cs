@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Valsaria.Errors;
-using Valsaria.FirstTheme.Popups;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;
 using Valsaria.Utils;

@@ -21,12 +21,12 @@ namespace Prometheus.Popups
         #region Properties
         public IList<Button> Buttons { get; set; }
         public IPopup PopUpReturned { get; set; }
-        public Activity ReceivedActivity { get; set; }
+        public Core.Entities.Activity ReceivedActivity { get; set; }
         public int Priority { get; set; }
         #endregion
 
         #region Constructors
-        public RatingPopup(int Priority, IList<Button> Buttons, Activity ReceivedActivity)
+        public RatingPopup(int Priority, IList<Button> Buttons, Core.Entities.Activity ReceivedActivity)
         {
             this.Priority = Priority;
             this.Buttons = Buttons;

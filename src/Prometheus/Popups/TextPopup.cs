@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Prometheus.FirstTheme.Popups;
-using Prometheus.Core.Src.Helpers;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Core.Utils;

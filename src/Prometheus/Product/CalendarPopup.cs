@@ -4,7 +4,6 @@ using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Navigation;
 using Prometheus.Product;
-using Prometheus.Widgets.Calendar;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;
 

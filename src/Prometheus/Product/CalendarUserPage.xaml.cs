@@ -73,20 +73,20 @@ namespace Prometheus.Product
 
                 if (response.Success == 1)
                 {
-                    Xamarin.Forms.Page nextPage = new NewOrderPage(prenotazioni: response.prenotazioni).GetThemedPage();
+                    Xamarin.Forms.Page nextPage = new NewOrderPage(reservations: response.prenotazioni).GetThemedPage();
                     ControllerPage.PushNewPage(nextPage);
                     // The title is set after the push. It uses the current culture's month name in
                     // upper case, for example "5 MARCH 2024".
                     nextPage.Title = Data.DateSelected.ToString("d MMMM yyyy").ToUpper();
                 }
                 else {
-                    global::Prometheus.Core.Prometheus.DisplayError(response.Error);
+                    global::Prometheus.Prometheus.DisplayError(response.Error);
                 }
 
             };
             httpHelper.OnError += (sender, e) => {
                 IsLoading = false;
-                global::Prometheus.Core.Prometheus.DisplayUnknownError(e);
+                global::Prometheus.Prometheus.DisplayUnknownError(e);
             };
 
         }
@@ -142,13 +142,13 @@ namespace Prometheus.Product
                     AllDates = response.prenotazioni;
                 }
                 else {
-                    global::Prometheus.Core.Prometheus.DisplayError(response.Error);
+                    global::Prometheus.Prometheus.DisplayError(response.Error);
                 }
 
             };
             httpHelper.OnError += (sender, e) => {
                 IsLoading = false;
-                global::Prometheus.Core.Prometheus.DisplayUnknownError(e);
+                global::Prometheus.Prometheus.DisplayUnknownError(e);
             };
         }
 

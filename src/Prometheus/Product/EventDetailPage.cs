@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
-using Prometheus.FirstTheme.Product.ListViewElements;
-using Prometheus.FirstTheme.Views;
 using Prometheus.Navigation;
 using Prometheus.Product;
 using Prometheus.Resources;
 using Xamarin.Forms;
-using Prometheus.Widgets.Core;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;
 

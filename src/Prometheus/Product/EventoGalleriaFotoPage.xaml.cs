@@ -16,25 +16,18 @@ using Plugin.Permissions;
 
 using Prometheus.Core;
 using Prometheus.Navigation;
-using Valsaria.Platform;
 using Valsaria.Resources;
-using Valsaria.UI.Behaviours;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Popups;
 using Valsaria.Utils;
 
 using Prometheus.FirstTheme.Resources;
 using Prometheus.Core.Entities;
 using Prometheus.Core.Utils;
-using Prometheus.Core.Managers;
 using Prometheus.Admin.Reservation;
 using Newtonsoft.Json;
-using PaymentException = Prometheus.Core.Utils.PaymentException;
 
 using Prometheus.UtilityPages.Core;
-using Prometheus.Product.VendorDetail;
 using Prometheus.Utils;
-using Prometheus.Admin.Vendor.Entities;
 using System.Security.AccessControl;
 using Strings = Prometheus.Resources.Strings;
 using Image = Prometheus.Core.Entities.Image;

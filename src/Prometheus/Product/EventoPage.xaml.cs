@@ -7,23 +7,16 @@ using Xamarin.Forms.Xaml;
 
 using Prometheus.Core;
 using Prometheus.Navigation;
-using Valsaria.Platform;
 using Valsaria.Resources;
-using Valsaria.UI.Behaviours;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Popups;
 using Valsaria.Utils;
 
 using Prometheus.FirstTheme.Resources;
 using Prometheus.Core.Entities;
 using Prometheus.Core.Utils;
-using Prometheus.Core.Managers;
 using Prometheus.Admin.Reservation;
 using Newtonsoft.Json;
-using PaymentException = Prometheus.Core.Utils.PaymentException;
 using Prometheus.UtilityPages.Core;
-using Prometheus.Product.VendorDetail;
-using Prometheus.Admin.Vendor.Entities;
 
 namespace Prometheus.Product {
     public partial class EventoPage : Valsaria.UI.Pages.BaseContentPage, Valsaria.UI.Pages.IRefreshablePage {

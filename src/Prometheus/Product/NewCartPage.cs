@@ -4,8 +4,6 @@ using Valsaria.UI.Themes;
 using Xamarin.Forms;
 using Prometheus.Resources;
 using Prometheus.Core.Utils;
-using Side_Bottom_Tabbed_Control;
-using Microsoft.AppCenter.Analytics;
 using Prometheus.Core.Entities;
 using Prometheus.Core;
 using Prometheus.Navigation;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Prometheus.Core.Entities;
 using Prometheus.Product;
-using Prometheus.Widgets.Commercials;
 using Xamarin.Forms;
-using Valsaria.UI.Commercials;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;
 using static Prometheus.Navigation.ControllerPage;

@@ -62,6 +62,15 @@ namespace Prometheus.Product
         {
             InitializeComponent();
         }
+
+        public QuataRelCheckin(string idPeriodo, Ospite ospite) : this()
+        {
+            IdPeriodo = idPeriodo;
+            CurrentOspite = ospite;
+            queryParams = new Dictionary<string, string> { { "action", "nuovo_ospite" } };
+            Section = new FormListViewSection { DataSource = new List<ILorvaraListViewItem>() };
+            fileFields = new List<ITaggedField>();
+        }
         #endregion
 
         /// <summary>

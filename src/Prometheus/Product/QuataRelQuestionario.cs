@@ -4,7 +4,6 @@ using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Prometheus.Navigation;
 using Prometheus.FirstTheme.Resources;
-using Rg.Plugins.Popup.Extensions;
 using Lorvara.Core.Models;
 using Lorvara.Core.Models.Interfaces;
 using Xamarin.Forms;
@@ -29,6 +28,15 @@ namespace Prometheus.Product
         public System.EventHandler OnModalClosed { get; set; }
         public ILorvaraListViewSection Section { get; set; }
         public List<ITaggedField> fileFields { get; set; }
+
+        public QuataRelQuestionario(string idPeriodo)
+        {
+            InitializeComponent();
+            IdPeriodo = idPeriodo;
+            queryParams = new Dictionary<string, string> { { "action", "save_questionario" } };
+            Section = new FormListViewSection { DataSource = new List<ILorvaraListViewItem>() };
+            fileFields = new List<ITaggedField>();
+        }
 
         /// <summary>
         /// Rebuilds the list with Section as its only section and appends a required note field and

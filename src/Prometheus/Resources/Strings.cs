@@ -34,12 +34,12 @@ namespace Prometheus.Resources
             {
                 // Read on every call rather than cached, so a change of app language takes effect
                 // on the next lookup.
-                lang = Configs.LanguageCode;
+                lang = Valsaria.Configs.LanguageCode;
             }
 
 
             //buono = wallet
-            if (Prometheus.Core.Configs.QUATAREL == "1")
+            if (global::Prometheus.Core.Configs.QUATAREL == "1")
                 key = key.Replace("buono", "wallet");
 
             // The host rename runs before any lookup, so the rewritten key is the one searched in

@@ -4,7 +4,6 @@ using Prometheus.Core;
 using Prometheus.Resources;
 using Xamarin.Forms;
 using System;
-using Prometheus.Core.Services;
 using HtmlAgilityPack;
 
 namespace Prometheus.Services

@@ -1,5 +1,6 @@
 using System;
 using Valsaria.EventsArgs;
+using Valsaria.Services.Social;
 using Valsaria.Services.Social.Facebook;
 using Xamarin.Forms;
 

@@ -3,12 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Pages;
 using Valsaria.UI;
-using FFImageLoading.Forms;
-using Prometheus.UI.Product;
 using Prometheus.UI.Lotteria;
-using Prometheus.UI.Category;
-using Prometheus.UI.BarCode;
-using Prometheus.UI.Modals;
 using Prometheus.UI.InstantWin;
 using Prometheus.FirstTheme.Product;
 

@@ -1,8 +1,5 @@
-using LabelHtml.Forms.Plugin.Abstractions;
-using Prometheus.FirstTheme.Navigation;
 using Prometheus.FirstTheme.Resources;
 using Prometheus.Core;
-using Prometheus.Core.Entities.Orari;
 using Prometheus.Core.Utils;
 using Prometheus.Navigation;
 using Prometheus.Resources;

@@ -1,18 +1,14 @@
-using FFImageLoading.Forms;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Prometheus.FirstTheme;
-using Prometheus.FirstTheme.UI;
 using Prometheus.Navigation;
-using Rg.Plugins.Popup.Extensions;
 using Lorvara;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Valsaria;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Popups;
 using Valsaria.UI.Themes;
 using Valsaria.Utils;
 

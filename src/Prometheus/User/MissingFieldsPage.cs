@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Prometheus.Core;
-using Prometheus.Core.AltriControlli;
-using Prometheus.Core.Configs;
-using Prometheus.Core.Delegates;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
-using Prometheus.Core.Mappers;
 using Prometheus.Core.Social.Facebook;
 using Prometheus.Core.Utils;
 using Prometheus.Navigation;
@@ -291,8 +287,8 @@ namespace Prometheus.User
                     };
                     var p = new Valsaria.UI.Pages.NavigationPage(page);
 
-                    p.BarBackgroundColor = Prometheus.Core.Configs.MainColors[0];
-                    p.BarTextColor = Prometheus.Core.Configs.TextColors[0];
+                    p.BarBackgroundColor = global::Prometheus.Core.Configs.MainColors[0];
+                    p.BarTextColor = global::Prometheus.Core.Configs.TextColors[0];
                     p.ToolbarItems.Add(new ToolbarItem("Chiudi", "Close.png", () =>
                     {
                         Device.BeginInvokeOnMainThread(() =>
@@ -329,7 +325,7 @@ namespace Prometheus.User
         /// open payment or close the screen. Each stage ends by calling the method again until no
         /// files are left.
         /// </summary>
-        private async void _submitMissingField(FirstTheme.User.MissingFieldsPage firstThemeMissingFieldsPage, bool sendFields, IList<ITaggedField> fileFields,  Page previousPage = null, bool da_pagare = false, int tot_da_pagare = 0, List<Entities.PaymentMethod> methods = null, string id_prenotazione =null)
+        private async void _submitMissingField(FirstTheme.User.MissingFieldsPage firstThemeMissingFieldsPage, bool sendFields, IList<ITaggedField> fileFields,  Page previousPage = null, bool da_pagare = false, int tot_da_pagare = 0, List<PaymentMethod> methods = null, string id_prenotazione =null)
         {
             firstThemeMissingFieldsPage.IsLoading = true;
             if (sendFields)
@@ -749,7 +745,7 @@ namespace Prometheus.User
                             if(!error)
                             {
                                 error = true;
-                                Prometheus.DisplayAlert("Attenzione", "I file dovraanno esssere ricaricati, non è possibile al momento memorizzarli", Valsaria.Resources.Strings.Get("Close"));
+                                Prometheus.DisplayAlert("Attenzione", "I file dovraanno esssere ricaricati, non è possibile al momento memorizzarli", Valsaria.Resources.Strings.Get("Close"), AlertKind.Generic);
                             }
                         }
 
@@ -829,7 +825,7 @@ namespace Prometheus.User
                                 if(values.Length > 1)
                                 {
                                     field.AnswerStartingValue = values[0];
-                                    field.AnswerStartingValue = values[1];
+                                    field.AnswerEndingValue = values[1];
                                 }
                             }
                             else if(field.Type != "file" && field.Type !="multifile" && field.Type != "signature" && field.Type != "signature")

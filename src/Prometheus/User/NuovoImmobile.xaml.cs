@@ -1,25 +1,19 @@
 using System;
 using System.Collections.Generic;
-using FFImageLoading.Forms;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Prometheus.FirstTheme;
-using Prometheus.FirstTheme.UI;
-using Prometheus.FirstTheme.UI.Base;
 using Prometheus.Navigation;
 using Prometheus.UtilityPages;
-using Rg.Plugins.Popup.Extensions;
 using Lorvara;
 using Lorvara.Core.Models.Interfaces;
-using Lorvara.ListViewItems;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Popups;
 using Valsaria.UI.Themes;
 using Valsaria.Utils;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Prometheus.FirstTheme.Navigation;
 using Prometheus.FirstTheme.Resources;
 using Prometheus.Core;
 using Prometheus.Core.HttpResponses;
@@ -88,7 +87,7 @@ namespace Prometheus.User {
                     }
                     // The completed-registration event is tracked on every successful response, in
                     // both the confirmation and direct-login branches.
-                    FBAppEventName NAME = FBAppEventName.COMPLETED_REGISTRATION;
+                    FBAppEventName NAME = FBAppEventName.CompletedRegistration;
                     Dictionary<string, object> eventFB = new Dictionary<string, object>();
                     eventFB.Add("currency", "EUR");
                     Prometheus.FacebookTrackEvent(NAME, eventFB);

@@ -1,11 +1,9 @@
 using System;
-using Prometheus.FirstTheme.Navigation;
 using Prometheus.FirstTheme.Resources;
 using Prometheus.Core;
 using Prometheus.Core.Utils;
 using Prometheus.Navigation;
 using Prometheus.Resources;
-using Valsaria.GraphicUtils;
 using Valsaria.Utils;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;

@@ -1,23 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Prometheus.FirstTheme.Navigation;
 using Prometheus.Core;
 using Prometheus.Core.Utils;
 using Prometheus.Navigation;
-using Rg.Plugins.Popup;
 using Lorvara.Core.Models;
 using Lorvara.Core.Models.Interfaces;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using XLabs.Ioc;
-using XLabs.Platform.Services;
 using FormListViewSection = Lorvara.Core.Models.FormListViewSection;
 using ILorvaraListViewItem = Lorvara.Core.Models.Interfaces.ILorvaraListViewItem;
 using ILorvaraListViewSection = Lorvara.Core.Models.Interfaces.ILorvaraListViewSection;
 using LoadingPage = Valsaria.UI.Pages.LoadingPage;
 using Prometheus.Resources;
-using Constants = Prometheus.Core.Constants;
 
 namespace Prometheus.User
 {

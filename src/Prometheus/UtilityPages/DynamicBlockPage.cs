@@ -527,7 +527,7 @@ namespace Prometheus.UtilityPages {
                     {
                         logged_event = true;
 						Prometheus.TrackEvent(Page + " Titolo: \"" + response.pageTitle + "\"");
-						Prometheus.FacebookTrackEvent(FBAppEventName.CONTENT_VIEW, new System.Collections.Generic.Dictionary<string, object> {
+						Prometheus.FacebookTrackEvent(FBAppEventName.ViewedContent, new System.Collections.Generic.Dictionary<string, object> {
 							{ "content_name", response.pageTitle },
 							{ "content_id", ElementId },
 							{ "content_type", Page },
@@ -550,7 +550,7 @@ namespace Prometheus.UtilityPages {
 				// refresh.
 				if (response.Error == "invalid_token" && _errorCount < 3)
 				{
-					Prometheus.DisplayAlert(Strings.Get("Warning"), Strings.Get("InvalidTokenMessage"), "Ok");
+					Prometheus.DisplayAlert(Strings.Get("Warning"), Strings.Get("InvalidTokenMessage"), "Ok", AlertKind.Generic);
 
 					Prometheus.LogOut();
 

@@ -6,15 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Prometheus.UtilityPages {
-	[XamlFilePath("UtilityPages/WebViewPage.xaml")]
-	public class WebViewPage : Valsaria.UI.Pages.LoadingPage {
+	public partial class WebViewPage : Valsaria.UI.Pages.LoadingPage {
 		public global::Prometheus.Navigation.SearchNavigationBar SearchNavBar;
-
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private global::Prometheus.Utils.CustomWebView webView;
-
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private global::Xamarin.Forms.StackLayout toolBar;
 
 		public string CurrentUrl { get; private set; }
 
@@ -77,7 +70,7 @@ namespace Prometheus.UtilityPages {
 			// The toolbar starts hidden. Without a keyboard service it never becomes visible.
 			toolBar.IsVisible = false;
 			// Combine adds this handler and keeps any already attached.
-			webView.CurrentChanged = (EventHandler)Delegate.Combine(webView.CurrentChanged, new EventHandler(delegate(object s, EventArgs args) {
+			webView.CurrentChanged = (EventHandler)System.Delegate.Combine(webView.CurrentChanged, new EventHandler(delegate(object s, EventArgs args) {
 				CurrentUrlChanged2?.Invoke(s, new EventArgs());
 			}));
 			IKeyboardService keyboardService = DependencyService.Get<IKeyboardService>();
@@ -141,13 +134,6 @@ namespace Prometheus.UtilityPages {
 		private void ReloadPressed(object sender, EventArgs e) {
 			IsSilentlyLoading = true;
 			webView.Source = (webView.Source as UrlWebViewSource).Url;
-		}
-
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private void InitializeComponent() {
-			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(global::Prometheus.UtilityPages.WebViewPage));
-			webView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Prometheus.Utils.CustomWebView>(this, "webView");
-			toolBar = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "toolBar");
 		}
 	}
 }

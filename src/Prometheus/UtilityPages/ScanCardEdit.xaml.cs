@@ -26,6 +26,17 @@ namespace Prometheus.UtilityPages
         public EventHandler OnNewOne { get; set; }
         private LorvaraFormListView ListView { get; set; }
         public ILorvaraListViewSection Section { get; set; }
+
+        public ScanCardEdit(CardData data, String mode, String image, String idContatto)
+        {
+            InitializeComponent();
+            this.CurrentData = data;
+            this.Mode = mode;
+            this.ImageCard = image;
+            this.IdContatto = idContatto;
+            this.queryParams = new Dictionary<string, string> { { "action", "save" } };
+            this.Section = new FormListViewSection { DataSource = new List<ILorvaraListViewItem>() };
+        }
         private void Inizializza()
         {
             this.CancelButton.IsVisible = true;
@@ -85,8 +96,8 @@ namespace Prometheus.UtilityPages
                     VerticalOptions = LayoutOptions.Start,
                     Margin = new Thickness(0, 0, 0, 20),
                 };
-                List<Core.Entities.Image> list_immagine = new List<Core.Entities.Image>();
-                Core.Entities.Image image1 = new Core.Entities.Image() { AbsolutePath = this.CurrentData.card, Preview = this.CurrentData.card };
+                List<global::Prometheus.Core.Entities.Image> list_immagine = new List<global::Prometheus.Core.Entities.Image>();
+                global::Prometheus.Core.Entities.Image image1 = new global::Prometheus.Core.Entities.Image() { AbsolutePath = this.CurrentData.card, Preview = this.CurrentData.card };
                 list_immagine.Add(image1);
 
                 var tgr = new TapGestureRecognizer();
@@ -598,15 +609,15 @@ namespace Prometheus.UtilityPages
             {
                 var fields = this.FieldsToDictionary();
 
-                Core.Utils.HttpHelper httpHelperS = new Core.Utils.HttpHelper();
-                httpHelperS.JsonPost<Core.HttpResponses.SendFieldsHttpResponse>("api_scancard.php", queryParams, fields, null);
+                global::Prometheus.Core.Utils.HttpHelper httpHelperS = new global::Prometheus.Core.Utils.HttpHelper();
+                httpHelperS.JsonPost<global::Prometheus.Core.HttpResponses.SendFieldsHttpResponse>("api_scancard.php", queryParams, fields, null);
 
 
 
                 httpHelperS.OnResult += async (object sender, EventArgs e) =>
                 {
-                    Valsaria.Utils.HttpHelperEventArgs<Core.HttpResponses.SendFieldsHttpResponse> response = ((Valsaria.Utils.HttpHelperEventArgs<Core.HttpResponses.SendFieldsHttpResponse>)e);
-                    Core.HttpResponses.SendFieldsHttpResponse response1 = response.response;
+                    Valsaria.Utils.HttpHelperEventArgs<global::Prometheus.Core.HttpResponses.SendFieldsHttpResponse> response = ((Valsaria.Utils.HttpHelperEventArgs<global::Prometheus.Core.HttpResponses.SendFieldsHttpResponse>)e);
+                    global::Prometheus.Core.HttpResponses.SendFieldsHttpResponse response1 = response.response;
                     if (response1.Success == 1)
                     {
 

@@ -1,11 +1,3 @@
-using Android.Content;
-using Android.Database;
-using Android.Net;
-using Android.Provider;
-using Acr.UserDialogs;
-using Android.OS;
-using Prometheus.Utils.Loggers;
-
 namespace Prometheus.Utils
 {
     public enum PickerMediaFileType

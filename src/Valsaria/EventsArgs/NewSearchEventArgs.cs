@@ -42,11 +42,11 @@ namespace Valsaria.EventsArgs
             }
             if (StartingIndex != null)
             {
-                argsDict.Add("segment", StartingIndex.ToString());
+                argsDict.Add("starting_index", StartingIndex.ToString());
             }
             if (ResultsNumber != null)
             {
-                argsDict.Add("segment", ResultsNumber.ToString());
+                argsDict.Add("results_number", ResultsNumber.ToString());
             }
             argsDict.Add("query", Query);
 

@@ -113,6 +113,7 @@ namespace Valsaria.Resources
                         {"ThankYou", "Thank you"},
 			            {"NotSupportedMessage", "This feature does not seem to be supported by your device."},
                         {"SignHere", "Sign here"},
+                        {"OK", "OK"},
 
 
                     }},

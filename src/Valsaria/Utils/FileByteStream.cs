@@ -1,12 +1,4 @@
-using Android.Provider;
-using Android.Content;
-using Android.Graphics;
-using Android.Hardware;
-
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
 using Newtonsoft.Json;
-using ValsariaFramework;
 
 namespace Valsaria.Utils
 {

@@ -341,10 +341,10 @@ namespace Valsaria.Utils
             {
                 var httpClient = new HttpClient { Timeout = RequestTimeout };
 
-                queryParams = Configs.AddStaticHttpQueryParams(queryParams, false);
+                queryParams = Prometheus.Core.Configs.AddStaticHttpQueryParams(queryParams, false);
 
 
-                url = string.Format("{0}/{1}", Configs.BaseUrl, url);
+                url = string.Format("{0}/{1}", Prometheus.Core.Configs.BaseUrl, url);
                 var httpQueryUrl = ComposeQueryUrl(url, queryParams);
                 var multipartbytesStreamContent = new MultipartFormDataContent();
 

@@ -11,7 +11,7 @@ namespace Lorvara.Core.Pages
 {
     /// <summary>
     /// Page that lists Item.Options between a header and a footer row. Picking an option updates
-    /// IsSelected and Item.SelectedOptions in place.
+    /// IsSelected and Item.SelectedOptions in place, then Item.Value.
     /// </summary>
     public class LorvaraOptionSelectPage : ContentPage
     {
@@ -25,6 +25,11 @@ namespace Lorvara.Core.Pages
         public LorvaraOptionSelectPage(ILorvaraListCheckItem item, string header = null, string footer = null)
         {
             Item = item;
+            // The options that start selected are the first selection.
+            if (Item.SelectedOptions == null)
+            {
+                Item.SelectedOptions = Item.Options?.Where(o => o.IsSelected).ToList() ?? new List<ILorvaraListCheckChildren>();
+            }
             Header = header;
             Footer = footer;
             listView = new ListView();
@@ -133,6 +138,8 @@ namespace Lorvara.Core.Pages
 
                         listCheckItem.IsSelected = !listCheckItem.IsSelected;
                     }
+
+                    Item.Value = ListCheckFormCell.SelectedValue(Item);
                 }
 
                 // Selection is always reset so the same row can be tapped again and raise

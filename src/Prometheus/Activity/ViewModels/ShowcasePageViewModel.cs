@@ -59,7 +59,7 @@ namespace Prometheus.Activity.ViewModels
                         } else if (resultEventArgs.Result.telefono_2 != null && resultEventArgs.Result.telefono_2 != "") {
                             phoneService.DialNumber(resultEventArgs.Result.telefono_2);
                         } else {
-                            Core.Prometheus.DisplayAlert(Resources.Strings.Get("Attention"), Resources.Strings.Get("NoPhoneNumber"), Strings.Get("Close"), AlertKind.Generic);
+                            global::Prometheus.Prometheus.DisplayAlert(Resources.Strings.Get("Attention"), Resources.Strings.Get("NoPhoneNumber"), Strings.Get("Close"), AlertKind.Generic);
                         }
                     };
                     ControllerPage.ShowPopup(popup);
@@ -71,10 +71,10 @@ namespace Prometheus.Activity.ViewModels
                     } else if (resultEventArgs.Result.telefono_2 != null && resultEventArgs.Result.telefono_2 != "") {
                         phoneService.DialNumber(resultEventArgs.Result.telefono_2);
                     } else {
-                        Core.Prometheus.DisplayAlert(Resources.Strings.Get("Attention"), Resources.Strings.Get("NoPhoneNumber"), Strings.Get("Close"), AlertKind.Generic);
+                        global::Prometheus.Prometheus.DisplayAlert(Resources.Strings.Get("Attention"), Resources.Strings.Get("NoPhoneNumber"), Strings.Get("Close"), AlertKind.Generic);
                     }
                 } else {
-                    Core.Prometheus.DisplayUnknownError();
+                    global::Prometheus.Prometheus.DisplayUnknownError();
                 }
             });
             

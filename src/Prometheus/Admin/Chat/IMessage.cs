@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Prometheus.Core.Response;
+using Prometheus.Core.Entities;
 using Xamarin.Forms;
 
 namespace Prometheus.Admin.Chat

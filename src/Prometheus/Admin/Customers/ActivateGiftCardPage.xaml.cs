@@ -8,15 +8,12 @@ using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Core.Utils;
 using Prometheus.Resources;
-using Prometheus.ViewHelper;
 using Lorvara;
 using Lorvara.Core.Models;
-using Lorvara.Items;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria.Utils;
-using Configs = Prometheus.Core.Configs;
 
 namespace Prometheus.Admin.Customers
 {

@@ -1,10 +1,8 @@
 using System;
 
-using Microsoft.AppCenter.Crashes;
 using Prometheus.Admin.Customers.Core;
 using Prometheus.Core;
 using Prometheus.Resources;
-using Prometheus.ViewHelper;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 

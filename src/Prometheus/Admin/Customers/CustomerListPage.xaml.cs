@@ -17,8 +17,6 @@ using Prometheus.Navigation;
 using Prometheus.Admin.Forms;
 using Prometheus.Admin.Reservation;
 using Prometheus.Admin.Reservation.Core;
-using Prometheus.Wallet.CartaCredito;
-using Prometheus.Admin.Wallet;
 
 namespace Prometheus.Admin.Customers
 {
@@ -207,7 +205,7 @@ namespace Prometheus.Admin.Customers
 
             if (LastStateFilter != null && LastStateFilter == "")
             {
-                selectedIndex = 1;
+                selectedIndex = 0;
             }
 
             items.Add("Tutti i clienti");
@@ -215,7 +213,7 @@ namespace Prometheus.Admin.Customers
 
             if (LastStateFilter != null && LastStateFilter == "tutti")
             {
-                selectedIndex = 2;
+                selectedIndex = 1;
             }
 
             items.Add("I miei clienti");
@@ -223,13 +221,11 @@ namespace Prometheus.Admin.Customers
 
             if (LastStateFilter != null && LastStateFilter == "miei")
             {
-                selectedIndex = 3;
+                selectedIndex = 2;
             }
 
             StatoPicker.ItemsSource = items;
-            // The selection is always reset to the blank entry; selectedIndex, which maps the
-            // saved filter to 1, 2 or 3, is computed but not applied.
-            StatoPicker.SelectedIndex = 0;
+            StatoPicker.SelectedIndex = selectedIndex;
         }
 
         private void Handle_SelectedIndexChanged(object sender, EventArgs e)
@@ -406,12 +402,12 @@ namespace Prometheus.Admin.Customers
             listView.SelectedItem = null;
         }
 
-        private async void OpenMenuCliente(Clienti client, Clienti client_padre = null)
+        internal async void OpenMenuCliente(Clienti client, Clienti client_padre = null)
         {
             string idAttivita = client.id_attivita;
             string senderName = client.nome_utente;
             string idIscritto = client.id_cliente;
-            List<Prometheus.Admin.Chat.Utente> assegnabile = new List<Prometheus.Admin.Chat.Utente>();
+            List<global::Prometheus.Admin.Chat.Utente> assegnabile = new List<global::Prometheus.Admin.Chat.Utente>();
 
             var actions = new List<string>();
 
@@ -529,7 +525,7 @@ namespace Prometheus.Admin.Customers
                     break;
                 case "Vai agli ordini":
 
-                    var ordersPage = new Prometheus.Admin.Reservation.ReservationListPage(null, null, false, client.nome_utente + " " + client.cognome_utente);
+                    var ordersPage = new global::Prometheus.Admin.Reservation.ReservationListPage(null, null, false, client.nome_utente + " " + client.cognome_utente);
 
                     if (client_padre != null && client_padre.id != client.id)
                     {
@@ -708,6 +704,9 @@ namespace Prometheus.Admin.Customers
 
         public bool gestione_credito { get; set; }
         public bool gestione_crediti { get; set; }
+
+        public bool HasResults { get { return clienti != null && clienti.Count > 0; } }
+        public ObservableCollection<Clienti> Customers { get { return clienti; } }
     }
 
     public class Clienti
@@ -772,14 +771,14 @@ namespace Prometheus.Admin.Customers
 
         public TesseraFidelity tessera_fidelity { get; set; }
 
-        public List<Prometheus.Admin.Reservation.ReservationField> campi { get; set; }
+        public List<global::Prometheus.Admin.Reservation.ReservationField> campi { get; set; }
 
-        private List<Prometheus.Core.Entities.Movimento> _movimenti { get; set; }
+        private List<global::Prometheus.Core.Entities.Movimento> _movimenti { get; set; }
         /// <summary>
         /// Each list setter writes each element's position into its index field, e.g. three items
         /// get 0, 1 and 2; the list passed in is changed in place.
         /// </summary>
-        public List<Prometheus.Core.Entities.Movimento> movimenti
+        public List<global::Prometheus.Core.Entities.Movimento> movimenti
         {
             get
             {
@@ -799,8 +798,8 @@ namespace Prometheus.Admin.Customers
 
         }
 
-        private List<Prometheus.Core.Entities.Movimento> _movimenti_crediti { get; set; }
-        public List<Prometheus.Core.Entities.Movimento> movimenti_crediti
+        private List<global::Prometheus.Core.Entities.Movimento> _movimenti_crediti { get; set; }
+        public List<global::Prometheus.Core.Entities.Movimento> movimenti_crediti
         {
             get
             {
@@ -819,8 +818,8 @@ namespace Prometheus.Admin.Customers
             }
         }
 
-        private List<Prometheus.Core.Entities.Movimento> _premi { get; set; }
-        public List<Prometheus.Core.Entities.Movimento> premi
+        private List<global::Prometheus.Core.Entities.Movimento> _premi { get; set; }
+        public List<global::Prometheus.Core.Entities.Movimento> premi
         {
             get
             {
@@ -840,8 +839,8 @@ namespace Prometheus.Admin.Customers
 
         }
 
-        private List<Prometheus.Core.Entities.Spesa> _spese { get; set; }
-        public List<Prometheus.Core.Entities.Spesa> spese
+        private List<global::Prometheus.Core.Entities.Spesa> _spese { get; set; }
+        public List<global::Prometheus.Core.Entities.Spesa> spese
         {
             get
             {
@@ -861,8 +860,8 @@ namespace Prometheus.Admin.Customers
 
         }
 
-        private List<Prometheus.Core.Entities.TesseraMovimento> _tessera_fidelity_movimenti { get; set; }
-        public List<Prometheus.Core.Entities.TesseraMovimento> tessera_fidelity_movimenti
+        private List<global::Prometheus.Core.Entities.TesseraMovimento> _tessera_fidelity_movimenti { get; set; }
+        public List<global::Prometheus.Core.Entities.TesseraMovimento> tessera_fidelity_movimenti
         {
             get
             {

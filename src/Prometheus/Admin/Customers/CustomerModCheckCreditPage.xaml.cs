@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using Prometheus.Admin.Customers.Core;
 using Prometheus.Core;
 using Prometheus.Resources;
-using Prometheus.ViewHelper;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
-using Configs = Prometheus.Core.Configs;
 using Tab = Prometheus.Core.Entities.Tab;
 
 namespace Prometheus.Admin.Customers
@@ -103,14 +100,14 @@ namespace Prometheus.Admin.Customers
             // This condition is the exact negation of the one at 102. Every tab except the
             // calculator is skipped for that Whitelabel/AdminAppId pair.
             if (Configs.Whitelabel != "GARDARO" || Configs.AdminAppId != "2399") {
-                Tab regTab = new Tab(Prometheus.Resources.Strings.Get("registra_spesa"), new RegisterMoovmentTab(_currentCliente, this));
+                Tab regTab = new Tab(global::Prometheus.Resources.Strings.Get("registra_spesa"), new RegisterMoovmentTab(_currentCliente, this));
                 tabsList.Add(regTab);
             }
 
-            Tab calcTab = new Tab(Prometheus.Resources.Strings.Get("calcola_spesa"), new CalculateCreditTab(_currentCliente, this));
+            Tab calcTab = new Tab(global::Prometheus.Resources.Strings.Get("calcola_spesa"), new CalculateCreditTab(_currentCliente, this));
             tabsList.Add(calcTab);
 
-            var creditTabTitle = Prometheus.Resources.Strings.Get("buono_spesa_lower");
+            var creditTabTitle = global::Prometheus.Resources.Strings.Get("buono_spesa_lower");
             if (Configs.Whitelabel == "GARDARO" && Configs.AdminAppId == "2399") {
                 creditTabTitle = "SMART CREDIT";
             }
@@ -119,22 +116,22 @@ namespace Prometheus.Admin.Customers
                 Tab modTab = new Tab(creditTabTitle, new ModCreditTab(_currentCliente, this){HeightRequest = 1});
                 tabsList.Add(modTab);
 
-                ShowMoovmentTab prizesTab = new ShowMoovmentTab(_currentCliente, this, Prometheus.Resources.Strings.Get("premi_lower"));
+                ShowMoovmentTab prizesTab = new ShowMoovmentTab(_currentCliente, this, global::Prometheus.Resources.Strings.Get("premi_lower"));
                 // Each history tab fills its list before it is wrapped in a Tab.
                 prizesTab.LoadView();
-                Tab prizeTab = new Tab(Prometheus.Resources.Strings.Get("premi_vinti_lower"), prizesTab);
+                Tab prizeTab = new Tab(global::Prometheus.Resources.Strings.Get("premi_vinti_lower"), prizesTab);
                 tabsList.Add(prizeTab);
 
                 ShowSpesaMoovmentTab moovoTab = new ShowSpesaMoovmentTab(_currentCliente, this);
                 moovoTab.LoadView();
-                Tab moovTab = new Tab(Prometheus.Resources.Strings.Get("spese_lower"), moovoTab);
+                Tab moovTab = new Tab(global::Prometheus.Resources.Strings.Get("spese_lower"), moovoTab);
                 tabsList.Add(moovTab);
 
                 ShowMoovmentTab creditMoovmentTab = new ShowMoovmentTab(_currentCliente, this, "movimenti");
                 creditMoovmentTab.LoadView();
 
 
-                creditTabTitle = Prometheus.Resources.Strings.Get("mov_buono_spesa");
+                creditTabTitle = global::Prometheus.Resources.Strings.Get("mov_buono_spesa");
                 if (Configs.Whitelabel == "GARDARO" && Configs.AdminAppId == "2399") {
                     creditTabTitle = "MOVIMENTI CREDITI";
                 }
@@ -149,7 +146,7 @@ namespace Prometheus.Admin.Customers
                 if (_currentCliente.has_tessera_punti) {
                     ShowTesseraMoovmentTab tesseraMoovmentTab = new ShowTesseraMoovmentTab(_currentCliente, this);
                     tesseraMoovmentTab.LoadView();
-                    Tab tesseraTab = new Tab(Prometheus.Resources.Strings.Get("mov_tessera"), tesseraMoovmentTab);
+                    Tab tesseraTab = new Tab(global::Prometheus.Resources.Strings.Get("mov_tessera"), tesseraMoovmentTab);
                     tabsList.Add(tesseraTab);
                     moovmentTesseraIndex = tabsList.IndexOf(creditTab);
                 }
@@ -221,7 +218,7 @@ namespace Prometheus.Admin.Customers
             if (Configs.Whitelabel == "GARDARO" && Configs.AdminAppId == "2399") {
                 CreditoSubTitle.Text = "Smart Credit attuali";
             }else {
-                CreditoSubTitle.Text = Prometheus.Resources.Strings.Get("valore_buono_spesa");
+                CreditoSubTitle.Text = global::Prometheus.Resources.Strings.Get("valore_buono_spesa");
             }
 
         }

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Prometheus.Core.Endpoints;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
-using Prometheus.Core.Models;
 using Prometheus.Core.Utils;
 using Prometheus.FirstTheme.Product.Core;
 using Prometheus.FirstTheme.Resources;
 using Prometheus.FirstTheme.User.Core;
 using Prometheus.Navigation;
-using Prometheus.Theme;
 using Lorvara;
 using Lorvara.Core.Models;
 using Lorvara.Core.Models.Interfaces;
@@ -32,14 +29,38 @@ namespace Prometheus.Admin.Customers
         bool loaded { get; set; } = false;
         bool _isModify { get; set; } = false;
 
-        public Button DismissButton { get; set; }
-        public Button SubmitButton { get; set; }
+        public Xamarin.Forms.Button DismissButton { get; set; }
+        public Xamarin.Forms.Button SubmitButton { get; set; }
 
         public CustomerListPage PrevPage { get; set; }
 
         private Dictionary<string, string> Vettore = new Dictionary<string, string>();
 
         public List<ITaggedField> fileFields { get; set; } = null;
+
+        /// <summary>
+        /// New customer of SelectedActivityId; the form is fetched on the first appearance.
+        /// </summary>
+        public NewCustomerPage() {
+            InitializeComponent();
+            Title = "Nuovo Cliente";
+            CurrentCliente = new Clienti();
+            DismissButton = new Xamarin.Forms.Button {
+                Text = global::Valsaria.Resources.Strings.Get("Cancel"),
+                TextColor = Color.White,
+                BackgroundColor = Color.FromHex("#D73232"),
+                CornerRadius = 8
+            };
+            DismissButton.Clicked += Cancel_Clicked;
+            SubmitButton = new Xamarin.Forms.Button {
+                Text = "Salva",
+                TextColor = Color.White,
+                BackgroundColor = Color.FromHex("#079b65"),
+                CornerRadius = 8
+            };
+            SubmitButton.Clicked += Submit_Clicked;
+            Appearing += Page_Appearing;
+        }
 
         IList<ValoreCondizionaleCampo> ValoriCondizionaliCampi { get; set; }
 

@@ -83,7 +83,7 @@ namespace Prometheus.Admin.Reservation
             // The server wants ISO days, "yyyy-MM-dd", which is different from the "dd-MM-yyyy"
             // keys used inside this page.
             param["day_selected"] = Data.DateSelected.ToString("yyyy-MM-dd");
-            var getProm = http.Get<ReservationHttpResponce>("api_azienda_prenotazioni_v3.php", param);
+            http.Get<ReservationHttpResponce>("api_azienda_prenotazioni_v3.php", param);
 
             http.OnResult += (object sender, EventArgs e) =>
             {
@@ -146,7 +146,7 @@ namespace Prometheus.Admin.Reservation
             param["action"] = "get_reservation_list_for_calendar";
             param["month_selected"] = month;
             param["year_selected"] = calendar.SelectedYear.ToString();
-            var getProm = http.Get<ReservationCalendarHttpResponce>("api_azienda_prenotazioni_v3.php", param);
+            http.Get<ReservationCalendarHttpResponce>("api_azienda_prenotazioni_v3.php", param);
 
             http.OnResult += (object sender, EventArgs e) =>
             {

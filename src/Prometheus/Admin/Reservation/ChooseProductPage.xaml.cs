@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Prometheus.Core;
@@ -8,13 +7,15 @@ using Prometheus.Core.Entities;
 using Valsaria.UI.Pages;
 using Prometheus.Navigation;
 using System.Collections.Generic;
-using Valsaria.UI.Cells;
 using Prometheus.Core.Utils;
 using Valsaria.Utils;
 using Prometheus.Core.HttpResponses;
 
 namespace Prometheus.Admin.Reservation
 {
+    using Activity = global::Prometheus.Core.Entities.Activity;
+    using Product = global::Prometheus.Core.Entities.Product;
+
     public partial class ChooseProductPage : LoadingPage, IRefreshablePage
     {
         
@@ -153,7 +154,7 @@ namespace Prometheus.Admin.Reservation
             // next call asks for the following segment.
             _section++;
 
-            var getProm = http.Get<AdminProductsHttpResponse>("api_azienda_get_ordinable_products.php", param);
+            http.Get<AdminProductsHttpResponse>("api_azienda_get_ordinable_products.php", param);
 
             http.OnResult += (object sender, EventArgs e) =>
             {

@@ -8,10 +8,8 @@ using Valsaria.Utils;
 using Prometheus.Admin.Core;
 using Prometheus.Admin.Reservation;
 using Prometheus.Core;
-using Prometheus.Admin.Models;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Navigation;
-using Prometheus.Core_Classes;
 using Prometheus.Core.Entities;
 using Prometheus.Core.Utils;
 using Prometheus.User;
@@ -118,7 +116,7 @@ namespace Prometheus.Admin.Reservation
 
             if (CanEdit)
             {
-                var changeStateButton = new Button()
+                var changeStateButton = new Xamarin.Forms.Button()
                 {
                     Text            = "Modifica",
                     BackgroundColor = Color.FromHex("#e30000"),

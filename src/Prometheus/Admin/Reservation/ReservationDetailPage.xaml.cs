@@ -20,7 +20,7 @@ namespace Prometheus.Admin.Reservation
 {
     public partial class ReservationDetailPage : LoadingPage, IRefreshablePage
 	{
-        public Core.Reservation CurrentPrenotazione { get; set; }
+        public Reservation CurrentPrenotazione { get; set; }
         private string _orderId { get; set; } 
         private ReservationListPage _fromPage { get; set; }
         private bool _refresh { get; set; } = true;
@@ -38,7 +38,7 @@ namespace Prometheus.Admin.Reservation
         /// Uses the given reservation as the starting data, so the first appearance draws it
         /// without a request.
         /// </summary>
-        public ReservationDetailPage(Core.Reservation currentReservation, ReservationListPage fromPage)
+        public ReservationDetailPage(Reservation currentReservation, ReservationListPage fromPage)
         {
             CurrentPrenotazione = currentReservation;
             _orderId = CurrentPrenotazione.id;
@@ -115,7 +115,7 @@ namespace Prometheus.Admin.Reservation
             };
             // OnResult and OnError are attached after Post returns. The handlers only fire if
             // HttpHelper raises them later, after this method has subscribed.
-            httpHelper.Post<ChangeProductStateHttpResponse>("api_azienda_aggiorna_prenotazione.php", args: args);
+            httpHelper.Post<ChangeProductStateHttpResponse>("api_azienda_aggiorna_prenotazione.php", null, args);
             httpHelper.OnResult += (sender, e) =>
             {
                 HttpHelperEventArgs<ChangeProductStateHttpResponse> eventArgs = (HttpHelperEventArgs<ChangeProductStateHttpResponse>)e;
@@ -154,7 +154,7 @@ namespace Prometheus.Admin.Reservation
         /// it. Only properties with a public setter are copied. A null r leaves the current data
         /// unchanged.
         /// </summary>
-        void CopyReservation(Core.Reservation r)
+        void CopyReservation(Reservation r)
         {
             // On the first load there is nothing to keep in sync, so the fetched object is used as
             // is.
@@ -186,9 +186,7 @@ namespace Prometheus.Admin.Reservation
                 { "action" , "get_reservation_list"},
                 { "id_order" , _orderId }
             };
-            // noBlock keeps the page's own IsLoading spinner in charge instead of the app-wide
-            // one.
-            httpHelper.Get<ReservationHttpResponce>("api_azienda_prenotazioni_v3.php", args: args, noBlock: true);
+            httpHelper.Get<ReservationHttpResponce>("api_azienda_prenotazioni_v3.php", args);
             httpHelper.OnResult += (sender, e) => {
                 HttpHelperEventArgs<ReservationHttpResponce> eventArgs = (HttpHelperEventArgs<ReservationHttpResponce>)e;
                 var response = eventArgs.response;
@@ -544,7 +542,7 @@ namespace Prometheus.Admin.Reservation
                 { "id_prenotazione" , _orderId},
                 { "id_prenotazione_pagamento" , pagamento.id}
             };
-            httpHelper.Post<ChangeProductStateHttpResponse>("api_azienda_aggiorna_prenotazione.php", args: args);
+            httpHelper.Post<ChangeProductStateHttpResponse>("api_azienda_aggiorna_prenotazione.php", null, args);
             httpHelper.OnResult += (sender, e) =>
             {
                 HttpHelperEventArgs<ChangeProductStateHttpResponse> eventArgs = (HttpHelperEventArgs<ChangeProductStateHttpResponse>)e;
@@ -604,7 +602,7 @@ namespace Prometheus.Admin.Reservation
                     { "selected_activity_id", CurrentPrenotazione.id_attivita }
                 };
                 HttpHelper httpHelper = new HttpHelper();
-                httpHelper.Get<HttpResponse>("_api_delete_reservation.php", args: args, noBlock: true);
+                httpHelper.Get<HttpResponse>("_api_delete_reservation.php", args);
                 httpHelper.OnResult += async (sender, e) => {
                     HttpHelperEventArgs<HttpResponse> eventArgs = (HttpHelperEventArgs<HttpResponse>)e;
                     var response = eventArgs.response;

@@ -1,17 +1,12 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Prometheus.Admin.Tables;
-using Prometheus.Backoffice;
 using Prometheus.Core.Utils;
 using Prometheus.Navigation;
 using Prometheus.Utils;
-using Rg.Plugins.Popup.Events;
-using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Valsaria.Resources;
 using Valsaria.UI.Pages;
-using Valsaria.UI.UIComponents;
 using Valsaria.Utils;
 
 namespace Prometheus.Admin.Reservation

@@ -5,19 +5,27 @@ using System.Reflection;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Valsaria.UI.Widgets;
-using Prometheus.Core.Methods;
 using Valsaria.Utils;
 
 namespace Prometheus.Core.Entities
 {
 	/// <summary>
-	/// Page of chat messages plus read counters and the project name.
+	/// Page of chat messages plus read counters and the project name; staff chats also carry the
+	/// ban, credit, assignment and group fields.
 	/// </summary>
 	public class Messaggi : HttpResponse {
 		public List<Messaggio> messages { get; set; }
 		public int limit_number { get; set; }
 		public int messaggi_letti { get; set; }
 		public string project_name { get; set; }
+		public string bannato { get; set; }
+		public bool gestione_credito { get; set; }
+		public List<global::Prometheus.Admin.Chat.Utente> utenti_assegnati { get; set; }
+		public List<global::Prometheus.Admin.Chat.Utente> partecipanti { get; set; }
+		public List<global::Prometheus.Admin.Chat.Utente> utenti_invitabili { get; set; }
+		public List<global::Prometheus.Admin.Chat.Utente> assegnabile_a { get; set; }
+		public string nome_gruppo { get; set; }
+		public FriendshipStatus friendship_status { get; set; }
 	}
 	/// <summary>
 	/// Single chat message. The getters below derive the values bound by the chat cells.
@@ -198,6 +206,10 @@ namespace Prometheus.Core.Entities
 	public class SendResponse : HttpResponse
 	{
 		public string data { get; set; }
+		public string id_chat { get; set; }
+		public List<global::Prometheus.Admin.Chat.Utente> utenti_assegnati { get; set; }
+		public List<global::Prometheus.Admin.Chat.Utente> partecipanti { get; set; }
+		public List<global::Prometheus.Admin.Chat.Utente> utenti_invitabili { get; set; }
 	}
 	/// <summary>
 	/// Notice from the business with its sender and attached documents.

@@ -1,4 +1,3 @@
-using Prometheus.Core.Methods;
 using System.Collections.Generic;
 namespace Prometheus.Core.Entities {
 	/// <summary>

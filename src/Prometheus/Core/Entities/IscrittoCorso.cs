@@ -50,6 +50,7 @@ namespace Prometheus.Core.Entities
         public string da_votare { get; set; }
         public string data_associazione { get; set; }
         public string data_avviso_votazione { get; set; }
+        public string data_consegna_certificato { get; set; }
         public string data_iscrizione { get; set; }
         public string data_scadenza { get; set; }
         public string data_scadenza_certificato { get; set; }
@@ -61,6 +62,7 @@ namespace Prometheus.Core.Entities
         public string iscritto { get; set; }
         public string non_mostrare { get; set; }
         public string site_valid { get; set; }
+        public string stato_iscrizione { get; set; }
         public bool carica_certificato { get; set; }
         public User utente { get; set; }
         public object voto { get; set; }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 
-using Prometheus.Core.Interfaces;
 
 using Xamarin.Forms;
 

@@ -1,6 +1,3 @@
-using Prometheus.Core.Cache;
-using Prometheus.Core.Services;
-using Prometheus.DesignPatterns.Command;
 using Xamarin.Forms;
 
 namespace Prometheus.Core.Entities

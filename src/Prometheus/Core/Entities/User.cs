@@ -129,6 +129,10 @@ namespace Prometheus.Core.Entities
                 return "\"" + presentazione_iscritto + "\"";
             }
         }
+        [JsonIgnore]
+        public string Nome => nome;
+        [JsonIgnore]
+        public string Cognome => cognome;
         /// <summary>
         /// With both name parts null the result is a single space, which counts as whitespace, so
         /// email is used instead.

@@ -7,7 +7,7 @@ namespace Prometheus.Core.Entities
     /// <summary>
     /// User with the business token from the social login.
     /// </summary>
-    public class UserFB : User
+    public class UserFB : Valsaria.Entities.User
     {
         public string token_for_business { get; set; }
         

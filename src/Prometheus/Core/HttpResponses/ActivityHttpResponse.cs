@@ -13,7 +13,7 @@ namespace Prometheus.Core.HttpResponses
         /// or type information.
         /// </summary>
         [Newtonsoft.Json.JsonProperty("activity")] 
-        public Activity Activity { get; set; }
+        public Entities.Activity Activity { get; set; }
         public List<IHomePageElement> blocchi { get; set; }
         public List<GallerySiteElement> galleria_sito { get; set; }
 

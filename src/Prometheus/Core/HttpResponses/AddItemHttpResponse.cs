@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Prometheus.Admin.Reservation;
 using Prometheus.Core.Entities;
-using Prometheus.Core.Managers;
 using Valsaria.Utils;
 
 namespace Prometheus.Core.HttpResponses
@@ -12,7 +11,7 @@ namespace Prometheus.Core.HttpResponses
     /// </summary>
     public class AddItemHttpResponse: HttpResponse
     {
-        public Product prodotto { get; set; }
+        public Entities.Product prodotto { get; set; }
         public Negozio sede { get; set; }
         public string id_var { get; set; }
         public string id_sede { get; set; }

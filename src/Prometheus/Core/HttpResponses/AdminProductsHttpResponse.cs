@@ -9,6 +9,6 @@ namespace Prometheus.Core.HttpResponses
     /// </summary>
     public class AdminProductsHttpResponse : HttpResponse
     {
-        public ObservableCollection<Product> products { get; set; }
+        public ObservableCollection<Entities.Product> products { get; set; }
     }
 }

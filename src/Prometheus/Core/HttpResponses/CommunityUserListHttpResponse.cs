@@ -10,6 +10,6 @@ namespace Prometheus.Core.HttpResponses
     /// </summary>
     public class CommunityUserListHttpResponse:HttpResponse
     {
-        public List<User> utenti { get; set; }
+        public List<Entities.User> utenti { get; set; }
     }
 }

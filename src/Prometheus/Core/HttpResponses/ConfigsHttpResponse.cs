@@ -4,12 +4,13 @@ using System.Collections.Generic;
 using Valsaria.Resources;
 using Xamarin.Forms;
 
-using Activity = Prometheus.Core.Entities.Activity;
-using User = Prometheus.Core.Entities.User;
 using CategoriaPagine = Prometheus.Core.Entities.CategoriaPagine;
 
 namespace Prometheus.Core.HttpResponses
 {
+	using Activity = global::Prometheus.Core.Entities.Activity;
+	using User = global::Prometheus.Core.Entities.User;
+
 	/// <summary>
 	/// App-wide settings reply, read at startup and mapped key by key onto these properties.
 	/// </summary>
@@ -145,7 +146,7 @@ namespace Prometheus.Core.HttpResponses
 		[JsonProperty("is_table_customer")]
 		public bool IsTableCustomer { get; set; }
 		[JsonProperty ("customer_table")]
-		public Prometheus.Admin.Tables.Tavoli CustomerOfTable { get; set; }
+		public global::Prometheus.Admin.Tables.Tavoli CustomerOfTable { get; set; }
 		[JsonProperty("table_closing_date")]
 		public string TableCartExpireDate { get; set; }
 		[JsonProperty("has_cart")]
@@ -214,7 +215,7 @@ namespace Prometheus.Core.HttpResponses
 		[JsonProperty("gestione_agenti")]
 		public bool GestioneAgenti { get; set; }
 		[JsonProperty ("app_dashboard_colori")]
-		public Prometheus.Core.Entities.AppDashboardColors DashboardColors { get; set; }
+		public global::Prometheus.Core.Entities.AppDashboardColors DashboardColors { get; set; }
 		[JsonProperty("current_logged_user")]
 		public User CurrentLoggedUser { get; set; }
 		/// <summary>
@@ -240,7 +241,7 @@ namespace Prometheus.Core.HttpResponses
 		[JsonProperty("gestione_schede")]
 		public string GestSchede { get; set; }
 		[JsonProperty("schede_config")]
-		public Prometheus.Core.Entities.SchedeConfig SchedeConfiguration { get; set; }
+		public global::Prometheus.Core.Entities.SchedeConfig SchedeConfiguration { get; set; }
 		[JsonProperty("gestione_coda")]
 		public string GestCoda { get; set; }
 		[JsonProperty ("lotteria")]

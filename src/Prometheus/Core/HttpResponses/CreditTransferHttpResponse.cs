@@ -1,4 +1,3 @@
-using Prometheus.Admin.Models;
 using Valsaria.Utils;
 
 namespace Prometheus.Core.HttpResponses

@@ -9,6 +9,6 @@ namespace Prometheus.Core.HttpResponses
     /// </summary>
     public class DemoListHttpResponse : HttpResponse
     {
-        public List<Activity> activities { get; set; }
+        public List<Entities.Activity> activities { get; set; }
     }
 }

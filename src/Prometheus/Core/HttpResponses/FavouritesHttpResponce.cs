@@ -7,6 +7,6 @@ namespace Prometheus.Core.HttpResponses {
     /// Favourite activities under the "favourites" key.
     /// </summary>
     public class FavouritesHttpResponce : HttpResponse {
-        public List<Activity> favourites { get; set; }
+        public List<Entities.Activity> favourites { get; set; }
     }
 }

@@ -1,10 +1,12 @@
 using Prometheus.Core.Entities;
 using Valsaria.Utils;
 using System.Collections.Generic;
-using Activity = Prometheus.Core.Entities.Activity;
 
 namespace Prometheus.Core.HttpResponses
 {
+	using Activity = global::Prometheus.Core.Entities.Activity;
+	using User = global::Prometheus.Core.Entities.User;
+
 	/// <summary>
 	/// Login reply. The admin flags are nullable so that a missing key or a JSON null can be told
 	/// apart from false.

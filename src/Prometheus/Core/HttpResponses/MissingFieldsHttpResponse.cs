@@ -11,7 +11,7 @@ namespace Prometheus.Core.HttpResponses
     public class MissingFieldsHttpResponse : HttpResponse
     {
         [JsonProperty("user")]
-        public User User { get; set; }
+        public Entities.User User { get; set; }
         [JsonProperty("obbligatorio")]
         public bool IsRequired { get; set; }
         [JsonProperty("campi_mancanti")]

@@ -12,7 +12,7 @@ namespace Prometheus.Core.HttpResponses
     public class ProductHttpResponse: HttpResponse
     {
         [JsonProperty("product")]
-        public Product Product { get; set; }
+        public Entities.Product Product { get; set; }
     }
 
     /// <summary>

@@ -13,6 +13,6 @@ namespace Prometheus.Core.HttpResponses
         public string LoginToken { get; set; }
 
         [JsonProperty("user")]
-        public User User { get; set; }
+        public Entities.User User { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace Prometheus.Core.HttpResponses
     /// </summary>
     public class SendFieldsHttpResponse : HttpResponse
     {
-        public User user { get; set; }
+        public Entities.User user { get; set; }
         public CardData contatto { get; set; }
         public bool obbligatorio { get; set; }
         public bool da_pagare { get; set; }

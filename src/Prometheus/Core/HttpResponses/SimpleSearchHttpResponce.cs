@@ -10,7 +10,7 @@ namespace Prometheus.Core.HttpResponses
     /// </summary>
     public class SimpleSearchHttpResponce : HttpResponse
     {
-        public List<Activity> activities { get; set; }
+        public List<Entities.Activity> activities { get; set; }
         public int activities_count { get; set; }
         public int global_activities_count { get; set; }
         /// <summary>

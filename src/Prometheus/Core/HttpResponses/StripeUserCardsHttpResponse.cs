@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Valsaria.Utils;
-using Prometheus.Core.Managers;
 using Prometheus.Core.Entities;
 
 namespace Prometheus.Core.HttpResponses

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Prometheus.Core.Entities;
 using Prometheus.UtilityPages;
 using Valsaria.Utils;
-using Object = Java.Lang.Object;
 
 namespace Prometheus.Core.HttpResponses
 {
@@ -14,7 +13,7 @@ namespace Prometheus.Core.HttpResponses
     public class UserDataHttpResponse: HttpResponse
     {
         public IscrittoCorso iscritto { get; set; }
-        public User user { get; set; }
+        public Entities.User user { get; set; }
         public string invite_message { get; set; }
         public string invite_cliente_messagge { get; set; }
 

@@ -1,7 +1,7 @@
 using System;
 using Prometheus.Core.IViewModels;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Themes.Instantiator;
+using static Valsaria.UI.Themes.Instantiator;
 
 namespace Prometheus.Core.Navigation
 {

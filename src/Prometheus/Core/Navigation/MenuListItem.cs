@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Valsaria;
-using Valsaria.Events;
 using Valsaria.UI;
-using Rg.Plugins.Popup.Extensions;
-using Valsaria.UI.Themes.Instantiator;
+using static Valsaria.UI.Themes.Instantiator;
 using Prometheus.UtilityPages;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

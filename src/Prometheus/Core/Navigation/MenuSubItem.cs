@@ -3,8 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Valsaria;
 using Valsaria.UI;
-using Rg.Plugins.Popup.Extensions;
-using Valsaria.UI.Themes.Instantiator;
+using static Valsaria.UI.Themes.Instantiator;
 using Prometheus.UtilityPages;
 
 namespace Prometheus.Core.Navigation {

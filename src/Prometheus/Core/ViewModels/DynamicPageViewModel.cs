@@ -5,11 +5,8 @@ using Prometheus.Core.Entities;
 using Prometheus.UtilityPages;
 using Valsaria;
 using Valsaria.Errors;
-using Valsaria.Events;
-using Valsaria.UI.Converters;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Themes.Instantiator;
-using Valsaria.UI.ViewCells;
+using static Valsaria.UI.Themes.Instantiator;
 using Xamarin.Forms;
 using Grid = Xamarin.Forms.Grid;
 

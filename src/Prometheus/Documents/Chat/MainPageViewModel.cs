@@ -9,16 +9,16 @@ using Plugin.Permissions.Abstractions;
 using Prometheus.Core;
 using Prometheus.Resources;
 using System.Threading.Tasks;
-using Acr.UserDialogs;
 using System.Linq;
 using Plugin.Media;
 using Prometheus.Core.Utils;
 using Plugin.Media.Abstractions;
 using System.IO;
-using Prometheus.Chat;
 using Valsaria.Utils;
 using Valsaria.Services.Media.Core;
 using Prometheus.Utils;
+using MediaFile = Plugin.Media.Abstractions.MediaFile;
+using VideoQuality = Plugin.Media.Abstractions.VideoQuality;
 
 namespace Prometheus.Documents.Chat
 {

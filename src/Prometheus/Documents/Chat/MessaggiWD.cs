@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using Valsaria.Utils;
-using Prometheus.Chat.Entities;
 using Prometheus.Core.Entities;
 namespace Prometheus.Documents.Chat
 {

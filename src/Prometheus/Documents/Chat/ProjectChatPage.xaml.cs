@@ -1,10 +1,5 @@
 using Acr.UserDialogs;
-using Plugin.SimpleAudioPlayer;
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
-using Prometheus.Core.Api;
 using Prometheus.Core.Entities;
-using Prometheus.Core.Services;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,7 @@
 #pragma warning disable RECS0108, RECS0029
 
-using Prometheus.Core.DataManager;
 using Prometheus.Navigation;
 using System;
-using Xamarin.CommunityToolkit.Markup;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Widgets;
@@ -24,10 +21,10 @@ namespace Prometheus.Documents.Core
 
                 if (this.BindingContext != null)
                 {
-                    var objParent = this.BindingContext as Prometheus.Core.Entities.ProgettiCartelle;
+                    var objParent = this.BindingContext as global::Prometheus.Core.Entities.ProgettiCartelle;
                     if (objParent != null)
                     {
-                        var propagationPage = new Prometheus.Documents.Chat.ProjectChatPage(objParent.id);
+                        var propagationPage = new global::Prometheus.Documents.Chat.ProjectChatPage(objParent.id);
 
                         ControllerPage.PushNewPage(propagationPage);
                     }
@@ -42,7 +39,7 @@ namespace Prometheus.Documents.Core
 
                 if (this.BindingContext != null)
                 {
-                    var objParent = this.BindingContext as Prometheus.Core.Entities.ProgettiCartelle;
+                    var objParent = this.BindingContext as global::Prometheus.Core.Entities.ProgettiCartelle;
                     if (objParent != null)
                     {
                         ApriUpload(objParent);
@@ -54,7 +51,7 @@ namespace Prometheus.Documents.Core
             this.FaUpload.Text = "\uf093";
         }
 
-        private async void ApriUpload(Prometheus.Core.Entities.ProgettiCartelle p)
+        private async void ApriUpload(global::Prometheus.Core.Entities.ProgettiCartelle p)
         {
 #if cliente
             var title = "Carica i documenti";
@@ -75,8 +72,8 @@ namespace Prometheus.Documents.Core
 
             var nav = new Valsaria.UI.Pages.NavigationPage(uploadDocument)
             {
-                BarBackgroundColor = Prometheus.Core.Configs.MainColors[0],
-                BarTextColor = Prometheus.Core.Configs.TextColors[0]
+                BarBackgroundColor = global::Prometheus.Core.Configs.MainColors[0],
+                BarTextColor = global::Prometheus.Core.Configs.TextColors[0]
             };
 
             nav.ToolbarItems.Add(new ToolbarItem("Chiudi", "Close.png", () =>

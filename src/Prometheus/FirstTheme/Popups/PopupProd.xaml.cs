@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Stripe;
 using Prometheus.Core;
 
 namespace Prometheus.FirstTheme.Popups

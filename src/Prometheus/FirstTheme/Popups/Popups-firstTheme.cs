@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Prometheus.FirstTheme.Config;
-using Prometheus.FirstTheme.GlobalUI;
 using Prometheus.FirstTheme.Product;
-using Prometheus.Legacy.Models;
-using Prometheus.Models;
 using Prometheus.UI.Forms;
 using Prometheus.UI.Widgets;
 using Xamarin.Forms;
-using Valsaria.Model;
 using Valsaria.UI.Forms;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Widgets;
@@ -212,7 +207,7 @@ namespace Prometheus.FirstTheme.Popups
             // Each call builds a new calendar whose latest selectable day is the current
             // selection, or unbounded while nothing is selected. The result handler goes back
             // through SelectedStartingDate, so every pick rebuilds the calendar again.
-            this.CalendarStart = new CalendarPopup(null, null, null, null, minDate: DateTime.Today, maxDate: SelectedStartingDate);
+            this.CalendarStart = new CalendarPopup(null, null, null, null, minimumValidDate: DateTime.Today, maximumValidDate: SelectedStartingDate);
             this.CalendarStart.OnResult += (object s, OnPopupResultEventArgs<DateTime> a) =>
             {
                 DateTime newVal = a.Result;

@@ -15,7 +15,7 @@ namespace Prometheus.FirstTheme.Popups
         public int Priority { get; set; }
         View IPopup.Content => Content;
         public double Rating { get; set; }
-        public Prometheus.Core.Entities.Activity ReceivedActivity { get; set; }
+        public global::Prometheus.Core.Entities.Activity ReceivedActivity { get; set; }
         public bool isBlocking { get; set; }
         public IList<MyBorderedButton> Buttons { get; set; }
         public string Titolo { get; set; } = "";
@@ -24,7 +24,7 @@ namespace Prometheus.FirstTheme.Popups
         public RatingPopup(
             int Priority,
             IList<MyBorderedButton> buttons,
-            Prometheus.Core.Entities.Activity ReceivedActivity,
+            global::Prometheus.Core.Entities.Activity ReceivedActivity,
             string Titolo
         )
         {

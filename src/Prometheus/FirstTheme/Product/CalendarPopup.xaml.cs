@@ -658,7 +658,7 @@ namespace Prometheus.FirstTheme.Product
         }
     }
 
-    public class GridButton : Button
+    public class GridButton : Xamarin.Forms.Button
     {
         public DateTime Date { get; set; }
         public DateTime GiornoSelected { get; set; }

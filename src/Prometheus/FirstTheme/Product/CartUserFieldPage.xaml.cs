@@ -14,6 +14,7 @@ using Prometheus.FirstTheme.Product.Core;
 using Prometheus.FirstTheme.User.Core;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Widgets;
+using Valsaria.Utils;
 
 namespace Prometheus.FirstTheme.Product
 {
@@ -556,7 +557,7 @@ namespace Prometheus.FirstTheme.Product
 			}
 			else
 			{
-                Prometheus.DisplayAlert(Strings.Get("Warning"), $"{Valsaria.Resources.Strings.Get("RequiredFieldsError")}.", Valsaria.Resources.Strings.Get("Close"), Valsaria.Utils.AlertKind.Generic);
+                Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Warning"), $"{Valsaria.Resources.Strings.Get("RequiredFieldsError")}.", Valsaria.Resources.Strings.Get("Close"), Valsaria.Utils.AlertKind.Generic);
 			}
 		}
 

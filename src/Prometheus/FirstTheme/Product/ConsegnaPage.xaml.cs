@@ -7,7 +7,6 @@ using Prometheus.Core.Utils;
 using Prometheus.FirstTheme.Product.Core;
 using Prometheus.FirstTheme.User;
 using Prometheus.FirstTheme.User.Core;
-using Prometheus.Pages.Core;
 using Prometheus.Resources;
 using Prometheus.UI.Forms;
 using Xamarin.Forms;
@@ -15,7 +14,6 @@ using Xamarin.Forms.Xaml;
 using Valsaria.UI.Forms;
 using Valsaria.UI.Pages;
 using Valsaria.Utils;
-using static Prometheus.Admin.Wrappers.WPopup;
 using static Prometheus.Navigation.ControllerPage;
 
 namespace Prometheus.FirstTheme.Product

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FFImageLoading.Forms;
 using Lorvara;
 using Lorvara.Core.Models;
 using Lorvara.Core.Models.Interfaces;
@@ -17,7 +16,6 @@ using Prometheus.Core.HttpResponses;
 using Prometheus.Navigation;
 using Prometheus.UI;
 using Prometheus.UI.Widgets;
-using Prometheus.UI.DatePicker;
 using Prometheus.Admin.Reservation;
 using Prometheus.FirstTheme.Product.Core;
 using Prometheus.Admin.Customers;
@@ -504,7 +502,7 @@ namespace Prometheus.FirstTheme.Product
 
             if (Product.Images != null && Product.Images.Count > 0 && !String.IsNullOrWhiteSpace(Product.Images[0].Preview))
             {
-                FormListView.AddCustomView("", new Image
+                FormListView.AddCustomView("", new Xamarin.Forms.Image
                 {
                     Source = Product.Images[0].Preview,
                     HeightRequest = 120,
@@ -548,7 +546,7 @@ namespace Prometheus.FirstTheme.Product
                     });
                     if (product.Images != null && product.Images.Count > 0 && !String.IsNullOrWhiteSpace(product.Images[0].Preview))
                     {
-                        FormListView.AddCustomView("", new Image
+                        FormListView.AddCustomView("", new Xamarin.Forms.Image
                         {
                             Source = product.Images[0].Preview,
                             HeightRequest = 120,

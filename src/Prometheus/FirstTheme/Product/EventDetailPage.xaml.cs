@@ -3,8 +3,6 @@ using Xamarin.Forms;
 using Valsaria.UI.Pages;
 using Prometheus.Core.Entities;
 using Prometheus.Core;
-using Valsaria.UI.Views.ListViewCells;
-using Prometheus.FirstTheme.Product.Cells;
 using System.Runtime;
 using System;
 using Prometheus.Core.HttpResponses;
@@ -12,14 +10,7 @@ using Valsaria.Widgets.Core;
 using Valsaria.Utils;
 using Prometheus.Core.Utils;
 using System.Net.Http;
-using Valsaria.StandardPage.Standard;
-using Prometheus.FirstTheme.Product.Mock;
-using ExifLib;
 using Valsaria.Resources;
-using Prometheus.FirstTheme.Helpers;
-using Plugin.Permissions.Abstractions;
-using Plugin.Permissions;
-using FFImageLoading.Work;
 
 
 namespace Prometheus.FirstTheme.Product

@@ -4,9 +4,6 @@ using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Lorvara;
-using Lorvara.CollectionScreen;
-using Lorvara.Field;
-using Lorvara.FormScreen;
 using Xamarin.Forms;
 using Valsaria.UI;
 using Valsaria.UI.Forms;
@@ -27,7 +24,7 @@ namespace Prometheus.FirstTheme.Product
 
             Title = "Nuovo Blocco Agenda";
 
-            FormListView.DefaultNecessaryLabel = Resources.Strings.Get("FieldRequired");
+            FormListView.DefaultNecessaryLabel = FirstTheme.Resources.Strings.Get("FieldRequired");
 
             SelectedActivityId = activityId;
             FromCalendarDate = data;
@@ -58,7 +55,7 @@ namespace Prometheus.FirstTheme.Product
 		public string SelectedActivityId { get; set; }
 		public EventHandler OnModalClosed { get; set; }
 
-        public List<Prometheus.Core.Entities.FasciaOraria> fasce_orarie { get; set; }
+        public List<global::Prometheus.Core.Entities.FasciaOraria> fasce_orarie { get; set; }
         public string gg_settimana { get; set; }
         public DateTime? FromCalendarDate { get; set; }
         private DateTime? _selectedStartingDate { get; set; }

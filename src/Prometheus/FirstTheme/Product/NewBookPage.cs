@@ -276,7 +276,7 @@ namespace Prometheus.FirstTheme.Product
             if (StartingDate != null && GiorniOut != null && GiorniOut.Count > 0) {
                 foreach (DateTime dt in GiorniOut) {
                     if (dt == StartingDate) 
-                        Prometheus.DisplayAlert("Attenzione", "Seleziona un'altra data", Valsaria.Resources.Strings.Get("Close"));
+                        Prometheus.DisplayAlert("Attenzione", "Seleziona un'altra data", Valsaria.Resources.Strings.Get("Close"), AlertKind.Generic);
                 }
             }
 
@@ -301,7 +301,7 @@ namespace Prometheus.FirstTheme.Product
             if (EndingDate != null && GiorniOut != null && GiorniOut.Count > 0) {
                 foreach (DateTime dt in GiorniOut) {
                     if (dt == EndingDate)
-                        Prometheus.DisplayAlert("Attenzione", "Seleziona un'altra data", Valsaria.Resources.Strings.Get("Close"));
+                        Prometheus.DisplayAlert("Attenzione", "Seleziona un'altra data", Valsaria.Resources.Strings.Get("Close"), AlertKind.Generic);
                 }
             }
 
@@ -471,7 +471,7 @@ namespace Prometheus.FirstTheme.Product
                     }
                     else if (response.not_available)
                     {
-                        Prometheus.DisplayAlert("Attenzione", response.Error, Valsaria.Resources.Strings.Get("Close"));
+                        Prometheus.DisplayAlert("Attenzione", response.Error, Valsaria.Resources.Strings.Get("Close"), AlertKind.Generic);
 
                         ControllerPage.PopBack();
                     }
@@ -669,7 +669,7 @@ namespace Prometheus.FirstTheme.Product
 
             if (Product.Images != null && !string.IsNullOrWhiteSpace(Product.Images[0].Preview))
             {
-                _FormListView.AddCustomView("", new Image() { Source = Product.Images[0].Preview, HeightRequest = 120, Aspect = Aspect.AspectFill, VerticalOptions = LayoutOptions.Start, Margin = new Thickness(0, 0, 0, 10) });
+                _FormListView.AddCustomView("", new Xamarin.Forms.Image() { Source = Product.Images[0].Preview, HeightRequest = 120, Aspect = Aspect.AspectFill, VerticalOptions = LayoutOptions.Start, Margin = new Thickness(0, 0, 0, 10) });
             }
 
             if (Product.ProdottiBox != null && Product.ProdottiBox.Count > 0)
@@ -691,7 +691,7 @@ namespace Prometheus.FirstTheme.Product
 
                     if (prod.Images != null && !string.IsNullOrWhiteSpace(prod.Images[0].Preview))
                     {
-                        _FormListView.AddCustomView("", new Image() { Source = prod.Images[0].Preview, HeightRequest = 120, Aspect = Aspect.AspectFill, VerticalOptions = LayoutOptions.Start, Margin = new Thickness(0, 0, 0, 10) });
+                        _FormListView.AddCustomView("", new Xamarin.Forms.Image() { Source = prod.Images[0].Preview, HeightRequest = 120, Aspect = Aspect.AspectFill, VerticalOptions = LayoutOptions.Start, Margin = new Thickness(0, 0, 0, 10) });
                     }
                 }
             }

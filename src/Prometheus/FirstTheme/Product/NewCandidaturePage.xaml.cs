@@ -156,7 +156,7 @@ namespace Prometheus.FirstTheme.Product
 		public void ShowCourtesyMessage(string message = null, string imageSource = null, bool canRefresh = true)
 		{
 			if (string.IsNullOrWhiteSpace(message))
-				message = Resources.Strings.Get("NothingToShow");
+				message = FirstTheme.Resources.Strings.Get("NothingToShow");
 
 			if (string.IsNullOrWhiteSpace(imageSource))
 				imageSource = "sleep.png";

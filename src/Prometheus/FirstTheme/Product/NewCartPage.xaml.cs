@@ -11,26 +11,15 @@ using Prometheus.FirstTheme.Product.Core;
 using Prometheus.Navigation;
 using Prometheus.Core;
 using Prometheus.Helpers;
-using Prometheus.Core.LDA;
 using Prometheus.Resources;
 using Valsaria.UI.Forms;
-using Valsaria.UI.Widgets.Users;
 using Prometheus.Core.Utils;
-using Prometheus.Product.Cart;
 using Prometheus.Core.Social;
 using Prometheus.FirstTheme.Resources;
 using Lorvara.Core.Models.Interfaces;
 using Lorvara.Core.Models;
-using Prometheus.Core.Utils.GenericPurposes;
-using Prometheus.Core.Utils.Country;
 using System.Reflection;
 using Prometheus.FirstTheme.User.Core;
-using FFImageLoading.Forms;
-using Prometheus.Core.Interfaces.Image;
-using Plugin.Share.Abstractions;
-using Plugin.Share;
-using Prometheus.Core.Interfaces.Subscription;
-using Prometheus.ListViewItems;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using System.Globalization;
@@ -1770,7 +1759,7 @@ namespace Prometheus.FirstTheme.Product
                 this.BannerStack.IsVisible = true;
                 foreach (var item in BannerList)
                 {
-                    var en = new Image()
+                    var en = new Xamarin.Forms.Image()
                     {
                         Source = item.path,
                         Aspect = Aspect.AspectFit,
@@ -2125,7 +2114,7 @@ namespace Prometheus.FirstTheme.Product
             }
             if (CurrentOrder.minimo_prenotazione > 0 && CurrentOrder.totale_dapagare_netto + totalDaPagare_agg > 0 && CurrentOrder.totale_dapagare_netto + totalDaPagare_agg < CurrentOrder.minimo_prenotazione)
             {
-                Prometheus.DisplayAlert(Strings.Get("Warning"), "Il minimo di spesa per poter procedere è di " + Prometheus.NumberFormat(CurrentOrder.minimo_prenotazione), Strings.Get("Close"));
+                Prometheus.DisplayAlert(Strings.Get("Warning"), "Il minimo di spesa per poter procedere è di " + Prometheus.NumberFormat(CurrentOrder.minimo_prenotazione), Strings.Get("Close"), Valsaria.Utils.AlertKind.Generic);
                 return;
             }
             bool ForceLogin = true;
@@ -2270,7 +2259,7 @@ namespace Prometheus.FirstTheme.Product
         {
             if (!IsAdmin && Confirming && !PrivacyField.PrivacyAccepted)
             {
-                Prometheus.DisplayAlert(Strings.Get("Warning"), global::Prometheus.Resources.Strings.Get("MissingPrivacy"), Strings.Get("Close"));
+                Prometheus.DisplayAlert(Strings.Get("Warning"), global::Prometheus.Resources.Strings.Get("MissingPrivacy"), Strings.Get("Close"), Valsaria.Utils.AlertKind.Generic);
                 return;
             }
 
@@ -2337,7 +2326,7 @@ namespace Prometheus.FirstTheme.Product
             }
             if (!IsAdmin && CurrentOrder.minimo_prenotazione > 0 && CurrentOrder.totale_dapagare_netto + totalAgg > 0 && CurrentOrder.totale_dapagare_netto + totalAgg < CurrentOrder.minimo_prenotazione)
             {
-                Prometheus.DisplayAlert(Strings.Get("Warning"), "Il minimo di spesa per poter procedere è di " + Prometheus.NumberFormat(CurrentOrder.minimo_prenotazione), Strings.Get("Close"));
+                Prometheus.DisplayAlert(Strings.Get("Warning"), "Il minimo di spesa per poter procedere è di " + Prometheus.NumberFormat(CurrentOrder.minimo_prenotazione), Strings.Get("Close"), Valsaria.Utils.AlertKind.Generic);
                 return;
             }
             bool ForceLogin = true;

@@ -6,13 +6,12 @@ using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Prometheus.Core.Entities;
 using Prometheus.Resources;
-using Prometheus.FirstTheme.Product.OrderProduct.Core;
 using Prometheus.FirstTheme.Product.Core;
 using Prometheus.UtilityPages.Core;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Helpers;
+using Valsaria.Utils;
 
 namespace Prometheus.FirstTheme.Product
 {
@@ -194,7 +193,7 @@ namespace Prometheus.FirstTheme.Product
                     else
                     {
                         //invito
-                        var invitoDetailPage = new InvitoDetailPage(tempPrenotazioneNew, parentPage: this);
+                        var invitoDetailPage = new InvitoDetailPage(tempPrenotazioneNew, fromPage: this);
                         global::Prometheus.Navigation.ControllerPage.PushNewPage(invitoDetailPage);
                     }
 

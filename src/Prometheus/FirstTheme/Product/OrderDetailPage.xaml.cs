@@ -15,7 +15,6 @@ using System;
 using Prometheus.Resources;
 using Prometheus.Product.Payments;
 using Prometheus.Product;
-using Prometheus.FirstTheme.Product.Widgets;
 using System.Threading.Tasks;
 
 namespace Prometheus.FirstTheme.Product {
@@ -376,7 +375,7 @@ namespace Prometheus.FirstTheme.Product {
                             PaymentStack.Children.Add(PaymentRadioView);
                             PagamentiStk.Children.Add(PaymentStack);
 
-                            Button confirm_btn = new Button {
+                            Xamarin.Forms.Button confirm_btn = new Xamarin.Forms.Button {
                                 Text = "PAGA ORA",
                                 TextColor = Color.White,
                                 BackgroundColor = Color.FromHex("#008a10"),

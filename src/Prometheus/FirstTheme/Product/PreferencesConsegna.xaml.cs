@@ -9,7 +9,6 @@ using Valsaria.UI.Pages;
 
 
 using Lorvara.Core.Models.Interfaces;
-using Prometheus.Core.Collections;
 using System.Collections.Generic;
 using Prometheus.UI.Forms;
 using Valsaria.UI.Pages;
@@ -161,7 +160,7 @@ namespace Prometheus.FirstTheme.Product
             bottomButtons.Delete += (sender, e) =>
             {
                 if (DataRequired) {
-                    Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Warning"), Prometheus.Resources.Strings.Get("imposta_preferences"), Valsaria.Resources.Strings.Get("Close"),
+                    Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Warning"), global::Prometheus.Resources.Strings.Get("imposta_preferences"), Valsaria.Resources.Strings.Get("Close"),
                                                                                                         AlertKind.Generic);
                 } else {
                     ControllerPage.CloseModalPage();
@@ -201,12 +200,12 @@ namespace Prometheus.FirstTheme.Product
             OpzioniDestinazioneStack.IsVisible = true;
             DestinazioneListView.IsVisible = true;
 
-            DestinazioneListView.DefaultNecessaryLabel = Prometheus.FirstTheme.Resources.Strings.Get("FieldRequired");
+            DestinazioneListView.DefaultNecessaryLabel = global::Prometheus.FirstTheme.Resources.Strings.Get("FieldRequired");
             DestinazioneListView.ClearAll();
 
             fileFields = new List<ITaggedField>();
             
-            DestinazioneListView.AddSection(Prometheus.Resources.Strings.Get("IndirizzodiConsegna"));
+            DestinazioneListView.AddSection(global::Prometheus.Resources.Strings.Get("IndirizzodiConsegna"));
 
             var indice = 0;
             // indice counts every option, including ones that are not "select" fields, so the

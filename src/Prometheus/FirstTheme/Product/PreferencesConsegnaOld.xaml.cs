@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Acr.UserDialogs;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
@@ -147,7 +146,7 @@ namespace Prometheus.FirstTheme.Product
         private void ReloadCalendars()
         {
             CalendarStart = new CalendarPopup(OpzioniConsegna.ParsedFestivita, OpzioniConsegna.ParsedGiorniAmmessi,
-                OpzioniConsegna.ParsedGiorniSettimena, startingDate: DateTime.Today, currentlySelectedDate: SelectedStartingDate);
+                OpzioniConsegna.ParsedGiorniSettimena, null, DateTime.Today, SelectedStartingDate);
             CalendarStart.OnResult += (s, a) =>
             {
                 var resultDate = a.Result;

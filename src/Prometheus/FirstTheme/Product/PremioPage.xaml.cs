@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Prometheus.Core.HttpRequests;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Prometheus.Navigation;
@@ -12,8 +11,6 @@ using Xamarin.Forms.Xaml;
 
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;
-using Valsaria.UI.Views.Abstractions;
-using Valsaria.UI.Views.Implementations;
 
 namespace Prometheus.FirstTheme.Product
 {
@@ -25,7 +22,7 @@ namespace Prometheus.FirstTheme.Product
         /// </summary>
         private bool _loaded = false;
 
-        public Core.HttpResponses.PremioCatalogo IlPremio { get; set; }
+        public global::Prometheus.Core.HttpResponses.PremioCatalogo IlPremio { get; set; }
         public bool isModal { get; set; }
         public EventHandler OnModalClosed { get; set; }
 
@@ -154,7 +151,7 @@ namespace Prometheus.FirstTheme.Product
 
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 
-                foreach (Core.Entities.Image image in IlPremio.foto)
+                foreach (global::Prometheus.Core.Entities.Image image in IlPremio.foto)
                 {
                     
                     // Wraps after two photos, so five photos fill rows 0 to 2 with two, two and
@@ -182,7 +179,7 @@ namespace Prometheus.FirstTheme.Product
                     tap.Tapped += async (object sender, EventArgs args) => {
                         // Every thumbnail opens the same gallery with the full photo list, not at
                         // the tapped photo.
-                        var galleryPage = Instantiator.GetThemedPage<Media.GalleryPage>(IlPremio.foto);
+                        var galleryPage = Instantiator.GetThemedPage<global::Prometheus.Media.GalleryPage>(IlPremio.foto);
                         await ControllerPage.OpenModalPage(galleryPage);
                     };
 

@@ -2,23 +2,18 @@ using System;
 using System.Collections.Generic;
 using Prometheus.Core.Utils;
 using Valsaria.UI.Pages;
-using Plugin.Permissions;
 using Prometheus.Core;
 using Prometheus.Core.HttpResponses;
-using Prometheus.Core.Responses;
 using Prometheus.FirstTheme.Product.Core;
 using Prometheus.Popups;
 using Lorvara;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Valsaria.Events;
-using Valsaria.UI.StackLayouts;
 using Valsaria.Utils;
 using Valsaria.Resources;
 using Prometheus.Resources;
 using Prometheus.FirstTheme.Product.Chat;
-using Rg.Plugins.Popup.Extensions;
 using Prometheus.Navigation;
 
 namespace Prometheus.FirstTheme.Product

@@ -2683,7 +2683,7 @@ namespace Prometheus.FirstTheme.Resources
             // becomes "cashback_wallet_5" and "sul_buono" becomes "sul_wallet". Keys spelled
             // "Buono" are not touched. The rewrite runs again in the recursive fallback call,
             // which is harmless because no "buono" is left to replace.
-            if (Prometheus.Core.Configs.QUATAREL == "1")
+            if (global::Prometheus.Core.Configs.QUATAREL == "1")
                 key = key.Replace("buono", "wallet");
 
             

@@ -7,7 +7,7 @@ namespace Prometheus.FirstTheme.User
     /// Tab that also records which account section it shows, so the parent page can tell tabs apart
     /// beyond their title.
     /// </summary>
-    public class CustomAccountTab : Tab
+    public class CustomAccountTab : global::Prometheus.Core.Entities.Tab
     {
         public TabSelected TabKind { get; set; }
 

@@ -3,12 +3,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Prometheus.Navigation;
-using Prometheus.Core.Models;
 using Prometheus;
-using Prometheus.Core.Services;
-using Prometheus.Cells;
 using Valsaria.UI.Pages;
-using ValsariaMMS.Core;
 
 namespace Prometheus.FirstTheme.User
 {

@@ -43,8 +43,8 @@ namespace Prometheus.FirstTheme.User
 		private IList<MissingField> MissingFields { get; set; }
 		private IList<ValoreCondizionaleCampo> ValoriCondizionaliCampi { get; set; }
 		
-		public Button DismissButton { get; set; }
-		public Button SubmitButton { get; set; }
+		public Xamarin.Forms.Button DismissButton { get; set; }
+		public Xamarin.Forms.Button SubmitButton { get; set; }
 
 	    public ILorvaraListViewSection Section { get; set; }
 	    public ILorvaraListViewSection FooterSection { get; set; }

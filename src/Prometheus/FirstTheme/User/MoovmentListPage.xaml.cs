@@ -5,10 +5,8 @@ using Prometheus.FirstTheme.Resources;
 using Prometheus.FirstTheme.User.Core;
 using Prometheus.Navigation;
 using Valsaria.UI.Pages;
-using Plugin.Share.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Plugin.Share;
 using Prometheus.Core.Utils;
 using Valsaria.Utils;
 

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
-using Prometheus.FirstTheme.Product.TableViewCells;
 using Prometheus.Navigation;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Widgets;

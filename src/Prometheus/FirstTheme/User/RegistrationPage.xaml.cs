@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Prometheus.FirstTheme.User.Core;
-using Prometheus.FirstTheme.User.TableViewCells;
 using Prometheus.FirstTheme.Product.Core;
 using Lorvara;
 using Lorvara.Core.Models;
 using Lorvara.Core.Models.Interfaces;
 using Valsaria.Utils;
-using Valsaria.Forms;
 using Valsaria.UI.Forms;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Widgets;

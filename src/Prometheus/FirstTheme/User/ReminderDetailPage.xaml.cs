@@ -1,6 +1,5 @@
 using Valsaria.UI.Pages;
 using Valsaria.Resources;
-using Rg.Plugins.Popup.Extensions;
 
 using Xamarin.Forms;
 using Prometheus.Core;

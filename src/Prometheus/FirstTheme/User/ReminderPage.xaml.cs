@@ -1,4 +1,3 @@
-using Rg.Plugins.Popup.Extensions;
 using System;
 using Xamarin.Forms;
 using Prometheus.Core;

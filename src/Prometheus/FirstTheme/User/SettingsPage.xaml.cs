@@ -5,8 +5,6 @@ using Lorvara;
 using Lorvara.Core.Cells;
 using Lorvara.Core.Models;
 using Lorvara.Core.Models.Interfaces;
-using Lorvara.FormPage;
-using Lorvara.ListView;
 using Valsaria.Resources;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Widgets;

@@ -1,7 +1,5 @@
 using Prometheus.Core;
 using Prometheus.Core.Entities;
-using Prometheus.HomePage.Coupons.Core;
-using Prometheus.HomePage.TesseraHomePage.Core;
 using Xamarin.Forms;
 namespace Prometheus.HomePage.Core
 {

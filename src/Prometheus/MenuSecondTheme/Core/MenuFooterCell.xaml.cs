@@ -13,8 +13,8 @@ namespace Prometheus.MenuSecondTheme.Core
 
             // Colours are read once here, so a later change to CurrentMenuColors does not repaint
             // an existing cell; null falls back to white text on black.
-            VersionLabel.TextColor = Prometheus.Core.Configs.CurrentMenuColors != null ? Prometheus.Core.Configs.CurrentMenuColors.AppMenuHeaderTesto : Color.White;
-            footerView.BackgroundColor = Prometheus.Core.Configs.CurrentMenuColors != null ? Prometheus.Core.Configs.CurrentMenuColors.AppMenuHeaderSfondo : Color.Black;
+            VersionLabel.TextColor = global::Prometheus.Core.Configs.CurrentMenuColors != null ? global::Prometheus.Core.Configs.CurrentMenuColors.AppMenuHeaderTesto : Color.White;
+            footerView.BackgroundColor = global::Prometheus.Core.Configs.CurrentMenuColors != null ? global::Prometheus.Core.Configs.CurrentMenuColors.AppMenuHeaderSfondo : Color.Black;
         }
     }
 }

@@ -2,7 +2,6 @@ using Prometheus.Core;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Plugin.Share;
 
 namespace Prometheus.MenuThirdTheme.Core
 {

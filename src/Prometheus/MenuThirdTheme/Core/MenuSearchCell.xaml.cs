@@ -23,7 +23,7 @@ namespace Prometheus.MenuThirdTheme.Core
 			searchBar.TextColor = c;
 			searchBar.FontFamily = Device.RuntimePlatform == Device.iOS ? "Poppins-Regular" : Device.RuntimePlatform == Device.Android ? "Fonts/Poppins-Regular.ttf#Poppins-Regular" : null;
 			searchBar.FontSize = 16;
-			searchBar.Placeholder = $"{Prometheus.FirstTheme.Resources.Strings.Get("Search").ToUpper()}";
+			searchBar.Placeholder = global::Prometheus.FirstTheme.Resources.Strings.Get("Search").ToUpper();
 			searchBar.PlaceholderColor = c;
 			searchBar.Completed += delegate
 			{

@@ -1,4 +1,3 @@
-using Prometheus.Product.Load;
 using Xamarin.Forms;
 using Valsaria.UI.Themes;
 using Prometheus.Admin.Chat.BraviroChatWD.CustomCells;

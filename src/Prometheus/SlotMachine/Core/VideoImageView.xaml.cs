@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using FormsVideoLibrary;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Widgets;

@@ -1,9 +1,7 @@
 using System;
-using Android.Media;
 using Prometheus.Core.Entities;
 using Prometheus.FirstTheme.Resources;
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Pages;

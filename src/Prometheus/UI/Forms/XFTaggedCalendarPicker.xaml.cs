@@ -1,6 +1,5 @@
 using System;
 
-using Prometheus.Core.Managers;
 
 using Lorvara.Core.Models.Interfaces;
 

@@ -7,7 +7,6 @@ using Prometheus.UI.Forms.Core;
 
 using Rg.Plugins.Popup.Services;
 
-using Lorvara.Core.Models.Constants;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,9 +1,6 @@
 using System;
 
-using Prometheus.Core.Helpers;
-using Prometheus.UI.Pages.Core;
 
-using Lorvara.Core.Models.Constants;
 using Lorvara.Core.Models.Interfaces;
 
 using Xamarin.Forms;

@@ -2,8 +2,6 @@ using System;
 
 using Prometheus.Core;
 
-using Lorvara.Core.Managers;
-using Lorvara.Core.Models.Constants;
 
 using Xamarin.Forms.Xaml;
 

@@ -6,15 +6,10 @@ using Xamarin.Forms.Xaml;
 using Prometheus.Core.Utils;
 using Valsaria.Utils;
 using Valsaria.Errors;
-using Prometheus.UI.Product.Core;
 using Prometheus.UI.Lotteria.Core;
-using Prometheus.UI.Category.Core;
 using Prometheus.Navigation;
 using Prometheus.UI.InstantWin.Core;
 using Valsaria.UI.Pages;
-using Rg.Plugins.Popup.Extensions;
-using Prometheus.UI.Registration;
-using Valsaria.ThemeBase.UI;
 
 namespace Prometheus.UI.InstantWin
 {

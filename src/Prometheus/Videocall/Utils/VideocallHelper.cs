@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using FFImageLoading.Forms;
-using FFImageLoading.Svg.Forms;
-using FFImageLoading.Transformations;
-using Microsoft.AppCenter.Analytics;
 using Prometheus.Core;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
@@ -17,8 +13,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria.Utils;
-using YStream;
-using ZXing.Mobile;
 using Color = System.Drawing.Color;
 using Page = Xamarin.Forms.Page;
 

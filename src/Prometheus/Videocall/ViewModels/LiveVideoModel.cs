@@ -6,7 +6,6 @@ using Prometheus.Core.Utils;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Videocall.Views;
 using Valsaria.UI.Pages;
-using Prometheus.Stripe.ViewModels;
 using System.Collections.Generic;
 using Prometheus.Videocall.Views.Base;
 using Prometheus.Core;

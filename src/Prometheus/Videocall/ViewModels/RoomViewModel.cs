@@ -4,12 +4,9 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using AndroidX.Core.Content;
-using Java.Lang.Ref;
 using Prometheus.Core;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
-using Prometheus.Net;
 using Prometheus.Popups;
 using Prometheus.Rtm;
 using Prometheus.UtilityPages;
@@ -489,7 +486,7 @@ namespace Prometheus.Videocall.ViewModels
                     _agoraRtmService.Login(
                         AgoraConsts.UserToken.Token,
                         AgoraConsts.UserToken.ChannelName,
-                        success: () =>
+                        onCompletion: () =>
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
@@ -501,7 +498,7 @@ namespace Prometheus.Videocall.ViewModels
                             });
 
 
-                        }, error: () =>
+                        }, onError: () =>
                         {
 
 
@@ -531,7 +528,7 @@ namespace Prometheus.Videocall.ViewModels
                 if (mode == "0")
                     await Prometheus.DisplayWarning(Configs.TestoLive, null);
                 else
-                    await Prometheus.DisplayAlert("Diretta Video", "La diretta video è terminata", "Chiudi");
+                    await Prometheus.DisplayAlert("Diretta Video", "La diretta video è terminata", "Chiudi", AlertKind.Generic);
             });
         }
 
@@ -747,7 +744,7 @@ namespace Prometheus.Videocall.ViewModels
                 // awaited.
                 if (message.UserAccountName == AgoraConsts.UserToken.ChannelName)
                 {
-                    Prometheus.DisplayAlert("Chiamata terminata", "La chiamata è stata terminata", "Chiudi");
+                    Prometheus.DisplayAlert("Chiamata terminata", "La chiamata è stata terminata", "Chiudi", AlertKind.Generic);
                     this.OnHangUp(null);
                 }
             }

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Prometheus.Core;
 using Prometheus.Core.HttpResponses;
-using Prometheus.Core.Models;
 using Prometheus.Core.Utils;
 using Prometheus.Videocall.Views;
 using Prometheus.Navigation;

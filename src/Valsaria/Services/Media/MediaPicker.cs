@@ -1,16 +1,6 @@
 using System;
 
-using Android.App;
-using Android.Content;
-using Android.Content.PM;
-using Android.Media;
-using Android.Provider;
-using Android.Runtime;
-using Android.Util;
-using AndroidX.Core.Content;
-using ExifLib;
 using Valsaria.Services.Media.Core;
-using Environment = Android.OS.Environment;
 
 namespace Valsaria.Services.Media
 {

@@ -2,9 +2,7 @@ namespace Valsaria.UI.Forms
 {
     using System;
     using System.Collections.Generic;
-    using Acr.UserDialogs;
     using Core;
-    using Plugin.Permissions.Abstractions;
     using Resources;
     using Utils;
     using Xamarin.Essentials;
@@ -145,6 +143,10 @@ namespace Valsaria.UI.Forms
             //creo una box View personalizzata
             var filePicker = new FileBoxView(val, filename, _showLorvaraGraphic, filebytes);
             filePicker.SoloFoto = this.SoloFoto;
+            if (BorderColor != Color.Default)
+                filePicker.BorderColor = BorderColor;
+            if (BackColor != Color.Default)
+                filePicker.BackgroundColor = BackColor;
 
             //dico che se viene fatto'altro tap', ricalcolo il layout
             filePicker.FileChoosen = (sender, e) =>
@@ -169,6 +171,8 @@ namespace Valsaria.UI.Forms
 
                 if (FilesChanged != null)
                     FilesChanged.Invoke(this, new EventArgs());
+
+                OnChange?.Invoke(this, EventArgs.Empty);
             };
 
             filePicker.FileDeleted = (sender, e) =>
@@ -201,6 +205,8 @@ namespace Valsaria.UI.Forms
 
                 if (FilesChanged != null)
                     FilesChanged.Invoke(this, new EventArgs());
+
+                OnChange?.Invoke(this, EventArgs.Empty);
 
                 if (this.FileDelete != null)
                     this.FileDelete.Invoke(this, new EventArgs());
@@ -275,6 +281,7 @@ namespace Valsaria.UI.Forms
 
         Color ITaggedField.BackgroundColor
         {
+            get => base.BackgroundColor;
             set => base.BackgroundColor = value;
         }
 
@@ -385,6 +392,29 @@ namespace Valsaria.UI.Forms
         public bool SoloFoto { get; set; }
 
         public EventHandler FileDelete { get; set; }
+
+        /// <summary>
+        /// Raised with FilesChanged, after a file is chosen or deleted.
+        /// </summary>
+        public event EventHandler OnChange;
+
+        /// <summary>
+        /// Outline and background of the file boxes added after they are set; Color.Default keeps
+        /// the boxes' own.
+        /// </summary>
+        public Color BorderColor { get; set; } = Color.Default;
+
+        public Color BackColor { get; set; } = Color.Default;
+
+        public Color TextColor
+        {
+            get => TitleLabelView.TextColor;
+            set
+            {
+                TitleLabelView.TextColor = value;
+                AlertLabelView.TextColor = value;
+            }
+        }
 
         public FileBoxView Item { get; set; }
     }

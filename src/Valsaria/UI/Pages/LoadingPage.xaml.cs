@@ -5,7 +5,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Valsaria.Resources.Languages;
 using Valsaria.UI.Pages.Core;
 using Valsaria.UI.Pages.ViewModels;
 using Valsaria.Utils;
@@ -209,9 +208,7 @@ namespace Valsaria.UI.Pages
 					{
 						if (ev.PropertyName == "IsLoading")
 						{
-							// Only a raised "IsLoading" notification drives the overlay;
-							// BaseViewModel.IsLoading is an auto property and raises nothing when
-							// set.
+							// Only a raised "IsLoading" notification drives the overlay.
 							IsLoading = ((BaseViewModel)BindingContext).IsLoading;
 						}
 					};
@@ -261,7 +258,7 @@ namespace Valsaria.UI.Pages
 			var ppPage = new MyPopupPage(c);
 			// Dismissing the popup removes this popup page; the handler is appended so any earlier
 			// OnDismiss handlers still run.
-			popupToShow.OnDismiss = popupToShow.OnDismiss + ((sender, args) => PopupNavigation.RemovePageAsync(ppPage));
+			popupToShow.OnDismiss += (sender, args) => PopupNavigation.RemovePageAsync(ppPage);
 			Task a = PopupNavigation.PushAsync(ppPage);
 
 			return a;

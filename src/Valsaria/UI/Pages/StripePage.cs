@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Valsaria.UI.Popups;
 
 namespace Valsaria.UI.Pages
 {

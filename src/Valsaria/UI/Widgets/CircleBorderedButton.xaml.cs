@@ -9,8 +9,9 @@ namespace Valsaria.UI.Widgets
     public partial class CircleBorderedButton : RelativeLayout
     {
         /// <summary>
-        /// Created only in the ReferenceDimension setter; Image, Text, FontFamily, FontSize,
-        /// MainColor and Clicked all use it and throw until ReferenceDimension has been set.
+        /// Created by the constructor to fill this layout; the ReferenceDimension setter replaces it
+        /// with a square, round one. Image, Text, FontFamily, FontSize, MainColor and Clicked all
+        /// use it.
         /// </summary>
         private BorderedButton _buttonView;
 
@@ -105,19 +106,19 @@ namespace Valsaria.UI.Widgets
         }
 
         /// <summary>
-        /// Rewrites the value through the setter, which sets the property again.
+        /// Hands the command to the inner button.
         /// </summary>
         static void HandleCurrentDataSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var validationView = (CircleBorderedButton)bindable;
             var value = (ICommand)newValue;
-            validationView.Command = value;
+            validationView._buttonView.Command = value;
         }
 
 
         /// <summary>
-        /// Setting this creates a new inner button and adds it again each time; set it once and
-        /// before the other properties.
+        /// Setting this replaces the inner button with a new one; set it before the other
+        /// properties.
         /// </summary>
         public Core.Dimension ReferenceDimension
         {
@@ -129,6 +130,7 @@ namespace Valsaria.UI.Widgets
             {
                 _referenceDimension = value;
 
+                Children.Remove(_buttonView);
                 _buttonView = new BorderedButton();
 
                 
@@ -176,8 +178,7 @@ namespace Valsaria.UI.Widgets
         }
 
         /// <summary>
-        /// Subscribing before ReferenceDimension is set throws, because the inner button does not
-        /// exist yet.
+        /// Handlers stay with the inner button that exists when subscribing.
         /// </summary>
         public event EventHandler Clicked
         {
@@ -195,8 +196,12 @@ namespace Valsaria.UI.Widgets
         {
             InitializeComponent();
 
-
-
+            _buttonView = new BorderedButton();
+            Children.Add(_buttonView,
+                         null,
+                         null,
+                         Constraint.RelativeToParent(parent => parent.Width),
+                         Constraint.RelativeToParent(parent => parent.Height));
         }
     }
 }

@@ -85,7 +85,7 @@ namespace Valsaria.UI.Widgets
         public string Value { get; set; }
 
         bool ITaggedField.IsEnabled { get => base.IsEnabled; set => base.IsEnabled = value; }
-		Xamarin.Forms.Color ITaggedField.BackgroundColor { set => base.BackgroundColor = value; }
+		Xamarin.Forms.Color ITaggedField.BackgroundColor { get => base.BackgroundColor; set => base.BackgroundColor = value; }
 
 		public string GetDeletedFields()
         {

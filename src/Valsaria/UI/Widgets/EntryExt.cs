@@ -3,25 +3,6 @@ using Xamarin.Forms;
 
 namespace Valsaria.UI.Widgets
 {
-    /// <summary>
-    /// Names the keyboard return-key style; Done is the default for EntryExt.
-    /// </summary>
-    public enum ReturnKeyTypes
-    {
-        Default,
-        Go,
-        Google,
-        Join,
-        Headline,
-        Next,
-        Route,
-        Search,
-        Send,
-        Yahoo,
-        Done,
-        EMERGENCY_CALL
-    }
-
     public class EntryExt : Entry
     {
         public const string ReturnKeyPropertyName = "ReturnKeyType";

@@ -1,9 +1,12 @@
 namespace Valsaria.UI.Widgets
 {
+    /// <summary>
+    /// Names the keyboard return-key style; Done is the default for EntryExt.
+    /// </summary>
     public enum ReturnKeyTypes
     {
         /// <summary>
-        /// Default is 0 and Continue, listed last, is 11.
+        /// Default is 0 and Continue is 11.
         /// </summary>
         Default,
         Go,
@@ -16,6 +19,8 @@ namespace Valsaria.UI.Widgets
         Yahoo,
         Done,
         EmergencyCall,
-        Continue
+        Continue,
+        Headline,
+        EMERGENCY_CALL
     }
 }

@@ -10,11 +10,22 @@ namespace Valsaria.UI.Widgets
     public class RoundedView : RelativeLayout
     {
         /// <summary>
-        /// Never assigned in this class; every member that uses it needs it set first.
+        /// Created by the constructor; it fills this layout.
         /// </summary>
         Frame frameView { get; set; }
 
         Color _mainColor;
+
+        public RoundedView()
+        {
+            frameView = new Frame();
+            Children.Add(frameView,
+                         null,
+                         null,
+                         Constraint.RelativeToParent(parent => parent.Width),
+                         Constraint.RelativeToParent(parent => parent.Height));
+            SizeChanged += SetupLayout;
+        }
 
         public Color MainColor
         {

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using FFImageLoading.Forms;
 using Prometheus.Core.Entities;
 using Prometheus.Core.Utils;
 using Prometheus.Resources;
@@ -180,7 +179,7 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
         /// AssegnabileA is left null, so the assign and invite lists cannot be built from this
         /// mode.
         /// </summary>
-        public BraviroChatPageWD(string api, string idChat, string senderName, string idIscritto)
+        public BraviroChatPageWD(string api, string idChat, string senderName, string idIscritto = "0")
         {
             InitializeComponent();
             Api = api;
@@ -189,14 +188,14 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
             ToolbarItems.Remove(actions);
             IsCommunityChat = true;
 
-            IdAttivita = Core.Configs.CurrentAppId;
+            IdAttivita = global::Prometheus.Core.Configs.CurrentAppId;
             this.senderName = senderName;
             IdUtenteSelected = idIscritto;
 
             SessioneIscritto = "";
             AssegnabileA = null;
 
-            ChatBGImage.Source = Core.Configs.CommunityBgImage;
+            ChatBGImage.Source = global::Prometheus.Core.Configs.CommunityBgImage;
 
             ChatBGImage.Opacity = 1;
             MessageControls.BackgroundColor = Color.Black;
@@ -351,7 +350,7 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
             strbtns.Add("Utente assegnato");
             // Assigning is offered only when the app allows it and there is at least one colleague
             // to pick.
-            if (Core.Configs.CanAssignChat && AssegnabileA.Count > 0) strbtns.Add("Assegna Conversazione a un Utente");
+            if (global::Prometheus.Core.Configs.CanAssignChat && AssegnabileA.Count > 0) strbtns.Add("Assegna Conversazione a un Utente");
             // IdIscritto "0" means there is no customer record to open.
             if (IdIscritto != "0") strbtns.Add("Visualizza Scheda Cliente");
             if (GestioneCredito) strbtns.Add("Gestione Spesa/Credito Cliente");
@@ -409,7 +408,7 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
             try
             {
                 IsLoading = true;
-                Core.Entities.User user = Core.Configs.GetCurrentUser();
+                global::Prometheus.Core.Entities.User user = global::Prometheus.Core.Configs.GetCurrentUser();
 
                 var requestParams = new Dictionary<string, string>();
 
@@ -577,7 +576,7 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
             {
                 try
                 {
-                    Core.Entities.User user = Core.Configs.GetCurrentUser();
+                    global::Prometheus.Core.Entities.User user = global::Prometheus.Core.Configs.GetCurrentUser();
 
                     var requestParams = new Dictionary<string, string>();
 
@@ -656,7 +655,7 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
             {
                 try
                 {
-                    Core.Entities.User user = Core.Configs.GetCurrentUser();
+                    global::Prometheus.Core.Entities.User user = global::Prometheus.Core.Configs.GetCurrentUser();
 
                     var requestParams = new Dictionary<string, string>();
 
@@ -714,7 +713,7 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
         {
             try
             {
-                Core.Entities.User user = Core.Configs.GetCurrentUser();
+                global::Prometheus.Core.Entities.User user = global::Prometheus.Core.Configs.GetCurrentUser();
 
                 var requestParams = new Dictionary<string, string>();
 
@@ -764,7 +763,7 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
         {
             try
             {
-                Core.Entities.User user = Core.Configs.GetCurrentUser();
+                global::Prometheus.Core.Entities.User user = global::Prometheus.Core.Configs.GetCurrentUser();
 
                 var requestParams = new Dictionary<string, string>();
 

@@ -18,11 +18,10 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Prometheus.Forms;
 using Xamarin.Forms;
-using Valsaria.Forms;
 using Valsaria.Services.Media;
 using Valsaria.Utils;
+using BaseViewModel = Prometheus.FirstTheme.Product.Chat.BaseViewModel;
 
 namespace Prometheus.Admin.Chat.BraviroChatWD
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using Prometheus.Admin.Chat.BraviroChatWD.CustomCells;
 using Xamarin.Forms;
 using Valsaria.Utils;
+using Prometheus.Core.Entities;
 
 namespace Prometheus.Admin.Chat.BraviroChatWD
 {

@@ -7,7 +7,6 @@ using Valsaria.Utils;
 using Prometheus.Core;
 using Prometheus.Admin.Customers.Core.Widgets;
 using Prometheus.Core.Entities;
-using Prometheus.Core.Widgets;
 using Prometheus.Core.Utils;
 using Prometheus.Resources;
 

@@ -1,11 +1,9 @@
 using Prometheus;
-using Prometheus.Persistence;
 using Prometheus.Core;
 using Xamarin.Forms;
 using Valsaria.UI;
 using Prometheus.Resources;
 using Prometheus.Core.Entities;
-using Z1.CRUD;
 using Valsaria.UI.Widgets;
 
 namespace Prometheus.Admin.Customers.Core

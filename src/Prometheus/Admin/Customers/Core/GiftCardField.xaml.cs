@@ -2,15 +2,12 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Forms;
-using ZXing.Net.Mobile.Forms;
 using Prometheus.FirstTheme.User;
 using Prometheus.Core;
-using Prometheus.AdminPages;
 using Prometheus.Product;
 using Prometheus.Core.Utils;
 using System.Net.Http;
 using Prometheus.Navigation;
-using Prometheus.Clients.Core;
 using Lorvara.Core.Models.Interfaces;
 
 namespace Prometheus.Admin.Customers.Core

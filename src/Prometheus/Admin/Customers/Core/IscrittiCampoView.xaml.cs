@@ -94,7 +94,7 @@ namespace Prometheus.Admin.Customers.Core
                         wv.Title = item.valore;
                         wv.isModal = true;
 
-                        NavigationPage nav = new Valsaria.UI.Pages.NavigationPage(wv)
+                        var nav = new Valsaria.UI.Pages.NavigationPage(wv)
                         {
                             BarBackgroundColor = Configs.MainColors[0],
                             BarTextColor = Configs.TextColors[0],

@@ -8,7 +8,6 @@ using Valsaria.Utils;
 using Prometheus.Core.Entities;
 
 using Prometheus.Core;
-using Prometheus.Core.Widgets;
 using Prometheus.Core.Utils;
 
 using Prometheus.Admin.Customers.Core.Widgets;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Prometheus.Admin;
 using Prometheus.Core;
-using Prometheus.ViewHelper;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

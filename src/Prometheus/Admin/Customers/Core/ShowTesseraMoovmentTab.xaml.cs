@@ -1,13 +1,10 @@
 using Prometheus.FirstTheme;
 using Prometheus.FirstTheme.User;
 using Prometheus.FirstTheme.User.Core;
-using Prometheus.AdminPages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Prometheus.Admin.Customers.Core.Widgets;
 using Valsaria.UI.Pages;
-using Valsaria.UI.Views;
-using Prometheus.Admin.Widgets;
 using Prometheus.Core.Entities;
 using Prometheus.Utils;
 using Valsaria.UI;

@@ -5,6 +5,7 @@ using Prometheus;
 using Prometheus.Resources;
 using Valsaria.UI.Widgets;
 using Prometheus.Core.Entities;
+using Tab = Prometheus.Core.Entities.Tab;
 
 
 namespace Prometheus.Admin.Customers.Core
@@ -264,6 +265,20 @@ Easing.Linear,
     {
         public int Index { get; set; }
 
+        /// <summary>
+        /// The tab title button with the arrow marking the selected tab below it.
+        /// </summary>
+        public IndexButton(int index)
+        {
+            Index = index;
+            Spacing = 0;
+            _button = new InnerIndexButton(index);
+            _arrowImage = new Valsaria.UI.Widgets.ColouredImage { Source = "leftArrow.png", Rotation = 90, HeightRequest = 10, WidthRequest = 10, HorizontalOptions = LayoutOptions.Center };
+            PadVisible = false;
+            Children.Add(_button);
+            Children.Add(_arrowImage);
+        }
+
         InnerIndexButton _button { get; set; }
 
         public Color PadColor
@@ -368,7 +383,7 @@ Easing.Linear,
     /// <summary>
     /// Carries the tab index so the click handler can read it from sender.
     /// </summary>
-    public class InnerIndexButton : Button
+    public class InnerIndexButton : Xamarin.Forms.Button
     {
         public int Index { get; set; }
 

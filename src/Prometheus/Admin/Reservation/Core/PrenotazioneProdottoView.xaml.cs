@@ -1,6 +1,5 @@
 using Prometheus.Admin.Reservation.Core;
 using Prometheus.Core;
-using Prometheus.Core.CustomFields.CustomFieldTypeHandler;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
@@ -21,7 +20,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Pages;
 using Valsaria.UI.Themes;
-using Valsaria.UserDialog;
 using Valsaria.Utils;
 
 namespace Prometheus.Admin.Reservation.Core
@@ -1123,7 +1121,7 @@ namespace Prometheus.Admin.Reservation.Core
                                 if (selArr.Length > 1)
                                 {
                                     f.AnswerStartingValue = selArr[0];
-                                    f.AnswerStartingValue = selArr[1];
+                                    f.AnswerEndingValue = selArr[1];
                                 }
                             }
                             else if (f.Type != "file" && f.Type != "multifile" && f.Type != "signature")

@@ -1,4 +1,3 @@
-using ExifLib;
 using Prometheus;
 using Prometheus.Core.Utils;
 using System;
@@ -32,12 +31,39 @@ namespace Prometheus.Admin.Reservation.Core {
         public event EventHandler SubmitButtonClicked {
             add { SubmitButton.Clicked += value;  } remove { SubmitButton.Clicked -= value; }
         }
-        public Button SubmitButton { get; set; }
+        public Xamarin.Forms.Button SubmitButton { get; set; }
         public ILorvaraListViewSection Section { get; set; }
         public ILorvaraListViewSection FooterSection { get; set; }
         public List<ITaggedField> fileFields { get; set; }
         public EventHandler<string> FieldSavedSuccessfully { get; set; }
-        
+
+        /// <summary>
+        /// Form for a new tracking entry of the reservation: text, the operators-only choice and
+        /// an attachment, saved on api_tracking.php. fieldSavedSuccessfully runs once all is sent.
+        /// </summary>
+        public PrenotazioneTrackingEdit(string idPrenotazione, int isAgente, EventHandler<string> fieldSavedSuccessfully)
+        {
+            InitializeComponent();
+            IdPrenotazione = idPrenotazione;
+            IsAgente = isAgente;
+            FieldSavedSuccessfully = fieldSavedSuccessfully;
+            api = "api_tracking.php";
+            picker = new TaggedFilePicker(FieldType.MultiFile, true);
+            fileFields = new List<ITaggedField>();
+            Section = new FormListViewSection { DataSource = new List<ILorvaraListViewItem>(), SectionTitle = "Nuovo aggiornamento" };
+            SubmitButton = new Xamarin.Forms.Button
+            {
+                Text = "Salva",
+                TextColor = Color.White,
+                BackgroundColor = Color.FromHex("#079b65"),
+                CornerRadius = 8
+            };
+            SubmitButton.Clicked += OnSubmitClicked;
+            FooterSection = new FormListViewSection { DataSource = new List<ILorvaraListViewItem> { new LorvaraCustomViewObject { CustomView = new ContentView { Padding = 10, Content = SubmitButton } } } };
+            FormListView.Sections = new List<ILorvaraListViewSection> { Section, FooterSection };
+            _componiForm();
+        }
+
         /// <summary>
         /// Builds the form in a fixed order: text area, then the operators-only choice (only when
         /// IsAgente is 0), then the attachment picker. Section, picker and fileFields must be set
@@ -272,7 +298,7 @@ namespace Prometheus.Admin.Reservation.Core {
                 if (queryParams.ContainsKey("id_tracking") && !string.IsNullOrWhiteSpace(queryParams["id_tracking"])) {
                     InviaMail(queryParams["id_tracking"]);
                 }
-                await Prometheus.DisplayAlert(Strings.Get("Great", null), Resources.Strings.Get("Success", null), Strings.Get("Close", null), AlertKind.Success);
+                await Prometheus.DisplayAlert(Strings.Get("Great", null), global::Prometheus.Resources.Strings.Get("Success", null), Strings.Get("Close", null), AlertKind.Success);
                 FieldSavedSuccessfully?.Invoke(this, null);
             }
         }

@@ -86,7 +86,7 @@ namespace Prometheus.Admin.Reservation.Core {
                     label.GestureRecognizers.Add(tapGestureRecognizer);
                     if (_show_edit) {
                         grd.Children.Add(label, 1, index);
-                        var image = new Image() { Source = "trashMedium.png", HorizontalOptions = LayoutOptions.Start };
+                        var image = new Xamarin.Forms.Image() { Source = "trashMedium.png", HorizontalOptions = LayoutOptions.Start };
                         var tapGestureRecognizer2 = new TapGestureRecognizer();
                         tapGestureRecognizer2.Tapped += async (sender, args) => {
                             if (await Prometheus.DisplayAlert("Cancella allegato", "Confermi l'operazione?", "Ok", "Annulla")){

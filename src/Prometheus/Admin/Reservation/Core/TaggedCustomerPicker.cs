@@ -186,6 +186,7 @@ namespace Prometheus.Admin.Reservation.Core
 
 		Color ITaggedField.BackgroundColor
 		{
+			get { return base.BackgroundColor; }
 			set
 			{
 				base.BackgroundColor = value;

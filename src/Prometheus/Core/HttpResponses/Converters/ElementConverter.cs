@@ -34,7 +34,7 @@ namespace Prometheus.Core.HttpResponses.Converters
                     element = new Category();
                     break;
                 case "prodotto":
-                    element = new Product();
+                    element = new Entities.Product();
                     break;
                 default:
                     // Any "tipo" other than the two listed, including a missing one, fails the

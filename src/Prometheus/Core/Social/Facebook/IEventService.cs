@@ -39,7 +39,8 @@ namespace Prometheus.Core.Social.Facebook
         /// values unchanged.
         /// </summary>
         AdImpression,
-        AdClick
+        AdClick,
+        sentFormMail
     }
 
     /// <summary>

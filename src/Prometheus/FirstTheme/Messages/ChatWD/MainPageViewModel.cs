@@ -16,11 +16,11 @@ using Prometheus.Core.Utils;
 using System.Windows.Input;
 using Valsaria.Utils;
 using Prometheus.Navigation;
-using Valsaria.BottomAlertDialog;
 using Valsaria.Resources;
 using Valsaria.Services.Media;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
+using Prometheus.FirstTheme.Product.Chat;
 
 namespace Prometheus.FirstTheme.Messages.ChatWD
 {
@@ -88,7 +88,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
             ChatPage = chatPage;
             IdAttivita = chatPage.IdAttivita;
             IdDestinatario = chatPage.IdDestinatario;
-            User user = Valsaria.Utils.UserPreferences.JsonGet<User>("user");
+            global::Prometheus.Core.Entities.User user = Valsaria.Utils.UserPreferences.JsonGet<global::Prometheus.Core.Entities.User>("user");
             if (user == null)
             {
                 UserNome = "";
@@ -273,7 +273,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
                 // copied into the parameters, so the next call must set it again to page further
                 // back.
                 OldestMessageId = null;
-                Prometheus.Core.Utils.HttpHelper httpHelper = new Core.Utils.HttpHelper();
+                global::Prometheus.Core.Utils.HttpHelper httpHelper = new Core.Utils.HttpHelper();
                 httpHelper.Get<MessaggiWD>("api_chat.php", parametri, null, true);
                 httpHelper.OnResult += (object s, EventArgs e) =>
                 {
@@ -495,7 +495,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
             }
             // The static query parameters are merged in first. The activity id set next must
             // therefore override any activity_id they bring.
-            parametri = Prometheus.Core.Configs.AddStaticHttpQueryParams(parametri, false);
+            parametri = global::Prometheus.Core.Configs.AddStaticHttpQueryParams(parametri, false);
             if (parametri.ContainsKey("activity_id"))
             {
                 // The format is "<activity>.<venue index>"; for example, activity "12" at venue
@@ -507,7 +507,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
                 parametri["attivita_selezionate"] = IdAttivita + "." + IndiceSede;
             }
 
-            Prometheus.Core.Utils.HttpHelper httpHelper = new Core.Utils.HttpHelper();
+            global::Prometheus.Core.Utils.HttpHelper httpHelper = new Core.Utils.HttpHelper();
             httpHelper.Get<SendResponse>("api_chat.php", parametri, null, true);
             httpHelper.OnResult += (object s, EventArgs e) =>
             {
@@ -521,13 +521,13 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
                 }
                 // The placeholder and buttons are restored whether the send succeeded or not, and
                 // the spinner toggle here undoes the one shown above.
-                ChatPage.TextViewPlaceHolder = Prometheus.FirstTheme.Resources.Strings.Get("PlaceHolderText");
+                ChatPage.TextViewPlaceHolder = global::Prometheus.FirstTheme.Resources.Strings.Get("PlaceHolderText");
                 ChatPage.SendButtonEneabled = true;
                 ChatPage.ShowHideSpinnigWheel();
             };
             httpHelper.OnError += (object s, System.Exception e) =>
             {
-                ChatPage.TextViewPlaceHolder = Prometheus.FirstTheme.Resources.Strings.Get("PlaceHolderText");
+                ChatPage.TextViewPlaceHolder = global::Prometheus.FirstTheme.Resources.Strings.Get("PlaceHolderText");
                 ChatPage.SendButtonEneabled = true;
                 ChatPage.ShowHideSpinnigWheel();
             };
@@ -541,37 +541,37 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
         /// </summary>
         public async void ChoosePic()
         {
-            string actionSheetTitle = Prometheus.FirstTheme.Resources.Strings.Get("MediaActionSheetTitle");
+            string actionSheetTitle = global::Prometheus.FirstTheme.Resources.Strings.Get("MediaActionSheetTitle");
             var actionsMenu = new List<string>();
             if (CrossMedia.Current.IsPickPhotoSupported)
             {
-                actionsMenu.Add(Prometheus.Resources.Strings.Get("PhotoFromCameraRoll"));
+                actionsMenu.Add(global::Prometheus.Resources.Strings.Get("PhotoFromCameraRoll"));
             }
 
             if (CrossMedia.Current.IsCameraAvailable && CrossMedia.Current.IsTakePhotoSupported)
             {
-                actionsMenu.Add(Prometheus.Resources.Strings.Get("PhotoFromCamera"));
+                actionsMenu.Add(global::Prometheus.Resources.Strings.Get("PhotoFromCamera"));
             }
 
             if (CrossMedia.Current.IsPickVideoSupported)
             {
-                actionsMenu.Add(Prometheus.Resources.Strings.Get("VideoFromCameraRoll"));
+                actionsMenu.Add(global::Prometheus.Resources.Strings.Get("VideoFromCameraRoll"));
             }
 
             if (CrossMedia.Current.IsCameraAvailable && CrossMedia.Current.IsTakeVideoSupported)
             {
-                actionsMenu.Add(Prometheus.Resources.Strings.Get("VideoFromCamera"));
+                actionsMenu.Add(global::Prometheus.Resources.Strings.Get("VideoFromCamera"));
             }
 
             var mediaPicker = DependencyService.Get<IMediaPicker>(DependencyFetchTarget.NewInstance);
             if (mediaPicker != null)
             {
-                actionsMenu.Add(Prometheus.Resources.Strings.Get("GenericFile"));
+                actionsMenu.Add(global::Prometheus.Resources.Strings.Get("GenericFile"));
             }
 
             if (actionsMenu.Count == 0)
             {
-                await Prometheus.DisplayAlert(Strings.Get("Warning"), Prometheus.Resources.Strings.Get("MediaPickError"), Strings.Get("Close"), AlertKind.Generic);
+                await Prometheus.DisplayAlert(Strings.Get("Warning"), global::Prometheus.Resources.Strings.Get("MediaPickError"), Strings.Get("Close"), AlertKind.Generic);
                 return;
             }
 
@@ -580,13 +580,13 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
             MediaFile mediaFile = null;
             try
             {
-                if (action == Prometheus.Resources.Strings.Get("PhotoFromCameraRoll"))
+                if (action == global::Prometheus.Resources.Strings.Get("PhotoFromCameraRoll"))
                 {
                     // This path returns at once. The picked files arrive later through
                     // OnMediaPickedCompleted, and mediaFile stays null here.
                     SelectMultipleImages();
                 }
-                else if (action == Prometheus.Resources.Strings.Get("PhotoFromCamera"))
+                else if (action == global::Prometheus.Resources.Strings.Get("PhotoFromCamera"))
                 {
                     var mediaOptions = new StoreCameraMediaOptions
                     {
@@ -598,11 +598,11 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
                     };
                     mediaFile = await CrossMedia.Current.TakePhotoAsync(mediaOptions);
                 }
-                else if (action == Prometheus.Resources.Strings.Get("VideoFromCameraRoll"))
+                else if (action == global::Prometheus.Resources.Strings.Get("VideoFromCameraRoll"))
                 {
                     mediaFile = await CrossMedia.Current.PickVideoAsync();
                 }
-                else if (action == Prometheus.Resources.Strings.Get("VideoFromCamera"))
+                else if (action == global::Prometheus.Resources.Strings.Get("VideoFromCamera"))
                 {
                     var mediaOptions = new StoreVideoOptions
                     {
@@ -612,7 +612,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
                     };
                     mediaFile = await CrossMedia.Current.TakeVideoAsync(mediaOptions);
                 }
-                else if (action == Prometheus.Resources.Strings.Get("GenericFile"))
+                else if (action == global::Prometheus.Resources.Strings.Get("GenericFile"))
                 {
                     mediaFile = null;
                     try
@@ -726,7 +726,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
                     {
                         parametri["destinatario_id"] = IdDestinatario;
                     }
-                    parametri = Prometheus.Core.Configs.AddStaticHttpQueryParams(parametri, false);
+                    parametri = global::Prometheus.Core.Configs.AddStaticHttpQueryParams(parametri, false);
                     // This uses the same "<activity>.<venue index>" rule as SendMessage, so both
                     // endpoints receive the same value.
                     if (parametri.ContainsKey("activity_id"))
@@ -750,7 +750,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
 
                     // The URL-encoded pairs are appended to BaseUrl after "?", so BaseUrl must not
                     // already contain a query string.
-                    HttpResponseMessage response = await client.PostAsync(Prometheus.Core.Configs.BaseUrl + "/api_chat.php?" + urlEncodedContent, formcontent);
+                    HttpResponseMessage response = await client.PostAsync(global::Prometheus.Core.Configs.BaseUrl + "/api_chat.php?" + urlEncodedContent, formcontent);
 
                     var jsonString = response.Content.ReadAsStringAsync().Result;
                     var result = JsonConvert.DeserializeObject<Core.Entities.SendResponse>(jsonString);
@@ -801,7 +801,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
             // ImageSource is not thread safe. Ensure we are invoking it in the UI thread.
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (await Prometheus.DisplayAlert(Prometheus.Resources.Strings.Get("SendinFileTitle"), Prometheus.Resources.Strings.Get("SendinFileConfirm"), Prometheus.FirstTheme.Resources.Strings.Get("Send"), Valsaria.Resources.Strings.Get("Cancel"), AlertKind.Undefined))
+                if (await Prometheus.DisplayAlert(global::Prometheus.Resources.Strings.Get("SendinFileTitle"), global::Prometheus.Resources.Strings.Get("SendinFileConfirm"), global::Prometheus.FirstTheme.Resources.Strings.Get("Send"), Valsaria.Resources.Strings.Get("Cancel"), AlertKind.Undefined))
                 {
                     foreach (var item in pickerMediaFiles)
                     {

@@ -8,13 +8,10 @@ namespace Prometheus.FirstTheme.Product.Chat
     using System.Net.Http;
     using System.Threading.Tasks;
     using System.Windows.Input;
-    using Android.Widget;
-    using global::Prometheus.Admin.Utils;
     using global::Prometheus.Core;
     using global::Prometheus.Core.Entities;
     using global::Prometheus.Core.Utils;
     using global::Prometheus.Utils;
-    using Rg.Plugins.Popup.Services;
     using Xamarin.Forms;
     using Valsaria.Services.Media;
     using Valsaria.Services.Media.Core;
@@ -25,9 +22,8 @@ namespace Prometheus.FirstTheme.Product.Chat
     using Plugin.Media;
     using Plugin.Permissions;
     using Plugin.Permissions.Abstractions;
-    using Java.Util;
     using Valsaria.Utils;
-    using static Valsaria.Utils.JavaHelper;
+    using HttpHelper = global::Prometheus.Core.Utils.HttpHelper;
 
     public class MainPageViewModel : BaseViewModel, IMultiMediaPickerServiceDelegate
     {

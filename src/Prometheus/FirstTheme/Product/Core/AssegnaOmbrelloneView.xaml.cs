@@ -5,21 +5,9 @@ using Xamarin.Forms.Xaml;
 using Valsaria.UI.Widgets;
 using Valsaria.Resources;
 using Valsaria.Utils;
-using Valsaria.FormEngine;
 using Prometheus.UtilityPages;
 using Prometheus.Navigation;
-using Prometheus.ServiceMencheck;
-using Prometheus.ServiceGuestsApp;
-using Prometheus.Controls.ScanQR;
-using Prometheus.Chat;
-using Prometheus.Connections;
-using Prometheus.Screens;
-using Prometheus.FreePages;
-using Prometheus.Chat.Models;
-using Prometheus.DownloadManager;
-using Prometheus.Admin.ScreenViewer;
 using Prometheus.Admin.Reservation;
-using Prometheus.Admin.StampaPDF;
 
 namespace Prometheus.FirstTheme.Product.Core
 {

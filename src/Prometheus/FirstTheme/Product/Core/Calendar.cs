@@ -11,7 +11,7 @@ namespace Prometheus.FirstTheme.Product.Core
 	/// Calendar view that shows, for each day, a dot count taken from the events in AllDates; every
 	/// day stays selectable.
 	/// </summary>
-	public class Calendar : CalendarView
+	public class Calendar : Valsaria.UI.Widgets.CalendarView
 	{
         private IList<Evento> _allDates { get; set; }
         /// <summary>

@@ -6,10 +6,8 @@ using Valsaria.Utils;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Core.Utils;
-using Prometheus.Controls.List;
 using Prometheus.Navigation;
 using Valsaria.UI.Widgets;
-using FFImageLoading.Transformations;
 
 namespace Prometheus.FirstTheme.Product.Core
 {

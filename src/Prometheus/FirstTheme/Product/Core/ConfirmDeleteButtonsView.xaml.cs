@@ -2,8 +2,6 @@ using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
-using Prometheus.FirstTheme.Dynamics;
-using Prometheus.FirstTheme.Dynamics.ConversApp;
 using System;
 using System.Net.Http;
 using Xamarin.Forms;

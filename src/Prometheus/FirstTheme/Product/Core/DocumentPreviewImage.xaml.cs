@@ -5,7 +5,6 @@ using Valsaria.Services;
 
 using Prometheus.Core.Entities;
 using Prometheus.Core;
-using Prometheus.FirstTheme.Navigation;
 
 namespace Prometheus.FirstTheme.Product.Core
 {

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using Prometheus.Core;
 using Prometheus.Core.Utils;
 using Prometheus.Core.Entities;
-using Prometheus.Controls.List;
 
 namespace Prometheus.FirstTheme.Product.Core
 {

@@ -1,6 +1,5 @@
 using System;
 using Prometheus.Core.Entities;
-using Prometheus.FirstTheme.Product.UserPage;
 using Prometheus.FirstTheme.Resources;
 using Xamarin.Forms;
 using Valsaria.Services.Media;
@@ -16,7 +15,7 @@ namespace Prometheus.FirstTheme.Product.Core
         /// Tapping plays hosted video in a new web page; any other media type is toggled in the
         /// shared audio player.
         /// </summary>
-        public MediaPreviewImage(Media media)
+        public MediaPreviewImage(global::Prometheus.Core.Entities.Media media)
 		{
 			InitializeComponent ();
 

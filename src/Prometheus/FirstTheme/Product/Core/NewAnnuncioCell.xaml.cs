@@ -5,9 +5,7 @@ using Prometheus.Core;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Navigation;
 using Prometheus.UtilityPages;
-using Prometheus.Controls.Buttons;
 using Prometheus.FirstTheme.Resources;
-using CarouselView.FormsPlugin.Abstractions;
 
 namespace Prometheus.FirstTheme.Product.Core
 {

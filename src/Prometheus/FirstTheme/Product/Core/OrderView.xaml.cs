@@ -4,25 +4,11 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
 
-using FFImageLoading;
-using FFImageLoading.Svg.Forms;
-using FFImageLoading.Transformations;
-using FFImageLoading.Forms;
 using Xamarin;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.Extensions;
-using Rg.Plugins.Popup;
-using Rg.Plugins.Popup.Services;
-using Plugin.CurrentActivity;
-using Microsoft.AppCenter;
-using Microsoft.AppCenter.Analytics;
-using Microsoft.AppCenter.Crashes;
 using Prometheus.Core.Entities;
-using Prometheus.FirstTheme.Cart;
 using Prometheus.FirstTheme.Product;
-using Prometheus.FirstTheme.Products;
-using Prometheus.FirstTheme.Checkout;
 using Prometheus.FirstTheme;
 
 namespace Prometheus.FirstTheme.Product.Core
@@ -86,42 +72,42 @@ namespace Prometheus.FirstTheme.Product.Core
 				}
 				catch(Exception) {}
 
-				Label headerConsegna = new Label () {TextColor = Color.FromHex("#e3780c"), Text = Resources.Strings.Get("DATACONSEGNA", null) + dataConsegna, FontSize = 16, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
+				Label headerConsegna = new Label () {TextColor = Color.FromHex("#e3780c"), Text = global::Prometheus.Resources.Strings.Get("DATACONSEGNA", null) + dataConsegna, FontSize = 16, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
 				// The gray half-unit-high strip acts as a divider line under the delivery block.
 				StackLayout sep = new StackLayout () { HorizontalOptions = LayoutOptions.FillAndExpand, BackgroundColor = Color.Gray, HeightRequest = 0.5, Margin = new Thickness (25,15,25,15) };
 				StackLayout Item2 = new StackLayout () {Padding = new Thickness(25,1), Spacing = 1};
 
-				Label headerNomeDestinatario = new Label () {TextColor = Color.FromHex("#e3780c"), Text = Resources.Strings.Get("NOMINATIVO", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
+				Label headerNomeDestinatario = new Label () {TextColor = Color.FromHex("#e3780c"), Text = global::Prometheus.Resources.Strings.Get("NOMINATIVO", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
 				Label nomeDestinatario = new Label () {TextColor = Color.FromHex("#0f0f0f"), Text = this.CurrentPrenotazione.destinatario_consegna, FontSize = 15, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Regular" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Regular.ttf#Poppins-Regular" : null))};
 
 				StackLayout Item3 = new StackLayout () {Padding = new Thickness(25,1), Spacing = 1};
 
-				Label headerIndirizzo = new Label () {TextColor = Color.FromHex("#e3780c"), Text = Resources.Strings.Get("INDIRIZZO", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
+				Label headerIndirizzo = new Label () {TextColor = Color.FromHex("#e3780c"), Text = global::Prometheus.Resources.Strings.Get("INDIRIZZO", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
 				Label indirizzo = new Label () {TextColor = Color.FromHex("#0f0f0f"), Text = this.CurrentPrenotazione.indirizzo_consegna, FontSize = 15, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Regular" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Regular.ttf#Poppins-Regular" : null))};
 
 				StackLayout Item4 = new StackLayout () {Padding = new Thickness(25,1), Spacing = 1};
 
-				Label headerCap = new Label () {TextColor = Color.FromHex("#e3780c"), Text = Resources.Strings.Get("CAP", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
+				Label headerCap = new Label () {TextColor = Color.FromHex("#e3780c"), Text = global::Prometheus.Resources.Strings.Get("CAP", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
 				Label cap = new Label () {TextColor = Color.FromHex("#0f0f0f"), Text = this.CurrentPrenotazione.cap_consegna, FontSize = 15, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Regular" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Regular.ttf#Poppins-Regular" : null))};
 
 				StackLayout Item5 = new StackLayout () {Padding = new Thickness(25,1), Spacing = 1};
 
-				Label headerComune = new Label () {TextColor = Color.FromHex("#e3780c"), Text = Resources.Strings.Get("COMUNE", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
+				Label headerComune = new Label () {TextColor = Color.FromHex("#e3780c"), Text = global::Prometheus.Resources.Strings.Get("COMUNE", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
 				Label comune = new Label () {TextColor = Color.FromHex("#0f0f0f"), Text = this.CurrentPrenotazione.comune_consegna, FontSize = 15, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Regular" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Regular.ttf#Poppins-Regular" : null))};
 
 				StackLayout Item6 = new StackLayout () {Padding = new Thickness(25,1), Spacing = 1};
 
-				Label headerProvincia = new Label () {TextColor = Color.FromHex("#e3780c"), Text = Resources.Strings.Get("PROVINCIA", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
+				Label headerProvincia = new Label () {TextColor = Color.FromHex("#e3780c"), Text = global::Prometheus.Resources.Strings.Get("PROVINCIA", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
 				Label provincia = new Label () {TextColor = Color.FromHex("#0f0f0f"), Text = this.CurrentPrenotazione.provincia_consegna, FontSize = 15, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Regular" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Regular.ttf#Poppins-Regular" : null))};
 
 				StackLayout Item7 = new StackLayout () {Padding = new Thickness(25,1), Spacing = 1};
 
-				Label headerNazione = new Label () {TextColor = Color.FromHex("#e3780c"), Text = Resources.Strings.Get("NAZIONE", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
+				Label headerNazione = new Label () {TextColor = Color.FromHex("#e3780c"), Text = global::Prometheus.Resources.Strings.Get("NAZIONE", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null))};
 				Label nazione = new Label () {TextColor = Color.FromHex("#0f0f0f"), Text = this.CurrentPrenotazione.nazione_consegna, FontSize = 15, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Regular" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Regular.ttf#Poppins-Regular" : null))};
 
 				StackLayout Item8 = new StackLayout () {Padding = new Thickness(25,1), Spacing = 1};
 
-				Label headerNote = new Label () { TextColor = Color.FromHex("#e3780c"), Text = Resources.Strings.Get("NOTE", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null)) };
+				Label headerNote = new Label () { TextColor = Color.FromHex("#e3780c"), Text = global::Prometheus.Resources.Strings.Get("NOTE", null), FontSize = 12, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null)) };
 				Label note = new Label () {TextColor = Color.FromHex("#0f0f0f"), Text = this.CurrentPrenotazione.note_consegna, FontSize = 15, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Regular" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Regular.ttf#Poppins-Regular" : null))};
 
 				// The all-zero timestamp string means no delivery date was set. In that case the
@@ -178,7 +164,7 @@ namespace Prometheus.FirstTheme.Product.Core
 				StackLayout ritiroStack = new StackLayout () { Padding = 0 };
 				StackLayout Item = new StackLayout () {Padding = new Thickness(25,1), Spacing = 1};
 
-				Label headerRitiro = new Label() { TextColor = Color.FromHex("#e3780c"), Text = Resources.Strings.Get("DATACONSEGNARITIRO", null), FontSize = 16, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null)) };
+				Label headerRitiro = new Label() { TextColor = Color.FromHex("#e3780c"), Text = global::Prometheus.Resources.Strings.Get("DATACONSEGNARITIRO", null), FontSize = 16, FontFamily = (Device.RuntimePlatform == "iOS" ? "Poppins-Bold" : (Device.RuntimePlatform == "Android" ? "Fonts/Poppins-Bold.ttf#Poppins-Bold" : null)) };
 				StackLayout sep = new StackLayout () { HorizontalOptions = LayoutOptions.FillAndExpand, BackgroundColor = Color.Gray, HeightRequest = 0.5, Margin = new Thickness (0, 15,0,15) };
 
 				Item.Children.Add(headerRitiro);

@@ -6,7 +6,7 @@ namespace Prometheus.FirstTheme.Product.Core
 {
 	public partial class PortataView : ContentView
     {
-        public PortataView(Prometheus.Core.Entities.Portata currentPortata)
+        public PortataView(global::Prometheus.Core.Entities.Portata currentPortata)
         {
             InitializeComponent();
 

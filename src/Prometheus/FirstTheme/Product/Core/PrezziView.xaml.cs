@@ -1,9 +1,6 @@
-using HelpToHelp.Core.Services;
-using Prometheus.Admin.Bookings;
 using Prometheus.Admin.Reservation;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
-using Prometheus.Core.Enums;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using Prometheus.Popups;
@@ -11,7 +8,6 @@ using Prometheus.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Pages;

@@ -1,5 +1,4 @@
 using System;
-using Rg.Plugins.Popup.Contracts;
 using Xamarin.Forms;
 
 namespace Prometheus.FirstTheme.Product.Core

@@ -35,7 +35,7 @@ namespace Prometheus.FirstTheme.Product.Core
         {
             InitializeComponent();
 
-            PrivacyLabel.Text = Strings.Get("Disclaimer") + Prometheus.Core.Configs.CurrentActivity.ActivityData.nome_societa;
+            PrivacyLabel.Text = Strings.Get("Disclaimer") + global::Prometheus.Core.Configs.CurrentActivity.ActivityData.nome_societa;
             PrivacyButton.Text = Strings.Get("Read").ToUpper();
             
             PrivacyButton.Clicked += (sender, args) => {
@@ -83,22 +83,22 @@ namespace Prometheus.FirstTheme.Product.Core
             // Each placeholder is replaced with a field of the current activity's data, in the
             // order listed.
             string PrivacyMessage = Configs.PrivacyNew;
-            PrivacyMessage = PrivacyMessage.Replace("_SOCIETA_", Prometheus.Core.Configs.CurrentActivity.ActivityData.nome_societa);
-            PrivacyMessage = PrivacyMessage.Replace("_VIA_", Prometheus.Core.Configs.CurrentActivity.ActivityData.via);
-            PrivacyMessage = PrivacyMessage.Replace("_CAP_", Prometheus.Core.Configs.CurrentActivity.ActivityData.cap);
-            PrivacyMessage = PrivacyMessage.Replace("_CITTA_", Prometheus.Core.Configs.CurrentActivity.ActivityData.citta);
-            PrivacyMessage = PrivacyMessage.Replace("_PROVINCIA_", Prometheus.Core.Configs.CurrentActivity.ActivityData.provincia);
-            PrivacyMessage = PrivacyMessage.Replace("_EMAIL_", Prometheus.Core.Configs.CurrentActivity.ActivityData.rif_email);
+            PrivacyMessage = PrivacyMessage.Replace("_SOCIETA_", global::Prometheus.Core.Configs.CurrentActivity.ActivityData.nome_societa);
+            PrivacyMessage = PrivacyMessage.Replace("_VIA_", global::Prometheus.Core.Configs.CurrentActivity.ActivityData.via);
+            PrivacyMessage = PrivacyMessage.Replace("_CAP_", global::Prometheus.Core.Configs.CurrentActivity.ActivityData.cap);
+            PrivacyMessage = PrivacyMessage.Replace("_CITTA_", global::Prometheus.Core.Configs.CurrentActivity.ActivityData.citta);
+            PrivacyMessage = PrivacyMessage.Replace("_PROVINCIA_", global::Prometheus.Core.Configs.CurrentActivity.ActivityData.provincia);
+            PrivacyMessage = PrivacyMessage.Replace("_EMAIL_", global::Prometheus.Core.Configs.CurrentActivity.ActivityData.rif_email);
 
             // A non-blank activity disclaimer, for registration or otherwise depending on
             // IsRegisterDisclaimer, replaces the filled-in template entirely.
-            if(IsRegisterDisclaimer && !String.IsNullOrWhiteSpace(Prometheus.Core.Configs.CurrentActivity.DisclaimerRegistrazione))
+            if(IsRegisterDisclaimer && !String.IsNullOrWhiteSpace(global::Prometheus.Core.Configs.CurrentActivity.DisclaimerRegistrazione))
             {
-                PrivacyMessage = Prometheus.Core.Configs.CurrentActivity.HtmlDisclaimerRegistrazione;
+                PrivacyMessage = global::Prometheus.Core.Configs.CurrentActivity.HtmlDisclaimerRegistrazione;
             }
-            else if(!IsRegisterDisclaimer && !String.IsNullOrWhiteSpace(Prometheus.Core.Configs.CurrentActivity.ActivityDisclaimer))
+            else if(!IsRegisterDisclaimer && !String.IsNullOrWhiteSpace(global::Prometheus.Core.Configs.CurrentActivity.ActivityDisclaimer))
             {
-                PrivacyMessage = Prometheus.Core.Configs.CurrentActivity.HtmlActivityDisclaimer;
+                PrivacyMessage = global::Prometheus.Core.Configs.CurrentActivity.HtmlActivityDisclaimer;
             }
 
             PrivacyPopup popup = new PrivacyPopup(PrivacyTitle,PrivacyMessage);

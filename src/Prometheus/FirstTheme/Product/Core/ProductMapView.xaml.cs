@@ -1,8 +1,6 @@
-using Plugin.CurrentActivity;
 using Prometheus.Appeal.Search.Core;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
-using Prometheus.Core.Extensions;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
 using System;
@@ -123,7 +121,7 @@ namespace Prometheus.FirstTheme.Product.Core
                         Spacing = 10,
                         Orientation = StackOrientation.Horizontal
                     };
-                    var search = new Image
+                    var search = new Xamarin.Forms.Image
                     {
                         Source = "search.png",
                         HeightRequest = 28,
@@ -160,7 +158,7 @@ namespace Prometheus.FirstTheme.Product.Core
                 }
                 else
                 {
-                    var navigation = new Button
+                    var navigation = new Xamarin.Forms.Button
                     {
                         Text = "📍 " + global::Prometheus.FirstTheme.Resources.Strings.Get("Navigator").ToUpper(),
                         HorizontalOptions = LayoutOptions.FillAndExpand,

@@ -1,5 +1,4 @@
 using Prometheus.Core.Entities;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Valsaria.UI.Widgets;
 
@@ -18,7 +17,7 @@ namespace Prometheus.FirstTheme.Product.Core
 
             CutomerNameLbl.Text = $"{product.nome} {product.cognome}";
             // Example: a quantity of 2 reads "<Amount text>: 2".
-            QuantityLbl.Text =  $"{Resources.Strings.Get("Amount")}: {product.qta}";
+            QuantityLbl.Text =  $"{FirstTheme.Resources.Strings.Get("Amount")}: {product.qta}";
             ProdLbl.Text = product.nome_prodotto;
         }
     }

@@ -5,13 +5,9 @@ using Xamarin.Forms.Xaml;
 using Prometheus.Core.Utils;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
-using FFImageLoading.Transformations;
 using Prometheus.Navigation;
 
 using Valsaria.UI.Widgets;
-using ZXing;
-using ZXing.Common;
-using ZXing.Net.Mobile.Forms;
 using Valsaria.Resources;
 using Valsaria.Utils;
 

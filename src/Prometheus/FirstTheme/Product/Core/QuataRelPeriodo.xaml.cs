@@ -401,7 +401,7 @@ namespace Prometheus.FirstTheme.Product.Core
 		/// </summary>
 		async void PulizieAction(object? sender, EventArgs e)
 		{
-			if (await Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Confirm"), "Confermi l'operazione?", Resources.Strings.Get("Confirm"), Valsaria.Resources.Strings.Get("Cancel"), AlertKind.Success)) {
+			if (await Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Confirm"), "Confermi l'operazione?", global::Prometheus.Resources.Strings.Get("Confirm"), Valsaria.Resources.Strings.Get("Cancel"), AlertKind.Success)) {
 				this.FromPage.IsLoading = true;
 				var parameters = new Dictionary<string, string>();
 				parameters["action"] = "pulizie_conferma";
@@ -439,7 +439,7 @@ namespace Prometheus.FirstTheme.Product.Core
 		/// </summary>
 		async void CheckinConfermaAction(object? sender, EventArgs e)
 		{
-			if (await Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Confirm"), "Confermi l'operazione?", Resources.Strings.Get("Confirm"), Valsaria.Resources.Strings.Get("Cancel"), AlertKind.Success)) {
+			if (await Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Confirm"), "Confermi l'operazione?", global::Prometheus.Resources.Strings.Get("Confirm"), Valsaria.Resources.Strings.Get("Cancel"), AlertKind.Success)) {
 				this.FromPage.IsLoading = true;
 				var parameters = new Dictionary<string, string>();
 				parameters["action"] = "checkin_conferma";
@@ -474,7 +474,7 @@ namespace Prometheus.FirstTheme.Product.Core
 		/// </summary>
 		async void CheckoutConfermaAction(object? sender, EventArgs e)
 		{
-			if (await Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Confirm"), "Confermi l'operazione?", Resources.Strings.Get("Confirm"), Valsaria.Resources.Strings.Get("Cancel"), AlertKind.Success)) {
+			if (await Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Confirm"), "Confermi l'operazione?", global::Prometheus.Resources.Strings.Get("Confirm"), Valsaria.Resources.Strings.Get("Cancel"), AlertKind.Success)) {
 				this.FromPage.IsLoading = true;
 				var parameters = new Dictionary<string, string>();
 				parameters["action"] = "checkout_conferma";

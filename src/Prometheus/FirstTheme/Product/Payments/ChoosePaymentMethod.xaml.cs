@@ -159,7 +159,7 @@ namespace Prometheus.FirstTheme.Product.Payments
 			}
 			for (int i = 0; i < listImages.Count; i++)
 			{
-				var image = new Image()
+				var image = new Xamarin.Forms.Image()
 				{
 					Aspect = Aspect.AspectFit,
 					Source = ImageSource.FromFile(listImages[i]),

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Acr.UserDialogs;
 using HtmlAgilityPack;
 using Prometheus.Core;
 using Prometheus.Core.Utils;
 using Prometheus.FirstTheme.Resources;
-using Plugin.CurrentActivity;
 using Prometheus.UtilityPages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using HtmlAgilityPack;
-using Plugin.CurrentActivity;
 using Prometheus.Core;
 using Prometheus.Core.Utils;
 using Prometheus.FirstTheme.Resources;

@@ -8,7 +8,7 @@ namespace Prometheus.FirstTheme.User.Core
         /// <summary>
         /// Row view for a friend, bound to the passed user.
         /// </summary>
-        public AmicoView(User amico)
+        public AmicoView(global::Prometheus.Core.Entities.User amico)
         {
             InitializeComponent();
 

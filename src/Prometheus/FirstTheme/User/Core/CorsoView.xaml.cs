@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Valsaria.Utils;
 using Valsaria.UI.Widgets;
-using Valsaria.Utils.FuncHelper;
 using Prometheus.Core.Entities;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Forms;
@@ -10,14 +9,9 @@ using Valsaria.Resources;
 using Prometheus.Core;
 using Prometheus.Navigation;
 using Rg.Plugins.Popup.Services;
-using Prometheus.Core.Utils.UI;
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup;
 using System.Net.Http;
 
-using Valsaria.Utils.NetHelper;
-using Prometheus.Views.Nuoto;
-using Prometheus.Core.ApiManager;
 using Prometheus.Resources;
 
 namespace Prometheus.FirstTheme.User.Core

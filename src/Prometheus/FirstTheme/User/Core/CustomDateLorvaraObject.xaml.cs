@@ -139,7 +139,7 @@ namespace Prometheus.FirstTheme.User.Core
         /// </summary>
         void ReloadCalendars()
         {
-            CalendarStart = new CalendarPopup(minDate: MinimumDate);
+            CalendarStart = new CalendarPopup(null, null, null, null, MinimumDate);
             CalendarStart.OnResult += (s, a) =>
             {
                 SelectedDate = a.Result;

@@ -12,6 +12,7 @@ using Valsaria.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Prometheus.FirstTheme.User.Popups;
+using Immobile = Prometheus.Core.Entities.Immobile;
 
 namespace Prometheus.FirstTheme.User.Core
 {

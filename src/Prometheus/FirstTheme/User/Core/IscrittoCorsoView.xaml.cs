@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Valsaria.Utils;
 using Valsaria.UI.Widgets;
-using Valsaria.Utils.FuncHelper;
 using Prometheus.Core.Entities;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Forms;
@@ -11,14 +10,10 @@ using Valsaria.Resources;
 using Prometheus.Core;
 using Prometheus.Navigation;
 using Rg.Plugins.Popup.Services;
-using Prometheus.Core.Utils.UI;
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup;
 using System.Net.Http;
 
-using Valsaria.Utils.NetHelper;
 using Prometheus.Core.Utils;
-using Prometheus.Core.ApiManager;
 
 namespace Prometheus.FirstTheme.User.Core
 {
@@ -29,7 +24,7 @@ namespace Prometheus.FirstTheme.User.Core
 
 		IscrittoCorso Iscritto { get; set; }
 
-		Button SubmitButton { get; set; }
+		Xamarin.Forms.Button SubmitButton { get; set; }
 
 		/// <summary>
 		/// Shows the member's enrolment: one CorsoView per course, the enrolment and certificate

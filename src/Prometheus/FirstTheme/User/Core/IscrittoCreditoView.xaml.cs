@@ -2,24 +2,18 @@ using System;
 using Xamarin.Forms;
 using Valsaria.Utils;
 using Valsaria.UI.Widgets;
-using Valsaria.Utils.FuncHelper;
 using Prometheus.Core.Entities;
 using Xamarin.Forms.Xaml;
 using Valsaria.UI.Forms;
 using Valsaria.Resources;
 using Prometheus.Core;
-using Prometheus.Views;
 using Prometheus.Navigation;
 using Rg.Plugins.Popup.Services;
-using Prometheus.Core.Utils.UI;
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup;
 using ZXing.Net.Mobile.Forms;
 using ZXing;
 using System.Net.Http;
 
-using Valsaria.Utils.NetHelper;
-using Prometheus.Core.ApiManager;
 using Prometheus.Resources;
 
 namespace Prometheus.FirstTheme.User.Core

@@ -5,7 +5,6 @@ using Lorvara.Core.Models;
 using Plugin.Permissions.Abstractions;
 using Prometheus.Core.HttpResponses;
 using Prometheus.Core.Utils;
-using Prometheus.Pages.Core;
 using Xamarin.Forms;
 using Valsaria.Utils;
 

@@ -2,19 +2,15 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Prometheus.Core.Entities;
-using Android.Widget;
-using Android.Text;
 using Prometheus.Navigation;
 using Prometheus.Core;
 
 
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Android.Content;
 using System.Net.NetworkInformation;
 using Valsaria.UI.Widgets;
 using Prometheus.Core.Utils;
-using Prometheus.Core.ApiManager;
 using Prometheus.Resources;
 
 namespace Prometheus.FirstTheme.User.Core

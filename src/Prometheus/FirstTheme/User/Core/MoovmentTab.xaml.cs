@@ -2,14 +2,10 @@ using System;
 
 using Prometheus.Core;
 using Prometheus.Core.Entities;
-using Prometheus.Core.Database;
 using Prometheus.Services;
 using Prometheus.FirstTheme.Resources;
-using Rg.Plugins.Popup;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
-using XLabs;
-using Prometheus.FirstTheme.Utils;
 
 namespace Prometheus.FirstTheme.User.Core
 {

@@ -1,11 +1,9 @@
-#if __ANDROID__
 using System;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Prometheus.Admin.Customers;
 using Prometheus.Product;
-using ZXing.Net.Mobile.Forms;
 using Valsaria.Utils;
 using Prometheus.FirstTheme.Popups;
 using Prometheus.FirstTheme.Resources;
@@ -288,4 +286,3 @@ namespace Prometheus.FirstTheme.User.Core
         }
     }
 }
-#endif

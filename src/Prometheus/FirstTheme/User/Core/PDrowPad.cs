@@ -40,6 +40,7 @@ namespace Prometheus.FirstTheme.User.Core
 
         Color ITaggedField.BackgroundColor
         {
+            get { return base.BackgroundColor; }
             set { base.BackgroundColor = value; }
         }
 

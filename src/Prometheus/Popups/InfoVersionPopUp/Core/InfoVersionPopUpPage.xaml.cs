@@ -44,7 +44,7 @@ namespace Prometheus.Popups.InfoVersionPopUp.Core
                                 ElementsContainer.Children.Add(textElement);
                                 break;
                             case "image":
-                                var imageElement = new Image
+                                var imageElement = new Xamarin.Forms.Image
                                 {
                                     HorizontalOptions = LayoutOptions.FillAndExpand,
                                     Aspect = Aspect.AspectFit,

@@ -5,16 +5,10 @@ using Xamarin.Forms.Xaml;
 using Valsaria.UI.Pages;
 using Valsaria.UI;
 using FFImageLoading.Forms;
-using Prometheus.UI.Product;
 using Prometheus.UI.Lotteria;
-using Prometheus.UI.Category;
-using Prometheus.UI.BarCode;
-using Prometheus.UI.Modals;
 using Prometheus.UI.InstantWin;
 using Prometheus.FirstTheme.Product;
 using Prometheus.Navigation;
-using Valsaria.ThemeBase.UI;
-using Valsaria.ThemeBase;
 
 namespace Prometheus.UI.InstantWin.Core
 {

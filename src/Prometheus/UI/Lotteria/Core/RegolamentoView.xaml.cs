@@ -1,10 +1,7 @@
 using System;
-using Prometheus.Helpers;
-using Prometheus.UI.Pages;
 using Lorvara.Core.Models.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Valsaria.UI.Popups;
 
 namespace Prometheus.UI.Lotteria.Core
 {

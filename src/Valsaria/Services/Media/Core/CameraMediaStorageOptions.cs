@@ -1,4 +1,3 @@
-using Android.Content.PM;
 
 
 namespace Valsaria.Services.Media.Core

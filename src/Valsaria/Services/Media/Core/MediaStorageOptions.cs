@@ -1,5 +1,4 @@
 using System.IO;
-using Android.Content.PM;
 
 namespace Valsaria.Services.Media.Core
 {

@@ -1,6 +1,4 @@
 using System;
-using Android.Content.PM;
-using Android.Media;
 
 
 namespace Valsaria.Services.Media.Core

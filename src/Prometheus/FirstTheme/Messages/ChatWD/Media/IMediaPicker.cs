@@ -1,5 +1,7 @@
 using System;
 using System.Threading.Tasks;
+using Valsaria.Services.Media;
+using Valsaria.Services.Media.Core;
 
 namespace Prometheus.FirstTheme.Messages.ChatWD.Media
 {

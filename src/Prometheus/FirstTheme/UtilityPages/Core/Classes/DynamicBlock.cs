@@ -22,7 +22,7 @@ namespace Prometheus.FirstTheme.UtilityPages.Core.Classes
             public string titolo { get; set; }
             public string testo { get; set; }
 
-            public List<Prometheus.Core.Entities.Image> images { get; set; }
+            public List<global::Prometheus.Core.Entities.Image> images { get; set; }
         }
    
 }

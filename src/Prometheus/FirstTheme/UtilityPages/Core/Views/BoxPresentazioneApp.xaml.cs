@@ -1,31 +1,12 @@
 using FFImageLoading.Forms;
-using Prometheus.FirstTheme.SchedulePages.Core;
-using Prometheus.FirstTheme.UtilityPages.Cart;
 using Prometheus.FirstTheme.UtilityPages.Core.Classes;
-using Prometheus.FirstTheme.UtilityPages.Gallery.Core;
-using Prometheus.Core.Controls;
 using Prometheus.Core.Entities;
-using Prometheus.Core.Services.Interfaces;
-using Prometheus.FirstTheme.TicketPages.Core;
-using Prometheus.FirstTheme.UtilityPages.CMS.Core.Views;
-using Prometheus.FirstTheme.UtilityPages.Event.Core;
-using Prometheus.FirstTheme.UtilityPages.Product.Core;
-using Prometheus.FirstTheme.UtilityPages.Product.Core.Services;
-using Prometheus.FirstTheme.UtilityPages.Product.Core.Views;
-using Prometheus.FirstTheme.UtilityPages.Product.Core.Views.Banner.BaseView.Product;
-using Prometheus.FirstTheme.UtilityPages.Schedule.Core;
-using Prometheus.FirstTheme.UtilityPages.UserDocument.Core.Views;
-using Prometheus.FirstTheme.UtilityPages.UserProfile.Core.Views;
 using Prometheus.Core.Navigation;
 using Xamarin.Forms;
 using Prometheus.Core;
 using Valsaria.UI.Widgets;
-using Prometheus.Core.Controllers;
 using Xamarin.Essentials;
-using Prometheus.Core.Exceptions;
 using Plugin.SimpleAudioPlayer;
-using Prometheus.WidgetCore;
-using Prometheus.Core.Services;
 
 namespace Prometheus.FirstTheme.UtilityPages.Core.Views
 {

@@ -2,8 +2,6 @@ using FFImageLoading.Forms;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.FirstTheme.UtilityPages.Core.Classes;
-using Prometheus.Core.Services;
-using Prometheus.Core.Services.Interfaces;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;

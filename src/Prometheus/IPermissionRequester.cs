@@ -1,0 +1,10 @@
+namespace Prometheus
+{
+    /// <summary>
+    /// Asks the platform for the runtime permissions the app needs.
+    /// </summary>
+    public interface IPermissionRequester
+    {
+        void RequestPermission();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Valsaria.Utils
+{
+    public interface IRefreshContentManager
+    {
+        /// <summary>
+        /// Reloads the application's data after a configuration change.
+        /// </summary>
+        void RefreshData();
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Prometheus.Tests
+{
+	/// <summary>Boots the host stand-in once per test run, as the Android activity would.</summary>
+	static class Boot
+	{
+		public static void Host()
+		{
+			global::Host.HostApp.Boot(Path.Combine(Path.GetTempPath(), "prometheus-tests-" + Environment.ProcessId), "it");
+			Valsaria.Configs.Initialize();
+		}
+
+		/// <summary>Runs f on the app's main thread.</summary>
+		public static T Main<T>(Func<T> f) { Host(); return global::Host.HostApp.Loop.Invoke(f); }
+		public static void Main(Action a) { Host(); global::Host.HostApp.Loop.Invoke(a); }
+
+		public static T Wait<T>(Task<T> t)
+		{
+			Assert.True(t.Wait(TimeSpan.FromSeconds(20)), "timed out");
+			return t.Result;
+		}
+	}
+}

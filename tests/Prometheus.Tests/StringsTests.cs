@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace Prometheus.Tests
+{
+	public class StringsTests
+	{
+		[Fact]
+		public void EachTableLooksUpItsLanguageAndFallsBackToEnglish()
+		{
+			Boot.Host();
+			Assert.Equal("Errore", Valsaria.Resources.Strings.Get("Error", "it"));
+			Assert.Equal("Error", Valsaria.Resources.Strings.Get("Error", "pt"));
+			Assert.Equal(Valsaria.Resources.Strings.Get("Error", "it"), Valsaria.Resources.Strings.Get("Error"));
+			Assert.Throws<KeyNotFoundException>(() => Valsaria.Resources.Strings.Get("no such key", "it"));
+
+			foreach (System.Func<string, string, string> get in new System.Func<string, string, string>[] {
+				global::Prometheus.Resources.Strings.Get, global::Prometheus.FirstTheme.Resources.Strings.Get })
+			{
+				Assert.Equal(get("Error", "en"), get("Error", "en-US"));
+				Assert.NotEqual(get("Error", "en"), get("Error", "it"));
+				Assert.Throws<KeyNotFoundException>(() => get("no such key", "it"));
+			}
+		}
+	}
+}
