@@ -283,7 +283,7 @@ namespace Prometheus
                     return;
                 }
 
-                Xamarin.Forms.Page p = new Admin.Chat.BraviroChatWD.BraviroChatPageWD("api_azienda_chat_admin.php", idChat, idAttivitaChat, nomeVisualizzato, users: users);
+                Xamarin.Forms.Page p = new Admin.Chat.BraviroChatWD.BraviroChatPageWD("api_azienda_chat_admin.php", idChat, idAttivitaChat, nomeVisualizzato, "0", "", users);
                 await Navigation.ControllerPage.PushNewPage(p);
             }
             CurrentApplicationStatus = AppStatus.Active;

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Valsaria.Utils;
+using Valsaria.Errors;
 using Xunit;
 using AppHttpHelper = Prometheus.Core.Utils.HttpHelper;
 using AppConfigs = Prometheus.Core.Configs;

@@ -17,8 +17,8 @@ namespace Prometheus.Tests
 			foreach (System.Func<string, string, string> get in new System.Func<string, string, string>[] {
 				global::Prometheus.Resources.Strings.Get, global::Prometheus.FirstTheme.Resources.Strings.Get })
 			{
-				Assert.Equal(get("Error", "en"), get("Error", "en-US"));
-				Assert.NotEqual(get("Error", "en"), get("Error", "it"));
+				Assert.Equal(get("Attention", "en"), get("Attention", "en-US"));
+				Assert.NotEqual(get("Attention", "en"), get("Attention", "it"));
 				Assert.Throws<KeyNotFoundException>(() => get("no such key", "it"));
 			}
 		}

@@ -99,7 +99,7 @@ namespace Prometheus.Product
             {
                 field.Value = CurrentOspite.nome;
             }
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             ListView.ReloadListView();
             #endregion
 
@@ -113,7 +113,7 @@ namespace Prometheus.Product
             {
                 field.Value = CurrentOspite.cognome;
             }
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             ListView.ReloadListView();
             #endregion
 
@@ -127,7 +127,7 @@ namespace Prometheus.Product
             {
                 field.Value = CurrentOspite.dob;
             }
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             ListView.ReloadListView();
             #endregion
 
@@ -148,7 +148,7 @@ namespace Prometheus.Product
             {
                 field.Value = CurrentOspite.sesso;
             }
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             ListView.ReloadListView();
             #endregion
 
@@ -162,7 +162,7 @@ namespace Prometheus.Product
             {
                 field.Value = CurrentOspite.nazionalita;
             }
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             ListView.ReloadListView();
             #endregion
 
@@ -184,7 +184,7 @@ namespace Prometheus.Product
             {
                 field.Value = CurrentOspite.tipo_documento;
             }
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             ListView.ReloadListView();
             #endregion
 
@@ -198,7 +198,7 @@ namespace Prometheus.Product
             {
                 field.Value = CurrentOspite.n_documento;
             }
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             ListView.ReloadListView();
             #endregion
 
@@ -212,7 +212,7 @@ namespace Prometheus.Product
             {
                 field.Value = CurrentOspite.rilasciato_da;
             }
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             ListView.ReloadListView();
             #endregion
 
@@ -254,7 +254,7 @@ namespace Prometheus.Product
             // The photo is optional, so CheckFields does not block on it.
             field.IsNecessary = false;
             field.NecessaryLabel = Strings.Get("FieldRequired");
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             ListView.ReloadListView();
             #endregion
         }        

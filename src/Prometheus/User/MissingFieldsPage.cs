@@ -125,6 +125,18 @@ namespace Prometheus.User
             }
         }
 
+        public MissingFieldsPage()
+        {
+            api = "api_user_fields_v2.php";
+            queryParams = new Dictionary<string, string>();
+        }
+
+        public MissingFieldsPage(bool isModal, string intestazione) : this()
+        {
+            IsModal = isModal;
+            Intestazione = intestazione;
+        }
+
         private string _getTitle()
         {
             return Title;

@@ -17,7 +17,7 @@ namespace Prometheus.FirstTheme.Community
             var stack = new StackLayout { Padding = 20, Spacing = 10 };
             if (user != null)
             {
-                var pictures = new CarouselView { HeightRequest = 300, ItemsSource = user.UserPictures };
+                var pictures = new Xamarin.Forms.CarouselView { HeightRequest = 300, ItemsSource = user.UserPictures };
                 pictures.ItemTemplate = new DataTemplate(() =>
                 {
                     var img = new Xamarin.Forms.Image { Aspect = Aspect.AspectFill };

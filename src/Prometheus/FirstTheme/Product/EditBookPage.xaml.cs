@@ -637,7 +637,7 @@ namespace Prometheus.FirstTheme.Product
                     createField = false;
                 }
 
-                FormListView.AddSelectField("id_fascia", global::Prometheus.Resources.Strings.Get("ChooseTimeSlot"), HourList, createField: createField, onValueChanged: HourChanged);
+                FormListView.AddSelectField("id_fascia", global::Prometheus.Resources.Strings.Get("ChooseTimeSlot"), HourList, isNecessary: createField, valueChanged: HourChanged);
             }
 
             FormListView.AddSection();

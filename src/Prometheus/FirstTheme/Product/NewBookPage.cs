@@ -1339,7 +1339,7 @@ namespace Prometheus.FirstTheme.Product
 
                             // The order goes straight to checkout with the cart step skipped.
                             response.prenotazione.app_skip_cart = true;
-                            NewCartPage cart = new NewCartPage(response.prenotazione, pMethod, skipCart: true);
+                            NewCartPage cart = new NewCartPage(response.prenotazione, pMethod, confirmOrder: true);
 
                             if (!string.IsNullOrWhiteSpace(SelectedActivityId))
                             {

@@ -164,7 +164,7 @@ namespace Prometheus.FirstTheme.Product
 			NothingToShowContent = new ContentView();
 			NothingToShowContent.IsVisible = true;
 
-			var _courtesyView = new UtilityPages.Core.CourtesyView(message, imageSource, canRefresh);
+			var _courtesyView = new global::Prometheus.UtilityPages.Core.CourtesyView(message, imageSource, canRefresh);
 			_courtesyView.RefreshClicked += (sender, e) => { Refresh(); };
 
 			NothingToShowContent.Content = _courtesyView;

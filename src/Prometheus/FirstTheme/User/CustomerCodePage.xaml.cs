@@ -21,7 +21,7 @@ namespace Prometheus.FirstTheme.User
             // The barcode encodes customerCode, while the text label below shows customerIDCode,
             // so the two can differ.
             BarCodeView.BarcodeValue = CustomerCode;
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             SearchNavBar = new SearchNavigationBar(true, false);
             // A null, empty or whitespace-only configured caption falls back to the default title.
             if (!string.IsNullOrWhiteSpace(global::Prometheus.Core.Configs.DicituraScanMe))

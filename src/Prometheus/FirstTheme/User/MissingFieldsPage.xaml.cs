@@ -120,7 +120,7 @@ namespace Prometheus.FirstTheme.User
 					}
 				}
 
-				Section.DataSource.Add(vintestazionebig);	
+				((IList<ILorvaraListViewItem>)Section.DataSource).Add(vintestazionebig);	
             }
 
             if (!string.IsNullOrWhiteSpace(missingField.Intestazione))
@@ -148,7 +148,7 @@ namespace Prometheus.FirstTheme.User
 					}
 				}
 
-				Section.DataSource.Add(vintestazione);	
+				((IList<ILorvaraListViewItem>)Section.DataSource).Add(vintestazione);	
             }
 
             // Vettore holds the last value seen per field id and is what the change handlers
@@ -366,7 +366,7 @@ namespace Prometheus.FirstTheme.User
 										// totals are updated in the current call, before the
 										// reload runs.
 										Device.BeginInvokeOnMainThread(() => {
-											FormListView.ReloadListView(doClear: true);
+											FormListView.ReloadListView(true);
 										});
 
 	                                    Vettore[missingField.Id] = ((LorvaraListCheckObject) sender1).Value;
@@ -377,7 +377,7 @@ namespace Prometheus.FirstTheme.User
 	                                }
 	                            } else {
 									Device.BeginInvokeOnMainThread(() => {
-											FormListView.ReloadListView(doClear: true);
+											FormListView.ReloadListView(true);
 									});
 	                                Vettore.Add(missingField.Id, ((LorvaraListCheckObject) sender1).Value);
 		                            if (!string.IsNullOrEmpty(missingField.calcola_totale) && missingField.calcola_totale == "1")
@@ -446,7 +446,7 @@ namespace Prometheus.FirstTheme.User
 				                    if (((LorvaraListCheckObject) sender1).Value != Vettore[missingField.Id])
 				                    {
 										Device.BeginInvokeOnMainThread(() => {
-											FormListView.ReloadListView(doClear: true);
+											FormListView.ReloadListView(true);
 										});
 					                    Vettore[missingField.Id] = ((LorvaraListCheckObject) sender1).Value;
 					                    if (!string.IsNullOrEmpty(missingField.calcola_totale) && missingField.calcola_totale == "1")
@@ -458,7 +458,7 @@ namespace Prometheus.FirstTheme.User
 			                    else
 			                    {
 									Device.BeginInvokeOnMainThread(() => {
-											FormListView.ReloadListView(doClear: true);
+											FormListView.ReloadListView(true);
 										});
 									Vettore.Add(missingField.Id, ((LorvaraListCheckObject) sender1).Value);
 				                    if (!string.IsNullOrEmpty(missingField.calcola_totale) && missingField.calcola_totale == "1")
@@ -667,7 +667,7 @@ namespace Prometheus.FirstTheme.User
 			                            // Removing CustomField works here because the lambda
 			                            // captures the variable, which at tap time holds the
 			                            // notice row assigned after the handler was built.
-			                            Section.DataSource.Remove(CustomField);
+			                            ((IList<ILorvaraListViewItem>)Section.DataSource).Remove(CustomField);
 			                            
 			                            var nuovaFirma = new PDrowPad()
 						                {
@@ -692,8 +692,8 @@ namespace Prometheus.FirstTheme.User
 			                            }
 			                            CustomField.IsNecessary = missingField.IsRequired == "1";
 			                            CustomField.NecessaryLabel = Strings.Get("FieldRequired");
-			                            Section.DataSource.Add(CustomField);
-			                            FormListView.ReloadListView(doClear: false);	
+			                            ((IList<ILorvaraListViewItem>)Section.DataSource).Add(CustomField);
+			                            FormListView.ReloadListView(false);	
 		                        	}
 		                        	
 								};
@@ -763,10 +763,10 @@ namespace Prometheus.FirstTheme.User
 				} 
 			} 
 
-			Section.DataSource.Add(CustomField);
+			((IList<ILorvaraListViewItem>)Section.DataSource).Add(CustomField);
 			// The list is reloaded without clearing after each field so that rows appear as they
 			// are added.
-			FormListView.ReloadListView(doClear: false);
+			FormListView.ReloadListView(false);
         }
         
         /// <summary>
@@ -846,7 +846,7 @@ namespace Prometheus.FirstTheme.User
 
             var customViewObject = new LorvaraCustomViewObject();
 	        customViewObject.CustomView = grid;
-	        FooterSection.DataSource.Add(customViewObject);
+	        ((IList<ILorvaraListViewItem>)FooterSection.DataSource).Add(customViewObject);
             sections.Add(FooterSection);
 
             FormListView.Sections = sections;
@@ -862,7 +862,7 @@ namespace Prometheus.FirstTheme.User
 	            stackInitialLabel.Children.Add(labelInitial);
 	            var customViewObject3 = new LorvaraCustomViewObject();
 				customViewObject3.CustomView = stackInitialLabel;
-				Section.DataSource.Add(customViewObject3);	
+				((IList<ILorvaraListViewItem>)Section.DataSource).Add(customViewObject3);	
             }
             
             //FIX PER RESET MARGINE OFFERTA
@@ -1004,7 +1004,7 @@ namespace Prometheus.FirstTheme.User
 			
 			if (doReload){
 				Device.BeginInvokeOnMainThread(() => {
-					FormListView.ReloadListView(doClear: true);
+					FormListView.ReloadListView(true);
 				});
 			}
         }
@@ -1094,6 +1094,16 @@ namespace Prometheus.FirstTheme.User
             }
         }
         
+        public MissingFieldsPage(IList<MissingField> missingFields, IList<ValoreCondizionaleCampo> conditionals) : this()
+        {
+            MissingFields = missingFields;
+            ValoriCondizionaliCampi = conditionals;
+            Section = new FormListViewSection { DataSource = new List<ILorvaraListViewItem>() };
+            FooterSection = new FormListViewSection { DataSource = new List<ILorvaraListViewItem>(), SectionTitle = "" };
+            DismissButton = new Xamarin.Forms.Button { TextColor = Color.White, BackgroundColor = Color.FromHex("#D73232"), CornerRadius = 8 };
+            SubmitButton = new Xamarin.Forms.Button { TextColor = Color.White, BackgroundColor = Color.FromHex("#079b65"), CornerRadius = 8 };
+        }
+
         public MissingFieldsPage()
         {
             InitializeComponent();

@@ -53,7 +53,7 @@ namespace Prometheus.FirstTheme.User
 				listView.ItemTemplate = new MoovmentDataTemplateSelector();
 			}
 
-			NavigationPage.SetHasNavigationBar(this, false);
+			Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             // With a default background the accent colour is used for text; otherwise the accent
             // becomes the background and text uses the text colour.
             if (Configs.IsDefaultColorSetted)

@@ -154,7 +154,7 @@ namespace Prometheus.FirstTheme.User
             // Its DidAppear/DidDisappear are raised by hand on tab select/unselect because the
             // page itself is never pushed. If the themed page is not a LoadingPage, there is no
             // settings tab.
-            var settingsPG = (new SettingsPage(null, true)).GetThemedPage();
+            var settingsPG = (new global::Prometheus.User.SettingsPage(null, true)).GetThemedPage();
             if (settingsPG is LoadingPage)
             {
                 var SettingsContainerView = (Layout)((LoadingPage)settingsPG).Content;
@@ -200,7 +200,7 @@ namespace Prometheus.FirstTheme.User
             tabsView.Content = tabbedView;
 
             CanOpenMenu = canOpenMenu;
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
             SetMenuButtonImage();
             Prometheus.MenuRefreshed += (sender, e) =>
@@ -276,7 +276,7 @@ namespace Prometheus.FirstTheme.User
             if (Configs.IsUserLogged)
             {
                 var api = new HttpHelper();
-                var response = api.JsonPost<Valsaria.Utils.HttpResponse>("api_user_delete.php", new Dictionary<string, string>(), new Dictionary<string, string>());
+                api.JsonPost<Valsaria.Utils.HttpResponse>("api_user_delete.php", new Dictionary<string, string>(), new Dictionary<string, string>());
                 api.OnResult += async (object sender, EventArgs e) =>
                 {
                     await Prometheus.DisplayAlert("Operazione Completata", "Il tuo account è stato cancellato", "Chiudi");
@@ -607,7 +607,7 @@ namespace Prometheus.FirstTheme.User
                 }
             }
 
-            var settingsPG = (new SettingsPage(null, true)).GetThemedPage();
+            var settingsPG = (new global::Prometheus.User.SettingsPage(null, true)).GetThemedPage();
             if (settingsPG is LoadingPage)
             {
                 var SettingsContainerView = (Layout)((LoadingPage)settingsPG).Content;
@@ -765,7 +765,7 @@ namespace Prometheus.FirstTheme.User
 				["action"] = "get"
 			};
 			var api = new HttpHelper();
-			var data = api.Get<MissingFieldsHttpResponse>("api_user_fields_v2.php", query, null, true);
+			api.Get<MissingFieldsHttpResponse>("api_user_fields_v2.php", query, null, true);
 			api.OnResult += (object sender, EventArgs e) => {
 				var _event = (Valsaria.Utils.HttpHelperEventArgs<MissingFieldsHttpResponse>)e;
 				var response = _event.response;

@@ -23,7 +23,7 @@ namespace Prometheus.FirstTheme.User
         {
             InitializeComponent();
 
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
             SearchNavBar = new SearchNavigationBar(true, false);
             SearchNavBar.Title = global::Prometheus.Resources.Strings.Get("Notifications");
@@ -171,7 +171,7 @@ namespace Prometheus.FirstTheme.User
 
             var nothingToShowLabel = new Label()
             {
-                Text = Resources.Strings.Get("NothingToShow"),
+                Text = FirstTheme.Resources.Strings.Get("NothingToShow"),
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,
@@ -179,7 +179,7 @@ namespace Prometheus.FirstTheme.User
                 TextColor = Color.Silver
             };
 
-            var button = new Button()
+            var button = new Xamarin.Forms.Button()
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Image = "refresh.png",

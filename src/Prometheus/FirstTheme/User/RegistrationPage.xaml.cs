@@ -42,7 +42,7 @@ namespace Prometheus.FirstTheme.User
         {
             MainColor = Color.Green,
             Margin = new Thickness(0, 16, 0, 0),
-            Text = Resources.Strings.Get("RegistrationSubmitButtonLabel")
+            Text = FirstTheme.Resources.Strings.Get("RegistrationSubmitButtonLabel")
         };
         bool privacyShown { get; set; }
 
@@ -74,7 +74,7 @@ namespace Prometheus.FirstTheme.User
             List<ILorvaraListViewSection> sections = new List<ILorvaraListViewSection>();
             sections.Add(Section);
 
-            Section.SectionTitle = Resources.Strings.Get("RegistrationTitle");
+            Section.SectionTitle = FirstTheme.Resources.Strings.Get("RegistrationTitle");
 
             if (argomenti.Length > 1)
             {
@@ -99,7 +99,7 @@ namespace Prometheus.FirstTheme.User
 
                    
                 };
-                Section.DataSource.Add(name);
+                ((IList<ILorvaraListViewItem>)Section.DataSource).Add(name);
 
             }
 
@@ -109,44 +109,44 @@ namespace Prometheus.FirstTheme.User
             name = new LorvaraTextObject()
             {
                 Tag = "nome_utente",
-                Text = Resources.Strings.Get("NameFieldLabel"),
-                NecessaryLabel = Resources.Strings.Get("FieldRequired")
+                Text = FirstTheme.Resources.Strings.Get("NameFieldLabel"),
+                NecessaryLabel = FirstTheme.Resources.Strings.Get("FieldRequired")
             };
-            Section.DataSource.Add(name);
+            ((IList<ILorvaraListViewItem>)Section.DataSource).Add(name);
 
             surname = new LorvaraTextObject()
             {
                 Tag = "cognome_utente",
-                Text = Resources.Strings.Get("SurnameFieldLabel"),
-                NecessaryLabel = Resources.Strings.Get("FieldRequired")
+                Text = FirstTheme.Resources.Strings.Get("SurnameFieldLabel"),
+                NecessaryLabel = FirstTheme.Resources.Strings.Get("FieldRequired")
             };
-            Section.DataSource.Add(surname);
+            ((IList<ILorvaraListViewItem>)Section.DataSource).Add(surname);
 
             mail = new LorvaraTextObject()
             {
                 Tag = "email",
-                Text = Resources.Strings.Get("EmailAddressFieldLabel"),
-                NecessaryLabel = Resources.Strings.Get("FieldRequired")
+                Text = FirstTheme.Resources.Strings.Get("EmailAddressFieldLabel"),
+                NecessaryLabel = FirstTheme.Resources.Strings.Get("FieldRequired")
             };
-            Section.DataSource.Add(mail);
+            ((IList<ILorvaraListViewItem>)Section.DataSource).Add(mail);
 
             password = new LorvaraTextObject()
             {
                 Tag = "password",
-                Text = Resources.Strings.Get("PasswordFieldLabel"),
+                Text = FirstTheme.Resources.Strings.Get("PasswordFieldLabel"),
                 IsPassword = true,
-                NecessaryLabel = Resources.Strings.Get("FieldRequired")
+                NecessaryLabel = FirstTheme.Resources.Strings.Get("FieldRequired")
             };
-            Section.DataSource.Add(password);
+            ((IList<ILorvaraListViewItem>)Section.DataSource).Add(password);
 
             confirmPassword = new LorvaraTextObject()
             {
                 Tag = "controllo_password",
-                Text = Resources.Strings.Get("MatchPasswordFieldLabel"),
+                Text = FirstTheme.Resources.Strings.Get("MatchPasswordFieldLabel"),
                 IsPassword = true,
-                NecessaryLabel = Resources.Strings.Get("FieldRequired")
+                NecessaryLabel = FirstTheme.Resources.Strings.Get("FieldRequired")
             };
-            Section.DataSource.Add(confirmPassword);
+            ((IList<ILorvaraListViewItem>)Section.DataSource).Add(confirmPassword);
 
             // The friend code is prefilled from the configured inbound code and can be left empty.
             if (global::Prometheus.Core.Configs.HasCashBackMultilivello || global::Prometheus.Core.Configs.HasCashBack)
@@ -155,10 +155,10 @@ namespace Prometheus.FirstTheme.User
                 {
                     Tag = "code_amico",
                     Value = global::Prometheus.Core.Configs.FromCodiceAmico,
-                    Text = Resources.Strings.Get("FriendCodeFieldLabel"),
+                    Text = FirstTheme.Resources.Strings.Get("FriendCodeFieldLabel"),
                     IsNecessary = false
                 };
-                Section.DataSource.Add(friendCode);
+                ((IList<ILorvaraListViewItem>)Section.DataSource).Add(friendCode);
             }
 
             // The agent field is shown only when agent handling is enabled, the page was not
@@ -170,10 +170,10 @@ namespace Prometheus.FirstTheme.User
                 {
                     Tag = "codice_agente",
                     Value = global::Prometheus.Core.Configs.FromCodiceAgente,
-                    Text = Resources.Strings.Get("AgentCodeFieldLabel"),
+                    Text = FirstTheme.Resources.Strings.Get("AgentCodeFieldLabel"),
                     IsNecessary = false
                 };
-                Section.DataSource.Add(agentCode);
+                ((IList<ILorvaraListViewItem>)Section.DataSource).Add(agentCode);
             }
             // communityView stays null when the activity has no community, and FieldsToDictionary
             // checks for that.
@@ -185,9 +185,9 @@ namespace Prometheus.FirstTheme.User
                     IsNecessary = false,
                     CustomView = communityView,
                     Tag = "community_field",
-                    NecessaryLabel = Resources.Strings.Get("FieldRequired")
+                    NecessaryLabel = FirstTheme.Resources.Strings.Get("FieldRequired")
                 };
-                Section.DataSource.Add(communityField);
+                ((IList<ILorvaraListViewItem>)Section.DataSource).Add(communityField);
             }
 
             // Privacy consent is the only required custom field, so registration cannot pass the
@@ -199,9 +199,9 @@ namespace Prometheus.FirstTheme.User
                 IsNecessary = true,
                 CustomView = privacyView,
                 Tag = "privacy",
-                NecessaryLabel = Resources.Strings.Get("FieldRequired")
+                NecessaryLabel = FirstTheme.Resources.Strings.Get("FieldRequired")
             };
-            Section.DataSource.Add(privacyField);
+            ((IList<ILorvaraListViewItem>)Section.DataSource).Add(privacyField);
 
             StackLayout buttonContainer = new StackLayout
             {
@@ -216,7 +216,7 @@ namespace Prometheus.FirstTheme.User
             {
                 CustomView = buttonContainer
             };
-            FooterSection.DataSource.Add(footerContainer);
+            ((IList<ILorvaraListViewItem>)FooterSection.DataSource).Add(footerContainer);
 
             // The footer section holding the submit button must be added after the main section so
             // the button renders below the form.
@@ -277,7 +277,7 @@ namespace Prometheus.FirstTheme.User
                 }
                 else
                 {
-                    result = new CheckResult(false, Resources.Strings.Get("PasswordMismatchError"));
+                    result = new CheckResult(false, FirstTheme.Resources.Strings.Get("PasswordMismatchError"));
                 }
             }
             else

@@ -19,10 +19,10 @@ namespace Prometheus.FirstTheme.User
         public ResetPasswordPage()
         {
             InitializeComponent();
-            passwordLabel.Text = Resources.Strings.Get("ResetPswLabel");
-            ResetButton.Text = Resources.Strings.Get("ResetPassword").ToUpper();
+            passwordLabel.Text = FirstTheme.Resources.Strings.Get("ResetPswLabel");
+            ResetButton.Text = FirstTheme.Resources.Strings.Get("ResetPassword").ToUpper();
             ResetButton.MainColor = Configs.MainColors[0];
-            Title = Resources.Strings.Get("ResetPassword").CapitalizeFirst();
+            Title = FirstTheme.Resources.Strings.Get("ResetPassword").CapitalizeFirst();
         }
 
         /// <summary>

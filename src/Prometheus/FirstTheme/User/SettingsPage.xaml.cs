@@ -25,7 +25,6 @@ namespace Prometheus.FirstTheme.User
 		/// </summary>
 		public bool flag { set; get; } = true;
 		Dictionary<string, string> _bannedBeacons { set; get; }
-		LorvaraFormListView listview;
 
 		public LorvaraFormListView ListView
 		{
@@ -93,7 +92,7 @@ namespace Prometheus.FirstTheme.User
 						var myPopups = new FormListViewSection()
 						{
 							DataSource = res.categorie,
-							SectionTitle = Resources.Strings.Get("SettingsMessage")
+							SectionTitle = FirstTheme.Resources.Strings.Get("SettingsMessage")
 						};
 						secs.Add(myPopups);
 
@@ -101,11 +100,11 @@ namespace Prometheus.FirstTheme.User
 						{
 							// Only the first news row gets its text overwritten with the localized
 							// label.
-							res.news[0].Text = Resources.Strings.Get("NewNews");
+							res.news[0].Text = FirstTheme.Resources.Strings.Get("NewNews");
 							var myNews = new FormListViewSection()
 							{
 								DataSource = res.news,
-								SectionTitle = Resources.Strings.Get("NewsNotification")
+								SectionTitle = FirstTheme.Resources.Strings.Get("NewsNotification")
 							};
 							secs.Add(myNews);
 						}
@@ -116,7 +115,7 @@ namespace Prometheus.FirstTheme.User
 							var myCommunity = new FormListViewSection()
 							{
 								DataSource = res.community,
-								SectionTitle = Resources.Strings.Get("notifiche_community")
+								SectionTitle = FirstTheme.Resources.Strings.Get("notifiche_community")
 							};
 							secs.Add(myCommunity);
 						}
@@ -155,7 +154,7 @@ namespace Prometheus.FirstTheme.User
 			_bannedBeacons = UserPreferences.JsonGet<Dictionary<string, string>>("_banned_popup_dictionary", new Dictionary<string, string>());
 			var myFormListView = new FormListViewSection()
 			{
-				SectionTitle = Resources.Strings.Get("BannedBeacons"),
+				SectionTitle = FirstTheme.Resources.Strings.Get("BannedBeacons"),
 			};
 			var beacons = new ObservableCollection<ILorvaraListViewItem>();
 			foreach (var key in _bannedBeacons.Keys)

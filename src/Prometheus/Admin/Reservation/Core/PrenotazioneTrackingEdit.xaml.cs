@@ -76,7 +76,7 @@ namespace Prometheus.Admin.Reservation.Core {
             field.Text = "Testo";
             field.IsNecessary = false;
             field.NecessaryLabel = global::Prometheus.FirstTheme.Resources.Strings.Get("FieldRequired", null);
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             FormListView.ReloadListView(false);
             if(IsAgente == 0) {
                 List<ILorvaraListCheckChildren> opts = new List<ILorvaraListCheckChildren>();
@@ -102,7 +102,7 @@ namespace Prometheus.Admin.Reservation.Core {
                 field.Text = "Solo per operatori";
                 field.IsNecessary = false;
                 field.NecessaryLabel = global::Prometheus.FirstTheme.Resources.Strings.Get("FieldRequired", null);
-                Section.DataSource.Add(field);
+                ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
                 FormListView.ReloadListView(false);
             }
 
@@ -122,7 +122,7 @@ namespace Prometheus.Admin.Reservation.Core {
             field.Text = "allegati";
             field.IsNecessary = false;
             field.NecessaryLabel = global::Prometheus.FirstTheme.Resources.Strings.Get("FieldRequired", null);
-            Section.DataSource.Add(field);
+            ((List<ILorvaraListViewItem>)Section.DataSource).Add(field);
             FormListView.ReloadListView(false);
             FormListView.HeightRequest = 480;
         }

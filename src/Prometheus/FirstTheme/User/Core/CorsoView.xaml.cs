@@ -25,12 +25,12 @@ namespace Prometheus.FirstTheme.User.Core
 		{
 			InitializeComponent ();
 
-			corsoTitle.Text = Resources.Strings.Get("Course", null) + ": ";
+			corsoTitle.Text = FirstTheme.Resources.Strings.Get("Course", null) + ": ";
 			corsoTitle.TextColor = Configs.MainColors [0];
 
 			corsoValue.Text = corso.corso;
 
-			dataTitle.Text = Resources.Strings.Get("ExpirationDate", null) + ": ";
+			dataTitle.Text = FirstTheme.Resources.Strings.Get("ExpirationDate", null) + ": ";
 			dataTitle.TextColor = Configs.MainColors [0];
 			// When data_scadenza is empty or cannot be parsed the date label stays unset instead
 			// of throwing; parsing follows the device culture.
@@ -43,7 +43,7 @@ namespace Prometheus.FirstTheme.User.Core
 				
 			}
 
-			importoTitle.Text = Resources.Strings.Get("Amount2", null) + ": ";
+			importoTitle.Text = FirstTheme.Resources.Strings.Get("Amount2", null) + ": ";
 			importoTitle.TextColor = Configs.MainColors [0];
 			// The total is shown exactly as received, with no number formatting.
 			importoValue.Text = corso.totale;

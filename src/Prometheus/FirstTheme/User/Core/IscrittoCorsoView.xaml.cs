@@ -10,6 +10,7 @@ using Valsaria.Resources;
 using Prometheus.Core;
 using Prometheus.Navigation;
 using Rg.Plugins.Popup.Services;
+using Prometheus.Core.Utils.UI;
 using Rg.Plugins.Popup.Pages;
 using System.Net.Http;
 
@@ -78,7 +79,7 @@ namespace Prometheus.FirstTheme.User.Core
 
 				certificatoTitle.Text = Strings.Get("Cert", null) + ": ";
 				certificatoTitle.TextColor = Configs.MainColors [0];
-				certificatoValue.Text = iscritto.certificato.name;
+				certificatoValue.Text = iscritto.certificato.filename;
 				var certificatoTap = new TapGestureRecognizer () { NumberOfTapsRequired = 1 };
 				// Opens the certificate path in an external viewer; a malformed or missing URI is
 				// ignored.
@@ -110,7 +111,7 @@ namespace Prometheus.FirstTheme.User.Core
 				SubmitButton.IsEnabled = picker.IsValueValid ();
 			};
 
-			SuperPage = ControllerPage.GetCurrentPage();
+			SuperPage = ControllerPage.GetCurrentPage() as NewAccountDetailPage;
 
 			// Must exist before the picker raises OnChange, whose handler touches SubmitButton.
 			SubmitButton = new ActionButton(Strings.Get("Send", null), null) { BackgroundColor = Configs.MainColors[0], TextColor = Configs.TertiaryColor, CornerRadius = 7, WidthRequest = 100 };

@@ -42,10 +42,10 @@ namespace Prometheus.FirstTheme.User.Core
 			}
 			else
 			{
-				CreditTitle.Text = Resources.Strings.Get("tuo_buono_spesa", null).ToUpper();
+				CreditTitle.Text = FirstTheme.Resources.Strings.Get("tuo_buono_spesa", null).ToUpper();
 				CreditVal.Text = "Valore: " + Prometheus.NumberFormat(_currentUser.valore_credito, true);
-				VisMovButton.Text = Resources.Strings.Get("mov_buono_spesa_upper", null);
-				TransferCreditButton.Text = Resources.Strings.Get("trasf_buono_spesa_upper", null);
+				VisMovButton.Text = FirstTheme.Resources.Strings.Get("mov_buono_spesa_upper", null);
+				TransferCreditButton.Text = FirstTheme.Resources.Strings.Get("trasf_buono_spesa_upper", null);
 			}
 			VisMovButton.MainColor = Configs.MainColors [0];
 
