@@ -17,8 +17,8 @@ namespace Prometheus.Tests
 		}
 
 		/// <summary>Runs f on the app's main thread.</summary>
-		public static T Main<T>(Func<T> f) { Host(); return global::Host.HostApp.Loop.Invoke(f); }
-		public static void Main(Action a) { Host(); global::Host.HostApp.Loop.Invoke(a); }
+		public static T OnMain<T>(Func<T> f) { Host(); return global::Host.HostApp.Loop.Invoke(f); }
+		public static void OnMain(Action a) { Host(); global::Host.HostApp.Loop.Invoke(a); }
 
 		public static T Wait<T>(Task<T> t)
 		{

@@ -58,7 +58,7 @@ namespace Prometheus.Tests
 		static (HttpResponse Response, Exception Error) Call(Action<AppHttpHelper> send)
 		{
 			var done = new TaskCompletionSource<(HttpResponse, Exception)>();
-			Boot.Main(() =>
+			Boot.OnMain(() =>
 			{
 				var h = new AppHttpHelper();
 				h.OnResult += (s, e) => done.TrySetResult((((HttpHelperEventArgs<HttpResponse>)e).response, null));

@@ -23,7 +23,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void FormBuildsChecksReadsBackByTagAndClears()
 		{
-			Boot.Main(() =>
+			Boot.OnMain(() =>
 			{
 				var form = new LorvaraFormListView();
 				var nav = new Xamarin.Forms.NavigationPage(new ContentPage { Content = form });

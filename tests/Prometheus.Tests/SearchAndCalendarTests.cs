@@ -33,7 +33,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void SearchPageAsksForOneSegmentAtATimeUntilAnEmptyOne()
 		{
-			Boot.Main(() =>
+			Boot.OnMain(() =>
 			{
 				var page = new Search();
 				var requests = new List<NewSearchEventArgs>();
@@ -70,7 +70,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void CalendarShowsTheMonthGridWithEventDots()
 		{
-			Boot.Main(() =>
+			Boot.OnMain(() =>
 			{
 				var calendar = new Calendar();
 				var days = calendar.CalendarGrid.Children.OfType<StackLayout>().Where(c => c.Children.FirstOrDefault() is Valsaria.UI.Widgets.GridButton).ToList();

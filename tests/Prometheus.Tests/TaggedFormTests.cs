@@ -12,7 +12,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void FormPageCollectsVisibleFieldsChecksThemAndMakesADictionary()
 		{
-			Boot.Main(() =>
+			Boot.OnMain(() =>
 			{
 				var nome = new TaggedEntry { Tag = "nome", Title = "Nome" };
 				var privacy = new TaggedSwitch { Tag = "privacy", Title = "Privacy", IsRequired = false };
