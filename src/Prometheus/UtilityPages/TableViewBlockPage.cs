@@ -24,6 +24,8 @@ namespace Prometheus.UtilityPages {
 
         public bool CanLoadMore { get; set; } = true;
 
+        public SearchNavigationBar SearchNavBar;
+
         public TableViewBlockPage(DynamicBlockPage owner, bool isRootPage, bool isModalPage, EventHandler onClosed)
         {
             _owner = owner;
@@ -47,8 +49,16 @@ namespace Prometheus.UtilityPages {
                     LoadItems?.Invoke(this, EventArgs.Empty);
             };
 
-            // A root page keeps the menu; a modal one gets its own close button.
-            if (!isRootPage && isModalPage)
+            // A page in the app's navigation gets the search bar, as WebViewPage does; a modal one
+            // gets its own close button instead.
+            if (!isModalPage)
+            {
+                Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
+                SearchNavBar = new SearchNavigationBar(isRootPage, false);
+                HeaderContent = SearchNavBar;
+                HeaderContentView.HeightRequest = 78;
+            }
+            else if (!isRootPage)
             {
                 ToolbarItems.Add(new ToolbarItem(Strings.Get("Close"), "Close.png", async () =>
                 {
@@ -88,6 +98,8 @@ namespace Prometheus.UtilityPages {
         public void SetTitle(string title)
         {
             Title = title;
+            if (SearchNavBar != null)
+                SearchNavBar.Title = title;
         }
 
         public void SetBackgroundColor(string color)

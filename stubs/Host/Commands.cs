@@ -1,0 +1,238 @@
+// The user's hand on the phone: each command line does what a touch, a key or an incoming intent does on Android.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Acr.UserDialogs;
+using Newtonsoft.Json.Linq;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using ZXing.Net.Mobile.Forms;
+using App = Prometheus.Prometheus;
+
+namespace Host
+{
+	public static partial class HostApp
+	{
+		static bool sleeping;
+
+		/// <summary>Runs one command; returns the screen once the app has settled, or a one-line error.</summary>
+		public static string Step(string line)
+		{
+			line = line.Trim();
+			var space = line.IndexOf(' ');
+			var verb = space < 0 ? line : line.Substring(0, space);
+			var arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+			string error;
+			try { error = Loop.Invoke(() => Run(verb.ToLowerInvariant(), arg)); }
+			catch (Exception e) { error = e.GetType().Name + ": " + e.Message; }
+			return error != null ? "error: " + error + "\n" : Settle();
+		}
+
+		static string Run(string verb, string arg)
+		{
+			Sync();
+			switch (verb)
+			{
+				case "screen": return null;
+				case "tap": return Tap(arg);
+				case "type": return Split(arg, " into ", out var text, out var field) ? TypeInto(text, field) : "usage: type TEXT into FIELD";
+				case "pick": return Split(arg, " in ", out var option, out var picker) && Find(Inputs(), picker) != null ? Pick(option, picker) : PickFile(arg);
+				case "toggle": return Toggle(arg);
+				case "answer": return Answer(arg);
+				case "back": return Back();
+				case "link": return Link(arg);
+				case "push": return Push(arg);
+				case "scan": return Scan(arg);
+				case "sleep": if (!sleeping) { sleeping = true; App.SendSleep(); } return null;
+				case "resume": Resume(); return null;
+				default: return "unknown command '" + verb + "' (tap, type, pick, toggle, answer, back, link, push, scan, sleep, resume, screen, quit)";
+			}
+		}
+
+		static bool Split(string arg, string sep, out string left, out string right)
+		{
+			var i = arg.LastIndexOf(sep, StringComparison.OrdinalIgnoreCase);
+			left = i < 0 ? arg : arg.Substring(0, i).Trim();
+			right = i < 0 ? "" : arg.Substring(i + sep.Length).Trim();
+			return i >= 0;
+		}
+
+		static bool Eq(string a, string b) => b != null && string.Equals(a?.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
+		static bool Has(string a, string b) => a != null && a.IndexOf(b, StringComparison.OrdinalIgnoreCase) >= 0;
+
+		/// <summary>The item named by text: an exact text, name or label first, then one that contains it.</summary>
+		static Item Find(IEnumerable<Item> items, string text)
+		{
+			var list = items.ToList();
+			return list.FirstOrDefault(i => Eq(i.Text, text)) ?? list.FirstOrDefault(i => Eq(i.Name, text)) ?? list.FirstOrDefault(i => Eq(i.Label, text))
+				?? list.FirstOrDefault(i => Has(i.Text, text)) ?? list.FirstOrDefault(i => Has(i.Label, text));
+		}
+
+		static IEnumerable<Item> Inputs() => Walk().Where(i => i.Element is Picker || i.Element is DatePicker || i.Element is TimePicker || i.Element is Switch || i.Element is CheckBox);
+
+		static string Tap(string text)
+		{
+			var item = Find(Walk().Where(i => i.Tap != null), text);
+			if (item == null) return "nothing to tap: " + text;
+			item.Tap();
+			return null;
+		}
+
+		static string TypeInto(string text, string field)
+		{
+			var item = Find(Walk().Where(i => i.Element is Entry || i.Element is Editor || i.Element is SearchBar), field);
+			if (item == null) return "no field: " + field;
+			var view = (VisualElement)item.Element;
+			((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+			if (view is InputView input) input.Text = text;
+			if (view is SearchBar bar) { bar.Text = text; bar.OnSearchButtonPressed(); }
+			((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+			return null;
+		}
+
+		static string Pick(string option, string name)
+		{
+			var view = Find(Inputs(), name).Element;
+			switch (view)
+			{
+				case Picker p:
+					var index = p.Items.ToList().FindIndex(i => Eq(i, option));
+					if (index < 0) index = p.Items.ToList().FindIndex(i => Has(i, option));
+					if (index < 0) return "no option '" + option + "' in " + name + " (" + string.Join(" | ", p.Items) + ")";
+					p.SelectedIndex = index;
+					return null;
+				case DatePicker d when DateTime.TryParse(option, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date): d.Date = date; return null;
+				case TimePicker t when TimeSpan.TryParse(option, CultureInfo.InvariantCulture, out var time): t.Time = time; return null;
+				default: return "cannot pick '" + option + "' in " + name;
+			}
+		}
+
+		/// <summary>Hands a file to the camera, gallery or file chooser that waits first.</summary>
+		static string PickFile(string file)
+		{
+			var path = Path.GetFullPath(file);
+			if (!File.Exists(path)) return "no such file: " + path;
+			Action<string> done = null;
+			lock (fileWaits)
+				if (fileWaits.Count > 0) { done = fileWaits[0].Done; fileWaits.RemoveAt(0); }
+			if (done != null) { done(path); return null; }
+			var media = ((Plugin.Media.MediaImplementation)Plugin.Media.CrossMedia.Current).Pending.FirstOrDefault();
+			if (media != null) { media.Complete(path); return null; }
+			return Xamarin.Essentials.Headless.CompletePick(path) ? null : "nothing is waiting for a file";
+		}
+
+		static string Toggle(string name)
+		{
+			switch (Find(Inputs().Where(i => i.Element is Switch || i.Element is CheckBox), name)?.Element)
+			{
+				case Switch s: s.IsToggled = !s.IsToggled; return null;
+				case CheckBox c: c.IsChecked = !c.IsChecked; return null;
+				default: return "no switch: " + name;
+			}
+		}
+
+		/// <summary>Answers the dialog on top: a Forms alert, action sheet or prompt, else an Acr dialog.</summary>
+		static string Answer(string answer)
+		{
+			object dialog;
+			lock (dialogs) dialog = dialogs.LastOrDefault();
+			if (dialog == null)
+			{
+				var d = ((HeadlessUserDialogs)UserDialogs.Instance).Pending.LastOrDefault();
+				if (d == null) return "no dialog to answer";
+				if (Eq(answer, "cancel") || Eq(answer, d.CancelText)) return d.Complete(false) ? null : "this dialog cannot be cancelled";
+				d.Complete(true, Eq(answer, "ok") || Eq(answer, d.OkText) ? "" : answer);
+				return null;
+			}
+			switch (dialog)
+			{
+				case AlertArguments a:
+					if (Eq(answer, a.Accept) || (a.Accept != null && Eq(answer, "ok"))) a.SetResult(true);
+					else if (Eq(answer, a.Cancel) || Eq(answer, "cancel") || Eq(answer, "ok")) a.SetResult(false);
+					else return "answer " + Join(" or ", a.Accept, a.Cancel);
+					break;
+				case ActionSheetArguments s:
+					var buttons = (s.Buttons ?? Enumerable.Empty<string>()).Append(s.Destruction).Append(s.Cancel).Where(b => b != null).ToList();
+					var chosen = Eq(answer, "cancel") ? s.Cancel : buttons.FirstOrDefault(b => Eq(b, answer)) ?? buttons.FirstOrDefault(b => Has(b, answer));
+					if (chosen == null && !Eq(answer, "cancel")) return "answer one of: " + string.Join(" | ", buttons);
+					s.SetResult(chosen);
+					break;
+				case PromptArguments p:
+					p.SetResult(Eq(answer, "cancel") || Eq(answer, p.Cancel) ? null : Eq(answer, "ok") || Eq(answer, p.Accept) ? p.InitialValue ?? "" : answer);
+					break;
+			}
+			lock (dialogs) dialogs.Remove(dialog);
+			return null;
+		}
+
+		/// <summary>The Android back button: dismisses a dialog, else goes to the top popup, else to the page on top (modal pop, navigation pop); at the root the app goes to the background.</summary>
+		static string Back()
+		{
+			lock (dialogs)
+				if (dialogs.LastOrDefault() is object dialog) return Answer("cancel");
+			var acr = ((HeadlessUserDialogs)UserDialogs.Instance).Pending.LastOrDefault();
+			if (acr != null) { acr.Complete(false); return null; }
+			var popups = PopupNavigation.Instance.PopupStack;
+			if (popups.Count > 0)
+			{
+				var top = popups[popups.Count - 1];
+				if (!top.SendBackButtonPressed()) PopupNavigation.Instance.RemovePageAsync(top);
+				return null;
+			}
+			var root = App.NavigationProxy.ModalStack.LastOrDefault() ?? App.MainPage;
+			var path = new List<Page>();
+			Shown(root, path);
+			if (path.FirstOrDefault(p => (p is FlyoutPage || p is MasterDetailPage) && IsPresented(p)) is Page flyout) { SetPresented(flyout, false); return null; }
+			if (root != null && root.SendBackButtonPressed()) return null;
+			Record("app closed by back");
+			sleeping = true;
+			App.SendSleep();
+			return null;
+		}
+
+		static void Resume()
+		{
+			if (!sleeping) return;
+			sleeping = false;
+			App.SendResume();
+		}
+
+		/// <summary>A link opened from outside, as MainActivity hands the intent's data to the app: web links to HandleOpenUrl, the app's own scheme to HandleUrlScheme.</summary>
+		static string Link(string url)
+		{
+			if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) return "not a link: " + url;
+			Resume();
+			if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) { App.HandleOpenUrl(url); return null; }
+			var query = new Dictionary<string, string>();
+			foreach (var pair in uri.Query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries))
+			{
+				var kv = pair.Split('=', 2);
+				query[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1].Replace('+', ' ')) : "";
+			}
+			var segments = uri.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToList();
+			App.HandleUrlScheme(uri.Scheme, uri.Host, segments, query);
+			return null;
+		}
+
+		/// <summary>A push message, as the Firebase service hands its data to the app.</summary>
+		static string Push(string json)
+		{
+			JObject data;
+			try { data = JObject.Parse(json); }
+			catch (Exception e) { return "not a JSON object: " + e.Message; }
+			App.AppStatusWhenPush = App.CurrentApplicationStatus;
+			_ = App.HandleNotification(data.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.String ? (string)p.Value : p.Value.ToString(Newtonsoft.Json.Formatting.None)));
+			return null;
+		}
+
+		static string Scan(string text)
+		{
+			var scanner = Walk().Select(i => i.Element).OfType<ZXingScannerView>().FirstOrDefault(z => z.IsScanning);
+			if (scanner == null) return "no scanner on screen";
+			return scanner.RaiseScanResult(text) ? null : "the scanner did not take it";
+		}
+	}
+}
