@@ -240,7 +240,7 @@ class Api
 		var scheme = S.Activity["urlscheme"]?.ToString();
 		JsonNode Result(string tipo, string id, string titolo, string sotto, string testo) => new JsonObject
 		{
-			["tipo"] = tipo, ["id_elemento"] = id, ["titolo"] = titolo, ["sottotitolo"] = sotto, ["testo"] = testo, ["url"] = $"{scheme}dynamicpage/{tipo}/{id}",
+			["tipo"] = tipo, ["id_elemento"] = id, ["titolo"] = titolo, ["sottotitolo"] = sotto, ["testo"] = testo, ["url"] = $"{scheme}open?action=dynamicpage&id={tipo}&id_elemento={id}",
 		};
 		JsonNode Prod(Product p) => Result("prodotto", p.Id, p.Nome, Price(p), p.Descrizione);
 		var cats = S.Categories.Where(c => Has(c.Nome)).ToList();
@@ -290,7 +290,7 @@ class Api
 			["iscritto"] = new JsonObject
 			{
 				["id_iscritto"] = U.Id, ["id_attivita"] = ActivityId, ["iscritto"] = "1", ["community"] = "0",
-				["gestione_credito"] = false, ["gestione_crediti"] = false, ["utente"] = UserJson(U),
+				["gestione_credito"] = false, ["gestione_crediti"] = false, ["premio_pending"] = "", ["utente"] = UserJson(U),
 			},
 			["user"] = UserJson(U),
 			["invite_message"] = S.Configuration["invite_message"]?.DeepClone(),

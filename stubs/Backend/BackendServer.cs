@@ -36,6 +36,9 @@ public sealed class BackendServer
 		app.UseWebSockets();
 		app.Map("/ws/{**rest}", ctx => Socket(ctx, state, app.Lifetime.ApplicationStopping));
 		app.MapPost("/_control/socket", ctx => Control(ctx, state));
+		app.MapPost("/_control/fail/{endpoint}", ctx => Fail(ctx, state, true));
+		app.MapDelete("/_control/fail/{endpoint}", ctx => Fail(ctx, state, false));
+		app.MapDelete("/_control/sessions", ctx => { lock (state) state.Sessions.Clear(); return Reply(ctx, new JsonObject { ["success"] = 1 }); });
 		app.Map("/{host}/version_2/{**rest}", ctx => Dispatch(ctx, state));
 		app.MapFallback(ctx => Reply(ctx, Api.Error("unknown endpoint " + ctx.Request.Path)));
 		app.StartAsync().GetAwaiter().GetResult();
@@ -105,6 +108,15 @@ public sealed class BackendServer
 				body = new Api(state, p).Handle(endpoint);
 		}
 		await Reply(ctx, body, status);
+	}
+
+	/// <summary>POST /_control/fail/{endpoint}: the endpoint answers with a server error until the DELETE of the same path.</summary>
+	static Task Fail(HttpContext ctx, BackendState state, bool on)
+	{
+		var endpoint = ((string)ctx.Request.RouteValues["endpoint"]).ToLowerInvariant();
+		lock (state)
+			if (on) state.Failing.Add(endpoint); else state.Failing.Remove(endpoint);
+		return Reply(ctx, new JsonObject { ["success"] = 1 });
 	}
 
 	/// <summary>POST {type, id_coda_next, title, message}: tuo_turno without id_coda_next calls the next ticket, in_gestione takes id_coda_next in hand.</summary>

@@ -27,7 +27,7 @@ namespace Host
 			var arg = space < 0 ? "" : line.Substring(space + 1).Trim();
 			string error;
 			try { error = Loop.Invoke(() => Run(verb.ToLowerInvariant(), arg)); }
-			catch (Exception e) { error = e.GetType().Name + ": " + e.Message; }
+			catch (Exception e) { error = e.GetType().Name + ": " + e.Message; Console.Error.WriteLine(e); }
 			return error != null ? "error: " + error + "\n" : Settle();
 		}
 
@@ -201,7 +201,7 @@ namespace Host
 		}
 
 		/// <summary>A link opened from outside, as MainActivity hands the intent's data to the app: web links to HandleOpenUrl, the app's own scheme to HandleUrlScheme.</summary>
-		static string Link(string url)
+		internal static string Link(string url)
 		{
 			if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) return "not a link: " + url;
 			Resume();
@@ -217,13 +217,13 @@ namespace Host
 			return null;
 		}
 
-		/// <summary>A push message, as the Firebase service hands its data to the app.</summary>
-		static string Push(string json)
+		/// <summary>A push message, as the Firebase service hands its data to the app (launching: as MainApplication.ShowLocalNotification, which keeps the Launching status).</summary>
+		static string Push(string json, bool launching = false)
 		{
 			JObject data;
 			try { data = JObject.Parse(json); }
 			catch (Exception e) { return "not a JSON object: " + e.Message; }
-			App.AppStatusWhenPush = App.CurrentApplicationStatus;
+			if (!launching) App.AppStatusWhenPush = App.CurrentApplicationStatus;
 			_ = App.HandleNotification(data.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.String ? (string)p.Value : p.Value.ToString(Newtonsoft.Json.Formatting.None)));
 			return null;
 		}

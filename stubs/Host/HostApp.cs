@@ -97,8 +97,8 @@ namespace Host
 			return File.ReadAllText(file).Trim();
 		}
 
-		/// <summary>Creates the app as MainActivity does (LoadApplication) and sends start; returns the first screen.</summary>
-		public static string Start()
+		/// <summary>Creates the app as MainActivity does (LoadApplication) and sends start; returns the first screen. A push (JSON) launches it as a tapped notification does on a cold start: SplashActivity sets AppStatusWhenPush Launching, MainActivity hands the extras on.</summary>
+		public static string Start(string push = null)
 		{
 			syncTimer?.Dispose();
 			lock (dialogs) dialogs.Clear();
@@ -107,8 +107,10 @@ namespace Host
 			sleeping = false;
 			Loop.Invoke(() =>
 			{
+				if (push != null) global::Prometheus.Prometheus.AppStatusWhenPush = global::Prometheus.AppStatus.Launching;
 				App = new global::Prometheus.Prometheus();
 				App.SendStart();
+				if (push != null) Push(push, true);
 			});
 			syncTimer = new Timer(_ => Loop.Post(Sync), null, 100, 100);
 			return Settle();
@@ -151,8 +153,8 @@ namespace Host
 			foreach (var child in ((IElementController)e).LogicalChildren) Enable(child);
 		}
 
-		/// <summary>Waits until the app is quiet (no request in flight, the screen unchanged for a while), then returns the screen.</summary>
-		public static string Settle(int quietMs = 800, int maxMs = 20000)
+		/// <summary>Waits until the app is quiet (no request in flight, the screen unchanged for a while: HandleOpenUrl waits 700 ms on Android), then returns the screen.</summary>
+		public static string Settle(int quietMs = 1000, int maxMs = 20000)
 		{
 			var clock = Stopwatch.StartNew();
 			string last = null;

@@ -107,7 +107,12 @@ namespace Host
 
 		public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
-		public void OpenUriAction(Uri uri) => OpenedUris.Enqueue(uri);
+		/// <summary>Links the app's own intent filters take (SplashActivity: sampleapp:, http(s)://sampleapp.console.example) come back to it as "link" does.</summary>
+		public void OpenUriAction(Uri uri)
+		{
+			OpenedUris.Enqueue(uri);
+			if (uri.Scheme == "sampleapp" || uri.Host == "sampleapp.console.example") loop.Post(() => HostApp.Link(uri.OriginalString));
+		}
 
 		public void StartTimer(TimeSpan interval, Func<bool> callback)
 		{

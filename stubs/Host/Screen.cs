@@ -74,7 +74,7 @@ namespace Host
 			var sb = new StringBuilder();
 			var page = TopPage();
 			if (page == null) return "(no page)\n";
-			sb.Append("== ").Append(Clean(page.Title)).Append(" (").Append(page is Rg.Plugins.Popup.Pages.PopupPage ? "popup " : "").Append(page.GetType().Name).Append(")\n");
+			sb.Append("== ").Append(Clean(page.Title)).Append(" (").Append(page is Rg.Plugins.Popup.Pages.PopupPage ? "popup " : "").Append(page.GetType().Namespace?.Split('.').Last() + "." + page.GetType().Name).Append(")\n");
 			try
 			{
 				foreach (var i in Walk()) if (i.Line != null) sb.Append(i.Line).Append('\n');

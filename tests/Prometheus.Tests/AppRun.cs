@@ -1,0 +1,95 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using Backend;
+using Xunit;
+
+namespace Prometheus.Tests
+{
+	/// <summary>
+	/// The app on the host stand-in (its own process, a phone of its own) against a backend stand-in
+	/// of its own, driven by the host's commands as a user types them.
+	/// </summary>
+	sealed class AppRun : IDisposable
+	{
+		public readonly BackendServer Backend;
+		public BackendState State => Backend.State;
+		public string Screen { get; private set; }
+		readonly string data = Path.Combine(Path.GetTempPath(), "prometheus-run-" + Guid.NewGuid().ToString("N"));
+		Process host;
+
+		/// <summary>A backend from the seed (server popups off unless asked); <paramref name="seed"/> may change it before the app starts.</summary>
+		public AppRun(Action<BackendState> seed = null, bool popups = false)
+		{
+			Boot.Host(); // the app's texts, read by the tests
+			Backend = BackendServer.Start("http://127.0.0.1:0");
+			if (!popups) { State.Popups.Clear(); State.PromoPopups.Clear(); State.InfoPopups.Clear(); }
+			seed?.Invoke(State);
+			Screen = Launch();
+		}
+
+		string Launch()
+		{
+			var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+			// the host runs on the tests' own dependency set (it references the host, and the backend's framework)
+			var tests = Path.ChangeExtension(typeof(AppRun).Assembly.Location, null);
+			foreach (var a in new[] { "exec", "--runtimeconfig", tests + ".runtimeconfig.json", "--depsfile", tests + ".deps.json",
+				typeof(global::Host.HostApp).Assembly.Location, "--server", Backend.Url, "--data", data, "--lang", "it" })
+				start.ArgumentList.Add(a);
+			host = Process.Start(start);
+			return Read();
+		}
+
+		/// <summary>One screen: the lines up to the empty line that ends it.</summary>
+		string Read()
+		{
+			var sb = new StringBuilder();
+			string line;
+			while (!string.IsNullOrEmpty(line = host.StandardOutput.ReadLine())) sb.AppendLine(line);
+			return sb.ToString();
+		}
+
+		/// <summary>Closes the app and starts it again on the same phone, as a later launch does.</summary>
+		public string Relaunch()
+		{
+			Quit();
+			return Screen = Launch();
+		}
+
+		public string Do(string command)
+		{
+			host.StandardInput.WriteLine(command);
+			host.StandardOutput.ReadLine(); // the echo of the command
+			return Screen = Read();
+		}
+
+		/// <summary>Runs a command and asserts that the screen then shows each text.</summary>
+		public string Shows(string command, params string[] texts)
+		{
+			Do(command);
+			Sees(texts);
+			return Screen;
+		}
+
+		public void Sees(params string[] texts)
+		{
+			foreach (var t in texts) Assert.True(Screen.Contains(t), "missing \"" + t + "\" on:\n" + Screen);
+		}
+
+		public bool Called(string call) { lock (State) return State.Calls.Contains(call); }
+
+		void Quit()
+		{
+			host.StandardInput.WriteLine("quit");
+			if (!host.WaitForExit(10000)) host.Kill(true);
+		}
+
+		public void Dispose()
+		{
+			Quit();
+			Backend.StopAsync().Wait();
+			try { Directory.Delete(data, true); } catch (IOException) { }
+		}
+	}
+}
