@@ -55,6 +55,7 @@ class Api
 		"api_user_check_password.php" => U == null ? InvalidLogin() : U.Password == Get("password") ? Ok() : Error("Password errata", "wrong_password"),
 		"api_user_reset_password.php" => S.Users.Any(u => SameEmail(u, Get("email"))) ? Ok() : Error("Email non registrata", "unknown_email"),
 		"api_coda_casse.php" => Coda(),
+		"api_new_qrcode.php" => Action != "webpage" ? UnknownAction() : S.WebPages[Get("id") ?? ""] is JsonObject w ? Ok((JsonObject)w.DeepClone()) : Error("Pagina non trovata", "404"),
 		_ => Error("unknown endpoint " + endpoint, "unknown_endpoint"),
 	};
 

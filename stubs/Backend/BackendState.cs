@@ -98,6 +98,8 @@ public class BackendState
 	public JsonObject Templates { get; set; }
 	/// <summary>CMS pages by "type/id": pageTitle, PageBackgroundColor, login_required, blocks [{template, texts, urls}].</summary>
 	public JsonObject Pages { get; set; }
+	/// <summary>Pages of the /webpage/{id} links (api_new_qrcode.php "webpage"), by id: title, url.</summary>
+	public JsonObject WebPages { get; set; }
 	/// <summary>Blocks per section of a dynamic page.</summary>
 	public int SectionSize { get; set; } = 3;
 	public List<Category> Categories { get; set; } = new();
@@ -128,7 +130,7 @@ public class BackendState
 	public static BackendState Load(string path)
 	{
 		var s = JsonSerializer.Deserialize<BackendState>(File.ReadAllText(path), Json);
-		s.Configuration ??= new(); s.Activity ??= new(); s.Templates ??= new(); s.Pages ??= new();
+		s.Configuration ??= new(); s.Activity ??= new(); s.Templates ??= new(); s.Pages ??= new(); s.WebPages ??= new();
 		return s;
 	}
 

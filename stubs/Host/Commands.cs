@@ -18,7 +18,7 @@ namespace Host
 	{
 		static bool sleeping;
 
-		/// <summary>Runs one command; returns the screen once the app has settled, or a one-line error.</summary>
+		/// <summary>Runs one command; returns the screen once the app has settled (a link may pass HandleOpenUrl twice, 700 ms each), or a one-line error.</summary>
 		public static string Step(string line)
 		{
 			line = line.Trim();
@@ -27,8 +27,8 @@ namespace Host
 			var arg = space < 0 ? "" : line.Substring(space + 1).Trim();
 			string error;
 			try { error = Loop.Invoke(() => Run(verb.ToLowerInvariant(), arg)); }
-			catch (Exception e) { error = e.GetType().Name + ": " + e.Message; Console.Error.WriteLine(e); }
-			return error != null ? "error: " + error + "\n" : Settle();
+			catch (Exception e) { error = e.GetType().Name + ": " + e.Message; }
+			return error != null ? "error: " + error + "\n" : Settle(verb == "link" || verb == "push" ? 1600 : 1000);
 		}
 
 		static string Run(string verb, string arg)
@@ -46,9 +46,10 @@ namespace Host
 				case "link": return Link(arg);
 				case "push": return Push(arg);
 				case "scan": return Scan(arg);
+				case "scroll": return Scroll();
 				case "sleep": if (!sleeping) { sleeping = true; App.SendSleep(); } return null;
 				case "resume": Resume(); return null;
-				default: return "unknown command '" + verb + "' (tap, type, pick, toggle, answer, back, link, push, scan, sleep, resume, screen, quit)";
+				default: return "unknown command '" + verb + "' (tap, type, pick, toggle, answer, back, link, push, scan, scroll, sleep, resume, screen, quit)";
 			}
 		}
 
@@ -225,6 +226,16 @@ namespace Host
 			catch (Exception e) { return "not a JSON object: " + e.Message; }
 			if (!launching) App.AppStatusWhenPush = App.CurrentApplicationStatus;
 			_ = App.HandleNotification(data.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.String ? (string)p.Value : p.Value.ToString(Newtonsoft.Json.Formatting.None)));
+			return null;
+		}
+
+		/// <summary>A swipe to the bottom of the first scroll view on screen, where pages load their next part.</summary>
+		static string Scroll()
+		{
+			static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+			var sv = All(TopPage()).OfType<ScrollView>().FirstOrDefault();
+			if (sv == null) return "nothing to scroll";
+			((IScrollViewController)sv).SetScrolledPosition(0, Math.Max(sv.ContentSize.Height - sv.Height, sv.ScrollY + 1));
 			return null;
 		}
 

@@ -210,6 +210,8 @@ namespace Host
 				var text = Clean(string.Join(" | ", items.Skip(at).Select(i => i.Text).Where(t => !string.IsNullOrEmpty(t))));
 				if (text.Length == 0) text = Clean(own);
 				if (text.Length == 0) text = ItemText(item);
+				// a row that only shows a button: the touch lands on the button
+				if (items.Skip(at).Where(i => i.Tap != null).ToList() is var taps && taps.Count == 1 && taps[0].Element is Button && Clean(taps[0].Text) == text) tap = taps[0].Tap;
 				items.Insert(at, new Item { Line = quiet ? null : "row: " + text, Text = text, Element = e, Tap = tap });
 			}
 
