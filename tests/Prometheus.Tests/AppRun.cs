@@ -18,18 +18,20 @@ namespace Prometheus.Tests
 		public string Screen { get; private set; }
 		readonly string data = Path.Combine(Path.GetTempPath(), "prometheus-run-" + Guid.NewGuid().ToString("N"));
 		Process host;
+		readonly StringBuilder log = new StringBuilder();
 
 		/// <summary>A backend from the seed (server popups off unless asked); <paramref name="seed"/> may change it before the app starts.</summary>
-		public AppRun(Action<BackendState> seed = null, bool popups = false)
+		public AppRun(Action<BackendState> seed = null, bool popups = false, string push = null)
 		{
 			Boot.Host(); // the app's texts, read by the tests
 			Backend = BackendServer.Start("http://127.0.0.1:0");
 			if (!popups) { State.Popups.Clear(); State.PromoPopups.Clear(); State.InfoPopups.Clear(); }
 			seed?.Invoke(State);
-			Screen = Launch();
+			Screen = Launch(push);
 		}
 
-		string Launch()
+		/// <summary>Starts the host; a push given here launches the app, as a tap on a notification does.</summary>
+		string Launch(string push = null)
 		{
 			var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
 			// the host runs on the tests' own dependency set (it references the host, and the backend's framework)
@@ -37,6 +39,7 @@ namespace Prometheus.Tests
 			foreach (var a in new[] { "exec", "--runtimeconfig", tests + ".runtimeconfig.json", "--depsfile", tests + ".deps.json",
 				typeof(global::Host.HostApp).Assembly.Location, "--server", Backend.Url, "--data", data, "--lang", "it" })
 				start.ArgumentList.Add(a);
+			if (push != null) { start.ArgumentList.Add("--push"); start.ArgumentList.Add(push); }
 			host = Process.Start(start);
 			return Read();
 		}
@@ -61,7 +64,9 @@ namespace Prometheus.Tests
 		{
 			host.StandardInput.WriteLine(command);
 			host.StandardOutput.ReadLine(); // the echo of the command
-			return Screen = Read();
+			Screen = Read();
+			log.Append("> ").AppendLine(command).Append(Screen);
+			return Screen;
 		}
 
 		/// <summary>Runs a command and asserts that the screen then shows each text.</summary>
@@ -74,7 +79,33 @@ namespace Prometheus.Tests
 
 		public void Sees(params string[] texts)
 		{
-			foreach (var t in texts) Assert.True(Screen.Contains(t), "missing \"" + t + "\" on:\n" + Screen);
+			foreach (var t in texts) Assert.True(Screen.Contains(t), "missing \"" + t + "\"; the run:\n" + log);
+		}
+
+		/// <summary>Logs in from the menu's Account row.</summary>
+		public string LogIn(string email, string password)
+		{
+			Menu("row: Login");
+			Do("tap Login");
+			Do("type " + email + " into Indirizzo e-mail");
+			Do("type " + password + " into Password");
+			return Do("tap LOGIN");
+		}
+
+		/// <summary>Opens the menu with the Account group expanded, until it shows <paramref name="row"/> (a tap on the group opens or closes it).</summary>
+		public string Menu(string row)
+		{
+			for (var i = 0; i < 4 && !Screen.Contains(row); i++)
+				Do(Screen.Contains("(Navigation.MenuPage)") ? "tap Account" : "tap menu");
+			return Screen;
+		}
+
+		/// <summary>The menu's header, with the drawer opened if it is not open.</summary>
+		public void MenuHeader(string header)
+		{
+			Do("screen");
+			if (!Screen.Contains("(Navigation.MenuPage)")) Do("tap MenuIcon");
+			Sees(header);
 		}
 
 		public bool Called(string call) { lock (State) return State.Calls.Contains(call); }

@@ -53,5 +53,102 @@ namespace Prometheus.Tests
 			Assert.DoesNotContain("Cornetto", run.Screen);
 			run.Shows("tap Caffè espresso", "Miscela arabica della casa");
 		}
+	
+		[Fact]
+		public void MenuEntriesOpenTheirPagesForGuestCustomerAndAdmin()
+		{
+			using var run = new AppRun();
+			run.Shows("tap menu", "BAR AURORA", "row: Mettiti in Coda", "row: Il nostro menu");
+			run.Shows("tap Chi siamo", "Dal 1987 serviamo caffè");
+
+			run.LogIn("mario.rossi@example.com", "mario2024");
+			run.Menu("row: Logout");
+			run.Sees("MARIO ROSSI", "row: Profilo", "row: Logout");
+			Assert.DoesNotContain("Pannello di Gestione", run.Screen);
+
+			using var admin = new AppRun();
+			admin.LogIn("admin@example.com", "admin2024");
+			admin.Shows("tap Vai al pannello", "Admin.AdminPage", "Coda Casse", "Lista Clienti");
+			admin.Shows("tap menu", "GIULIA BIANCHI", "row: Pannello di Gestione");
+		}
+
+		[Fact]
+		public void StartUpAsksForMissingFieldsAndQueuesTheServerPopups()
+		{
+			using (var popups = new AppRun(s =>
+			{
+				s.Popups.Clear(); s.InfoPopups.Clear();
+				s.PromoPopups.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"id\":\"2\",\"titolo\":\"Aperitivo\",\"testo\":\"Spritz a 4 euro\",\"url\":\"\",\"image\":\"\"}"));
+			}, popups: true))
+			{
+				popups.Shows("screen", "Cappuccino e cornetto a 3 euro");
+				popups.Shows("tap Chiudi", "Spritz a 4 euro");
+				popups.Do("tap Chiudi");
+				Assert.DoesNotContain("popup", popups.Screen);
+			}
+
+			using var run = new AppRun(s => s.Users[0].Fields.Remove("11"));
+			run.LogIn("mario.rossi@example.com", "mario2024");
+			run.Sees("Telefono");
+			run.Do("type 3330001111 into Telefono");
+			run.Do("tap INVIA");
+			run.Do("tap Conferma");
+			lock (run.State) Assert.Equal("3330001111", run.State.Users[0].Fields["11"]);
+		}
+
+		[Fact]
+		public void DeepLinksReachTheirPagesAndAnUnknownRouteChangesNothing()
+		{
+			using var run = new AppRun();
+			run.Shows("link https://sampleapp.console.example/dynamicpage/pagina/1", "Dal 1987 serviamo caffè");
+			run.Shows("link sampleapp://open?action=product&id=2", "Miscela arabica della casa");
+			run.Shows("link https://sampleapp.console.example/app/AMICO1", "AMICO1");
+			run.Do("tap OK");
+			var before = run.Do("link https://sampleapp.console.example/dynamicpage/pagina/1");
+			Assert.Equal(before, run.Do("link https://sampleapp.console.example/no_such_route/1"));
+		}
+
+		[Fact]
+		public void PushMessagesShowTheirAlertWhileRunningAndOpenTheirPageOnLaunch()
+		{
+			using var run = new AppRun();
+			run.Shows("push {\"type\":\"pagina\",\"element_id\":\"1\",\"title_it\":\"Novità\",\"message_it\":\"Leggi chi siamo\"}", "Leggi chi siamo");
+			Assert.DoesNotContain("Dal 1987", run.Screen);
+			run.Do("tap Chiudi");
+			run.Shows("push {\"type\":\"simple_alert\",\"message\":\"Ciao a tutti\"}", "Ciao a tutti");
+
+			using var launched = new AppRun(push: "{\"type\":\"pagina\",\"element_id\":\"1\",\"title_it\":\"Novità\",\"message_it\":\"Leggi chi siamo\"}");
+			launched.Sees("Dal 1987 serviamo caffè");
+		}
+
+		[Fact]
+		public void LogoutFromTheMenuAndForcedLogoutOnAnInvalidToken()
+		{
+			using var run = new AppRun();
+			run.LogIn("mario.rossi@example.com", "mario2024");
+			run.Menu("row: Logout");
+			run.Shows("tap Logout", "Sei sicuro di voler eseguire il logout?");
+			run.Do("tap Logout");
+			lock (run.State) Assert.Empty(run.State.Sessions);
+			run.MenuHeader("BAR AURORA");
+
+			run.LogIn("mario.rossi@example.com", "mario2024");
+			lock (run.State) run.State.Sessions.Clear();
+			run.Shows("link https://sampleapp.console.example/dynamicpage/pagina/2", "non è più valido");
+			run.Do("tap OK");
+			run.Do("tap OK");
+			run.MenuHeader("BAR AURORA");
+		}
+
+		[Fact]
+		public void QueueMessagesOverTheWebsocketReachTheQueuePage()
+		{
+			using var run = new AppRun();
+			run.Shows("tap menu");
+			run.Shows("tap Mettiti in Coda", "1");
+			lock (run.State) Assert.Contains(run.State.Sockets, c => !string.IsNullOrEmpty(c.Device));
+			lock (run.State) run.State.CallNext();
+			run.Shows("screen", "tuo turno", "Cassa 1");
+		}
 	}
 }
