@@ -104,7 +104,9 @@ namespace Prometheus.Tests
 		public void MenuHeader(string header)
 		{
 			Do("screen");
-			if (!Screen.Contains("(Navigation.MenuPage)")) Do("tap MenuIcon");
+			// a page the app is still opening may cover the drawer once
+			for (var i = 0; i < 2 && !Screen.Contains("(Navigation.MenuPage)"); i++)
+				Do(Screen.Contains("toolbar: menu") ? "tap menu" : "tap MenuIcon");
 			Sees(header);
 		}
 

@@ -69,7 +69,8 @@ namespace Prometheus.Tests
 			using var admin = new AppRun();
 			admin.LogIn("admin@example.com", "admin2024");
 			admin.Shows("tap Vai al pannello", "Admin.AdminPage", "Coda Casse", "Lista Clienti");
-			admin.Shows("tap menu", "GIULIA BIANCHI", "row: Pannello di Gestione");
+			admin.MenuHeader("GIULIA BIANCHI");
+			admin.Sees("row: Pannello di Gestione");
 		}
 
 		[Fact]
