@@ -110,6 +110,17 @@ namespace Prometheus.Tests
 			Sees(header);
 		}
 
+		/// <summary>Waits (10 s at most) until the backend's state shows what the run should have done.</summary>
+		public void Waits(Func<BackendState, bool> done, string what)
+		{
+			for (var i = 0; i < 50; i++)
+			{
+				lock (State) if (done(State)) return;
+				System.Threading.Thread.Sleep(200);
+			}
+			Assert.Fail(what + " did not happen; the run:\n" + log);
+		}
+
 		public bool Called(string call) { lock (State) return State.Calls.Contains(call); }
 
 		void Quit()

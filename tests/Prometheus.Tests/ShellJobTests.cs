@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -92,9 +93,9 @@ namespace Prometheus.Tests
 			run.LogIn("mario.rossi@example.com", "mario2024");
 			run.Sees("Telefono");
 			run.Do("type 3330001111 into Telefono");
-			run.Do("tap INVIA");
+			run.Shows("tap INVIA", "Conferma");
 			run.Do("tap Conferma");
-			lock (run.State) Assert.Equal("3330001111", run.State.Users[0].Fields["11"]);
+			run.Waits(s => s.Users[0].Fields.GetValueOrDefault("11") == "3330001111", "saving the phone number");
 		}
 
 		[Fact]
@@ -130,7 +131,7 @@ namespace Prometheus.Tests
 			run.Menu("row: Logout");
 			run.Shows("tap Logout", "Sei sicuro di voler eseguire il logout?");
 			run.Do("tap Logout");
-			lock (run.State) Assert.Empty(run.State.Sessions);
+			run.Waits(s => s.Sessions.Count == 0, "ending the session");
 			run.MenuHeader("BAR AURORA");
 
 			run.LogIn("mario.rossi@example.com", "mario2024");
