@@ -58,10 +58,13 @@ namespace Prometheus.Tests
 		[Fact]
 		public void MenuEntriesOpenTheirPagesForGuestCustomerAndAdmin()
 		{
-			using var run = new AppRun();
-			run.Shows("tap menu", "BAR AURORA", "row: Mettiti in Coda", "row: Il nostro menu");
-			run.Shows("tap Chi siamo", "Dal 1987 serviamo caffè");
+			using (var guest = new AppRun())
+			{
+				guest.Shows("tap menu", "BAR AURORA", "row: Mettiti in Coda", "row: Il nostro menu");
+				guest.Shows("tap Chi siamo", "Dal 1987 serviamo caffè");
+			}
 
+			using var run = new AppRun();
 			run.LogIn("mario.rossi@example.com", "mario2024");
 			run.Menu("row: Logout");
 			run.Sees("MARIO ROSSI", "row: Profilo", "row: Logout");
@@ -69,9 +72,9 @@ namespace Prometheus.Tests
 
 			using var admin = new AppRun();
 			admin.LogIn("admin@example.com", "admin2024");
-			admin.Shows("tap Vai al pannello", "Admin.AdminPage", "Coda Casse", "Lista Clienti");
+			admin.Shows("tap Continua la navigazione");
 			admin.MenuHeader("GIULIA BIANCHI");
-			admin.Sees("row: Pannello di Gestione");
+			admin.Shows("tap Pannello di Gestione", "Admin.AdminPage", "Coda Casse", "Lista Clienti");
 		}
 
 		[Fact]
