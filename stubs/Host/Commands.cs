@@ -47,7 +47,7 @@ namespace Host
 				case "push": return Push(arg);
 				case "scan": return Scan(arg);
 				case "scroll": return Scroll();
-				case "sleep": if (!sleeping) { sleeping = true; App.SendSleep(); } return null;
+				case "sleep": if (!sleeping) { sleeping = true; Droid.Pause(); } return null;
 				case "resume": Resume(); return null;
 				default: return "unknown command '" + verb + "' (tap, type, pick, toggle, answer, back, link, push, scan, scroll, sleep, resume, screen, quit)";
 			}
@@ -187,46 +187,41 @@ namespace Host
 			var path = new List<Page>();
 			Shown(root, path);
 			if (path.FirstOrDefault(p => (p is FlyoutPage || p is MasterDetailPage) && IsPresented(p)) is Page flyout) { SetPresented(flyout, false); return null; }
-			if (root != null && root.SendBackButtonPressed()) return null;
-			Record("app closed by back");
-			sleeping = true;
-			App.SendSleep();
+			Droid.Back();
 			return null;
 		}
 
 		static void Resume()
 		{
-			if (!sleeping) return;
+			if (!sleeping && Droid.Top != null) return;
 			sleeping = false;
-			App.SendResume();
+			Droid.Resume();
 		}
 
-		/// <summary>A link opened from outside, as MainActivity hands the intent's data to the app: web links to HandleOpenUrl, the app's own scheme to HandleUrlScheme.</summary>
+		/// <summary>A link opened from outside the app, as Android hands it to the activity whose intent filter takes it.</summary>
 		internal static string Link(string url)
 		{
-			if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) return "not a link: " + url;
-			Resume();
-			if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) { App.HandleOpenUrl(url); return null; }
-			var query = new Dictionary<string, string>();
-			foreach (var pair in uri.Query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries))
-			{
-				var kv = pair.Split('=', 2);
-				query[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1].Replace('+', ' ')) : "";
-			}
-			var segments = uri.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToList();
-			App.HandleUrlScheme(uri.Scheme, uri.Host, segments, query);
+			if (!Uri.TryCreate(url, UriKind.Absolute, out _)) return "not a link: " + url;
+			sleeping = false;
+			Droid.View(url);
 			return null;
 		}
 
-		/// <summary>A push message, as the Firebase service hands its data to the app (launching: as MainApplication.ShowLocalNotification, which keeps the Launching status).</summary>
-		static string Push(string json, bool launching = false)
+		/// <summary>A push message, as Firebase hands its data to the head's messaging service.</summary>
+		static string Push(string json)
 		{
-			JObject data;
-			try { data = JObject.Parse(json); }
-			catch (Exception e) { return "not a JSON object: " + e.Message; }
-			if (!launching) App.AppStatusWhenPush = App.CurrentApplicationStatus;
-			_ = App.HandleNotification(data.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.String ? (string)p.Value : p.Value.ToString(Newtonsoft.Json.Formatting.None)));
+			if (!ParsePush(json, out var data, out var error)) return error;
+			Droid.Push(data);
 			return null;
+		}
+
+		static bool ParsePush(string json, out IDictionary<string, string> data, out string error)
+		{
+			data = null;
+			error = null;
+			try { data = JObject.Parse(json).Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.String ? (string)p.Value : p.Value.ToString(Newtonsoft.Json.Formatting.None)); }
+			catch (Exception e) { error = "not a JSON object: " + e.Message; }
+			return data != null;
 		}
 
 		/// <summary>A swipe to the bottom of the first scroll view on screen, where pages load their next part.</summary>

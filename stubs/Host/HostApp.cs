@@ -22,7 +22,7 @@ namespace Host
 		public static MainLoop Loop { get; private set; }
 		public static HostPlatformServices Platform { get; private set; }
 		public static string DataFolder { get; private set; }
-		public static global::Prometheus.Prometheus App { get; private set; }
+		public static global::Prometheus.Prometheus App => Application.Current as global::Prometheus.Prometheus;
 		public static readonly HostBadge Badge = new HostBadge();
 		static readonly List<object> dialogs = new List<object>();
 		static readonly List<string> events = new List<string>();
@@ -46,9 +46,8 @@ namespace Host
 				Xamarin.Essentials.Headless.CacheDirectory = Path.Combine(dataFolder, "cache");
 				DependencyService.RegisterSingleton<ISystemResourcesProvider>(new HostSystemResources());
 				DependencyService.RegisterSingleton<ISettings>(new FileSettings(Path.Combine(dataFolder, "settings.json")));
-				DependencyService.RegisterSingleton<IDeviceInfo>(new HostDeviceFacts(DeviceId(dataFolder)));
-				DependencyService.RegisterSingleton<ILocaleInfo>(new HostLocale(language ?? HostLocale.FromMachine()));
 				RegisterPhoneServices();
+				Droid.Boot(dataFolder, language ?? MachineLanguage(), DeviceId(dataFolder));
 				MessagingCenter.Subscribe<Page, AlertArguments>(gate, Page.AlertSignalName, (p, a) => { lock (dialogs) dialogs.Add(a); });
 				MessagingCenter.Subscribe<Page, ActionSheetArguments>(gate, Page.ActionSheetSignalName, (p, a) => { lock (dialogs) dialogs.Add(a); });
 				MessagingCenter.Subscribe<Page, PromptArguments>(gate, Page.PromptSignalName, (p, a) => { lock (dialogs) dialogs.Add(a); });
@@ -56,38 +55,27 @@ namespace Host
 			}
 		}
 
+		/// <summary>The services the app asks for that no class of the head implements; the head registers its own in MainActivity.</summary>
 		static void RegisterPhoneServices()
 		{
 			var location = new HostLocation();
-			var launcher = new HostAppLauncher();
-			var multiPicker = new HostMultiPicker();
-			var social = new HostSocial();
 			var contacts = new HostContacts();
-			DependencyService.RegisterSingleton<global::Prometheus.IPermissionRequester>(new HostPermissions());
 			DependencyService.RegisterSingleton<global::Prometheus.IMyLocation>(location);
 			DependencyService.RegisterSingleton<global::Prometheus.ILocationProvider>(location);
-			DependencyService.RegisterSingleton<IStatusBarHelper>(new HostStatusBar());
-			DependencyService.RegisterSingleton<global::Prometheus.ILocalNotificationHelper>(new HostNotifications());
 			DependencyService.RegisterSingleton<IPhoneService>(new HostPhone());
-			DependencyService.RegisterSingleton<IAppHandler>(launcher);
-			DependencyService.RegisterSingleton<IUrlSchemeManager>(launcher);
-			DependencyService.RegisterSingleton<IFileService>(launcher);
 			DependencyService.RegisterSingleton<IBadgeManager>(Badge);
-			DependencyService.RegisterSingleton<IPictureManager>(new HostPictures());
-			DependencyService.RegisterSingleton<IMultiMediaPickerInstanceService>(multiPicker);
-			DependencyService.RegisterSingleton<IMultiMediaPickerService>(multiPicker);
 			DependencyService.Register<IMediaPicker, HostMediaPicker>();
-			DependencyService.Register<IMediaPlayer, HostMediaPlayer>();
 			DependencyService.RegisterSingleton<global::Prometheus.Videocall.IAgoraService>(new HostAgora());
 			DependencyService.Register<global::Prometheus.Rtm.IAgoraRtmService, HostAgoraRtm>();
-			DependencyService.Register<global::Prometheus.Core.Social.ILoginService, HostSocial>();
-			DependencyService.RegisterSingleton<global::Prometheus.Core.Social.Facebook.IFacebookLoginService>(social);
-			DependencyService.RegisterSingleton<global::Prometheus.Core.Social.Facebook.IEventService>(social);
-			DependencyService.RegisterSingleton<Valsaria.Services.Social.Facebook.IShareService>(social);
-			DependencyService.RegisterSingleton<Valsaria.Services.Social.Facebook.IInviteService>(social);
-			DependencyService.RegisterSingleton<Valsaria.Services.Social.Google.IShareService>(social);
+			DependencyService.RegisterSingleton<Valsaria.Services.Social.Google.IShareService>(new HostGoogleShare());
 			DependencyService.RegisterSingleton<IAddContact>(contacts);
 			DependencyService.RegisterSingleton<IKeyboardService>(contacts);
+		}
+
+		static string MachineLanguage()
+		{
+			var code = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+			return string.IsNullOrEmpty(code) || code == "iv" ? "en" : code;
 		}
 
 		static string DeviceId(string folder)
@@ -97,7 +85,7 @@ namespace Host
 			return File.ReadAllText(file).Trim();
 		}
 
-		/// <summary>Creates the app as MainActivity does (LoadApplication) and sends start; returns the first screen. A push (JSON) launches it as a tapped notification does on a cold start: SplashActivity sets AppStatusWhenPush Launching, MainActivity hands the extras on.</summary>
+		/// <summary>Launches the app as the launcher does (SplashActivity, which starts MainActivity, which loads the app); returns the first screen. A push (JSON) launches it as a tapped notification does: its data are the launch intent's extras.</summary>
 		public static string Start(string push = null)
 		{
 			syncTimer?.Dispose();
@@ -105,13 +93,9 @@ namespace Host
 			lock (events) events.Clear();
 			lock (fileWaits) fileWaits.Clear();
 			sleeping = false;
-			Loop.Invoke(() =>
-			{
-				if (push != null) global::Prometheus.Prometheus.AppStatusWhenPush = global::Prometheus.AppStatus.Launching;
-				App = new global::Prometheus.Prometheus();
-				App.SendStart();
-				if (push != null) Push(push, true);
-			});
+			IDictionary<string, string> extras = null;
+			if (push != null && !ParsePush(push, out extras, out var error)) return error + "\n";
+			Loop.Invoke(() => Droid.Launch(extras));
 			syncTimer = new Timer(_ => Loop.Post(Sync), null, 100, 100);
 			return Settle();
 		}
@@ -153,7 +137,7 @@ namespace Host
 			foreach (var child in ((IElementController)e).LogicalChildren) Enable(child);
 		}
 
-		/// <summary>Waits until the app is quiet (no request in flight, the screen unchanged for a while: HandleOpenUrl waits 700 ms on Android), then returns the screen.</summary>
+		/// <summary>Waits until the app is quiet (no request in flight, no short timer still to tick, the screen unchanged for a while: HandleOpenUrl waits 700 ms on Android), then returns the screen.</summary>
 		public static string Settle(int quietMs = 1000, int maxMs = 20000)
 		{
 			var clock = Stopwatch.StartNew();
@@ -162,7 +146,7 @@ namespace Host
 			while (clock.ElapsedMilliseconds < maxMs)
 			{
 				var screen = Loop.Invoke(() => { Sync(); return Render(false); });
-				if (screen != last || HttpWatch.InFlight > 0) { last = screen; since = clock.ElapsedMilliseconds; }
+				if (screen != last || HttpWatch.InFlight > 0 || Platform.FirstTicksDue > 0) { last = screen; since = clock.ElapsedMilliseconds; }
 				else if (clock.ElapsedMilliseconds - since >= quietMs) break;
 				Thread.Sleep(50);
 			}

@@ -70,7 +70,6 @@ namespace Host
 		public HostPlatformServices(MainLoop loop) { this.loop = loop; }
 
 		/// <summary>Addresses the app asked the phone to open (browser, dialer, mail).</summary>
-		public readonly ConcurrentQueue<Uri> OpenedUris = new ConcurrentQueue<Uri>();
 
 		public bool IsInvokeRequired => !loop.IsMainThread;
 		public OSAppTheme RequestedTheme => OSAppTheme.Light;
@@ -107,18 +106,20 @@ namespace Host
 
 		public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
-		/// <summary>Links the app's own intent filters take (SplashActivity: sampleapp:, http(s)://sampleapp.console.example) come back to it as "link" does.</summary>
-		public void OpenUriAction(Uri uri)
-		{
-			OpenedUris.Enqueue(uri);
-			if (uri.Scheme == "sampleapp" || uri.Host == "sampleapp.console.example") loop.Post(() => HostApp.Link(uri.OriginalString));
-		}
+		/// <summary>As Xamarin.Forms' Android platform: a VIEW intent, which the app's own filters take back or another app opens.</summary>
+		public void OpenUriAction(Uri uri) => loop.Post(() => Droid.View(uri.OriginalString));
+
+		/// <summary>Timers started in the last moments whose first tick is still to come (the app is not quiet until they have ticked: the server's popups show on one).</summary>
+		public int FirstTicksDue;
 
 		public void StartTimer(TimeSpan interval, Func<bool> callback)
 		{
 			Timer timer = null;
+			var first = interval <= TimeSpan.FromSeconds(3);
+			if (first) Interlocked.Increment(ref FirstTicksDue);
 			timer = new Timer(_ => loop.Post(() =>
 			{
+				if (first) { first = false; Interlocked.Decrement(ref FirstTicksDue); }
 				if (callback()) timer.Change(interval, Timeout.InfiniteTimeSpan);
 				else timer.Dispose();
 			}), null, interval, Timeout.InfiniteTimeSpan);

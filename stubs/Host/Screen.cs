@@ -90,7 +90,6 @@ namespace Host
 			if (Badge.Count != 0) sb.Append("badge: ").Append(Badge.Count).Append('\n');
 			lock (events)
 			{
-				while (Platform.OpenedUris.TryDequeue(out var uri)) events.Add("open " + uri);
 				while (Xamarin.Essentials.Headless.Requests.TryDequeue(out var r)) events.Add(r);
 				foreach (var e in events) sb.Append("» ").Append(e).Append('\n');
 				if (takeEvents) events.Clear();

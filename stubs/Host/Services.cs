@@ -42,28 +42,4 @@ namespace Host
 
 		void Save() => File.WriteAllText(path, JsonConvert.SerializeObject(values));
 	}
-
-	public sealed class HostDeviceFacts : IDeviceInfo
-	{
-		public HostDeviceFacts(string uuid) { DeviceUuid = uuid; }
-		public string SystemVersion => "10";
-		public string DeviceOs => "Android";
-		public string DeviceUuid { get; }
-		public string ApplicationVersion => "1.0";
-		public int ScreenWidth => 1080;
-		public int ScreenHeight => 1920;
-		public string OSVersion => "10";
-	}
-
-	public sealed class HostLocale : ILocaleInfo
-	{
-		public HostLocale(string code) { LanguageCode = code; }
-		public string LanguageCode { get; }
-
-		public static string FromMachine()
-		{
-			var code = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-			return string.IsNullOrEmpty(code) || code == "iv" ? "en" : code;
-		}
-	}
 }

@@ -10,9 +10,18 @@ namespace Prometheus.Tests
 	/// <summary>Boots the host stand-in once per test run, as the Android activity would.</summary>
 	static class Boot
 	{
+		static readonly Lazy<bool> services = new Lazy<bool>(() =>
+		{
+			global::Prometheus.Droid.MainActivity.RegisterServices();
+			global::Prometheus.Droid.MainActivity.GetCurrentInstance = new Android.App.Activity(); // the activity the app is shown in
+			return true;
+		});
+
+		/// <summary>The process of the app starts, with the head's services registered as MainActivity does.</summary>
 		public static void Host()
 		{
 			global::Host.HostApp.Boot(Path.Combine(Path.GetTempPath(), "prometheus-tests-" + Environment.ProcessId), "it");
+			_ = services.Value;
 			Valsaria.Configs.Initialize();
 		}
 

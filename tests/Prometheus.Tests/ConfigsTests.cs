@@ -40,7 +40,7 @@ namespace Prometheus.Tests
 			Assert.False(q.ContainsKey("registration_id"));
 			Assert.False(q.ContainsKey("time"));
 			Assert.False(q.ContainsKey("lat"));
-			Assert.Equal("1920", q["device_height"]);
+			Assert.Equal("640", q["device_height"]); // dp: 1920 pixels at density 3
 
 			UserPreferences.Save("registration_id", "push-id");
 			AppConfigs.Lat = 45.1; AppConfigs.Lng = 9.2; AppConfigs.IsAppeal = true;

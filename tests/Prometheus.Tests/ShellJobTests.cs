@@ -86,7 +86,7 @@ namespace Prometheus.Tests
 				s.PromoPopups.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"id\":\"2\",\"titolo\":\"Aperitivo\",\"testo\":\"Spritz a 4 euro\",\"url\":\"\",\"image\":\"\"}"));
 			}, popups: true))
 			{
-				popups.Shows("screen", "Cappuccino e cornetto a 3 euro");
+				Assert.Contains("Cappuccino e cornetto a 3 euro", popups.Screen); // on the first screen, printed once the app is quiet
 				popups.Shows("tap Chiudi", "Spritz a 4 euro");
 				popups.Do("tap Chiudi");
 				Assert.DoesNotContain("popup", popups.Screen);

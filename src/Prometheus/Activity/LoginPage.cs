@@ -9,7 +9,6 @@ using Prometheus.Admin.Reservation.Core;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
 using Prometheus.Core.HttpResponses;
-using Prometheus.Core.Social;
 using Prometheus.Core.Social.Facebook;
 using Prometheus.Core.Utils;
 using Prometheus.FirstTheme.Activity;

@@ -255,7 +255,7 @@ namespace Prometheus.Droid
       pincustom.SetPosition(new LatLng(pin.position.Latitude, pin.position.Longitude));
       pincustom.SetTitle(pin.title);
 
-      if (pin.type == PinType.Generic)
+      if (pin.type == CustomMapPinType.Default)
       {
         pincustom.SetIcon(BitmapDescriptorFactory.FromResource(Resource.Drawable.pinx));
       }

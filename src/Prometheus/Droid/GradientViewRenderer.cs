@@ -54,7 +54,7 @@ namespace Prometheus.Droid
 
             try
             {
-                var view = e.NewElement as Prometheus.Utils.GradientView;
+                var view = e.NewElement as global::Prometheus.Utils.GradientView;
                 if (view != null)
                 {
                     StartColor = view.StartColor;

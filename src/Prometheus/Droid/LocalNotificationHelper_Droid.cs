@@ -47,7 +47,7 @@ namespace Prometheus.Droid
             builder.SetContentText(content);
             // Auto-cancel removes the notification once it is tapped.
             builder.SetAutoCancel(true);
-            builder.SetSmallIcon(Prometheus.Droid.Resource.Drawable.notification);
+            builder.SetSmallIcon(Resource.Drawable.notification);
 
             return builder.Build();
         }

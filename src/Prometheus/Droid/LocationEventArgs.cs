@@ -1,5 +1,4 @@
 using System;
-using Clave.Expressive.Demo.WebService.JSON;
 using Valsaria.Utils;
 
 namespace Prometheus.Droid

@@ -127,16 +127,14 @@ namespace Prometheus.Droid
                 resultIntent.PutExtra(kv.Key, kv.Value);
             }
 
-            int pendingIntentId = 0;
-
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this, pendingIntentId, resultIntent, PendingIntentFlags.OneShot);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, pendingIntentId++, resultIntent, PendingIntentFlags.OneShot);
 
             Android.App.Notification.Builder builder = new Android.App.Notification.Builder(this)
                         .SetAutoCancel(true)
                         .SetContentIntent(pendingIntent)
                         .SetContentTitle(title)
                         .SetContentText(body)
-                        .SetSmallIcon(Prometheus.Droid.Resource.Drawable.notification);
+                        .SetSmallIcon(Resource.Drawable.notification);
 
             Android.App.Notification notification = builder.Build();
 

@@ -99,21 +99,20 @@ namespace Prometheus.Navigation
             }
             
             // Fallback poll every 10 seconds: once configuration has loaded at least once and an
-            // activity exists, the main page is shown even if no load event fired. Returning false
-            // stops the timer.
+            // activity exists, the main page is shown if no load event has shown it yet. Returning
+            // false stops the timer.
             Device.StartTimer(TimeSpan.FromSeconds(10), () =>
             {
                 var p = Configs.LoadAtLeasOnce && Configs.CurrentActivity != null;
-                if (p)
+                if (p && !_permissionRequested)
                     ReplaceMainPage();
                 return !p;
             });
         }
 
         /// <summary>
-        /// Swaps in the themed main page only after permissions are handled; it can run from both
-        /// the load-finished handler and the 10-second poll, and nothing here stops it from running
-        /// twice.
+        /// Swaps in the themed main page only after permissions are handled; it runs from the
+        /// load-finished handler, or from the 10-second poll when that handler has not run.
         /// </summary>
         private async void ReplaceMainPage()
         {

@@ -12,6 +12,17 @@ namespace Prometheus.Admin.Core
 	{
 		static readonly Regex UrlRegex = new Regex(@"(https?://|www\.)\S+", RegexOptions.IgnoreCase);
 
+		public static readonly BindableProperty HyperLinkColorProperty = BindableProperty.Create(nameof(HyperLinkColor), typeof(Color), typeof(HyperLinkLabel), Color.Blue);
+
+		/// <summary>
+		/// Colour of the addresses in the text; only the platform renderer applies it.
+		/// </summary>
+		public Color HyperLinkColor
+		{
+			get => (Color)GetValue(HyperLinkColorProperty);
+			set => SetValue(HyperLinkColorProperty, value);
+		}
+
 		public HyperLinkLabel()
 		{
 			var tap = new TapGestureRecognizer();

@@ -6,7 +6,6 @@ using Stripe;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Valsaria.Utils;
-using Valsaria.Utils.UI;
 using Valsaria.Services;
 using Prometheus.Droid;
 using System.Threading.Tasks;

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Prometheus.FirstTheme.Messages.ChatWD.Media;
+using Valsaria.Services.Media.Core;
 
 namespace Prometheus.Droid.Chat.Media
 {

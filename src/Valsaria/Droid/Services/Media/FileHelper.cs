@@ -33,7 +33,7 @@ namespace Valsaria.Droid.Services.Media
 
                     if ("primary".Equals(type.ToLower()))
                     {
-                        return Android.OS.Environment.GetExternalStoragePublicDirectory(type) + "/" + split[1];
+                        return Android.OS.Environment.ExternalStorageDirectory + "/" + split[1];
                     }
                 }
                 // DownloadsProvider

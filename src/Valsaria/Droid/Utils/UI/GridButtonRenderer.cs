@@ -2,7 +2,6 @@ using System.ComponentModel;
 using Android.Content;
 using Android.Graphics;
 using Android.Widget;
-using Prometheus.Droid.Utils.UI;
 using Valsaria.UI.Widgets;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

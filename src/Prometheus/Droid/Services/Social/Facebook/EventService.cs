@@ -9,7 +9,7 @@ namespace Prometheus.Droid.Services.Social.Facebook
     /// Turns shared event names into Facebook AppEvents names and payload dictionaries into Android
     /// bundles.
     /// </summary>
-    public class EventService : Prometheus.Core.Social.Facebook.IEventService
+    public class EventService : global::Prometheus.Core.Social.Facebook.IEventService
     {
         public void TrackEvent(global::Prometheus.Core.Social.Facebook.FBAppEventName eventToTrack, Dictionary<string, object> trackInfo)
         {

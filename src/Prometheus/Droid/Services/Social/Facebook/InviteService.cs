@@ -10,7 +10,7 @@ namespace Prometheus.Droid.Services.Social.Facebook
     {
         #region  Attributes
 
-        Activity _activity;
+        Android.App.Activity _activity;
 
         #endregion
 

@@ -1,0 +1,7 @@
+namespace Valsaria.Utils
+{
+    public interface IStripeHelper
+    {
+        void SetDefaultPublishableKey(string key);
+    }
+}
