@@ -4,8 +4,8 @@ using System.Text.Json.Nodes;
 
 namespace Backend;
 
-/// <summary>One request (run under the state's lock): the endpoint's work and its JSON reply.</summary>
-class Api
+/// <summary>One request (run under the state's lock): the endpoint's work and its JSON reply (the areas' endpoints are in Api.*.cs).</summary>
+partial class Api
 {
 	readonly BackendState S;
 	readonly Dictionary<string, string> P;
@@ -56,6 +56,10 @@ class Api
 		"api_user_reset_password.php" => S.Users.Any(u => SameEmail(u, Get("email"))) ? Ok() : Error("Email non registrata", "unknown_email"),
 		"api_coda_casse.php" => Coda(),
 		"api_new_qrcode.php" => Action != "webpage" ? UnknownAction() : S.WebPages[Get("id") ?? ""] is JsonObject w ? Ok((JsonObject)w.DeepClone()) : Error("Pagina non trovata", "404"),
+		// account
+		// content
+		// shop
+		// admin
 		_ => Error("unknown endpoint " + endpoint, "unknown_endpoint"),
 	};
 

@@ -84,9 +84,9 @@ public class SocketClient
 }
 
 /// <summary>
-/// Everything the stand-in knows, loaded from the seed file. Lock on it before changing it from outside a request.
+/// Everything the stand-in knows, loaded from the seed file (the areas' data are in BackendState.*.cs). Lock on it before changing it from outside a request.
 /// </summary>
-public class BackendState
+public partial class BackendState
 {
 	internal static readonly JsonSerializerOptions Json = new() { PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower, PropertyNameCaseInsensitive = true, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull, ReadCommentHandling = JsonCommentHandling.Skip };
 
