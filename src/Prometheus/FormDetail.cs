@@ -66,6 +66,7 @@ namespace Prometheus {
 			genericPage.HowManyPop = 2;
 			genericPage.alertTitle = "Grazie";
 			genericPage.alertText = "La tua richiesta è stata inviata";
+			genericPage.showAlert = true;
 			genericPage.Title = _form.titolo;
 			genericPage.DimensionamentoImpianto = _form.dimensionamento_impianto;
 

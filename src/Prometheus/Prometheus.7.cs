@@ -650,12 +650,12 @@ namespace Prometheus
             bool confirmred = await DisplayAlert("Tornare a " + Core.Configs.RetailerAppName + "?", "Vuoi tornare a " + Core.Configs.RetailerAppName + "?", "Ok", "Annulla", AlertKind.Generic);
             if (confirmred)
             {
-                // The demo is reset to a fixed app id and name, and both are persisted just as in
+                // The app goes back to its own app id and name, and both are persisted just as in
                 // ActivateDemo.
-                Core.Configs.CurrentAppId = "2307";
-                Core.Configs.CurrentAppName = "eltano";
-                Valsaria.Utils.UserPreferences.Save("current_app_id", "2307");
-                Valsaria.Utils.UserPreferences.Save("current_app_name", "eltano");
+                Core.Configs.CurrentAppId = Core.Configs.AppId;
+                Core.Configs.CurrentAppName = Core.Configs.AppName;
+                Valsaria.Utils.UserPreferences.Save("current_app_id", Core.Configs.AppId);
+                Valsaria.Utils.UserPreferences.Save("current_app_name", Core.Configs.AppName);
                 Core.Configs.CurrentActivity = null;
                 Valsaria.UI.Widgets.SmoothImageView.ClearImageCache();
                 Core.Configs.LoadAtLeasOnce = false;

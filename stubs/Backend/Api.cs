@@ -39,7 +39,7 @@ partial class Api
 	public JsonObject Handle(string endpoint) => endpoint switch
 	{
 		"api_app_configuration.php" => Configuration(),
-		"api_activity_profile.php" => Ok(new() { ["activity"] = S.Activity.DeepClone(), ["blocchi"] = new JsonArray(), ["galleria_sito"] = new JsonArray() }),
+		"api_activity_profile.php" => Ok(new() { ["activity"] = ActivityAsSeen(), ["blocchi"] = new JsonArray(), ["galleria_sito"] = new JsonArray() }),
 		"api_dynamic_page.php" => DynamicPage(),
 		"api_popup.php" => Popups(),
 		"api_rating.php" => Rate(),
@@ -49,17 +49,54 @@ partial class Api
 		"api_categorie.php" => Action == "get_categorie" ? Ok(new() { ["categorie"] = Categories() }) : UnknownAction(),
 		"api_user_login.php" => Login(),
 		"api_user_logout.php" => Logout(),
-		"api_user_data.php" => UserData(),
-		"api_user_fields_v2.php" => UserFields(),
-		"api_user_register.php" => Register(),
+		"api_user_data.php" => AccountData(),
+		"api_user_fields_v2.php" => Action == "change_profile_picture" ? ProfilePicture() : Get("id_form") != null ? Action == "save" ? FormSave() : FormFiles() : UserFields(),
+		"api_user_register.php" => Registration(),
 		"api_user_check_password.php" => U == null ? InvalidLogin() : U.Password == Get("password") ? Ok() : Error("Password errata", "wrong_password"),
-		"api_user_reset_password.php" => S.Users.Any(u => SameEmail(u, Get("email"))) ? Ok() : Error("Email non registrata", "unknown_email"),
+		"api_user_reset_password.php" => ResetPassword(),
 		"api_coda_casse.php" => Coda(),
-		"api_new_qrcode.php" => Action != "webpage" ? UnknownAction() : S.WebPages[Get("id") ?? ""] is JsonObject w ? Ok((JsonObject)w.DeepClone()) : Error("Pagina non trovata", "404"),
+		"api_new_qrcode.php" => Action == "check_qrcode" ? QrCode() : Action != "webpage" ? UnknownAction() : S.WebPages[Get("id") ?? ""] is JsonObject w ? Ok((JsonObject)w.DeepClone()) : Error("Pagina non trovata", "404"),
 		// account
+		"api_user_delete.php" => DeleteAccount(),
+		"api_user_credit_transfer.php" => CreditTransfer(),
+		"api_immobile.php" => Immobili(),
+		"api_user_settings.php" => UserSettings(),
+		"api_geocoding.php" => Geocoding(),
 		// content
+		"api_favourites.php" => Favourites(),
+		"api_hotel_checkin.php" => Checkin(),
+		"api_comunicazioni.php" => Comunicazione(),
+		"api_sondaggi.php" => Sondaggi(),
+		"api_attivita_forms.php" => Forms(),
+		"api_gallery.php" => Gallery(),
+		"api_video_gallery.php" => VideoGallery(),
+		"api_video_gallery_2.php" => VideoCategory(),
+		"api_video_live.php" => VideoLive(),
+		"api_banner.php" => Banner(),
+		"api_qrcode_accesso.php" => AccessoRiservato(),
+		"api_attivita_questionario.php" => Questionario(),
+		"api_schede.php" => Schede(),
 		// shop
+		"api_add_item.php" => AddItem(),
+		"api_carrello_v3.php" => Carrello(),
+		"api_preferences_consegna.php" => PreferenzeConsegna(),
 		// admin
+		"api_videocall_utils.php" => VideocallUtils(),
+		"api_azienda_clienti_v2.php" => CustomersList(),
+		"api_azienda_clienti_modifica.php" => CustomerCredit(),
+		"api_consegna_premio.php" => HandOverPrize(),
+		"api_azienda_gift_card.php" => GiftCardActivate(),
+		"api_azienda_new_customer.php" => NewCustomer(),
+		"api_azienda_forms.php" => ReceivedFormsApi(),
+		"api_azienda_utenti.php" => StaffUsers(),
+		"api_azienda_chat.php" => AdminCustomerChat(),
+		"api_chat.php" => CustomerChat(),
+		"api_azienda_chat_admin.php" => StaffChat(),
+		"api_chat_community_clienti.php" => CommunityChat(),
+		// invites
+		"api_demo_code.php" => DemoCode(),
+		"api_nuova_attivita_demo.php" => NewDemo(),
+		"api_delete_demo.php" => DeleteDemo(),
 		_ => Error("unknown endpoint " + endpoint, "unknown_endpoint"),
 	};
 
@@ -68,6 +105,9 @@ partial class Api
 		["id"] = u.Id, ["codice_id"] = u.Id, ["nome"] = u.Nome, ["cognome"] = u.Cognome, ["nome_utente"] = u.Nome, ["cognome_utente"] = u.Cognome,
 		["email"] = u.Email, ["telefono"] = u.Telefono, ["customer_code"] = u.CustomerCode, ["is_admin"] = u.IsAdmin, ["id_vetrina"] = 0, ["community"] = "0",
 		["admin_activity"] = u.IsAdmin ? ActivityId : null,
+		["enabled_chiamate"] = u.EnabledChiamate, ["disponibile_chiamate"] = u.DisponibileChiamate, ["vetrina_abilitata"] = u.VetrinaAbilitata,
+		["codice_amico"] = u.CodiceAmico, ["is_agente"] = u.IsAgente, ["invita_agente"] = u.InvitaAgente, ["codice_agente"] = u.CodiceAgente, ["cellulare"] = u.Cellulare,
+		["from_codice_amico"] = u.FromCodiceAmico, ["from_codice_agente"] = u.FromCodiceAgente,
 		["admin_activities"] = AdminActivities(u),
 		["autorizzazioni"] = new JsonObject
 		{
@@ -99,6 +139,7 @@ partial class Api
 		c["admin_activities"] = AdminActivities(U);
 		c["customer_code"] = U?.CustomerCode;
 		c["popup"] = Unseen(S.PromoPopups, "promo");
+		AsDemo(c);
 		return Ok(c);
 	}
 
@@ -110,7 +151,7 @@ partial class Api
 	/// <summary>A CMS page from the seed, or a category or product page built from the catalogue; its blocks are served SectionSize at a time.</summary>
 	JsonObject DynamicPage()
 	{
-		string type = Get("type") ?? "", id = Get("id_elemento") ?? "0", title = null, color = null;
+		string type = Get("type") ?? "", id = Get("id_elemento") ?? "0", title = null, color = null, riservata = "0", questionario = "0";
 		bool login = false;
 		List<JsonObject> blocks;
 		if (S.Pages[type + "/" + id] is JsonObject page)
@@ -118,6 +159,8 @@ partial class Api
 			title = (string)page["pageTitle"];
 			color = (string)page["PageBackgroundColor"];
 			login = (string)page["login_required"] == "1";
+			riservata = (string)page["riservata"] ?? "0";
+			questionario = (string)page["id_questionario"] ?? "0";
 			blocks = (page["blocks"] as JsonArray ?? new()).OfType<JsonObject>().ToList();
 		}
 		else if (type == "categoria" && S.Categories.FirstOrDefault(c => c.Id == id) is { } cat)
@@ -132,6 +175,7 @@ partial class Api
 			title = prod.Nome;
 			var pc = S.Categories.FirstOrDefault(c => c.Id == prod.IdCategoria);
 			blocks = new() { Block("titolo", new[] { prod.Nome }), Block("testo", new[] { prod.Descrizione }), Block("testo", new[] { Price(prod) }) };
+			blocks.Add(Block("bottone", new[] { "Aggiungi al carrello" }, "/product_addcart/" + prod.Id + "/qty"));
 			if (pc != null) blocks.Add(Block("bottone", new[] { pc.Nome }, "/dynamicpage/categoria/" + pc.Id));
 		}
 		else
@@ -157,7 +201,7 @@ partial class Api
 		});
 		return Ok(new()
 		{
-			["pageTitle"] = title, ["PageBackgroundColor"] = color, ["blocks"] = Array(part), ["riservata"] = "0", ["id_questionario"] = "0",
+			["pageTitle"] = title, ["PageBackgroundColor"] = color, ["blocks"] = Array(part), ["riservata"] = riservata, ["id_questionario"] = questionario, ["id_profilo"] = Profilo(questionario),
 			["is_table_customer"] = false, ["login_required"] = login ? "1" : "0",
 			["LoadingOver"] = (section + 1) * S.SectionSize >= blocks.Count,
 		});
@@ -213,7 +257,7 @@ partial class Api
 			case "get_all" when Get("non_lette") == "1":
 				var unread = Visible().Where(n => !n.ReadBy.Contains(Viewer)).ToList();
 				int booking = unread.Count(n => n.Tipo?.StartsWith("booking") == true);
-				return Ok(new() { ["non_lette"] = unread.Count, ["non_lette_prenotazione"] = booking, ["non_lette_prodotto"] = unread.Count - booking, ["non_lette_chat"] = 0, ["cart_products"] = 0 });
+				return Ok(new() { ["non_lette"] = unread.Count, ["non_lette_prenotazione"] = booking, ["non_lette_prodotto"] = unread.Count - booking, ["non_lette_chat"] = 0, ["cart_products"] = CartCount() });
 			case "get_all":
 				var list = Visible().ToList();
 				var reply = Ok(new() { ["notifications"] = Array(list.Select(NotificationJson)) });
@@ -272,11 +316,12 @@ partial class Api
 			token = S.Login(u);
 		}
 		else if (U != null) { u = U; token = Get("token"); }
-		else return InvalidLogin();
+		else if (BadToken) return InvalidLogin();
+		else return Error("Email o password non corretti", "wrong_credentials");
 		return Ok(new()
 		{
 			["token"] = token, ["user"] = UserJson(u), ["id_iscritto"] = u.Id, ["nome"] = u.Nome, ["cognome"] = u.Cognome, ["email"] = u.Email,
-			["is_admin"] = u.IsAdmin, ["vis_carrello_admin"] = false, ["vis_calendar_admin"] = false, ["validate"] = false, ["admin_activities"] = AdminActivities(u),
+			["is_admin"] = u.IsAdmin, ["vis_carrello_admin"] = false, ["vis_calendar_admin"] = false, ["validate"] = S.RegistrationCodes.ContainsKey(Key(u.Email)), ["admin_activities"] = AdminActivities(u),
 		});
 	}
 
@@ -358,7 +403,8 @@ partial class Api
 				if (Get("controllo_password") is { } again && again != pw) return Error("Le password non coincidono", "invalid_password");
 				if (S.Users.Any(u => SameEmail(u, email))) return Error("Email già registrata", "email_exists");
 				var id = (S.Users.Select(u => int.TryParse(u.Id, out var n) ? n : 0).DefaultIfEmpty().Max() + 1).ToString();
-				var user = new User { Id = id, Email = email, Password = pw, Nome = Get("nome_utente"), Cognome = Get("cognome_utente"), CustomerCode = "C" + id.PadLeft(5, '0') };
+				var user = new User { Id = id, Email = email, Password = pw, Nome = Get("nome_utente"), Cognome = Get("cognome_utente"), CustomerCode = "C" + id.PadLeft(5, '0'),
+					CodiceAmico = "AM" + id.PadLeft(4, '0'), FromCodiceAmico = FriendCode(Get("code_amico")), FromCodiceAgente = AgentCode(Get("codice_agente")) };
 				S.Users.Add(user);
 				return Ok(new() { ["token"] = S.Login(user), ["user"] = UserJson(user) });
 			case "modify":

@@ -69,7 +69,12 @@ public sealed class BackendServer
 		try
 		{
 			if (rq.HasFormContentType)
-				foreach (var kv in await rq.ReadFormAsync()) p[kv.Key] = kv.Value.ToString();
+			{
+				var form = await rq.ReadFormAsync();
+				foreach (var kv in form) p[kv.Key] = kv.Value.ToString();
+				// a file part is known by its file name
+				foreach (var f in form.Files) p[f.Name] = f.FileName;
+			}
 			else if (rq.ContentType?.Contains("json") == true)
 			{
 				using var doc = await JsonDocument.ParseAsync(rq.Body);

@@ -17,8 +17,20 @@ public class User
 	public string Telefono { get; set; }
 	public string CustomerCode { get; set; }
 	public bool IsAdmin { get; set; }
+	/// <summary>Admin: takes video calls, is available for them now; vetrina_abilitata (null, or 0 while the contract is unsigned).</summary>
+	public bool EnabledChiamate { get; set; }
+	public bool DisponibileChiamate { get; set; }
+	public int? VetrinaAbilitata { get; set; }
 	/// <summary>Answers to the account fields, by field id.</summary>
 	public Dictionary<string, string> Fields { get; set; } = new();
+	/// <summary>Invitations: the user's own friend code; an agent's code; who invited the user (a friend's or an agent's code).</summary>
+	public string CodiceAmico { get; set; }
+	public bool IsAgente { get; set; }
+	public bool InvitaAgente { get; set; }
+	public string CodiceAgente { get; set; }
+	public string Cellulare { get; set; }
+	public string FromCodiceAmico { get; set; }
+	public string FromCodiceAgente { get; set; }
 }
 
 public class Category

@@ -94,6 +94,7 @@ namespace Host
 			return null;
 		}
 
+		/// <summary>As the picker's dialog on Android: the picker has the focus while it is open, and loses it once the choice is made.</summary>
 		static string Pick(string option, string name)
 		{
 			var view = Find(Inputs(), name).Element;
@@ -103,13 +104,17 @@ namespace Host
 					var index = p.Items.ToList().FindIndex(i => Eq(i, option));
 					if (index < 0) index = p.Items.ToList().FindIndex(i => Has(i, option));
 					if (index < 0) return "no option '" + option + "' in " + name + " (" + string.Join(" | ", p.Items) + ")";
+					Focus(p, true);
 					p.SelectedIndex = index;
+					Focus(p, false);
 					return null;
-				case DatePicker d when DateTime.TryParse(option, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date): d.Date = date; return null;
-				case TimePicker t when TimeSpan.TryParse(option, CultureInfo.InvariantCulture, out var time): t.Time = time; return null;
+				case DatePicker d when DateTime.TryParse(option, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date): Focus(d, true); d.Date = date; Focus(d, false); return null;
+				case TimePicker t when TimeSpan.TryParse(option, CultureInfo.InvariantCulture, out var time): Focus(t, true); t.Time = time; Focus(t, false); return null;
 				default: return "cannot pick '" + option + "' in " + name;
 			}
 		}
+
+		static void Focus(VisualElement v, bool focused) => v.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 
 		/// <summary>Hands a file to the camera, gallery or file chooser that waits first.</summary>
 		static string PickFile(string file)

@@ -64,6 +64,20 @@ namespace Host
 		}
 	}
 
+	/// <summary>Isolated storage as Android gives it to an app: files under a folder of its own.</summary>
+	sealed class FolderStore : IIsolatedStorageFile
+	{
+		readonly string root;
+		public FolderStore(string root) { this.root = root; Directory.CreateDirectory(root); }
+		string Full(string path) => Path.Combine(root, path.TrimStart('/', '\\'));
+		public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(Full(path)); return Task.CompletedTask; }
+		public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+		public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+		public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+	}
+
 	public sealed class HostPlatformServices : IPlatformServices
 	{
 		readonly MainLoop loop;
@@ -104,7 +118,8 @@ namespace Host
 			return await response.Content.ReadAsStreamAsync(cancellationToken);
 		}
 
-		public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+		/// <summary>The app's own storage (Forms caches downloaded images there): a folder in the phone's data folder.</summary>
+		public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore(Path.Combine(HostApp.DataFolder, "store"));
 
 		/// <summary>As Xamarin.Forms' Android platform: a VIEW intent, which the app's own filters take back or another app opens.</summary>
 		public void OpenUriAction(Uri uri) => loop.Post(() => Droid.View(uri.OriginalString));

@@ -165,6 +165,10 @@ namespace Host
 					case ImageButton ib:
 						Add(quiet, "button", Clean(ImageName(ib.Source) ?? ib.StyleId), ib, ib.IsEnabled ? ib.SendClicked : (Action)null);
 						return;
+					// a barcode is shown by the value its modules encode
+					case ZXingBarcodeImageView bc:
+						if (bc.Matrix != null) Add(quiet, "qr", Clean(bc.BarcodeValue), bc, TapOf(bc));
+						return;
 					case Image img:
 						var it = TapOf(img);
 						if (it != null) Add(quiet, "link", Clean(ImageName(img.Source) ?? img.StyleId ?? "image"), img, it);

@@ -100,7 +100,14 @@ namespace Xamarin.Essentials
 	public static class Share
 	{
 		public static Task RequestAsync(ShareTextRequest request) => Headless.Record("share " + string.Join(" ", new[] { request.Title, request.Text, request.Uri }).Trim());
-		public static Task RequestAsync(ShareFileRequest request) => Headless.Record("share file " + request.File?.FullPath);
+		/// <summary>The share sheet shows the file and, for a text file such as a contact card, its lines.</summary>
+		public static Task RequestAsync(ShareFileRequest request)
+		{
+			Headless.Record("share file " + request.File?.FullPath);
+			if (request.File != null && File.Exists(request.File.FullPath) && request.File.FullPath.EndsWith(".vcf"))
+				foreach (var line in File.ReadAllLines(request.File.FullPath)) Headless.Record("  " + line);
+			return Task.CompletedTask;
+		}
 	}
 
 	public class FileResult : FileBase

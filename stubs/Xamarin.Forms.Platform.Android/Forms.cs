@@ -1,5 +1,6 @@
 // Stand-in of Xamarin.Forms.Platform.Android (Xamarin.Forms' Android platform, not served here): Forms.Init and the activity that loads the app and passes its life on to it (start, sleep, resume). It draws nothing: the host's text screen draws the pages.
 using System;
+using System.Linq;
 using Android.OS;
 using Xamarin.Forms.Internals;
 
@@ -67,8 +68,15 @@ namespace Xamarin.Forms.Platform.Android
 			application?.SendResume();
 		}
 
+		/// <summary>The back key goes to the modal page on top (popped when it does not handle it), else to the main page; unhandled, the activity finishes.</summary>
 		public override void OnBackPressed()
 		{
+			var modal = application?.MainPage?.Navigation.ModalStack.LastOrDefault();
+			if (modal != null)
+			{
+				if (!modal.SendBackButtonPressed()) application.MainPage.Navigation.PopModalAsync();
+				return;
+			}
 			if (application?.MainPage?.SendBackButtonPressed() != true) base.OnBackPressed();
 		}
 	}

@@ -53,11 +53,11 @@ namespace Prometheus.Tests
 			return sb.ToString();
 		}
 
-		/// <summary>Closes the app and starts it again on the same phone, as a later launch does.</summary>
-		public string Relaunch()
+		/// <summary>Closes the app and starts it again on the same phone, as a later launch does (from a push, if given).</summary>
+		public string Relaunch(string push = null)
 		{
 			Quit();
-			return Screen = Launch();
+			return Screen = Launch(push);
 		}
 
 		public string Do(string command)

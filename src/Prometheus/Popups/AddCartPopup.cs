@@ -147,7 +147,7 @@ namespace Prometheus.Popups
                             Prometheus.FacebookTrackEvent(fbEvent, event_params);
                         }
 
-                        Prometheus.DisplayToastMessage("Prodotto aggiunto nel Carrello");
+                        Prometheus.DisplayToastMessage("Prodotto aggiunto nel Carrello", 3000);
 
                         // Closing the dialog depends on a dismiss handler set by whoever shows it;
                         // without one the user sees an unknown error, but navigation to the cart

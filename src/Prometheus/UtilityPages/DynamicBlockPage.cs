@@ -309,13 +309,14 @@ namespace Prometheus.UtilityPages {
 
 				Prometheus.AppIsLoading = false;
 
+				// A refused code also goes to continueWith, which shows the error and scans again.
 				if (response.Success == 1)
 				{
 					continueWith?.Invoke(response);
 				}
 				else
 				{
-					Prometheus.DisplayError(response.Error);
+					continueWith?.Invoke(response);
 				}
 			};
 

@@ -76,6 +76,19 @@ namespace Lorvara.Core.Cells
     public class TextFormCell : FormCell
     {
         readonly Entry _entry;
+        /// <summary>
+        /// The text the cell wrote itself (the rewritten text, or the item's value): it is taken as it is, not
+        /// validated again. Xamarin applies a Text set from inside TextChanged after the handler returns.
+        /// </summary>
+        string _written;
+
+        void Write(string text)
+        {
+            if (_entry.Text == text)
+                return;
+            _written = text;
+            _entry.Text = text;
+        }
 
         public TextFormCell() : base()
         {
@@ -87,10 +100,17 @@ namespace Lorvara.Core.Cells
                 if (item == null)
                     return;
 
-                var text = item.ValidateText != null ? item.ValidateText(e.NewTextValue) : e.NewTextValue;
+                string text;
+                if (_written != null && e.NewTextValue == _written)
+                {
+                    _written = null;
+                    text = e.NewTextValue;
+                }
+                else
+                    text = item.ValidateText != null ? item.ValidateText(e.NewTextValue) : e.NewTextValue;
                 if (text != e.NewTextValue)
                 {
-                    _entry.Text = text;
+                    Write(text);
                     return;
                 }
                 if (item.Value != text)
@@ -106,13 +126,13 @@ namespace Lorvara.Core.Cells
             _entry.IsPassword = textItem?.IsPassword ?? false;
             _entry.Keyboard = textItem?.KeyboardType ?? Keyboard.Default;
             _entry.Placeholder = item.PlaceHolder;
-            _entry.Text = item.Value;
+            Write(item.Value);
         }
 
         protected override void Changed(ILorvaraListViewItem item, string propertyName)
         {
             if (propertyName == nameof(ILorvaraListViewItem.Value) && _entry.Text != item.Value)
-                _entry.Text = item.Value;
+                Write(item.Value);
             else if (propertyName == nameof(ILorvaraListViewItem.PlaceHolder))
                 _entry.Placeholder = item.PlaceHolder;
         }

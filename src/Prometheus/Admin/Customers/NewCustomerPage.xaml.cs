@@ -442,8 +442,8 @@ namespace Prometheus.Admin.Customers
                     }
                 }
             }
-            // A null section holds the button row below the fields.
-            FormListView.AddSection(null);
+            // A section without a title holds the button row below the fields.
+            FormListView.AddSection();
             Grid buttonGrid = new Grid {
                 VerticalOptions = LayoutOptions.End,
                 ColumnSpacing = 10,

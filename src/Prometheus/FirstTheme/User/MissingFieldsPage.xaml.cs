@@ -78,7 +78,7 @@ namespace Prometheus.FirstTheme.User
         
         public EventHandler CalcolaTotaleBatteriaEvent { get; set; }
 
-        public List<ITaggedField> fileFields { get; set; }
+        public List<ITaggedField> fileFields { get; set; } = new List<ITaggedField>();
         public List<Dictionary<string, FileByteStream>> fileSavedFields { get; set; }
         
         /// <summary>

@@ -256,9 +256,9 @@ namespace Valsaria.UI.Pages
 			// elsewhere throws InvalidOperationException when placed in the popup page.
 			c.Content = popupToShow.Content;
 			var ppPage = new MyPopupPage(c);
-			// Dismissing the popup removes this popup page; the handler is appended so any earlier
-			// OnDismiss handlers still run.
-			popupToShow.OnDismiss += (sender, args) => PopupNavigation.RemovePageAsync(ppPage);
+			// Dismissing the popup removes this popup page and ends isShowingPopup; the handler is
+			// appended so any earlier OnDismiss handlers still run.
+			popupToShow.OnDismiss += (sender, args) => { isShowingPopup = false; PopupNavigation.RemovePageAsync(ppPage); };
 			Task a = PopupNavigation.PushAsync(ppPage);
 
 			return a;

@@ -83,11 +83,12 @@ namespace Prometheus.FirstTheme.Product.Core
             else
                 PriceLbl.IsVisible = false;
 
-            // Invites are read only; gifts and bundle contents follow their main product, and the
-            // checkout summary only lets the rows be selected.
+            // Invites are read only; gifts and bundle contents follow their main product. The cart
+            // is always opened confirming and refreshes on ItemDeleted and QtyChanged, so its rows
+            // keep their edit and delete buttons; elsewhere the checkout summary only selects.
             bool ownRow = invitoPage == null && string.IsNullOrEmpty(IdPrenotazioneProdottoOmaggio) && !currentProd.is_prodotto_box;
-            EditButton.IsVisible = ownRow && !confirming && currentProd.is_editable;
-            DeleteButton.IsVisible = ownRow && !confirming && currentProd.is_eraseable;
+            EditButton.IsVisible = ownRow && (cartPage != null || !confirming) && currentProd.is_editable;
+            DeleteButton.IsVisible = ownRow && (cartPage != null || !confirming) && currentProd.is_eraseable;
             MoveButton.IsVisible = ownRow && canMoove;
         }
 

@@ -1,0 +1,291 @@
+// Stand-in of the app's backend for local runs and tests: the shop's endpoints (add to cart, cart, orders).
+using System.Globalization;
+using System.Text.Json.Nodes;
+
+namespace Backend;
+
+partial class Api
+{
+	ShopProduct ShopOf(Product p) => S.ShopProducts.TryGetValue(p.Id, out var sp) ? sp : new ShopProduct();
+
+	static double Money(decimal d) => (double)d;
+
+	/// <summary>Items in the viewer's cart (the cart badge).</summary>
+	int CartCount() => S.Cart(Viewer)?.Lines.Sum(l => l.Qta) ?? 0;
+
+	/// <summary>get_product: the texts of the quantity popup; save_data_direct: a product into the viewer's cart, once the age is confirmed where asked and while the stock lasts.</summary>
+	JsonObject AddItem()
+	{
+		if (BadToken) return InvalidLogin();
+		var p = S.Products.FirstOrDefault(x => x.Id == Get("id_prodotto"));
+		if (Action is "get_data_edit" or "save_data_edit") return EditLine();
+		if (Action is "get_data" or "get_giorni_out" or "get_giacenza" or "valida_codice_prenotazione" or "save_data" or "save_file")
+			return Book(p);
+		switch (Action)
+		{
+			case "get_product":
+				if (p == null) return Error("Prodotto non trovato", "404");
+				var sp = ShopOf(p);
+				var r = Ok(new()
+				{
+					["titolo"] = p.Nome, ["descrizione"] = p.Descrizione + " - " + Price(p), ["dicitura_quantita"] = sp.DicituraQuantita,
+					["bottone_ordina"] = sp.BottoneOrdina, ["maggiore_eta"] = sp.MaggioreEta ? "1" : "0",
+				});
+				if (sp.Giacenza is <= 0 && !sp.Prenotazione) { r = Error("Prodotto esaurito", "not_available"); r["not_available"] = true; }
+				r["go_to_book"] = sp.Prenotazione;
+				return r;
+			case "save_data_direct":
+				if (p == null) return Error("Prodotto non trovato", "404");
+				sp = ShopOf(p);
+				if (!int.TryParse(Get("quantita"), out var qta) || qta <= 0) return Error("Quantità non valida", "invalid_quantity");
+				if (sp.MaggioreEta && Get("maggiore_eta") != "1")
+				{
+					var e = Error("Prodotto riservato ai maggiorenni", "maggiore_eta");
+					e["maggiore_eta"] = true;
+					return e;
+				}
+				if (sp.Prenotazione) return Ok(new() { ["go_to_book"] = true });
+				var cart = S.Cart(Viewer, true);
+				var line = cart.Lines.FirstOrDefault(l => l.IdProdotto == p.Id);
+				if (sp.Giacenza is { } g && qta + (line?.Qta ?? 0) > g)
+				{
+					var e = Error(g > 0 ? $"Disponibili solo {g} pezzi" : "Prodotto esaurito", "not_available");
+					e["not_available"] = true;
+					return e;
+				}
+				if (line == null)
+					cart.Lines.Add(line = new OrderLine { Id = NextLineId(), IdProdotto = p.Id, Nome = p.Nome, Prezzo = p.Prezzo });
+				line.Qta += qta;
+				return Ok(new() { ["product"] = p.Nome, ["badge"] = CartCount(), ["maggiore_eta"] = false });
+		}
+		return UnknownAction();
+	}
+
+	string NextLineId() => (S.Orders.SelectMany(o => o.Lines).Select(l => int.Parse(l.Id)).DefaultIfEmpty().Max() + 1).ToString();
+
+	JsonNode LineJson(ShopOrder o, OrderLine l) => new JsonObject
+	{
+		["id"] = l.Id, ["id_prenotazione"] = o.Id, ["id_prodotto"] = l.IdProdotto, ["nome"] = l.Nome, ["nome_it"] = l.Nome, ["titolo"] = l.Nome,
+		["qta"] = l.Qta.ToString(), ["prezzo"] = Money(l.Prezzo), ["totale"] = Money(l.Prezzo * l.Qta), ["ordine_pietanza"] = l.Portata,
+		["id_variante"] = "1", ["id_sede"] = "1", ["pagamento"] = S.PaymentMethods.DeepClone(), ["stato"] = o.Stato, ["variante"] = new JsonObject { ["id"] = "0", ["consegna"] = S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.Consegna ? 1 : 0 }, ["is_editable"] = o.Stato == "carrello", ["is_eraseable"] = o.Stato == "carrello", ["data_servizio"] = o.DataRichiesta,
+	};
+
+	JsonObject OrderJson(ShopOrder o)
+	{
+		double tot = Money(o.Totale);
+		bool consegna = o.Lines.Any(l => S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.Consegna);
+		JsonNode Campo(string id, string nome, string valore) => new JsonObject { ["id"] = id, ["opzione"] = nome, ["selezione"] = "text", ["obbligatorio"] = "1", ["valore"] = valore };
+		return new JsonObject
+		{
+			["id"] = o.Id, ["id_attivita"] = ActivityId, ["id_cliente"] = U?.Id, ["stato"] = o.Stato, ["pagato"] = o.Pagato ? "1" : "0",
+			["data_richiesta"] = o.DataRichiesta, ["data_inserimento"] = o.DataRichiesta,
+			["prodotti"] = Array(o.Lines.Select(l => LineJson(o, l))),
+			["prezzo"] = tot, ["totale"] = tot, ["totale_dapagare"] = tot, ["totale_dapagare_siva"] = tot, ["totale_dapagare_netto"] = tot, ["totale_dapagare_netto_agg"] = tot,
+			["vis_prezzo"] = true, ["vis_coupon"] = true, ["coupon"] = o.Coupon, ["sconto_coupon"] = o.Sconto, ["id_pagamento"] = o.IdPagamento, ["costo_pagamento"] = "0", ["costo_spedizione_peso"] = "0", ["da_confermare"] = o.Stato == "carrello" && o.Lines.Count > 0, ["reload"] = false,
+			["metodi_pagamento"] = S.PaymentMethods.DeepClone(), ["opzioni"] = new JsonArray(), ["opzioni_destinazione"] = consegna ? new JsonArray(Campo("destinatario_consegna", "Destinatario", o.Destinatario), Campo("indirizzo_consegna", "Indirizzo", o.Indirizzo)) : new JsonArray(),
+			["consegna"] = consegna ? 1 : 0, ["destinatario_consegna"] = o.Destinatario, ["indirizzo_consegna"] = o.Indirizzo, ["data_consegna"] = o.DataConsegna,
+			["opzioni_consegna"] = new JsonObject { ["id"] = "1", ["scelta_consegna"] = 1, ["fasce_orarie"] = S.FasceConsegna.DeepClone() }, ["portate"] = new JsonArray(),
+		};
+	}
+
+	/// <summary>get_cart: the viewer's open cart; empty_cart: its lines dropped.</summary>
+	JsonObject Carrello()
+	{
+		if (BadToken) return InvalidLogin();
+		// what a guest put in the cart is the user's once logged in
+		if (U != null && S.Cart("d:" + Get("device")) is { } guest)
+		{
+			S.Orders.Remove(guest);
+			S.Cart(Viewer, true).Lines.AddRange(guest.Lines);
+		}
+		var cart = S.Cart(Viewer, true);
+		switch (Action)
+		{
+			case "get_cart":
+				return Ok(new() { ["prenotazioni"] = OrderJson(cart), ["IsCustomerOfTable"] = false });
+			case "empty_cart":
+				cart.Lines.Clear();
+				cart.Coupon = null;
+				return Ok();
+			case "delete_prod":
+				if (cart.Lines.RemoveAll(l => l.Id == Get("id_prodotto_prenotazione")) == 0) return Error("Prodotto non trovato nel carrello", "404");
+				return Ok(new() { ["prenotazione"] = OrderJson(cart) });
+			case "check_coupon":
+				if (!S.Coupons.TryGetValue(Get("coupon")?.Trim().ToUpperInvariant() ?? "", out var sconto)) return Error("Coupon non valido", "invalid_coupon");
+				cart.Coupon = Get("coupon").Trim().ToUpperInvariant();
+				cart.Sconto = sconto;
+				return Ok(new() { ["sconto"] = $"{cart.Coupon}%{sconto}%0" });
+			case "get_hourlist_consegna":
+				return Ok(new() { ["fasce_orarie"] = S.FasceConsegna.DeepClone() });
+			case "save_consegna":
+				var giorno = Day(Get("data_consegna"));
+				if (giorno == null || string.Compare(giorno, DateTime.Today.ToString("yyyy-MM-dd"), StringComparison.Ordinal) < 0) return Error("Scegli il giorno di consegna", "missing_date");
+				if (!S.FasceConsegna.Any(f => (string)f["id"] == Get("id_fascia"))) return Error("Scegli l'orario di consegna", "missing_hour");
+				cart.DataConsegna = giorno;
+				cart.IdFascia = Get("id_fascia");
+				return Ok(new() { ["id_order"] = cart.Id, ["campi"] = new JsonArray() });
+			case "confirm_order":
+				if (U == null) return InvalidLogin();
+				if (cart.Lines.Any(l => S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.Consegna))
+				{
+					cart.Destinatario = Get("opzione_destinatario_consegna") ?? cart.Destinatario;
+					cart.Indirizzo = Get("opzione_indirizzo_consegna") ?? cart.Indirizzo;
+					if (Blank(cart.Indirizzo)) return Error("Indica l'indirizzo di consegna", "missing_address");
+				}
+				var ids = (Get("products") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToHashSet();
+				var chosen = cart.Lines.Where(l => ids.Count == 0 || ids.Contains(l.Id)).ToList();
+				if (chosen.Count == 0) return Error("Il carrello è vuoto", "need_refresh");
+				var order = new ShopOrder
+				{
+					Id = (S.Orders.Select(o => int.Parse(o.Id)).Max() + 1).ToString(), Viewer = Viewer, Stato = "confermato",
+					DataRichiesta = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), IdPagamento = Get("id_pagamento"), Coupon = cart.Coupon, Sconto = cart.Sconto,
+					Destinatario = cart.Destinatario, Indirizzo = cart.Indirizzo, DataConsegna = cart.DataConsegna, IdFascia = cart.IdFascia,
+					Lines = chosen,
+				};
+				cart.Lines.RemoveAll(chosen.Contains);
+				cart.Coupon = null; cart.Sconto = 0; cart.DataConsegna = cart.IdFascia = null;
+				S.Orders.Add(order);
+				return Ok(new() { ["prenotazioni"] = OrderJson(order), ["id_prenotazioni_pagamenti"] = order.Id, ["IsCustomerOfTable"] = false });
+		}
+		return UnknownAction();
+	}
+
+	static readonly string[] DayFormats = { "yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss", "dd/MM/yyyy", "dd/MM/yyyy HH:mm:ss", "yyyy-MM-ddTHH:mm:ss" };
+
+	/// <summary>The day of a date the app sends, as yyyy-MM-dd; null when it is no date.</summary>
+	static string Day(string s) =>
+		DateTime.TryParseExact(s?.Trim(), DayFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d)
+		|| DateTime.TryParse(s, CultureInfo.GetCultureInfo("it-IT"), DateTimeStyles.None, out d) ? d.ToString("yyyy-MM-dd") : null;
+
+	/// <summary>The places asked: the booking's total when a new booking is made, else the quantity.</summary>
+	int Places() => int.TryParse(Get("qta_prenotazione"), out var n) && n > 0 ? n : int.TryParse(Get("qta"), out n) ? n : 0;
+
+	/// <summary>The booked line of a product holding a booking code (or, byId, the line's id).</summary>
+	OrderLine Booked(Product p, string code, bool byId = false) => Blank(code) ? null :
+		S.Orders.SelectMany(o => o.Lines).FirstOrDefault(l => l.IdProdotto == p.Id && l.Codice != null && (byId ? l.Id == code : string.Equals(l.Codice, code.Trim(), StringComparison.OrdinalIgnoreCase)));
+
+	/// <summary>Places of a bookable product left on a day.</summary>
+	int Left(Product p, ShopProduct sp, string day) =>
+		(sp.Giacenza ?? int.MaxValue) - S.Orders.SelectMany(o => o.Lines).Where(l => l.IdProdotto == p.Id && l.DataServizio == day).Sum(l => l.Qta);
+
+	static JsonObject PrezzoReale(decimal unit, int q) => new() { ["tipo"] = "normal", ["unitario"] = Money(unit), ["totale"] = Money(unit * q), ["totale_siva"] = Money(unit * q), ["sconto"] = 0 };
+
+	JsonObject Variante(Product p, ShopProduct sp) => new()
+	{
+		["id"] = "1", ["id_prodotto"] = p.Id, ["nome"] = p.Nome, ["descrizione"] = p.Descrizione, ["prezzo"] = p.Prezzo.ToString(CultureInfo.InvariantCulture),
+		["prezzo_reale"] = PrezzoReale(p.Prezzo, 1), ["giacenza_reale"] = new JsonObject { ["check"] = true, ["giacenza"] = sp.Giacenza }, ["data_ora_inizio"] = sp.Prenotazione ? "1" : "0", ["data_ora_fine"] = "0", ["orario"] = "0", ["richiedi_codice"] = sp.RichiediCodice ? 1 : 0, ["quantita"] = "1", ["dicitura_quantita"] = "Posti",
+		["maggiore_eta"] = sp.MaggioreEta ? "1" : "0", ["giacenza"] = sp.Giacenza?.ToString(), ["consegna"] = 0, ["has_coupon"] = false,
+		["campi"] = new JsonArray(), ["opzioni"] = new JsonArray(), ["fasce_orarie"] = new JsonArray(), ["valori_condizionali_campi"] = new JsonArray(),
+	};
+
+	/// <summary>The booking form of a product (get_data), its days out, the places and price of a day and quantity (get_giacenza), a booking code, and the booking put into the cart (save_data).</summary>
+	JsonObject Book(Product p)
+	{
+		if (p == null) return Error("Prodotto non trovato", "404");
+		var sp = ShopOf(p);
+		var sede = S.Activity["sedi"] is JsonArray sedi && sedi.Count > 0 ? sedi[0].DeepClone() : null;
+		switch (Action)
+		{
+			case "get_data":
+				var v = Variante(p, sp);
+				return Ok(new()
+				{
+					["prodotto"] = new JsonObject { ["id"] = p.Id, ["nome"] = p.Nome, ["descrizione"] = p.Descrizione, ["prezzo"] = p.Prezzo.ToString(CultureInfo.InvariantCulture), ["varianti"] = new JsonArray(v.DeepClone()), ["quatarel"] = "0" },
+					["prodotto_variante"] = v, ["sede"] = sede, ["id_var"] = "1", ["id_sede"] = (string)sede?["indice"] ?? "1",
+					["operatori"] = sp.Operatori.DeepClone(), ["ombrelloni"] = new JsonArray(), ["immobili"] = new JsonArray(),
+				});
+			case "get_giorni_out":
+				return Ok(new() { ["giorni_out"] = Array(sp.GiorniOut.Select(d => (JsonNode)(d + "T00:00:00"))) });
+			case "get_giacenza":
+				var gv = Variante(p, sp);
+				var day = Day(Get("data_servizio"));
+				var joined = Booked(p, Get("id_codice_prenotazione"), byId: true);
+				int q = Math.Max(Places(), 1);
+				if (day != null)
+				{
+					int left = joined?.Qta ?? Math.Max(Left(p, sp, day), 0);
+					gv["giacenza"] = left.ToString();
+					gv["giacenza_reale"] = sp.GiorniOut.Contains(day) ? new JsonObject { ["check"] = false, ["error"] = "Il giorno scelto non è disponibile" }
+						: q > left ? new JsonObject { ["check"] = false, ["error"] = $"Disponibili solo {left} posti" }
+						: new JsonObject { ["check"] = true, ["giacenza"] = left - q };
+				}
+				int.TryParse(Get("qta"), out var paid);
+				gv["prezzo_reale"] = PrezzoReale(p.Prezzo, Math.Max(paid, 1));
+				return Ok(new() { ["prodotto_variante"] = gv, ["operatori"] = sp.Operatori.DeepClone(), ["ombrelloni"] = new JsonArray(), ["fasce_orarie"] = new JsonArray() });
+			case "valida_codice_prenotazione":
+				var booked = Booked(p, Get("codice_prenotazione"));
+				if (booked == null) return Ok(new() { ["valid"] = false });
+				return Ok(new() { ["valid"] = true, ["id"] = booked.Id, ["qta_prenotazione"] = booked.Qta.ToString() });
+			case "save_file":
+				return Ok(new() { ["id_prenotazione"] = "0" });
+			case "save_data":
+				day = Day(Get("data_servizio"));
+				if (!int.TryParse(Get("qta") ?? "1", out q) || q <= 0) return Error("Quantità non valida", "invalid_quantity");
+				if (day == null) return Error("Scegli la data", "missing_date");
+				if (sp.GiorniOut.Contains(day)) return Error("Il giorno scelto non è disponibile", "day_out");
+				joined = Booked(p, Get("codice_prenotazione"));
+				// joining a booking takes seats of its places; a new one takes its places from the day's
+				int places = joined != null ? q : Math.Max(Places(), q);
+				if (joined != null ? q > joined.Qta : places > Left(p, sp, day))
+					return Error($"Disponibili solo {(joined != null ? joined.Qta : Math.Max(Left(p, sp, day), 0))} posti", "not_available");
+				var cart = S.Cart(Viewer, true);
+				var line = new OrderLine { Id = NextLineId(), IdProdotto = p.Id, Nome = p.Nome, Prezzo = p.Prezzo, Qta = places, DataServizio = joined?.DataServizio ?? day, IdOperatore = Blank(Get("operatori")) ? null : Get("operatori").TrimEnd(',') };
+				if (sp.RichiediCodice) line.Codice = joined?.Codice ?? "PR" + line.Id.PadLeft(4, '0');
+				cart.Lines.Add(line);
+				return Ok(new() { ["id_prenotazione"] = cart.Id, ["count"] = CartCount().ToString() });
+		}
+		return UnknownAction();
+	}
+
+	/// <summary>get_data_edit: a line of the viewer's cart to change; save_data_edit: its new quantity (and day), within the stock.</summary>
+	JsonObject EditLine()
+	{
+		if (BadToken) return InvalidLogin();
+		var cart = S.Cart(Viewer);
+		var line = cart?.Lines.FirstOrDefault(l => l.Id == (Get("id") ?? Get("id_prenotazione_prodotto")));
+		if (line == null) return Error("Prodotto non trovato nel carrello", "404");
+		if (Action == "get_data_edit")
+			return Ok(new() { ["prenotazione"] = LineJson(cart, line) });
+		if (!int.TryParse(Get("qta"), out var q) || q <= 0) return Error("Quantità non valida", "invalid_quantity");
+		var p = S.Products.First(x => x.Id == line.IdProdotto);
+		var sp = ShopOf(p);
+		var day = Day(Get("data_servizio")) ?? line.DataServizio;
+		int left = sp.Prenotazione ? Left(p, sp, day) + (day == line.DataServizio ? line.Qta : 0) : (sp.Giacenza ?? int.MaxValue);
+		if (q > left) return Error($"Disponibili solo {left} pezzi", "not_available");
+		line.Qta = q;
+		line.DataServizio = day;
+		return Ok(new() { ["id_prenotazione"] = cart.Id, ["count"] = CartCount().ToString() });
+	}
+
+	/// <summary>get_data: the viewer's delivery place as province, town and postcode choices; get_destinazioni: the same for the ones picked; save_consegna: the postcode kept.</summary>
+	JsonObject PreferenzeConsegna()
+	{
+		if (BadToken) return InvalidLogin();
+		JsonObject Of(JsonArray list, string id) => list.OfType<JsonObject>().FirstOrDefault(x => (string)x["id"] == id);
+		JsonObject Select(string id, string nome, JsonArray list, JsonObject chosen) => new()
+		{
+			["id"] = id, ["opzione"] = nome, ["selezione"] = "select", ["obbligatorio"] = "1",
+			["valore"] = (string)chosen?["valore"], ["valore_id"] = (string)chosen?["id"], ["valori"] = list.DeepClone(),
+		};
+		JsonArray Campi(string idCap, string idComune, string idProvincia)
+		{
+			var cap = Of(S.CapConsegna, idCap);
+			var comune = Of(S.Comuni, idComune ?? (string)cap?["id_root"]);
+			var provincia = Of(S.Province, idProvincia ?? (string)comune?["id_root"]);
+			return new JsonArray(Select("id_provincia_consegna", "Provincia", S.Province, provincia), Select("id_comune_consegna", "Comune", S.Comuni, comune), Select("id_cap_consegna", "CAP", S.CapConsegna, cap));
+		}
+		S.PreferenzeConsegna.TryGetValue(Viewer, out var mine);
+		switch (Action)
+		{
+			case "get_data":
+				return Ok(new() { ["opzioni_destinazione"] = Campi(mine, null, null), ["id_cap"] = mine });
+			case "get_destinazioni":
+				return Ok(new() { ["opzioni_destinazione"] = Campi(Get("id_cap_consegna"), Get("id_comune_consegna"), Get("id_provincia_consegna")) });
+			case "save_consegna":
+				if (Of(S.CapConsegna, Get("id_cap")) == null) return Error("Scegli il CAP di consegna", "missing_cap");
+				S.PreferenzeConsegna[Viewer] = Get("id_cap");
+				return Ok(new() { ["id_cap"] = Get("id_cap") });
+		}
+		return UnknownAction();
+	}
+}

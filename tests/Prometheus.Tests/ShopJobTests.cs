@@ -1,0 +1,223 @@
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Prometheus.Tests
+{
+	/// <summary>The shop's jobs (cart, booking, orders ...), each run through the host's commands as a user would.</summary>
+	public class ShopJobTests
+	{
+		/// <summary>Looks at the screen again (10 s at most) until it shows text, as a user waits for a toast or a welcome to go.</summary>
+		static void Until(AppRun run, string text)
+		{
+			for (var i = 0; i < 10 && !run.Screen.Contains(text); i++)
+			{
+				// the welcome back a customer may get once logged in
+				if (run.Screen.Contains("== Bentornato")) run.Do("tap Continua la navigazione");
+				Thread.Sleep(1000);
+				run.Do("screen");
+			}
+			run.Sees(text);
+		}
+
+		/// <summary>Mario logs in; the welcome back he may get is closed.</summary>
+		static void LogInMario(AppRun run)
+		{
+			run.LogIn("mario.rossi@example.com", "mario2024");
+			for (var i = 0; i < 5 && !run.Screen.Contains("== Bentornato"); i++)
+			{
+				Thread.Sleep(1000);
+				run.Do("screen");
+			}
+			if (run.Screen.Contains("== Bentornato")) run.Do("tap Continua la navigazione");
+		}
+
+		[Fact]
+		public void AddToCartFromAProductPageAsksTheAgeAndTheQuantityThenOpensTheCart()
+		{
+			using var run = new AppRun();
+			run.Do("link sampleapp://open?action=product&id=5");
+			run.Shows("scroll", "button: Aggiungi al carrello");
+			run.Shows("tap Aggiungi al carrello", "riservato solo a persone maggiorenni");
+			run.Shows("tap Confermo di avere 18 anni o più", "Aperitivo Aurora", "entry \"Quantità\" = 1");
+			// no quantity: the popup asks for one and nothing is sent
+			run.Do("type 0 into Quantità");
+			run.Shows("tap Aggiungi al carrello", "Specifica Quantità");
+			Assert.False(run.Called("api_add_item.php:save_data_direct"));
+			run.Do("tap OK");
+			run.Do("type 2 into Quantità");
+			run.Do("tap Aggiungi al carrello");
+			Until(run, "(Product.NewCartPage)");
+			run.Sees("label: Aperitivo Aurora", "Quantità: 2", "€ 14.00");
+			lock (run.State) Assert.Equal(2, run.State.Orders.Single(o => o.Stato == "carrello").Lines.Single(l => l.IdProdotto == "5").Qta);
+		}
+
+		[Fact]
+		public void AddToCartLinksRefuseAMinorAndWhatIsOutOfStockAndCountTheCartInTheBadge()
+		{
+			using var run = new AppRun();
+			// the age is asked by the server's answer; a minor adds nothing
+			run.Shows("link https://sampleapp.console.example/product_addcart/5", "riservato solo a persone maggiorenni");
+			run.Do("tap Ho meno di 18 anni");
+			lock (run.State) Assert.DoesNotContain(run.State.Orders, o => o.Stato == "carrello" && o.Lines.Any());
+			run.Shows("link https://sampleapp.console.example/product_addcart/4", "Articolo Aggiunto al Carrello", "Vai al Carrello");
+			run.Shows("tap Continua la navigazione", "link: CartIcon\nlink: 1");
+			// two cakes are left: one in the cart and two more are too many
+			run.Shows("link https://sampleapp.console.example/product_addcart/4/qty", "Torta della nonna");
+			run.Do("type 2 into Quantità");
+			run.Shows("tap Aggiungi al carrello", "Disponibili solo 2 pezzi");
+			lock (run.State) Assert.Equal(1, run.State.Orders.Single(o => o.Stato == "carrello").Lines.Single().Qta);
+		}
+	
+		/// <summary>Two days the calendar shows together (the month is turned when needed): the first is out, the second is booked.</summary>
+		static (System.DateTime Out, System.DateTime Day, bool NextMonth) BookingDays()
+		{
+			var today = System.DateTime.Today;
+			var first = today.AddDays(1).Month == today.AddDays(2).Month ? today.AddDays(1) : today.AddDays(3);
+			return (first, first.AddDays(1), first.Month != today.Month);
+		}
+
+		[Fact]
+		public void BookingAsksACodeThenADayOutOfTheOutOnesAndPlacesWithinTheStockIntoTheCart()
+		{
+			var (outDay, day, next) = BookingDays();
+			using var run = new AppRun(s => { s.ShopProducts["7"].GiorniOut = new() { outDay.ToString("yyyy-MM-dd") }; s.ShopProducts["7"].Giacenza = 2; });
+			run.Shows("link https://sampleapp.console.example/order/7", "Degustazione di vini", "codice di prenotazione");
+			// no code: a new booking
+			run.Shows("tap continua", "Data | Seleziona...", "SCEGLI UN OPERATORE");
+			run.Do("tap Seleziona...");
+			if (next) run.Do("tap rightArrow1.png");
+			run.Sees("button: " + outDay.Day + " (disabled)", "button: " + day.Day + "\n");
+			run.Do("tap " + day.Day);
+			run.Shows("tap SELEZIONA", "Posti | 1 | Totale: | € 15.00");
+			run.Shows("tap AddPrenotazioneBtn", "Quantità totale prenotazione (Posti): | 2");
+			// two places are all the day has
+			run.Shows("tap AddPrenotazioneBtn", "massima disponibilità");
+			run.Do("tap CHIUDI");
+			run.Shows("tap AddBtn", "Posti | 2 | Totale: | € 30.00");
+			run.Shows("tap INVIA", "Articolo Aggiunto al Carrello");
+			run.Shows("tap Vai al Carrello", "(Product.NewCartPage)", "label: Degustazione di vini", "Quantità: 2");
+			lock (run.State)
+			{
+				var line = run.State.Orders.Single(o => o.Stato == "carrello").Lines.Single();
+				Assert.Equal((day.ToString("yyyy-MM-dd"), 2), (line.DataServizio, line.Qta));
+				Assert.StartsWith("PR", line.Codice);
+			}
+		}
+
+		[Fact]
+		public void ABookingCodeJoinsItsBookingOnItsDayWithinItsPlaces()
+		{
+			var (_, day, next) = BookingDays();
+			using var run = new AppRun(s => s.ShopProducts["7"].GiorniOut.Clear());
+			run.Do("link https://sampleapp.console.example/order/7");
+			// a code that no booking holds
+			run.Do("type SBAGLIATO into codice di prenotazione");
+			run.Shows("tap continua", "Codice Prenotazione non riconosciuto");
+			lock (run.State) Assert.DoesNotContain(run.State.Orders, o => o.Stato == "carrello");
+			run.Do("tap CHIUDI");
+			run.Do("type aurora7 into codice di prenotazione");
+			run.Shows("tap continua", "La prenotazione ha un totale di 4 posti a tavola");
+			run.Shows("tap CONFERMA", "Codice: aurora7", "N. posti totali: 4");
+			run.Do("tap Seleziona...");
+			if (next) run.Do("tap rightArrow1.png");
+			run.Do("tap " + day.Day);
+			run.Do("tap SELEZIONA");
+			run.Shows("tap INVIA", "Articolo Aggiunto al Carrello");
+			lock (run.State)
+			{
+				var line = run.State.Orders.Single(o => o.Stato == "carrello").Lines.Single();
+				Assert.Equal(("AURORA7", "2026-12-19", 1), (line.Codice, line.DataServizio, line.Qta));
+			}
+		}
+	
+		/// <summary>Mario's cart: two coffees and a cappuccino.</summary>
+		static void MariosCart(Backend.BackendState s) => s.Orders.Add(new Backend.ShopOrder
+		{
+			Id = "10", Viewer = "1",
+			Lines = { new Backend.OrderLine { Id = "20", IdProdotto = "2", Nome = "Caffè espresso", Qta = 2, Prezzo = 1.2m }, new Backend.OrderLine { Id = "21", IdProdotto = "3", Nome = "Cappuccino", Qta = 1, Prezzo = 1.8m } },
+		});
+
+		[Fact]
+		public void CartShowsRowsAndTotalsDropsARowTakesACouponAndConfirmsTheOrder()
+		{
+			using var run = new AppRun(MariosCart);
+			LogInMario(run);
+			run.Menu("row: Carrello");
+			run.Do("tap Carrello");
+			Until(run, "Conferma e invia");
+			run.Sees("label: Caffè espresso", "Quantità: 2", "label: Cappuccino", "TOTALE DA PAGARE:\nlabel: € 4.20");
+			run.Shows("tap DeleteButton", "Cancella Caffè espresso?");
+			run.Do("tap Cancella");
+			Until(run, "Conferma e invia");
+			Assert.DoesNotContain("Caffè espresso", run.Screen);
+			run.Sees("TOTALE DA PAGARE:\nlabel: € 1.80");
+			// a coupon that does not exist
+			run.Do("tap Coupon");
+			run.Do("type SBAGLIATO into codice");
+			run.Shows("tap Salva", "Coupon non valido");
+			run.Do("tap CHIUDI");
+			run.Do("type aurora10 into codice");
+			run.Do("tap Salva");
+			Until(run, "Conferma e invia");
+			run.Sees("Codice Coupon: AURORA10", "- € 0.18", "TOTALE DA PAGARE:\nlabel: € 1.62");
+			run.Do("tap Pagamento in sede");
+			run.Do("toggle Dichiaro di aver preso visione e di accettare il trattamento dei dati da parte di Aurora S.r.l.");
+			run.Shows("tap Conferma e invia", "Ti ringraziamo per aver effettuato un ordine");
+			lock (run.State)
+			{
+				var order = run.State.Orders.Last();
+				Assert.Equal(("confermato", "1", "AURORA10", "1"), (order.Stato, order.Viewer, order.Coupon, order.IdPagamento));
+				Assert.Equal("Cappuccino", order.Lines.Single().Nome);
+				Assert.Empty(run.State.Cart("1").Lines);
+			}
+		}
+
+		[Fact]
+		public void EmptyingTheCartDropsEveryRowAndTheBadge()
+		{
+			using var run = new AppRun();
+			run.Do("link https://sampleapp.console.example/product_addcart/2");
+			run.Shows("tap Continua la navigazione", "link: CartIcon\nlink: 1");
+			run.Menu("row: Carrello");
+			run.Do("tap Carrello");
+			Until(run, "Conferma e invia");
+			run.Shows("tap Svuota", "Cancella");
+			run.Do("tap Cancella");
+			lock (run.State) Assert.Empty(run.State.Orders.Single(o => o.Stato == "carrello").Lines);
+			run.Do("screen");
+			Assert.DoesNotContain("link: CartIcon\nlink: 1", run.Screen);
+		}
+	
+		[Fact]
+		public void DeliveryAsksTheAddressThenTheDayAndTheHourBeforeTheOrderGoes()
+		{
+			var day = System.DateTime.Today.AddDays(1);
+			using var run = new AppRun(s => s.Orders.Add(new Backend.ShopOrder { Id = "10", Viewer = "1", Lines = { new Backend.OrderLine { Id = "20", IdProdotto = "4", Nome = "Torta della nonna", Qta = 1, Prezzo = 3.5m } } }));
+			LogInMario(run);
+			run.Menu("row: Carrello");
+			run.Do("tap Carrello");
+			Until(run, "Conferma e invia");
+			run.Sees("row: INDIRIZZO DI CONSEGNA", "row: Destinatario", "row: Indirizzo");
+			run.Do("tap Pagamento in sede");
+			run.Do("toggle Dichiaro di aver preso visione e di accettare il trattamento dei dati da parte di Aurora S.r.l.");
+			// no address yet
+			run.Shows("tap Conferma e invia", "Compilare tutti i campi obbligatori");
+			run.Do("tap CHIUDI");
+			run.Do("type Mario Rossi into Destinatario");
+			run.Do("type Via Verdi 3, Roma into Indirizzo");
+			run.Shows("tap Conferma e invia", "(Product.ConsegnaPage)", "Scegli l'orario");
+			run.Do("tap Seleziona...");
+			if (day.Month != System.DateTime.Today.Month) run.Do("tap rightArrow1.png");
+			run.Do("tap " + day.Day);
+			run.Do("tap SELEZIONA");
+			run.Shows("pick 16 in Scegli l'orario", "picker = 16:00 - 18:00");
+			run.Shows("tap INVIA", "Ti ringraziamo per aver effettuato un ordine");
+			lock (run.State)
+			{
+				var order = run.State.Orders.Last();
+				Assert.Equal(("confermato", "Mario Rossi", "Via Verdi 3, Roma", day.ToString("yyyy-MM-dd"), "2"), (order.Stato, order.Destinatario, order.Indirizzo, order.DataConsegna, order.IdFascia));
+			}
+		}
+	}
+}
