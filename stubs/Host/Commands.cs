@@ -44,6 +44,7 @@ namespace Host
 				case "answer": return Answer(arg);
 				case "back": return Back();
 				case "link": return Link(arg);
+				case "web": return WebLink(arg);
 				case "push": return Push(arg);
 				case "scan": return Scan(arg);
 				case "scroll": return Scroll();
@@ -209,6 +210,19 @@ namespace Host
 			if (!Uri.TryCreate(url, UriKind.Absolute, out _)) return "not a link: " + url;
 			sleeping = false;
 			Droid.View(url);
+			return null;
+		}
+
+		/// <summary>A link tapped inside the web page on screen: the web view announces the navigation (the page may take it over) and, unless cancelled, loads it.</summary>
+		static string WebLink(string url)
+		{
+			var web = Walk().Select(i => i.Element).OfType<WebView>().FirstOrDefault();
+			if (web == null) return "no web page on screen";
+			var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
+			((IWebViewController)web).SendNavigating(args);
+			if (args.Cancel) return null;
+			web.Source = url;
+			((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, url, WebNavigationResult.Success));
 			return null;
 		}
 
