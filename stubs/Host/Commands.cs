@@ -88,10 +88,10 @@ namespace Host
 			var item = Find(Walk().Where(i => i.Element is Entry || i.Element is Editor || i.Element is SearchBar), field);
 			if (item == null) return "no field: " + field;
 			var view = (VisualElement)item.Element;
-			((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+			Focus(view, true);
 			if (view is InputView input) input.Text = text;
 			if (view is SearchBar bar) { bar.Text = text; bar.OnSearchButtonPressed(); }
-			((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+			Focus(view, false);
 			return null;
 		}
 
