@@ -59,7 +59,9 @@ namespace Valsaria.Utils
                     }
 
 
-                    if (OnResult != null)
+                    // Callers attach OnResult on the main thread right after this call returns,
+                    // so for the main thread the handler is looked up there, once it is attached.
+                    if (OnResult != null || returnOnMainThread)
                     {
                         var httpHelperEventArgs = new HttpHelperEventArgs<TResponse>(result, jsonConverter);
 
@@ -72,7 +74,7 @@ namespace Valsaria.Utils
                                 // handled here and sent to OnError instead.
                                 try
                                 {
-                                    OnResult(this, new HttpHelperEventArgs<TResponse>(result, jsonConverter));
+                                    OnResult?.Invoke(this, new HttpHelperEventArgs<TResponse>(result, jsonConverter));
                                 }
                                 catch (Exception ex)
                                 {
@@ -160,7 +162,7 @@ namespace Valsaria.Utils
                     }
 
                     var result = httpPostResult.Content.ReadAsStringAsync().Result;
-                    if (OnResult != null)
+                    // looked up on the main thread, as in Get
                     {
                         // Results from Post are always marshalled to the main thread whatever
                         // returnOnMainThread says. That flag only changes where OnError runs.
@@ -221,7 +223,7 @@ namespace Valsaria.Utils
                     }
 
                     var result = httpPostResult.Content.ReadAsStringAsync().Result;
-                    if (OnResult != null)
+                    // looked up on the main thread, as in Get
                     {
 
                         // As in Post, the result always goes to the main thread. Handler
@@ -298,7 +300,7 @@ namespace Valsaria.Utils
                     }
 
                     var result = httpPostResult.Content.ReadAsStringAsync().Result;
-                    if (OnResult != null)
+                    // looked up on the main thread, as in Get
                     {
                         // As in Post, the result always goes to the main thread regardless of
                         // returnOnMainThread.
@@ -390,13 +392,12 @@ namespace Valsaria.Utils
         /// <summary>
         /// Runs the OnResult handler and turns any exception it throws into an OnError call on the
         /// same thread. The indicator is cleared again so a throwing handler cannot leave it shown.
-        /// Callers must have checked OnResult for null.
         /// </summary>
         private void InvokeResult(EventArgs eventArgs)
         {
             try
             {
-                OnResult(this, eventArgs);
+                OnResult?.Invoke(this, eventArgs);
             }
             catch (Exception ex)
             {
