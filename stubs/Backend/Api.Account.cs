@@ -60,6 +60,7 @@ partial class Api
 		var iscritto = (JsonObject)r["iscritto"];
 		if (S.Iscritti.TryGetValue(U.Id, out var mine))
 			foreach (var kv in mine) iscritto[kv.Key] = kv.Value?.DeepClone();
+		CardData(iscritto);
 		if (S.ProfilePictures.TryGetValue(U.Id, out var pic))
 			((JsonObject)r["user"])["profile_picture"] = PictureJson(pic);
 		return r;
@@ -113,6 +114,9 @@ partial class Api
 		if (U == null) return InvalidLogin();
 		switch (Action)
 		{
+			case "verify_link":
+			case "activate_link":
+				return CreditLink();
 			case "get_customer":
 				var c = S.Users.FirstOrDefault(u => u != U && !Blank(Get("customer_code")) && string.Equals(u.CustomerCode, Get("customer_code").Trim(), StringComparison.OrdinalIgnoreCase));
 				if (c == null) return Error("Cliente non trovato", "404");

@@ -7,10 +7,11 @@ namespace Backend;
 partial class Api
 {
 	/// <summary>set_disponibile: the admin who takes calls says whether he is available now; make_call_client: the admin rings a customer
-	/// (id_utente) with the app, the same call (call_id) on each round until it is answered; cancel_call_client: the admin hangs up.</summary>
+	/// (id_utente) with the app, the same call (call_id) on each round until it is answered (a customer rings the staff); cancel_call_client: the caller hangs up;
+	/// the live and call actions are in Api.Video.cs.</summary>
 	JsonObject VideocallUtils()
 	{
-		if (U == null) return InvalidLogin();
+		if (U == null) return Videocall();
 		switch (Action)
 		{
 			case "set_disponibile":
@@ -19,23 +20,24 @@ partial class Api
 				U.DisponibileChiamate = Get("disponibile") == "1";
 				return Ok(new() { ["busy"] = false, ["no_user"] = false });
 			case "make_call_client":
+				if (!U.EnabledChiamate && Get("id_utente") == null) return CallOperator();
 				if (!U.EnabledChiamate) return Error("Non sei abilitato alle chiamate", "not_enabled");
 				var call = S.VideoCalls.FirstOrDefault(c => c.Id == Get("call_id") && c.Chiamante == U.Id);
 				if (call == null)
 				{
 					if (S.FindUser(Get("id_utente")) is not { } cliente) return Ok(new() { ["no_user"] = true });
-					var busy = S.VideoCalls.Any(c => c.Chiamato == cliente.Id && c.Stato != "annullata");
+					var busy = S.VideoCalls.Any(c => c.Chiamato == cliente.Id && c.Stato is "squilla" or "in_corso");
 					S.VideoCalls.Add(call = new VideoCall { Id = S.NewAdminId(), Chiamante = U.Id, Chiamato = cliente.Id, Stato = busy ? "annullata" : "squilla" });
 					if (busy) return Ok(new() { ["id_call"] = call.Id, ["busy"] = true, ["username"] = NameOf(cliente.Id) });
 				}
-				return Ok(new() { ["id_call"] = call.Id, ["username"] = NameOf(call.Chiamato), ["start_call"] = call.Stato == "in_corso", ["squilla"] = call.Stato == "squilla" ? "1" : "0", ["busy"] = false, ["no_user"] = false });
+				return Ok(new() { ["id_call"] = call.Id, ["username"] = NameOf(call.Chiamato), ["start_call"] = call.Stato == "in_corso", ["squilla"] = call.Stato == "squilla" ? "1" : "0", ["busy"] = call.Stato == "occupata", ["no_user"] = false });
 			case "cancel_call_client":
 				var c2 = S.VideoCalls.FirstOrDefault(c => c.Id == Get("call_id") && c.Chiamante == U.Id);
 				if (c2 == null) return Error("Chiamata non trovata", "404");
 				c2.Stato = "annullata";
 				return Ok();
 		}
-		return UnknownAction();
+		return Videocall();
 	}
 
 	static string Euro(decimal v) => v.ToString("0.00", CultureInfo.InvariantCulture).Replace('.', ',');
@@ -365,6 +367,7 @@ partial class Api
 	{
 		["id"] = m.Id, ["id_attivita"] = ActivityId, ["indice_sede"] = "0", ["id_utente"] = m.Mittente, ["id_iscritto"] = t.Cliente, ["id_room"] = t.Id,
 		["recipient"] = recipient, ["tipo"] = m.Tipo, ["testo"] = m.Testo, ["_data"] = m.Data, ["file"] = m.File, ["preview"] = m.File, ["nome_allegato"] = m.File,
+		["previewbox"] = m.File != null && S.PublicFiles.ContainsKey(m.File) ? S.PublicUrl + "/files/" + m.File : null,
 		["letto"] = m.LettoDa.Any(x => x != m.Mittente) ? "1" : "0", ["letto_crm"] = m.LettoDa.Any(x => x != m.Mittente) ? "1" : "0", ["nome_sede"] = S.Activity["nome"]?.ToString(), ["nome"] = NameOf(m.Mittente),
 	};
 
@@ -451,23 +454,25 @@ partial class Api
 	{
 		if (BadToken) return InvalidLogin();
 		var cliente = U?.Id ?? "d:" + Get("device");
-		var t = S.Chats.FirstOrDefault(c => c.Tipo == "cliente" && c.Cliente == cliente);
+		var tipo = CustomerChatTipo();
+		var t = S.Chats.FirstOrDefault(c => c.Tipo == tipo && c.Cliente == cliente);
 		switch (Action)
 		{
+			case "get_chats": return CustomerChats(cliente);
 			case "get_messages":
 				var page = t == null ? new List<ChatMessage>() : Page(t, 20);
 				if (t != null) foreach (var m in t.Messaggi) m.LettoDa.Add(cliente);
 				return Ok(new()
 				{
-					["messages"] = Array(page.Select(m => MessageJson(t, m, m.Recipient))), ["titolo_finestra"] = S.Activity["nome"]?.ToString(),
+					["messages"] = Array(page.Select(m => MessageJson(t, m, m.Recipient))), ["titolo_finestra"] = CustomerChatTitolo(tipo),
 					["show_chiudi"] = false, ["dai_voto"] = false, ["limit_number"] = 20, ["messaggi_preimpostati"] = false,
 				});
 			case "send_message":
 			case "send_media":
 				if (t?.Bannato == true) return Error("Non puoi più inviare messaggi in questa chat", "banned");
-				var file = Action == "send_media" ? SentFile : null;
+				var file = Action == "send_media" ? KeepFile(SentFile) : null;
 				if (Action == "send_message" ? Blank(Get("testo")) : file == null) return Error("Scrivi un messaggio", "empty_message");
-				if (t == null) S.Chats.Add(t = new ChatThread { Id = S.NewAdminId(), Cliente = cliente });
+				if (t == null) S.Chats.Add(t = new ChatThread { Id = S.NewAdminId(), Tipo = tipo, Cliente = cliente });
 				var sent = AddMessage(t, cliente, "reception", Get("testo"), Action == "send_media" ? MediaKind(file) : "testo", file);
 				t.Chiusa = false; t.Archiviata = false;
 				return Ok(new() { ["data"] = sent.Data, ["id_chat"] = "" });
@@ -550,6 +555,7 @@ partial class Api
 	JsonObject CommunityChat()
 	{
 		if (U == null) return InvalidLogin();
+		if (Action == "get_chats") return Ok(new() { ["chats"] = GroupList("community") });
 		var t = GroupThread("community", Action is "send_message" or "send_media");
 		if (t == null) return Action == "get_messages" && (Blank(Get("id_chat")) || Get("id_chat") == "0")
 			? Ok(new() { ["messages"] = new JsonArray(), ["limit_number"] = 20, ["friendship_status"] = new JsonObject { ["status"] = "0" } })

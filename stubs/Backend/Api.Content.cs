@@ -199,7 +199,7 @@ partial class Api
 			sent.Valori[d["id"].ToString()] = v;
 		}
 		S.FormsSent.Add(sent);
-		return Ok(new() { ["id_form_iscritti"] = sent.Id, ["obbligatorio"] = false, ["da_pagare"] = false, ["totale_da_pagare"] = 0, ["id_prenotazione"] = "0" });
+		return FormToPay(f, Ok(new() { ["id_form_iscritti"] = sent.Id, ["obbligatorio"] = false, ["da_pagare"] = false, ["totale_da_pagare"] = 0, ["id_prenotazione"] = "0" }));
 	}
 
 	static JsonObject ById(JsonArray list, string id) => list.OfType<JsonObject>().FirstOrDefault(x => x["id"]?.ToString() == id);

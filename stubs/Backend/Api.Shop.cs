@@ -19,6 +19,7 @@ partial class Api
 		if (BadToken) return InvalidLogin();
 		var p = S.Products.FirstOrDefault(x => x.Id == Get("id_prodotto"));
 		if (Action is "get_data_edit" or "save_data_edit") return EditLine();
+		if (Action is "get_data_blocco" or "save_blocco") return Blocco();
 		if (Action is "get_data" or "get_giorni_out" or "get_giacenza" or "valida_codice_prenotazione" or "save_data" or "save_file")
 			return Book(p);
 		switch (Action)
@@ -67,7 +68,7 @@ partial class Api
 	{
 		["id"] = l.Id, ["id_prenotazione"] = o.Id, ["id_prodotto"] = l.IdProdotto, ["nome"] = l.Nome, ["nome_it"] = l.Nome, ["titolo"] = l.Nome,
 		["qta"] = l.Qta.ToString(), ["prezzo"] = Money(l.Prezzo), ["totale"] = Money(l.Prezzo * l.Qta), ["ordine_pietanza"] = l.Portata,
-		["id_variante"] = "1", ["id_sede"] = "1", ["pagamento"] = S.PaymentMethods.DeepClone(), ["stato"] = o.Stato, ["variante"] = new JsonObject { ["id"] = "0", ["consegna"] = S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.Consegna ? 1 : 0 }, ["is_editable"] = o.Stato == "carrello", ["is_eraseable"] = o.Stato == "carrello", ["data_servizio"] = o.DataRichiesta,
+		["id_variante"] = "1", ["id_sede"] = "1", ["pagamento"] = S.PaymentMethods.DeepClone(), ["stato"] = o.Stato, ["variante"] = new JsonObject { ["id"] = "0", ["consegna"] = S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.Consegna ? 1 : 0 }, ["is_editable"] = o.Stato == "carrello", ["is_eraseable"] = o.Stato == "carrello", ["data_servizio"] = l.DataServizio ?? o.DataRichiesta,
 	};
 
 	JsonObject OrderJson(ShopOrder o)
@@ -84,7 +85,8 @@ partial class Api
 			["vis_prezzo"] = true, ["vis_coupon"] = true, ["coupon"] = o.Coupon, ["sconto_coupon"] = o.Sconto, ["id_pagamento"] = o.IdPagamento, ["costo_pagamento"] = "0", ["costo_spedizione_peso"] = "0", ["da_confermare"] = o.Stato == "carrello" && o.Lines.Count > 0, ["reload"] = false,
 			["metodi_pagamento"] = S.PaymentMethods.DeepClone(), ["opzioni"] = new JsonArray(), ["opzioni_destinazione"] = consegna ? new JsonArray(Campo("destinatario_consegna", "Destinatario", o.Destinatario), Campo("indirizzo_consegna", "Indirizzo", o.Indirizzo)) : new JsonArray(),
 			["consegna"] = consegna ? 1 : 0, ["destinatario_consegna"] = o.Destinatario, ["indirizzo_consegna"] = o.Indirizzo, ["data_consegna"] = o.DataConsegna,
-			["opzioni_consegna"] = new JsonObject { ["id"] = "1", ["scelta_consegna"] = 1, ["fasce_orarie"] = S.FasceConsegna.DeepClone() }, ["portate"] = new JsonArray(),
+			["opzioni_consegna"] = new JsonObject { ["id"] = "1", ["scelta_consegna"] = 1, ["fasce_orarie"] = S.FasceConsegna.DeepClone() }, ["portate"] = Array(S.Portate.OfType<JsonObject>().Select(c => (JsonNode)new JsonObject { ["order"] = (string)c["order"], ["name"] = (string)c["name"], ["products"] = Array(o.Lines.Where(l => l.Portata == (string)c["order"]).Select(l => LineJson(o, l))) })),
+			["show_notify_checkbox"] = o.Lines.Any(l => S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.PrezzoVariabile), ["notifica_prezzo_changed"] = o.NotificaPrezzo ? "1" : "0",
 		};
 	}
 
@@ -106,6 +108,17 @@ partial class Api
 			case "empty_cart":
 				cart.Lines.Clear();
 				cart.Coupon = null;
+				return Ok();
+			case "moove_prod":
+				var moved = cart.Lines.FirstOrDefault(l => l.Id == Get("id_prodotto_prenotazione"));
+				if (moved == null) return Error("Prodotto non trovato nel carrello", "need_refresh");
+				if (!S.Portate.Any(c => (string)c["order"] == Get("ordine_pietanza"))) return Error("Portata non trovata", "404");
+				moved.Portata = Get("ordine_pietanza");
+				return Ok(new() { ["prenotazioni"] = OrderJson(cart), ["IsCustomerOfTable"] = false });
+			case "notify_price_changed":
+				if (U == null) return InvalidLogin();
+				if (Get("id_prenotazione") != cart.Id) return Error("Carrello non trovato", "need_refresh");
+				cart.NotificaPrezzo = Get("value") == "1";
 				return Ok();
 			case "delete_prod":
 				if (cart.Lines.RemoveAll(l => l.Id == Get("id_prodotto_prenotazione")) == 0) return Error("Prodotto non trovato nel carrello", "404");
@@ -221,8 +234,8 @@ partial class Api
 			case "save_data":
 				day = Day(Get("data_servizio"));
 				if (!int.TryParse(Get("qta") ?? "1", out q) || q <= 0) return Error("Quantità non valida", "invalid_quantity");
-				if (day == null) return Error("Scegli la data", "missing_date");
-				if (sp.GiorniOut.Contains(day)) return Error("Il giorno scelto non è disponibile", "day_out");
+				if (day == null && sp.Prenotazione) return Error("Scegli la data", "missing_date");
+				if (sp.GiorniOut.Contains(day) || Bloccato(day)) return Error("Il giorno scelto non è disponibile", "day_out");
 				joined = Booked(p, Get("codice_prenotazione"));
 				// joining a booking takes seats of its places; a new one takes its places from the day's
 				int places = joined != null ? q : Math.Max(Places(), q);
@@ -237,16 +250,20 @@ partial class Api
 		return UnknownAction();
 	}
 
-	/// <summary>get_data_edit: a line of the viewer's cart to change; save_data_edit: its new quantity (and day), within the stock.</summary>
+	/// <summary>get_data_edit: a line of the viewer's cart to change; save_data_edit: its new day (and quantity, when sent), within the stock.</summary>
 	JsonObject EditLine()
 	{
 		if (BadToken) return InvalidLogin();
 		var cart = S.Cart(Viewer);
 		var line = cart?.Lines.FirstOrDefault(l => l.Id == (Get("id") ?? Get("id_prenotazione_prodotto")));
+		// the admin changes a line of a customer's order
+		if (line == null && U?.IsAdmin == true && LineOf(Get("id") ?? Get("id_prenotazione_prodotto")) is ({ } order, { } booked)) (cart, line) = (order, booked);
 		if (line == null) return Error("Prodotto non trovato nel carrello", "404");
 		if (Action == "get_data_edit")
 			return Ok(new() { ["prenotazione"] = LineJson(cart, line) });
-		if (!int.TryParse(Get("qta"), out var q) || q <= 0) return Error("Quantità non valida", "invalid_quantity");
+		// the edit page changes the day, the hour and the operators: without a quantity the line keeps its own
+		var q = line.Qta;
+		if (Get("qta") != null && (!int.TryParse(Get("qta"), out q) || q <= 0)) return Error("Quantità non valida", "invalid_quantity");
 		var p = S.Products.First(x => x.Id == line.IdProdotto);
 		var sp = ShopOf(p);
 		var day = Day(Get("data_servizio")) ?? line.DataServizio;
@@ -287,5 +304,102 @@ partial class Api
 				return Ok(new() { ["id_cap"] = Get("id_cap") });
 		}
 		return UnknownAction();
+	}
+
+	/// <summary>The day an order is seen on in the calendar: its booked day, else its delivery day, else the day it was made.</summary>
+	static string OrderDay(ShopOrder o) => o.Lines.Select(l => l.DataServizio).FirstOrDefault(d => d != null) ?? o.DataConsegna ?? Day(o.DataRichiesta);
+
+	/// <summary>An order as the orders list and its detail read it: one payment (the whole total), open to a choice of method while unpaid.</summary>
+	JsonObject OrderListJson(ShopOrder o)
+	{
+		var j = OrderJson(o);
+		var met = S.PaymentMethods.OfType<JsonObject>().FirstOrDefault(m => (string)m["id"] == o.IdPagamento);
+		j["tipo"] = "order"; j["progressivo"] = o.Id; j["saldato"] = o.Pagato; j["vis_pagamenti"] = true;
+		j["pagamenti"] = new JsonArray(new JsonObject
+		{
+			["id"] = o.Id, ["pagato"] = o.Pagato ? "1" : "0", ["importo"] = Money(o.Totale).ToString("0.00", CultureInfo.InvariantCulture), ["costo_metodo"] = 0,
+			["id_metodo"] = o.IdPagamento, ["metodo"] = (string)met?["metodo"], ["gateway"] = (string)met?["gateway"], ["testo"] = (string)met?["testo"],
+			["choose"] = o.Pagato ? "0" : "1", ["data"] = o.Pagato ? o.DataRichiesta : null,
+		});
+		return j;
+	}
+
+	/// <summary>The viewer's orders (the open cart is not one), one by id_prenotazione; for the calendar the days of a month, and the orders of a day.</summary>
+	JsonObject OrderList()
+	{
+		if (BadToken || U == null) return InvalidLogin();
+		var mine = S.Orders.Where(o => o.Viewer == Viewer && o.Stato != "carrello").OrderByDescending(o => o.DataRichiesta).ToList();
+		switch (Action)
+		{
+			case "get_reservation_list_for_calendar":
+				var month = Get("year_selected") + "-" + Get("month_selected") + "-";
+				return Ok(new() { ["prenotazioni"] = Array(mine.Select(OrderDay).Where(d => d != null && d.StartsWith(month)).Select(d => (JsonNode)new JsonObject { ["data_servizio"] = d })) });
+			case "get_reservation_list_for_day":
+				var day = Day(Get("day_selected"));
+				if (day == null) return Error("Scegli il giorno", "missing_date");
+				return Ok(new() { ["prenotazioni"] = Array(mine.Where(o => OrderDay(o) == day).Select(OrderListJson)) });
+			case "":
+				if (Get("id_prenotazione") is { } id) mine = mine.Where(o => o.Id == id).ToList();
+				return Ok(new() { ["prenotazioni"] = Array(mine.Select(OrderListJson)) });
+		}
+		return UnknownAction();
+	}
+
+	/// <summary>The viewer's order holding the payment id_pagamento (one payment an order, of the same id).</summary>
+	ShopOrder OrderOfPayment(string id) => S.Orders.FirstOrDefault(o => o.Id == id && o.Viewer == Viewer && o.Stato != "carrello");
+
+	/// <summary>api_do_payment.php: the method id_metodo chosen for the payment id_pagamento; an online one answers its gateway, whose page then takes the payment.</summary>
+	JsonObject DoPayment()
+	{
+		if (BadToken || U == null) return InvalidLogin();
+		var o = OrderOfPayment(Get("id_pagamento"));
+		if (o == null) return Error("Pagamento non trovato", "404");
+		if (o.Pagato) return Error("L'ordine è già pagato", "already_paid");
+		var met = S.PaymentMethods.OfType<JsonObject>().FirstOrDefault(m => (string)m["id"] == Get("id_metodo"));
+		if (met == null) return Error("Scegli il metodo di pagamento", "missing_method");
+		o.IdPagamento = (string)met["id"];
+		// this answer spells ClearPay as "Clearpay"
+		return Ok(new() { ["pagamento"] = (string)met["ecommerce"] != "1" ? "" : (string)met["gateway"] == "ClearPay" ? "Clearpay" : (string)met["gateway"] });
+	}
+
+	/// <summary>api_payment.php: pay_without_ecommerce confirms the order with a method paid at the shop; check_if_paypal_payment_success asks the gateway, which never took the payment.</summary>
+	JsonObject Payment()
+	{
+		if (BadToken || U == null) return InvalidLogin();
+		switch (Action)
+		{
+			case "pay_without_ecommerce":
+				var o = S.Orders.FirstOrDefault(x => x.Id == Get("id_prenotazione") && x.Viewer == Viewer);
+				if (o == null) return Error("Ordine non trovato", "404");
+				var met = S.PaymentMethods.OfType<JsonObject>().FirstOrDefault(m => (string)m["id"] == Get("payment_id"));
+				if (met == null || (string)met["ecommerce"] == "1") return Error("Metodo di pagamento non valido", "invalid_method");
+				o.IdPagamento = (string)met["id"];
+				o.Stato = "confermato";
+				return Ok();
+			case "check_if_paypal_payment_success":
+				return Error("Pagamento non effettuato", "not_paid");
+		}
+		return UnknownAction();
+	}
+
+	/// <summary>satispay_(do_)payment.php: the address of the gateway's page (the stand-in's page, which takes no payment).</summary>
+	JsonObject Satispay()
+	{
+		if (BadToken || U == null) return InvalidLogin();
+		return Ok(new() { ["url"] = $"{S.PublicUrl}/{S.Activity["htaccess"]}/version_2/satispay_checkout.php?id={Get("id_pagamento") ?? Get("id_prenotazione")}" });
+	}
+
+	/// <summary>A form with a price (a course, an event) is an order of the viewer to pay once sent: the reply asks the payment, in cents, by the methods the shop takes.</summary>
+	JsonObject FormToPay(JsonObject form, JsonObject reply)
+	{
+		if (form["prezzo"] is not { } prezzo || U == null) return reply;
+		var o = new ShopOrder
+		{
+			Id = (S.Orders.Select(x => int.Parse(x.Id)).DefaultIfEmpty().Max() + 1).ToString(), Viewer = Viewer, Stato = "inviata", DataRichiesta = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+			Lines = { new OrderLine { Id = NextLineId(), IdProdotto = "", Nome = (string)form["titolo"], Qta = 1, Prezzo = prezzo.GetValue<decimal>() } },
+		};
+		S.Orders.Add(o);
+		reply["da_pagare"] = true; reply["totale_da_pagare"] = (int)(o.Totale * 100); reply["id_prenotazione"] = o.Id; reply["metodi_pagamento"] = S.PaymentMethods.DeepClone();
+		return reply;
 	}
 }

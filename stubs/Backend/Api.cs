@@ -23,8 +23,8 @@ partial class Api
 
 	string Get(string key) => P.TryGetValue(key, out var v) ? v : null;
 	string Action => Get("action") ?? "";
-	/// <summary>Who reads: the user, or the device for a guest.</summary>
-	string Viewer => U?.Id ?? "d:" + Get("device");
+	/// <summary>Who reads: the user (the customer an admin orders for), or the device for a guest.</summary>
+	string Viewer => U?.IsAdmin == true && !Blank(Get("selected_customer_id")) ? Get("selected_customer_id") : U?.Id ?? "d:" + Get("device");
 	string ActivityId => S.Activity["id"]?.ToString();
 
 	public static JsonObject Error(string error, string code = "error") =>
@@ -55,13 +55,15 @@ partial class Api
 		"api_user_check_password.php" => U == null ? InvalidLogin() : U.Password == Get("password") ? Ok() : Error("Password errata", "wrong_password"),
 		"api_user_reset_password.php" => ResetPassword(),
 		"api_coda_casse.php" => Coda(),
-		"api_new_qrcode.php" => Action == "check_qrcode" ? QrCode() : Action != "webpage" ? UnknownAction() : S.WebPages[Get("id") ?? ""] is JsonObject w ? Ok((JsonObject)w.DeepClone()) : Error("Pagina non trovata", "404"),
+		"api_new_qrcode.php" => Action == "check_qrcode" ? QrCode() : Action == "chat_agente" ? ChatAgente() : Action != "webpage" ? UnknownAction() : S.WebPages[Get("id") ?? ""] is JsonObject w ? Ok((JsonObject)w.DeepClone()) : Error("Pagina non trovata", "404"),
 		// account
 		"api_user_delete.php" => DeleteAccount(),
 		"api_user_credit_transfer.php" => CreditTransfer(),
 		"api_immobile.php" => Immobili(),
 		"api_user_settings.php" => UserSettings(),
 		"api_geocoding.php" => Geocoding(),
+		"api_quatarel.php" => QuataRel(),
+		"api_chat_quatarel.php" => QuataRelChat(),
 		// content
 		"api_favourites.php" => Favourites(),
 		"api_hotel_checkin.php" => Checkin(),
@@ -78,8 +80,12 @@ partial class Api
 		"api_schede.php" => Schede(),
 		// shop
 		"api_add_item.php" => AddItem(),
-		"api_carrello_v3.php" => Carrello(),
+		"api_carrello_v3.php" => TableCart(Carrello()),
 		"api_preferences_consegna.php" => PreferenzeConsegna(),
+		"api_order_list.php" => Get("id_invito") != null ? InvitoOrder() : OrderList(),
+		"api_do_payment.php" => DoPayment(),
+		"api_payment.php" => Payment(),
+		"satispay_payment.php" or "satispay_do_payment.php" => Satispay(),
 		// admin
 		"api_videocall_utils.php" => VideocallUtils(),
 		"api_azienda_clienti_v2.php" => CustomersList(),
@@ -97,15 +103,39 @@ partial class Api
 		"api_demo_code.php" => DemoCode(),
 		"api_nuova_attivita_demo.php" => NewDemo(),
 		"api_delete_demo.php" => DeleteDemo(),
+		// shop events
+		"api_user_invite_event.php" => UserInviteEvent(),
+		"api_evento.php" => EventoApi(),
+		"api_user_tavolo.php" => UserTavolo(),
+		// loyalty
+		"api_join_tessera_fidelity.php" => JoinTessera(),
+		"api_premi.php" => Premi(),
+		"api_lotteria.php" => LotteriaApi(),
+		"api_instant_win.php" => InstantWinApi(),
+		"api_slot.php" => Slot(),
+		// messaging
+		"api_chat_agenti.php" => ChatAgenti(),
+		"api_chat_progetto.php" => ProjectChat(),
+		"api_community.php" => CommunityApi(),
+		// orders
+		"api_azienda_prenotazioni_v3.php" => PrenotazioniV3(),
+		"api_azienda_aggiorna_prenotazione.php" => AggiornaPrenotazione(),
+		"_api_delete_reservation.php" => DeleteReservation(),
+		"api_azienda_prenotazione_fields.php" => ClosingFieldsSave(),
+		"api_tracking.php" => Tracking(),
+		"api_azienda_coda_casse.php" => CodaCasseAdmin(),
+		"api_azienda_get_ordinable_products.php" => OrdinableProducts(),
+		"api_azienda_presenze.php" => Presenze(),
+		// video
 		_ => Error("unknown endpoint " + endpoint, "unknown_endpoint"),
 	};
 
-	JsonObject UserJson(User u) => new()
+	JsonObject UserJson(User u) => WithCommunity(u, new()
 	{
 		["id"] = u.Id, ["codice_id"] = u.Id, ["nome"] = u.Nome, ["cognome"] = u.Cognome, ["nome_utente"] = u.Nome, ["cognome_utente"] = u.Cognome,
-		["email"] = u.Email, ["telefono"] = u.Telefono, ["customer_code"] = u.CustomerCode, ["is_admin"] = u.IsAdmin, ["id_vetrina"] = 0, ["community"] = "0",
-		["admin_activity"] = u.IsAdmin ? ActivityId : null,
-		["enabled_chiamate"] = u.EnabledChiamate, ["disponibile_chiamate"] = u.DisponibileChiamate, ["vetrina_abilitata"] = u.VetrinaAbilitata,
+		["email"] = u.Email, ["telefono"] = u.Telefono, ["customer_code"] = u.CustomerCode, ["is_admin"] = u.IsAdmin, ["id_vetrina"] = 0,
+		["admin_activity"] = u.IsAdmin ? ActivityId : null, ["vis_carrello_admin"] = u.IsAdmin, ["vis_calendar_admin"] = u.IsAdmin, ["gestione_presenza"] = u.IsAdmin ? "1" : "0", ["presenza"] = u.IsAdmin ? PresenzaJson(u) : null,
+		["enabled_chiamate"] = u.EnabledChiamate, ["disponibile_chiamate"] = u.DisponibileChiamate, ["can_live"] = u.CanLive, ["vetrina_abilitata"] = u.VetrinaAbilitata,
 		["codice_amico"] = u.CodiceAmico, ["is_agente"] = u.IsAgente, ["invita_agente"] = u.InvitaAgente, ["codice_agente"] = u.CodiceAgente, ["cellulare"] = u.Cellulare,
 		["from_codice_amico"] = u.FromCodiceAmico, ["from_codice_agente"] = u.FromCodiceAgente,
 		["admin_activities"] = AdminActivities(u),
@@ -114,7 +144,7 @@ partial class Api
 			["elenco_prenotazioni"] = u.IsAdmin, ["chat_clienti"] = u.IsAdmin, ["lista_clienti"] = u.IsAdmin,
 			["contatti_ricevuti"] = u.IsAdmin, ["chat_interna"] = u.IsAdmin, ["lista_utenti"] = u.IsAdmin,
 		},
-	};
+	});
 
 	JsonArray AdminActivities(User u) => u?.IsAdmin == true ? new JsonArray(S.Activity.DeepClone()) : new JsonArray();
 
@@ -139,6 +169,7 @@ partial class Api
 		c["admin_activities"] = AdminActivities(U);
 		c["customer_code"] = U?.CustomerCode;
 		c["popup"] = Unseen(S.PromoPopups, "promo");
+		TableConfiguration(c);
 		AsDemo(c);
 		return Ok(c);
 	}
@@ -207,7 +238,7 @@ partial class Api
 		});
 	}
 
-	/// <summary>Popups not served yet to this viewer: "once" ones are served one time, login_required ones only to users, the rating one until the viewer rates; info popups once for the viewer's app_version.</summary>
+	/// <summary>Popups not served yet to this viewer: "once" ones are served one time, login_required ones only to users, the rating ones until the viewer rates (the business, or that product); info popups once for the viewer's app_version.</summary>
 	JsonObject Popups()
 	{
 		var list = new JsonArray();
@@ -216,7 +247,8 @@ partial class Api
 			var type = (string)p["type"];
 			var key = Viewer + "|popup|" + p["id"];
 			if ((bool?)p["login_required"] == true && U == null || S.PopupsSeen.Contains(key)
-				|| type == "rate_activity" && S.Ratings.Any(r => r.Viewer == Viewer && r.Action == "rate"))
+				|| type == "rate_activity" && S.Ratings.Any(r => r.Viewer == Viewer && r.Action == "rate")
+				|| type == "prod_rating_popup" && S.Ratings.Any(r => r.Viewer == Viewer && r.Action == "rate_product" && r.Target == (string)p["params"]?["prenotazione_prodotto"]?["id"]))
 				continue;
 			if ((bool?)p["once"] == true) S.PopupsSeen.Add(key);
 			var c = (JsonObject)p.DeepClone();
@@ -345,8 +377,8 @@ partial class Api
 			["user"] = UserJson(U),
 			["invite_message"] = S.Configuration["invite_message"]?.DeepClone(),
 			["invite_cliente_messagge"] = S.Configuration["invite_cliente_messagge"]?.DeepClone(),
-			["gestione_documenti"] = false, ["gestione_progetti"] = false, ["vis_progetti"] = false, ["vis_documenti"] = false, ["vis_chat_progetti"] = false,
-			["progetti_cartelle"] = new JsonArray(),
+			["gestione_documenti"] = false, ["gestione_progetti"] = false, ["vis_progetti"] = CartelleUtente().Any(), ["vis_documenti"] = CartelleUtente().Any(p => p.Categorie.Any(c => c.Documenti.Count > 0)), ["vis_chat_progetti"] = CartelleUtente().Any(p => p.ChatProgetto),
+			["progetti_cartelle"] = CartelleJson(),
 		});
 	}
 
@@ -369,7 +401,7 @@ partial class Api
 				{
 					["user"] = U == null ? null : UserJson(U), ["obbligatorio"] = missing.Any(Required),
 					["campi_mancanti"] = Array(missing.Select(d => d.DeepClone())), ["valori_condizionali_campi"] = new JsonArray(),
-					["quatarel"] = "0", ["ha_immobili"] = "1",
+					["quatarel"] = (string)S.Configuration["quatarel"] ?? "0", ["ha_immobili"] = U == null ? null : S.Immobili.Any(i => i.IdUtente == U.Id) ? "1" : "0",
 				});
 			case "get":
 				return Ok(new()

@@ -13,7 +13,7 @@ namespace Backend;
 public sealed class BackendServer
 {
 	internal static readonly JsonSerializerOptions Out = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
-	static readonly Regex PaymentPage = new(@"^(braintree_|clearpay_|stripe_)\w*\.php$|^paypal/\w*payment_form\.php$", RegexOptions.IgnoreCase);
+	static readonly Regex PaymentPage = new(@"^(braintree_|clearpay_|stripe_|satispay_checkout)\w*\.php$|^paypal/\w*payment_form\.php$", RegexOptions.IgnoreCase);
 
 	readonly WebApplication _app;
 
@@ -36,13 +36,17 @@ public sealed class BackendServer
 		app.UseWebSockets();
 		app.Map("/ws/{**rest}", ctx => Socket(ctx, state, app.Lifetime.ApplicationStopping));
 		app.MapPost("/_control/socket", ctx => Control(ctx, state));
+		app.Map("/rtm", ctx => state.ServeRtm(ctx, app.Lifetime.ApplicationStopping));
+		app.MapPost("/_control/rtm", ctx => state.RtmControl(ctx));
 		app.MapPost("/_control/fail/{endpoint}", ctx => Fail(ctx, state, true));
 		app.MapDelete("/_control/fail/{endpoint}", ctx => Fail(ctx, state, false));
 		app.MapDelete("/_control/sessions", ctx => { lock (state) state.Sessions.Clear(); return Reply(ctx, new JsonObject { ["success"] = 1 }); });
 		app.Map("/{host}/version_2/{**rest}", ctx => Dispatch(ctx, state));
+		app.MapGet("/files/{name}", ctx => state.PublicFiles.TryGetValue((string)ctx.Request.RouteValues["name"], out var f) ? ctx.Response.Body.WriteAsync(Convert.FromBase64String(f)).AsTask() : Reply(ctx, Api.Error("file not found", "404"), 404));
 		app.MapFallback(ctx => Reply(ctx, Api.Error("unknown endpoint " + ctx.Request.Path)));
 		app.StartAsync().GetAwaiter().GetResult();
 		var bound = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+		state.PublicUrl = bound;
 		return new BackendServer(app, state, bound);
 	}
 
@@ -72,8 +76,14 @@ public sealed class BackendServer
 			{
 				var form = await rq.ReadFormAsync();
 				foreach (var kv in form) p[kv.Key] = kv.Value.ToString();
-				// a file part is known by its file name
-				foreach (var f in form.Files) p[f.Name] = f.FileName;
+				// a file part is known by its file name; its bytes (base64) under "file:" + its file name
+				foreach (var f in form.Files)
+				{
+					p[f.Name] = f.FileName;
+					using var ms = new MemoryStream();
+					await f.CopyToAsync(ms);
+					p["file:" + f.FileName] = Convert.ToBase64String(ms.ToArray());
+				}
 			}
 			else if (rq.ContentType?.Contains("json") == true)
 			{

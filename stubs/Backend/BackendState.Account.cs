@@ -33,6 +33,7 @@ public class Zona
 	public bool Ammissibile { get; set; } = true;
 }
 
+/// <summary>A customer's property (the links' names keep the underscore before their number, which the snake case of the seed drops).</summary>
 public class Immobile
 {
 	public string Id { get; set; }
@@ -44,8 +45,8 @@ public class Immobile
 	public string Attivo { get; set; } = "1";
 	public string NCamere { get; set; }
 	public string NBagni { get; set; }
-	public string LinkSito1 { get; set; }
-	public string Link1 { get; set; }
-	public string LinkSito2 { get; set; }
-	public string Link2 { get; set; }
+	[System.Text.Json.Serialization.JsonPropertyName("link_sito_1")] public string LinkSito1 { get; set; }
+	[System.Text.Json.Serialization.JsonPropertyName("link_1")] public string Link1 { get; set; }
+	[System.Text.Json.Serialization.JsonPropertyName("link_sito_2")] public string LinkSito2 { get; set; }
+	[System.Text.Json.Serialization.JsonPropertyName("link_2")] public string Link2 { get; set; }
 }

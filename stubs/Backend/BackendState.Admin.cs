@@ -80,7 +80,7 @@ public class VideoCall
 	public string Id { get; set; }
 	public string Chiamante { get; set; }
 	public string Chiamato { get; set; }
-	/// <summary>squilla, in_corso, annullata.</summary>
+	/// <summary>squilla, in_corso, annullata (the caller hung up), occupata (the called one declined), conclusa.</summary>
 	public string Stato { get; set; } = "squilla";
 }
 

@@ -22,6 +22,8 @@ public class ShopProduct
 	public JsonArray Operatori { get; set; } = new();
 	/// <summary>A booking code is asked first: an existing one joins that booking, a blank one makes a new code.</summary>
 	public bool RichiediCodice { get; set; }
+	/// <summary>Its price may change before the order is made (the cart offers to tell the customer).</summary>
+	public bool PrezzoVariabile { get; set; }
 }
 
 /// <summary>A line of an order: a product and its quantity.</summary>
@@ -59,6 +61,8 @@ public class ShopOrder
 	public string Indirizzo { get; set; }
 	public string DataConsegna { get; set; }
 	public string IdFascia { get; set; }
+	/// <summary>The customer asked to be told if a price in the cart changes.</summary>
+	public bool NotificaPrezzo { get; set; }
 	public decimal Totale => Lines.Sum(l => l.Prezzo * l.Qta);
 }
 
@@ -69,6 +73,8 @@ public partial class BackendState
 	public List<ShopOrder> Orders { get; set; } = new();
 	/// <summary>Delivery hour slots (FasciaOraria shape: id, dalle, alle).</summary>
 	public JsonArray FasceConsegna { get; set; } = new();
+	/// <summary>The courses the lines of an order are served in (Portata shape: order, name).</summary>
+	public JsonArray Portate { get; set; } = new();
 	/// <summary>Where the shop delivers: provinces, towns (id_root: the province) and postcodes (id_root: the town), each {id, valore, id_root}.</summary>
 	public JsonArray Province { get; set; } = new();
 	public JsonArray Comuni { get; set; } = new();

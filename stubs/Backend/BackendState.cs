@@ -20,6 +20,8 @@ public class User
 	/// <summary>Admin: takes video calls, is available for them now; vetrina_abilitata (null, or 0 while the contract is unsigned).</summary>
 	public bool EnabledChiamate { get; set; }
 	public bool DisponibileChiamate { get; set; }
+	/// <summary>Admin: may broadcast a live.</summary>
+	public bool CanLive { get; set; }
 	public int? VetrinaAbilitata { get; set; }
 	/// <summary>Answers to the account fields, by field id.</summary>
 	public Dictionary<string, string> Fields { get; set; } = new();

@@ -47,10 +47,11 @@ namespace Host
 				case "web": return WebLink(arg);
 				case "push": return Push(arg);
 				case "scan": return Scan(arg);
+				case "locate": return Locate(arg);
 				case "scroll": return Scroll();
 				case "sleep": if (!sleeping) { sleeping = true; Droid.Pause(); } return null;
 				case "resume": Resume(); return null;
-				default: return "unknown command '" + verb + "' (tap, type, pick, toggle, answer, back, link, push, scan, scroll, sleep, resume, screen, quit)";
+				default: return "unknown command '" + verb + "' (tap, type, pick, toggle, answer, back, link, push, scan, locate, scroll, sleep, resume, screen, quit)";
 			}
 		}
 
@@ -250,6 +251,17 @@ namespace Host
 			var sv = All(TopPage()).OfType<ScrollView>().FirstOrDefault();
 			if (sv == null) return "nothing to scroll";
 			((IScrollViewController)sv).SetScrolledPosition(0, Math.Max(sv.ContentSize.Height - sv.Height, sv.ScrollY + 1));
+			return null;
+		}
+
+		/// <summary>The phone gets a position fix (GPS on): "LAT,LNG".</summary>
+		static string Locate(string arg)
+		{
+			var parts = arg.Split(',');
+			if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
+				|| !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lng))
+				return "usage: locate LAT,LNG";
+			((HostLocation)DependencyService.Get<global::Prometheus.IMyLocation>()).Locate(lat, lng);
 			return null;
 		}
 

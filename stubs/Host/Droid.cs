@@ -24,8 +24,9 @@ namespace Host
 		public static void Boot(string dataFolder, string language, string deviceId)
 		{
 			Android.Phone.DataFolder = dataFolder;
-			// the app's private files folder (Environment.SpecialFolder.Personal on Android)
+			// the app's private files folder (Environment.SpecialFolder.Personal on Android; on Linux it is $HOME/Documents, "" until it exists)
 			Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(dataFolder, "files")).FullName);
+			Directory.CreateDirectory(Path.Combine(dataFolder, "files", "Documents"));
 			Android.Phone.Language = language;
 			Android.Phone.DeviceId = () => deviceId;
 			Android.Phone.Post = (action, ms) =>

@@ -3,6 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Prometheus.Core.EventsArgs;
@@ -19,12 +23,14 @@ using App = Prometheus.Prometheus;
 
 namespace Host
 {
-	/// <summary>This machine has no location: no fix is ever obtained.</summary>
+	/// <summary>This machine has no location: no fix is obtained until the user gives one (`locate LAT,LNG`); each fix reaches the app's listeners.</summary>
 	public sealed class HostLocation : Prometheus.IMyLocation, Prometheus.ILocationProvider
 	{
 		public event EventHandler<ILocationEventArgs> locationObtained;
 		public event Action<bool> OnLocationChanged;
-		public void ObtainMyLocation() { }
+		(double lat, double lng)? fix;
+		public void ObtainMyLocation() { if (fix is { } f) locationObtained?.Invoke(this, new Prometheus.Droid.LocationEventArgs { lat = f.lat, lng = f.lng }); }
+		public void Locate(double lat, double lng) { fix = (lat, lng); ObtainMyLocation(); }
 		public void StartLocatingUser() => HostApp.Loop.Post(() => OnLocationChanged?.Invoke(false));
 	}
 
@@ -69,7 +75,7 @@ namespace Host
 		});
 	}
 
-	/// <summary>The video call engine: joins at once (uid 1) and records what the app asks of it.</summary>
+	/// <summary>The video call engine: joins the channel a second later, as a join over the network does (uid 1), and records what the app asks of it; it draws no video.</summary>
 	public sealed class HostAgora : Prometheus.Videocall.IAgoraService
 	{
 		public event Action<uint> JoinChannelSuccess;
@@ -79,7 +85,7 @@ namespace Host
 		public void StartSession(string sessionId, string agoraAppId, string token = null)
 		{
 			HostApp.Record("call: joined " + sessionId);
-			HostApp.Loop.Post(() => JoinChannelSuccess?.Invoke(1));
+			Task.Delay(1000).ContinueWith(_ => HostApp.Loop.Post(() => JoinChannelSuccess?.Invoke(1)));
 		}
 
 		public void EndSession() => HostApp.Record("call: left");
@@ -92,7 +98,11 @@ namespace Host
 		public void Partecipa(bool partecipa) => HostApp.Record("call: partecipa " + partecipa);
 	}
 
-	/// <summary>The live-channel messaging engine: logs in and joins at once; messages sent are recorded.</summary>
+	/// <summary>
+	/// The live-channel messaging engine (the video service's RTM): logs in to the backend stand-in's messaging socket (/rtm) with the
+	/// account and the token the backend issued, joins channels and relays the messages between the apps connected to that backend;
+	/// it reports the members of a channel with the app among them. What the app sends is recorded (a live's pings aside).
+	/// </summary>
 	public sealed class HostAgoraRtm : IAgoraRtmService
 	{
 		public event Action<string, AgoraRtmMessage> OnMessageReceived;
@@ -103,13 +113,115 @@ namespace Host
 		public event Action<bool> OnLoggedStatus;
 		public event Action<bool, int> OnGetMembers;
 
+		ClientWebSocket socket;
+		Action loggedIn, loginFailed;
+		readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
+
 		public void Init() { }
-		public void Login(string token, string account, Action onCompletion, Action onError) => HostApp.Loop.Post(() => { OnLoggedStatus?.Invoke(true); onCompletion?.Invoke(); });
-		public void Logout() => HostApp.Loop.Post(() => OnLoggedStatus?.Invoke(false));
-		public void CreateChannel(string channelName) => HostApp.Loop.Post(() => OnJoinChannel?.Invoke(true));
-		public void SendToChannel(string channel, AgoraRtmMessage msg) => HostApp.Record("live message " + msg?.MessageType + ": " + msg?.Message);
-		public void LeaveChannel(string channel) => HostApp.Loop.Post(() => OnLeaveChannel?.Invoke(true));
-		public void GetMembers(string channel) => HostApp.Loop.Post(() => OnGetMembers?.Invoke(true, 1));
+
+		public void Login(string token, string account, Action onCompletion, Action onError)
+		{
+			loggedIn = onCompletion;
+			loginFailed = onError;
+			var server = Prometheus.Core.Configs.Server;
+			Task.Run(async () =>
+			{
+				try
+				{
+					socket = new ClientWebSocket();
+					await socket.ConnectAsync(new Uri("ws" + server.Substring(4) + "/rtm"), CancellationToken.None);
+					_ = Task.Run(Receive);
+					await Send(new JsonObject { ["op"] = "login", ["account"] = account, ["token"] = token });
+				}
+				catch (Exception) { HostApp.Loop.Post(() => { OnLoggedStatus?.Invoke(false); onError?.Invoke(); }); }
+			});
+		}
+
+		public void Logout()
+		{
+			var s = socket;
+			socket = null;
+			if (s != null) _ = s.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None).ContinueWith(_ => s.Dispose());
+			HostApp.Loop.Post(() => OnLoggedStatus?.Invoke(false));
+		}
+
+		public void CreateChannel(string channelName)
+		{
+			if (socket == null) HostApp.Loop.Post(() => OnJoinChannel?.Invoke(false));
+			else _ = Send(new JsonObject { ["op"] = "join", ["channel"] = channelName });
+		}
+
+		public void SendToChannel(string channel, AgoraRtmMessage msg)
+		{
+			if (msg?.MessageType != nameof(AgoraRtmMessageType.PING_LIVE))
+				HostApp.Record("live message " + msg?.MessageType + ": " + msg?.Message);
+			_ = Send(new JsonObject { ["op"] = "send", ["channel"] = channel, ["message"] = JsonSerializer.SerializeToNode(msg) });
+		}
+
+		public void LeaveChannel(string channel) => _ = Send(new JsonObject { ["op"] = "leave", ["channel"] = channel });
+
+		public void GetMembers(string channel)
+		{
+			if (socket == null) HostApp.Loop.Post(() => OnGetMembers?.Invoke(false, 0));
+			else _ = Send(new JsonObject { ["op"] = "members", ["channel"] = channel });
+		}
+
+		async Task Send(JsonObject frame)
+		{
+			var s = socket;
+			if (s == null) return;
+			await sending.WaitAsync();
+			try { await s.SendAsync(Encoding.UTF8.GetBytes(frame.ToJsonString()), WebSocketMessageType.Text, true, CancellationToken.None); }
+			catch (Exception) { }
+			finally { sending.Release(); }
+		}
+
+		/// <summary>The service's answers and the other members' doings, handed to the app on its main thread.</summary>
+		async Task Receive()
+		{
+			var s = socket;
+			var buffer = new byte[16384];
+			try
+			{
+				while (s.State == WebSocketState.Open)
+				{
+					var ms = new MemoryStream();
+					WebSocketReceiveResult r;
+					do
+					{
+						r = await s.ReceiveAsync(buffer, CancellationToken.None);
+						ms.Write(buffer, 0, r.Count);
+					} while (!r.EndOfMessage);
+					if (r.MessageType == WebSocketMessageType.Close) break;
+					var o = JsonNode.Parse(Encoding.UTF8.GetString(ms.ToArray())) as JsonObject;
+					string account = (string)o?["account"];
+					switch ((string)o?["op"])
+					{
+						case "login" when (bool?)o["ok"] == true:
+							HostApp.Loop.Post(() => { OnLoggedStatus?.Invoke(true); loggedIn?.Invoke(); });
+							break;
+						case "login":
+							HostApp.Loop.Post(() => { OnLoggedStatus?.Invoke(false); loginFailed?.Invoke(); });
+							break;
+						case "joined": HostApp.Loop.Post(() => OnJoinChannel?.Invoke(true)); break;
+						case "left": HostApp.Loop.Post(() => OnLeaveChannel?.Invoke(true)); break;
+						case "members":
+							bool ok = (bool?)o["ok"] == true;
+							int count = (int?)o["count"] ?? 0;
+							HostApp.Loop.Post(() => OnGetMembers?.Invoke(ok, count));
+							break;
+						case "member_joined": HostApp.Loop.Post(() => OnMemberJoined?.Invoke(account)); break;
+						case "member_left": HostApp.Loop.Post(() => OnMemberLeft?.Invoke(account)); break;
+						case "message":
+							string from = (string)o["from"];
+							var msg = o["message"]?.Deserialize<AgoraRtmMessage>();
+							HostApp.Loop.Post(() => OnMessageReceived?.Invoke(from, msg));
+							break;
+					}
+				}
+			}
+			catch (Exception) { }
+		}
 	}
 
 	/// <summary>Google sharing: nothing is shared.</summary>

@@ -159,7 +159,9 @@ namespace Host
 						lastLabel = text;
 						return;
 					case Button b:
-						var bt = Clean(b.Text ?? ImageName(b.ImageSource) ?? b.StyleId);
+						// a button that shows only an icon (an image, or a glyph of an icon font) is shown by the image's or its own name
+						var bt = Clean(b.Text);
+						if (bt.Length == 0) bt = Clean(ImageName(b.ImageSource) ?? b.StyleId);
 						Add(quiet, "button", bt, b, b.IsEnabled ? b.SendClicked : (Action)null, "button: " + bt + (b.IsEnabled ? "" : " (disabled)"));
 						return;
 					case ImageButton ib:

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -184,6 +185,47 @@ namespace Prometheus.Tests
 			run.Menu("row: Login");
 			System.IO.File.Delete(photo);
 		}
+		[Fact]
+		public void CoHostingAsksAUserWithoutPropertiesForTheAddressByTheirPositionThenListsAndSavesANewProperty()
+		{
+			// the co-host service on; Laura has no property and no address yet (the community's invitation, a prompt of its own, is off)
+			using var run = new AppRun(s => { s.Configuration["quatarel"] = "1"; s.Users.Single(u => u.Id == "3").Fields.Remove("14"); s.CommunityAvvisa.Clear(); });
+			run.Do("locate 41.9012,12.4991");
+			run.LogIn("laura.verdi@example.com", "laura2024");
+			run.Sees("(User.MissingFieldsPage)", "row: Indirizzo", "row: LocationButton");
+			run.Do("tap LocationButton");
+			run.Do("tap INVIA");
+			run.Do("tap Conferma");
+			run.Waits(s => s.Users.Single(u => u.Id == "3").Fields.GetValueOrDefault("14") == "Via Roma 1, 00100 Roma" && s.Calls.Contains("api_geocoding.php:get_address"), "the address from the position");
+			// the next start asks a user without properties for their first one
+			run.Relaunch();
+			run.Sees("Inserisci Immobile (User.NuovoImmobile)");
+			run.Do("back");
+			run.Menu("row: Profilo");
+			run.Do("tap Profilo");
+			run.Shows("tap IMMOBILI", "button: NUOVO IMMOBILE");
+			run.Do("tap NUOVO IMMOBILE");
+			run.Do("type Via Ostiense 8 into Indirizzo");
+			run.Do("tap Provincia | ›");
+			run.Do("tap Roma");
+			run.Shows("back", "Comune | ›");
+			run.Do("tap Comune | ›");
+			run.Do("tap Fiumicino");
+			run.Do("back");
+			run.Do("tap CAP | ›");
+			run.Do("tap 00054");
+			run.Do("back");
+			run.Do("type 2 into Numero camere");
+			run.Do("type 1 into Numero bagni");
+			run.Shows("tap SALVA", "Specifica almeno un link di Booking o di Airbnb");
+			run.Do("tap CHIUDI");
+			run.Do("type Airbnb into Sito 1 (Booking, Airbnb)");
+			run.Do("type https://airbnb.example/rooms/8 into Link 1");
+			run.Shows("tap SALVA", "Immobile inserito con successo");
+			run.Shows("tap Chiudi", "Via Ostiense 8, 00054 Fiumicino (RM)", "Link 1: Airbnb");
+			lock (run.State) Assert.Contains(run.State.Immobili, i => i.IdUtente == "3" && i.IdCap == "00054" && i.Link1 == "https://airbnb.example/rooms/8");
+		}
+
 			[Fact]
 		public void SettingsReadTheNotificationPreferencesAndSaveTheSwitchesChanged()
 		{

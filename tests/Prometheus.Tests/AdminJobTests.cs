@@ -228,8 +228,8 @@ namespace Prometheus.Tests
 			run.Do("tap sendButton");
 			run.Do("type Sì, dalle 8 alle 13 into textView");
 			run.Shows("tap sendButton", "Sì, dalle 8 alle 13");
-			run.Waits(s => s.Chats.Single(c => c.Cliente == "1").Messaggi.Count(m => m.Recipient == "iscritto") == 2, "answering once");
-			lock (run.State) Assert.Equal("Sì, dalle 8 alle 13", run.State.Chats.Single(c => c.Cliente == "1").Messaggi.Last().Testo);
+			run.Waits(s => s.Chats.Single(c => c.Tipo == "cliente" && c.Cliente == "1").Messaggi.Count(m => m.Recipient == "iscritto") == 2, "answering once");
+			lock (run.State) Assert.Equal("Sì, dalle 8 alle 13", run.State.Chats.Single(c => c.Tipo == "cliente" && c.Cliente == "1").Messaggi.Last().Testo);
 			run.Do("back");
 			run.Shows("tap Chat Clienti", "row: Mario Rossi", "Sì, dalle 8 alle 13", "row: Laura Verdi");
 		}

@@ -30,6 +30,15 @@ namespace Prometheus.Tests
 			Screen = Launch(push);
 		}
 
+		/// <summary>A second phone on the backend of <paramref name="first"/> (a fresh install; the backend stays the first run's).</summary>
+		public AppRun(AppRun first)
+		{
+			Backend = first.Backend;
+			shared = true;
+			Screen = Launch();
+		}
+		readonly bool shared;
+
 		/// <summary>Starts the host; a push given here launches the app, as a tap on a notification does.</summary>
 		string Launch(string push = null)
 		{
@@ -132,7 +141,7 @@ namespace Prometheus.Tests
 		public void Dispose()
 		{
 			Quit();
-			Backend.StopAsync().Wait();
+			if (!shared) Backend.StopAsync().Wait();
 			try { Directory.Delete(data, true); } catch (IOException) { }
 		}
 	}

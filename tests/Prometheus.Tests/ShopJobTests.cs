@@ -89,12 +89,12 @@ namespace Prometheus.Tests
 			if (next) run.Do("tap rightArrow1.png");
 			run.Sees("button: " + outDay.Day + " (disabled)", "button: " + day.Day + "\n");
 			run.Do("tap " + day.Day);
-			run.Shows("tap SELEZIONA", "Posti | 1 | Totale: | € 15.00");
-			run.Shows("tap AddPrenotazioneBtn", "Quantità totale prenotazione (Posti): | 2");
+			run.Shows("tap SELEZIONA", "Posti | RemoveBtn | 1 | AddBtn | Totale: | € 15.00");
+			run.Shows("tap AddPrenotazioneBtn", "Quantità totale prenotazione (Posti): | RemovePrenotazioneBtn | 2");
 			// two places are all the day has
 			run.Shows("tap AddPrenotazioneBtn", "massima disponibilità");
 			run.Do("tap CHIUDI");
-			run.Shows("tap AddBtn", "Posti | 2 | Totale: | € 30.00");
+			run.Shows("tap AddBtn", "Posti | RemoveBtn | 2 | AddBtn | Totale: | € 30.00");
 			run.Shows("tap INVIA", "Articolo Aggiunto al Carrello");
 			run.Shows("tap Vai al Carrello", "(Product.NewCartPage)", "label: Degustazione di vini", "Quantità: 2");
 			lock (run.State)
@@ -217,6 +217,149 @@ namespace Prometheus.Tests
 			{
 				var order = run.State.Orders.Last();
 				Assert.Equal(("confermato", "Mario Rossi", "Via Verdi 3, Roma", day.ToString("yyyy-MM-dd"), "2"), (order.Stato, order.Destinatario, order.Indirizzo, order.DataConsegna, order.IdFascia));
+			}
+		}
+
+		[Fact]
+		public void CartRowsMoveToAnotherCourseAskToBeToldOfPriceChangesAndABookedRowTakesAnotherDay()
+		{
+			var (first, day, _) = BookingDays();
+			var inv = System.Globalization.CultureInfo.InvariantCulture;
+			using var run = new AppRun(s =>
+			{
+				s.ShopProducts["7"].GiorniOut.Clear();
+				s.Orders.Add(new Backend.ShopOrder
+				{
+					Id = "10", Viewer = "1",
+					Lines = { new Backend.OrderLine { Id = "20", IdProdotto = "6", Nome = "Analcolico alla frutta", Qta = 1, Prezzo = 5m }, new Backend.OrderLine { Id = "21", IdProdotto = "7", Nome = "Degustazione di vini", Qta = 2, Prezzo = 15m, DataServizio = first.ToString("yyyy-MM-dd") } },
+				});
+			});
+			LogInMario(run);
+			run.Menu("row: Carrello");
+			run.Do("tap Carrello");
+			Until(run, "Conferma e invia");
+			run.Sees("label: PRIMA USCITA", "switch \"Tienimi aggiornato se il prezzo cambia.\" = off");
+			run.Shows("tap MoveButton", "In quale portata vuoi spostare questa pietanza? [1 - Prima uscita | 2 - Seconda uscita]");
+			run.Do("answer 2 - Seconda uscita");
+			Until(run, "SECONDA USCITA");
+			run.Sees("label: SECONDA USCITA\ncheckbox \"SECONDA USCITA\" = on\nlabel: Analcolico alla frutta");
+			run.Do("toggle Tienimi aggiornato se il prezzo cambia.");
+			run.Waits(s => s.Cart("1").NotificaPrezzo, "the price change notice asked");
+			// the row's edit page: the booked day changes, the places stay
+			run.Shows("tap EditButton", "(Product.EditBookPage)", first.ToString("d MMMM yyyy", inv));
+			run.Do("tap " + first.ToString("d MMMM yyyy", inv));
+			if (!run.Screen.Contains(day.ToString("MMMM yyyy", inv))) run.Do("tap rightArrow1.png");
+			run.Do("tap " + day.Day);
+			run.Do("tap SELEZIONA");
+			run.Do("tap INVIA");
+			Until(run, "Data servizio: " + day.ToString("dd/MM/yyyy"));
+			lock (run.State)
+			{
+				var cart = run.State.Cart("1");
+				Assert.Equal("2", cart.Lines.Single(l => l.Id == "20").Portata);
+				Assert.Equal((day.ToString("yyyy-MM-dd"), 2), (cart.Lines.Single(l => l.Id == "21").DataServizio, cart.Lines.Single(l => l.Id == "21").Qta));
+			}
+		}
+
+		[Fact]
+		public void DeliveryPreferencesFromTheLinkAskProvinceTownAndPostcodeThenTheProductIsOffered()
+		{
+			using var run = new AppRun();
+			run.Shows("link https://sampleapp.console.example/pref_consegna/2", "(Product.PreferencesConsegna)", "row: Provincia");
+			// nothing chosen: the form says so and nothing is sent
+			run.Shows("tap INVIA", "row: CAP | Formato non valido o campo obbligatorio");
+			Assert.False(run.Called("api_preferences_consegna.php:save_consegna"));
+			run.Do("tap Provincia");
+			run.Do("tap Roma");
+			run.Do("back");
+			// the towns of the province chosen, then the postcodes of the town
+			run.Shows("tap Comune", "row: Fiumicino");
+			Assert.DoesNotContain("Milano", run.Screen);
+			run.Do("tap Fiumicino");
+			run.Do("back");
+			run.Shows("tap CAP", "row: 00054");
+			Assert.DoesNotContain("00118", run.Screen);
+			run.Do("tap 00054");
+			run.Do("back");
+			run.Shows("tap INVIA", "Puoi cambiare le impostazioni in qualsiasi momento");
+			run.Waits(s => s.PreferenzeConsegna.ContainsValue("103"), "the postcode kept");
+			Until(run, "Caffè espresso");
+			run.Shows("tap INVIA", "Articolo Aggiunto al Carrello");
+			lock (run.State) Assert.Equal("2", run.State.Orders.Single(o => o.Stato == "carrello").Lines.Single().IdProdotto);
+		}
+
+		[Fact]
+		public void OrdersAreListedByDayInTheCalendarAndAnOrderPaidByCardStaysUnpaid()
+		{
+			var today = System.DateTime.Today;
+			using var run = new AppRun(s => s.Orders.Single(o => o.Id == "2").Lines[0].DataServizio = today.ToString("yyyy-MM-dd"));
+			LogInMario(run);
+			run.Menu("row: Calendario");
+			run.Shows("tap Calendario", "(Product.CalendarUserPage)", "button: " + today.Day);
+			Assert.True(run.Called("api_order_list.php:get_reservation_list_for_calendar"));
+			run.Shows("tap " + today.Day, "(Product.NewOrderPage)", "row: Ordine #2-1-1");
+			Assert.DoesNotContain("Ordine #1-1-1", run.Screen);
+			run.Shows("tap Ordine #2-1-1", "(Product.OrderDetailPage)", "label: Degustazione di vini", "pagamento incompleto", "PAGATO: NO", "button: PAGA ORA");
+			run.Do("tap Carta di credito - Stripe");
+			run.Shows("tap PAGA ORA", "Paga con Stripe - Carta di credito", "Totale € 60.00");
+			run.Shows("tap Conferma", "(Payments.Stripe3DPage)", "TOT. € 60.00");
+			run.Shows("tap Paga", "web: http://127.0.0.1:", "/stripe_do_payment.php?id_pagamento=2");
+			// the gateway's page never takes the payment: back in the app, it says so
+			run.Shows("back", "Pagamento non effettuato");
+			run.Do("tap CHIUDI");
+			// the order's page was opened over the calendar: its Close goes back there
+			run.Do("tap Chiudi");
+			Until(run, "(Product.NewOrderPage)");
+			run.Shows("link sampleapp://open?action=get_orders", "row: Ordine #2-1-1", "row: Ordine #1-1-1");
+			lock (run.State) Assert.Equal((false, "2"), (run.State.Orders.Single(o => o.Id == "2").Pagato, run.State.Orders.Single(o => o.Id == "2").IdPagamento));
+			// the links to an order: a paid one, and one that is not there
+			run.Shows("link sampleapp://open?action=get_order&id=1", "label: Ordine #1-1-1", "pagamento completo", "PAGATO: SI");
+			Assert.DoesNotContain("PAGA ORA", run.Screen);
+			run.Shows("link sampleapp://open?action=get_order&id=99", "Non trovo la prenotazione desiderata");
+			run.Relaunch("{\"type\":\"go_to_cart\",\"title_it\":\"Carrello\",\"message_it\":\"Hai prodotti nel carrello\"}");
+			Until(run, "(Product.NewCartPage)");
+		}
+
+		[Fact]
+		public void AFormToPayChoosesAMethodTheCardIsNotPaidAndPayingAtTheShopConfirmsTheOrder()
+		{
+			using var run = new AppRun();
+			LogInMario(run);
+			void SendTheForm()
+			{
+				run.Shows("link https://sampleapp.console.example/form/4", "Corso di latte art");
+				run.Do("tap APRI");
+				run.Do("type Mario into Nome");
+				run.Do("toggle Dichiaro");
+				run.Do("tap INVIA");
+				run.Shows("tap Conferma", "(Payments.ChoosePaymentMethod)", "row: Pagamento in sede", "row: Carta di credito", "row: Satispay");
+			}
+			SendTheForm();
+			run.Shows("tap Carta di credito", "(Payments.Stripe3DPage)", "TOT. € 25.00");
+			run.Shows("tap Paga", "/stripe_do_payment.php");
+			run.Shows("back", "Pagamento non effettuato");
+			string card;
+			lock (run.State) card = run.State.Orders.Last().Id;
+			run.Do("tap CHIUDI");
+			Until(run, "row: Ordine #" + card + "-1-1");
+			SendTheForm();
+			// a second thought: nothing is sent
+			run.Shows("tap Pagamento in sede", "Sei sicuro di voler proseguire con questo metodo di pagamento?");
+			run.Do("tap Annulla");
+			Assert.False(run.Called("api_payment.php:pay_without_ecommerce"));
+			run.Do("tap Pagamento in sede");
+			run.Shows("tap Prosegui", "Paghi alla cassa del bar quando ritiri l'ordine.");
+			string shop;
+			lock (run.State) shop = run.State.Orders.Last().Id;
+			run.Do("tap CHIUDI");
+			Until(run, "row: Ordine #" + shop + "-1-1");
+			run.Sees("(Product.NewOrderPage)", "row: Ordine #" + card + "-1-1");
+			lock (run.State)
+			{
+				var unpaid = run.State.Orders.Single(o => o.Id == card);
+				var confirmed = run.State.Orders.Single(o => o.Id == shop);
+				Assert.Equal(("inviata", false, null, "Corso di latte art"), (unpaid.Stato, unpaid.Pagato, unpaid.IdPagamento, unpaid.Lines.Single().Nome));
+				Assert.Equal(("confermato", false, "1", 25m), (confirmed.Stato, confirmed.Pagato, confirmed.IdPagamento, confirmed.Totale));
 			}
 		}
 	}

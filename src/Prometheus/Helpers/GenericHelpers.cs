@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Prometheus.Activity;
 using Prometheus.Core;
@@ -69,17 +70,52 @@ namespace Prometheus.Helpers
         }
 
         /// <summary>
-        /// The community is open only to logged-in users of an activity that has one.
+        /// The community is open only to logged-in users of an activity that has one. A user who
+        /// is not a member yet joins it first (api_community.php join); the user data is then
+        /// reloaded, so the menu shows the community's pages, before the action runs.
         /// </summary>
         public static void CheckCommunity(Action action)
         {
             CheckLogin(() =>
             {
-                if (Configs.HasCommunity)
+                if (!Configs.HasCommunity)
+                    Prometheus.DisplayUnknownError();
+                else if (Configs.GetCurrentUser() != null && Configs.GetCurrentUser().Community)
                     action?.Invoke();
                 else
-                    Prometheus.DisplayUnknownError();
+                    JoinCommunity(action);
             });
+        }
+
+        static void JoinCommunity(Action action)
+        {
+            Prometheus.AppIsLoading = true;
+            var helper = new HttpHelper();
+            helper.Post<HttpResponse>("api_community.php", new Dictionary<string, string> { { "action", "join" } });
+            helper.OnResult += (sender, e) =>
+            {
+                var response = ((HttpHelperEventArgs<HttpResponse>)e).response;
+                if (response.Success != 1)
+                {
+                    Prometheus.AppIsLoading = false;
+                    Prometheus.DisplayError(response.Error);
+                    return;
+                }
+                Prometheus.LoadUserData(data => Device.BeginInvokeOnMainThread(() =>
+                {
+                    Prometheus.AppIsLoading = false;
+                    action?.Invoke();
+                }), ex =>
+                {
+                    Device.BeginInvokeOnMainThread(() => Prometheus.AppIsLoading = false);
+                    Prometheus.DisplayUnknownError(ex);
+                });
+            };
+            helper.OnError += (sender, e) =>
+            {
+                Prometheus.AppIsLoading = false;
+                Prometheus.DisplayUnknownError(e);
+            };
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Prometheus.FirstTheme.Community
         readonly StackLayout postsStack = new StackLayout { Spacing = 15 };
         readonly StackLayout formStack = new StackLayout { IsVisible = false };
         readonly StackLayout photosStack = new StackLayout { Orientation = StackOrientation.Horizontal };
-        readonly Editor testoEditor = new Editor { HeightRequest = 100 };
+        readonly Editor testoEditor = new Editor { HeightRequest = 100, StyleId = "testoEditor" };
         readonly List<KeyValuePair<string, byte[]>> photos = new List<KeyValuePair<string, byte[]>>();
         readonly IMultiMediaPickerService multiMediaPickerService;
 

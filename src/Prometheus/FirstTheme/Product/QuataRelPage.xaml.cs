@@ -177,6 +177,8 @@ namespace Prometheus.FirstTheme.Product
             // "0000-00-00" is the server's "no date set" value, so Parse is only reached for real
             // dates. A scheduled deactivation outranks an admin request, and each line is shown
             // only when the viewer holds that co-host role.
+            // a reload shows again a line an earlier load hid
+            DeactCohost1Lbl.IsVisible = true;
             if (Quatarel.cohost1.deact_from != "0000-00-00" && Quatarel.tipo_quatarel == "COHOST1")
             {
                 string dataString1 = "dd/MM/yyyy";
@@ -195,6 +197,7 @@ namespace Prometheus.FirstTheme.Product
             }
 
             // This mirrors the COHOST1 block for the second co-host.
+            DeactCohost2Lbl.IsVisible = true;
             if (Quatarel.cohost2.deact_from != "0000-00-00" && Quatarel.tipo_quatarel == "COHOST2")
             {
                 string dataString1 = "dd/MM/yyyy";

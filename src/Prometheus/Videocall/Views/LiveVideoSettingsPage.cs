@@ -24,10 +24,10 @@ namespace Prometheus.Videocall.Views
 
             var partecipa = new Switch { IsToggled = setting.PartecipaEnabled };
             var partecipaLive = new Switch { IsToggled = setting.PartecipaLive };
-            var partecipaDicitura = new Entry { Placeholder = "Testo del pulsante", Text = setting.PartecipaDicitura };
+            var partecipaDicitura = new Entry { Placeholder = "Testo del pulsante Partecipa", Text = setting.PartecipaDicitura };
             var accept = new Switch { IsToggled = setting.AcceptEnabled };
             var callToAction = new Switch { IsToggled = setting.CallToActionEnabled };
-            var callToActionDicitura = new Entry { Placeholder = "Testo del pulsante", Text = setting.CallToActionDicitura };
+            var callToActionDicitura = new Entry { Placeholder = "Testo della call to action", Text = setting.CallToActionDicitura };
             var callToActionUrl = new Entry { Placeholder = "Link", Keyboard = Keyboard.Url, Text = setting.CallToActionUrl };
             var rtmp = new Switch { IsToggled = setting.RtmpEnabled };
 
