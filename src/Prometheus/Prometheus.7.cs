@@ -784,9 +784,11 @@ namespace Prometheus
                 string result = "";
                 string separator = "";
                 // A string is read with the invariant culture after commas become points, so
-                // "1234,5" and "1234.5" both parse as 1234.5. A string that does not parse, or a
-                // value that is not a double, ends in the catch and yields "".
+                // "1234,5" and "1234.5" both parse as 1234.5, and a decimal (a lottery's prize) is
+                // taken as its double. A string that does not parse, or a value of another type,
+                // ends in the catch and yields "".
                 if (value is string) { value = double.Parse(((string)value).Replace(",", ".").Trim(), System.Globalization.CultureInfo.InvariantCulture); }
+                if (value is decimal) value = (double)(decimal)value;
                 // Grouping is only applied from 1000 upward; below that the plain two-decimal
                 // pattern is enough.
                 if ((double)value >= 1000)

@@ -75,7 +75,6 @@ partial class Api
 	{
 		double tot = Money(o.Totale);
 		bool consegna = o.Lines.Any(l => S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.Consegna);
-		JsonNode Campo(string id, string nome, string valore) => new JsonObject { ["id"] = id, ["opzione"] = nome, ["selezione"] = "text", ["obbligatorio"] = "1", ["valore"] = valore };
 		return new JsonObject
 		{
 			["id"] = o.Id, ["id_attivita"] = ActivityId, ["id_cliente"] = U?.Id, ["stato"] = o.Stato, ["pagato"] = o.Pagato ? "1" : "0",
@@ -83,11 +82,42 @@ partial class Api
 			["prodotti"] = Array(o.Lines.Select(l => LineJson(o, l))),
 			["prezzo"] = tot, ["totale"] = tot, ["totale_dapagare"] = tot, ["totale_dapagare_siva"] = tot, ["totale_dapagare_netto"] = tot, ["totale_dapagare_netto_agg"] = tot,
 			["vis_prezzo"] = true, ["vis_coupon"] = true, ["coupon"] = o.Coupon, ["sconto_coupon"] = o.Sconto, ["id_pagamento"] = o.IdPagamento, ["costo_pagamento"] = "0", ["costo_spedizione_peso"] = "0", ["da_confermare"] = o.Stato == "carrello" && o.Lines.Count > 0, ["reload"] = false,
-			["metodi_pagamento"] = S.PaymentMethods.DeepClone(), ["opzioni"] = new JsonArray(), ["opzioni_destinazione"] = consegna ? new JsonArray(Campo("destinatario_consegna", "Destinatario", o.Destinatario), Campo("indirizzo_consegna", "Indirizzo", o.Indirizzo)) : new JsonArray(),
+			["metodi_pagamento"] = S.PaymentMethods.DeepClone(), ["opzioni"] = new JsonArray(), ["opzioni_destinazione"] = consegna ? Destinazione(o) : new JsonArray(),
 			["consegna"] = consegna ? 1 : 0, ["destinatario_consegna"] = o.Destinatario, ["indirizzo_consegna"] = o.Indirizzo, ["data_consegna"] = o.DataConsegna,
 			["opzioni_consegna"] = new JsonObject { ["id"] = "1", ["scelta_consegna"] = 1, ["fasce_orarie"] = S.FasceConsegna.DeepClone() }, ["portate"] = Array(S.Portate.OfType<JsonObject>().Select(c => (JsonNode)new JsonObject { ["order"] = (string)c["order"], ["name"] = (string)c["name"], ["products"] = Array(o.Lines.Where(l => l.Portata == (string)c["order"]).Select(l => LineJson(o, l))) })),
+			["campi"] = Array(CampiOrdine(o).Select(c => { var f = (JsonObject)c.DeepClone(); f["risposta"] = o.Risposte.GetValueOrDefault((string)c["id"]); return (JsonNode)f; })), ["valori_condizionali_campi"] = new JsonArray(),
 			["show_notify_checkbox"] = o.Lines.Any(l => S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.PrezzoVariabile), ["notifica_prezzo_changed"] = o.NotificaPrezzo ? "1" : "0",
 		};
+	}
+
+	/// <summary>The fields the products of an order ask, each once.</summary>
+	IEnumerable<JsonObject> CampiOrdine(ShopOrder o) => o.Lines.SelectMany(l => S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) ? sp.Campi.OfType<JsonObject>() : Enumerable.Empty<JsonObject>()).DistinctBy(c => (string)c["id"]);
+
+	/// <summary>Where an order is delivered: who, the address, a note, and the province, town and postcode (the viewer's delivery preference until others are picked).</summary>
+	JsonArray Destinazione(ShopOrder o)
+	{
+		JsonNode Campo(string id, string nome, string valore, string obbligatorio = "1") => new JsonObject { ["id"] = id, ["opzione"] = nome, ["selezione"] = "text", ["obbligatorio"] = obbligatorio, ["valore"] = valore };
+		var luogo = o.IdCap == null && o.IdComune == null && o.IdProvincia == null && S.PreferenzeConsegna.TryGetValue(o.Viewer, out var pref) ? Campi(pref, null, null) : Campi(o.IdCap, o.IdComune, o.IdProvincia);
+		var campi = new JsonArray(Campo("destinatario_consegna", "Destinatario", o.Destinatario), Campo("indirizzo_consegna", "Indirizzo", o.Indirizzo), Campo("note_consegna", "Note", o.Note, "0"));
+		foreach (var c in luogo.ToList()) { luogo.Remove(c); campi.Add(c); }
+		return campi;
+	}
+
+	/// <summary>api_destinazione.php: the province or town picked in the cart, kept; the delivery fields again, with the towns and postcodes that go with them.</summary>
+	JsonObject DestinazioneCarrello()
+	{
+		if (BadToken) return InvalidLogin();
+		var cart = S.Cart(Viewer);
+		if (cart == null || cart.Lines.Count == 0) return Error("Il carrello è vuoto", "need_refresh");
+		if (Get("id_provincia_consegna") is { } prov && Of(S.Province, prov) == null) return Error("Provincia non trovata", "404");
+		cart.Destinatario = Get("destinatario_consegna"); cart.Indirizzo = Get("indirizzo_consegna"); cart.Note = Get("note");
+		cart.IdProvincia = Blank(Get("id_provincia_consegna")) ? null : Get("id_provincia_consegna");
+		cart.IdComune = Blank(Get("id_comune_consegna")) ? null : Get("id_comune_consegna");
+		cart.IdCap = Blank(Get("id_cap_consegna")) ? null : Get("id_cap_consegna");
+		// a town of another province, a postcode of another town: not kept
+		if ((string)Of(S.Comuni, cart.IdComune)?["id_root"] != cart.IdProvincia) cart.IdComune = null;
+		if ((string)Of(S.CapConsegna, cart.IdCap)?["id_root"] != cart.IdComune) cart.IdCap = null;
+		return Ok(new() { ["opzioni_destinazione"] = Destinazione(cart) });
 	}
 
 	/// <summary>get_cart: the viewer's open cart; empty_cart: its lines dropped.</summary>
@@ -136,13 +166,37 @@ partial class Api
 				if (!S.FasceConsegna.Any(f => (string)f["id"] == Get("id_fascia"))) return Error("Scegli l'orario di consegna", "missing_hour");
 				cart.DataConsegna = giorno;
 				cart.IdFascia = Get("id_fascia");
-				return Ok(new() { ["id_order"] = cart.Id, ["campi"] = new JsonArray() });
+				// the order's fields, when its products ask any, are answered next
+				return Ok(new() { ["id_order"] = cart.Id, ["campi"] = OrderJson(cart)["campi"].DeepClone(), ["valori_condizionali_campi"] = new JsonArray() });
+			case "save_file":
+			case "save_fields":
+				if (U == null) return InvalidLogin();
+				if (!Blank(Get("id_order")) && Get("id_order") != cart.Id) return Error("Carrello non trovato", "need_refresh");
+				var campi = CampiOrdine(cart).ToList();
+				if (Action == "save_file")
+				{
+					// the file field is tagged "campo_{id}"
+					var campo = campi.FirstOrDefault(c => "campo_" + (string)c["id"] == Get("id_campo"));
+					if (campo == null) return Error("Campo non trovato", "404");
+					if (Blank(Get("media"))) return Error("Nessun file ricevuto", "no_file");
+					cart.Risposte[(string)campo["id"]] = Get("media");
+					return Ok(new() { ["id_order"] = cart.Id });
+				}
+				foreach (var c in campi.Where(c => (string)c["tipo"] is not ("file" or "multifile")))
+				{
+					var risposta = Get("campo_" + (string)c["id"]);
+					if ((string)c["obbligatorio"] == "1" && Blank(risposta)) return Error("Compila il campo " + (string)c["campo"], "missing_field");
+					cart.Risposte[(string)c["id"]] = risposta;
+				}
+				return Ok(new() { ["id_order"] = cart.Id });
 			case "confirm_order":
 				if (U == null) return InvalidLogin();
 				if (cart.Lines.Any(l => S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.Consegna))
 				{
 					cart.Destinatario = Get("opzione_destinatario_consegna") ?? cart.Destinatario;
 					cart.Indirizzo = Get("opzione_indirizzo_consegna") ?? cart.Indirizzo;
+					// the postcode picked, one of the town's
+					if (Of(S.CapConsegna, Get("opzione_id_cap_consegna")) is { } cap && (cart.IdComune == null || (string)cap["id_root"] == cart.IdComune)) cart.IdCap = (string)cap["id"];
 					if (Blank(cart.Indirizzo)) return Error("Indica l'indirizzo di consegna", "missing_address");
 				}
 				var ids = (Get("products") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToHashSet();
@@ -155,6 +209,9 @@ partial class Api
 					Destinatario = cart.Destinatario, Indirizzo = cart.Indirizzo, DataConsegna = cart.DataConsegna, IdFascia = cart.IdFascia,
 					Lines = chosen,
 				};
+				order.Risposte = new(cart.Risposte);
+				order.Note = cart.Note; order.IdCap = cart.IdCap; order.IdComune = cart.IdComune; order.IdProvincia = cart.IdProvincia;
+				cart.Risposte.Clear();
 				cart.Lines.RemoveAll(chosen.Contains);
 				cart.Coupon = null; cart.Sconto = 0; cart.DataConsegna = cart.IdFascia = null;
 				S.Orders.Add(order);
@@ -274,23 +331,24 @@ partial class Api
 		return Ok(new() { ["id_prenotazione"] = cart.Id, ["count"] = CartCount().ToString() });
 	}
 
+	JsonObject Of(JsonArray list, string id) => list.OfType<JsonObject>().FirstOrDefault(x => (string)x["id"] == id);
+	JsonObject Select(string id, string nome, JsonArray list, JsonObject chosen) => new()
+	{
+		["id"] = id, ["opzione"] = nome, ["selezione"] = "select", ["obbligatorio"] = "1",
+		["valore"] = (string)chosen?["valore"], ["valore_id"] = (string)chosen?["id"], ["valori"] = list.DeepClone(),
+	};
+	JsonArray Campi(string idCap, string idComune, string idProvincia)
+	{
+		var cap = Of(S.CapConsegna, idCap);
+		var comune = Of(S.Comuni, idComune ?? (string)cap?["id_root"]);
+		var provincia = Of(S.Province, idProvincia ?? (string)comune?["id_root"]);
+		return new JsonArray(Select("id_provincia_consegna", "Provincia", S.Province, provincia), Select("id_comune_consegna", "Comune", S.Comuni, comune), Select("id_cap_consegna", "CAP", S.CapConsegna, cap));
+	}
+
 	/// <summary>get_data: the viewer's delivery place as province, town and postcode choices; get_destinazioni: the same for the ones picked; save_consegna: the postcode kept.</summary>
 	JsonObject PreferenzeConsegna()
 	{
 		if (BadToken) return InvalidLogin();
-		JsonObject Of(JsonArray list, string id) => list.OfType<JsonObject>().FirstOrDefault(x => (string)x["id"] == id);
-		JsonObject Select(string id, string nome, JsonArray list, JsonObject chosen) => new()
-		{
-			["id"] = id, ["opzione"] = nome, ["selezione"] = "select", ["obbligatorio"] = "1",
-			["valore"] = (string)chosen?["valore"], ["valore_id"] = (string)chosen?["id"], ["valori"] = list.DeepClone(),
-		};
-		JsonArray Campi(string idCap, string idComune, string idProvincia)
-		{
-			var cap = Of(S.CapConsegna, idCap);
-			var comune = Of(S.Comuni, idComune ?? (string)cap?["id_root"]);
-			var provincia = Of(S.Province, idProvincia ?? (string)comune?["id_root"]);
-			return new JsonArray(Select("id_provincia_consegna", "Provincia", S.Province, provincia), Select("id_comune_consegna", "Comune", S.Comuni, comune), Select("id_cap_consegna", "CAP", S.CapConsegna, cap));
-		}
 		S.PreferenzeConsegna.TryGetValue(Viewer, out var mine);
 		switch (Action)
 		{

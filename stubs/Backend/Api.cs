@@ -82,6 +82,7 @@ partial class Api
 		"api_add_item.php" => AddItem(),
 		"api_carrello_v3.php" => TableCart(Carrello()),
 		"api_preferences_consegna.php" => PreferenzeConsegna(),
+		"api_destinazione.php" => DestinazioneCarrello(),
 		"api_order_list.php" => Get("id_invito") != null ? InvitoOrder() : OrderList(),
 		"api_do_payment.php" => DoPayment(),
 		"api_payment.php" => Payment(),

@@ -24,6 +24,8 @@ public class ShopProduct
 	public bool RichiediCodice { get; set; }
 	/// <summary>Its price may change before the order is made (the cart offers to tell the customer).</summary>
 	public bool PrezzoVariabile { get; set; }
+	/// <summary>Fields its order asks once confirmed (MissingField shape: id, campo, tipo, obbligatorio), answered on CartUserFieldPage.</summary>
+	public JsonArray Campi { get; set; } = new();
 }
 
 /// <summary>A line of an order: a product and its quantity.</summary>
@@ -59,10 +61,17 @@ public class ShopOrder
 	/// <summary>Delivery: who, where, the day (yyyy-MM-dd) and the hour slot id.</summary>
 	public string Destinatario { get; set; }
 	public string Indirizzo { get; set; }
+	public string Note { get; set; }
 	public string DataConsegna { get; set; }
 	public string IdFascia { get; set; }
 	/// <summary>The customer asked to be told if a price in the cart changes.</summary>
 	public bool NotificaPrezzo { get; set; }
+	/// <summary>Answers to the order's fields by field id; a file field keeps the name of the file sent.</summary>
+	public Dictionary<string, string> Risposte { get; set; } = new();
+	/// <summary>Delivery postcode, town and province ids (api_destinazione).</summary>
+	public string IdCap { get; set; }
+	public string IdComune { get; set; }
+	public string IdProvincia { get; set; }
 	public decimal Totale => Lines.Sum(l => l.Prezzo * l.Qta);
 }
 

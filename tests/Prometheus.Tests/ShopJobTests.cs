@@ -132,11 +132,17 @@ namespace Prometheus.Tests
 		}
 	
 		/// <summary>Mario's cart: two coffees and a cappuccino.</summary>
-		static void MariosCart(Backend.BackendState s) => s.Orders.Add(new Backend.ShopOrder
+		static void MariosCart(Backend.BackendState s)
 		{
-			Id = "10", Viewer = "1",
-			Lines = { new Backend.OrderLine { Id = "20", IdProdotto = "2", Nome = "Caffè espresso", Qta = 2, Prezzo = 1.2m }, new Backend.OrderLine { Id = "21", IdProdotto = "3", Nome = "Cappuccino", Qta = 1, Prezzo = 1.8m } },
-		});
+			s.Orders.Add(new Backend.ShopOrder
+			{
+				Id = "10", Viewer = "1",
+				Lines = { new Backend.OrderLine { Id = "20", IdProdotto = "2", Nome = "Caffè espresso", Qta = 2, Prezzo = 1.2m }, new Backend.OrderLine { Id = "21", IdProdotto = "3", Nome = "Cappuccino", Qta = 1, Prezzo = 1.8m } },
+			});
+			// the cappuccino's order asks a name for the cup (required) and a picture
+			s.ShopProducts["3"] = new Backend.ShopProduct { Campi = (System.Text.Json.Nodes.JsonArray)System.Text.Json.Nodes.JsonNode.Parse(
+				"[{\"id\": \"31\", \"campo\": \"Nome sulla tazza\", \"tipo\": \"text\", \"obbligatorio\": \"1\"}, {\"id\": \"32\", \"campo\": \"Foto per la latte art\", \"tipo\": \"file\", \"obbligatorio\": \"0\"}]") };
+		}
 
 		[Fact]
 		public void CartShowsRowsAndTotalsDropsARowTakesACouponAndConfirmsTheOrder()
@@ -163,12 +169,21 @@ namespace Prometheus.Tests
 			run.Sees("Codice Coupon: AURORA10", "- € 0.18", "TOTALE DA PAGARE:\nlabel: € 1.62");
 			run.Do("tap Pagamento in sede");
 			run.Do("toggle Dichiaro di aver preso visione e di accettare il trattamento dei dati da parte di Aurora S.r.l.");
-			run.Shows("tap Conferma e invia", "Ti ringraziamo per aver effettuato un ordine");
+			// the fields the cappuccino's order asks (save_fields, save_file)
+			run.Shows("tap Conferma e invia", "(Product.CartUserFieldPage)", "row: Foto per la latte art");
+			var foto = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "latte-" + System.Guid.NewGuid().ToString("N") + ".jpg");
+			System.IO.File.WriteAllBytes(foto, new byte[] { 0xff, 0xd8, 0xff, 0xe0, 1, 2, 3 });
+			run.Do("type Mario into Nome sulla tazza *");
+			run.Do("tap Allega un file...");
+			run.Do("answer Seleziona un file");
+			run.Do("pick " + foto);
+			run.Shows("tap INVIA", "Ti ringraziamo per aver effettuato un ordine");
 			lock (run.State)
 			{
 				var order = run.State.Orders.Last();
 				Assert.Equal(("confermato", "1", "AURORA10", "1"), (order.Stato, order.Viewer, order.Coupon, order.IdPagamento));
 				Assert.Equal("Cappuccino", order.Lines.Single().Nome);
+				Assert.Equal(("Mario", System.IO.Path.GetFileName(foto)), (order.Risposte["31"], order.Risposte["32"]));
 				Assert.Empty(run.State.Cart("1").Lines);
 			}
 		}
@@ -193,7 +208,8 @@ namespace Prometheus.Tests
 		public void DeliveryAsksTheAddressThenTheDayAndTheHourBeforeTheOrderGoes()
 		{
 			var day = System.DateTime.Today.AddDays(1);
-			using var run = new AppRun(s => s.Orders.Add(new Backend.ShopOrder { Id = "10", Viewer = "1", Lines = { new Backend.OrderLine { Id = "20", IdProdotto = "4", Nome = "Torta della nonna", Qta = 1, Prezzo = 3.5m } } }));
+			// the place is picked in the cart, not taken from the delivery preferences
+			using var run = new AppRun(s => { s.Configuration["show_preference_consegna"] = false; s.Orders.Add(new Backend.ShopOrder { Id = "10", Viewer = "1", Lines = { new Backend.OrderLine { Id = "20", IdProdotto = "4", Nome = "Torta della nonna", Qta = 1, Prezzo = 3.5m } } }); });
 			LogInMario(run);
 			run.Menu("row: Carrello");
 			run.Do("tap Carrello");
@@ -206,6 +222,19 @@ namespace Prometheus.Tests
 			run.Do("tap CHIUDI");
 			run.Do("type Mario Rossi into Destinatario");
 			run.Do("type Via Verdi 3, Roma into Indirizzo");
+			// the towns of the province picked, then the postcodes of the town (api_destinazione)
+			run.Do("tap Provincia");
+			run.Do("tap Roma");
+			run.Do("back");
+			run.Waits(s => s.Cart("1").IdProvincia == "1", "the province kept");
+			run.Shows("tap Comune", "row: Fiumicino");
+			Assert.DoesNotContain("row: Milano", run.Screen);
+			run.Do("tap Fiumicino");
+			run.Do("back");
+			run.Shows("tap CAP", "row: 00054");
+			Assert.DoesNotContain("00118", run.Screen);
+			run.Do("tap 00054");
+			run.Do("back");
 			run.Shows("tap Conferma e invia", "(Product.ConsegnaPage)", "Scegli l'orario");
 			run.Do("tap Seleziona...");
 			if (day.Month != System.DateTime.Today.Month) run.Do("tap rightArrow1.png");
@@ -217,6 +246,7 @@ namespace Prometheus.Tests
 			{
 				var order = run.State.Orders.Last();
 				Assert.Equal(("confermato", "Mario Rossi", "Via Verdi 3, Roma", day.ToString("yyyy-MM-dd"), "2"), (order.Stato, order.Destinatario, order.Indirizzo, order.DataConsegna, order.IdFascia));
+				Assert.Equal(("1", "12", "103"), (order.IdProvincia, order.IdComune, order.IdCap));
 			}
 		}
 
