@@ -6,21 +6,10 @@ namespace Prometheus.Tests
 	/// <summary>The admin's jobs from the menu's "Pannello di Gestione" and the dashboard tiles, each run through the host's commands.</summary>
 	public class AdminJobTests
 	{
-		/// <summary>The seed's admin logs in and opens the panel from the menu.</summary>
-		static AppRun Admin(System.Action<Backend.BackendState> seed = null)
-		{
-			var run = new AppRun(seed);
-			run.LogIn("admin@example.com", "admin2024");
-			run.Do("tap Continua la navigazione");
-			run.MenuHeader("GIULIA BIANCHI");
-			run.Do("tap Pannello di Gestione");
-			return run;
-		}
-
 		[Fact]
 		public void DashboardShowsThePermittedTilesAndTheCallSwitchSetsAvailability()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Sees("Admin.AdminPage", "Lista Clienti", "Chat Clienti", "Contatti Ricevuti", "Chat Interna", "Lista Utenti", "switch \"Disponibile per le chiamate\" = off");
 			run.Do("toggle Disponibile per le chiamate");
 			run.Waits(s => s.Users[1].DisponibileChiamate, "the admin becoming available");
@@ -33,7 +22,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void DashboardOfABusinessWithTheShowcaseDisabledAlertsAndShowsNoTiles()
 		{
-			using var run = Admin(s => s.Users[1].VetrinaAbilitata = 0);
+			using var run = AppRun.Admin(s => s.Users[1].VetrinaAbilitata = 0);
 			run.Sees("contratto non risulta ancora firmato");
 			Assert.DoesNotContain("Lista Clienti", run.Screen);
 		}
@@ -41,7 +30,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void CustomersAreListedSearchedOpenTheirSheetAndANewCustomerIsAdded()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Shows("tap Lista Clienti", "row: Mario Rossi", "row: Laura Verdi");
 			run.Shows("type Verdi into Cerca", "row: Laura Verdi");
 			Assert.DoesNotContain("Mario Rossi", run.Screen);
@@ -64,7 +53,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void TheSheetOfACustomerWithTheAppCallsItAndListsItsContactsAndAProfilePushOpensIt()
 		{
-			using var run = Admin(s => s.Login(s.Users[0]));
+			using var run = AppRun.Admin(s => s.Login(s.Users[0]));
 			run.Do("tap Lista Clienti");
 			run.Shows("tap Mario Rossi", "Chiama", "Vai alle richieste inviate");
 			run.Shows("answer Chiama", "Views.CallPage", "Stai chiamando Mario Rossi");
@@ -81,7 +70,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void ACustomerCardScannedOrTypedOpensItsCreditPageAndAnUnknownCodeIsRefused()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Shows("tap Scansiona Codice", "Scannerizza Qr Code", "Inserisci Codice Cliente");
 			run.Do("tap Scannerizza Qr Code");
 			run.Shows("scan C00001", "Customers.CustomerModCheckCreditPage", "Mario Rossi", "25,00 €");
@@ -101,7 +90,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void CreditIsTakenPastTheBalanceOnlyAfterTheWarningAndAMovementIsUndone()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Do("tap Lista Clienti");
 			run.Do("tap Laura Verdi");
 			run.Shows("answer Gestione Spesa/Credito Cliente", "5,00 €", "PREMI VINTI", "SPESE", "MOVIMENTI BUONO SPESA");
@@ -125,7 +114,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void ASpendPaidPartlyInCashTopsUpTheCreditAndAPrizeIsHandedOverOnce()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Do("tap Lista Clienti");
 			run.Do("tap Mario Rossi");
 			run.Do("answer Gestione Spesa/Credito Cliente");
@@ -151,7 +140,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void AGiftCardIsActivatedForACustomerOnceAndAnActiveCardIsRefused()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Do("tap menu");
 			run.Shows("tap Attiva Gift Card", "1 - SELEZIONA IL CLIENTE");
 			run.Do("tap Cliente");
@@ -174,7 +163,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void ReceivedContactsListTheFormsSentAndOpenTheirAnswersAlsoFromAPush()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			lock (run.State) run.State.FormsSent.Add(new Backend.FormSent { Id = "9", IdForm = "2", Viewer = "1", Valori = { ["41"] = "Mario Rossi", ["42"] = "mario@lavoro.example" } });
 			run.Shows("tap Contatti Ricevuti", "row: Lavora con noi | Mario Rossi", "row: Lavora con noi | Laura Verdi", "row: Prenota una torta | Mario Rossi");
 			run.Shows("tap Prenota una torta", "Forms.FormDetailPage", "Torta al cioccolato per 12 persone");
@@ -192,7 +181,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void StaffListShowsTheAdminsWithTheirLastAccess()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Shows("tap Lista Utenti", "AdminUsers.AdminListPage", "row: Giulia Bianchi | admin@example.com | Ultimo accesso: in linea", "row: Marco Gialli | marco.gialli@example.com | Ultimo accesso: 2024-05-09 19:30:00");
 			Assert.DoesNotContain("Mario Rossi", run.Screen);
 		}
@@ -237,7 +226,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void TheManageSheetAssignsClosesAndBansAChatAndTheAdminLinkOpensIt()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Shows("link https://sampleapp.console.example/admin/chat/1/3", "BraviroChatPageWD", "Posso prenotare un tavolo per 4 stasera?");
 			run.Shows("tap Gestisci", "Assegna Conversazione a un Utente", "Banna Cliente");
 			run.Shows("answer Banna Cliente", "L'utenza non potrà inviare ulteriori messaggi");
@@ -261,7 +250,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void AStaffChatIsAnsweredAndAColleagueIsInvitedFromItsInfo()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Shows("tap Chat Interna", "row: Marco Gialli | Oggi apro io alle 7", "row: Sara Blu");
 			run.Shows("tap Marco Gialli", "BraviroChatPageWD", "Oggi apro io alle 7 | Marco Gialli");
 			run.Do("type Perfetto, grazie into textView");
@@ -309,7 +298,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void TheBackOfficeRowsOpenTheirWebPagesAndTheLastRowLeavesThePanel()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Do("tap menu");
 			run.Shows("tap Live Edit App", "Live Edit App (UtilityPages.WebViewPage)", "web: https://console.example/backoffice/live_edit_app?id=1");
 			run.Do("tap menu");

@@ -101,6 +101,29 @@ namespace Prometheus.Tests
 			return Do("tap LOGIN");
 		}
 
+		/// <summary>The seed's admin logs in and opens the panel from the menu.</summary>
+		public static AppRun Admin(Action<BackendState> seed = null)
+		{
+			var run = new AppRun(seed);
+			run.LogIn("admin@example.com", "admin2024");
+			run.Do("tap Continua la navigazione");
+			run.MenuHeader("GIULIA BIANCHI");
+			run.Do("tap Pannello di Gestione");
+			return run;
+		}
+
+		/// <summary>Logs Mario in and passes the "Bentornato" offer if the login brings it.</summary>
+		public void LogInMario()
+		{
+			LogIn("mario.rossi@example.com", "mario2024");
+			for (var i = 0; i < 5 && !Screen.Contains("== Bentornato"); i++)
+			{
+				System.Threading.Thread.Sleep(1000);
+				Do("screen");
+			}
+			if (Screen.Contains("== Bentornato")) Do("tap Continua la navigazione");
+		}
+
 		/// <summary>Opens the menu with the Account group expanded, until it shows <paramref name="row"/> (a tap on the group opens or closes it).</summary>
 		public string Menu(string row)
 		{

@@ -6,21 +6,10 @@ namespace Prometheus.Tests
 	/// <summary>The admin's orders, calendar, tables, till queue and attendance, each run through the host's commands.</summary>
 	public class OrdersJobTests
 	{
-		/// <summary>The seed's admin logs in and opens the panel from the menu.</summary>
-		static AppRun Admin(System.Action<Backend.BackendState> seed = null)
-		{
-			var run = new AppRun(seed);
-			run.LogIn("admin@example.com", "admin2024");
-			run.Do("tap Continua la navigazione");
-			run.MenuHeader("GIULIA BIANCHI");
-			run.Do("tap Pannello di Gestione");
-			return run;
-		}
-
 		[Fact]
 		public void AnOrderIsAcceptedClosedWithItsClosingFieldsPaidAndTracked()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			run.Shows("tap Ordini e Prenotazioni", "row: Ordine #3-3-1 | Nominativo: Verdi Laura", "row: Ordine #2-1-1 | Nominativo: Rossi Mario", "row: Ordine #1-1-1");
 			run.Shows("tap Ordine #3-3-1", "Reservation.ReservationDetailPage", "APERITIVO AURORA", "PAGATO: NO");
 			// the whole order
@@ -60,7 +49,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void TheTillCallsTheNextCustomerWhosePhoneIsToldItsTurn()
 		{
-			using var admin = Admin();
+			using var admin = AppRun.Admin();
 			using var guest = new AppRun(admin);
 			guest.Do("tap menu");
 			guest.Shows("tap Mettiti in Coda", "1");
@@ -85,7 +74,7 @@ namespace Prometheus.Tests
 		public void TheCalendarListsADaysOrdersAndBlocksADayTablesListTheirOrdersAndPushesOpenATableOrAnOrderThenMovedAndDeleted()
 		{
 			var today = System.DateTime.Today.ToString("yyyy-MM-dd");
-			using var run = Admin(s => s.Orders.Add(new Backend.ShopOrder
+			using var run = AppRun.Admin(s => s.Orders.Add(new Backend.ShopOrder
 			{
 				Id = "4", Viewer = "1", Stato = "confermato", DataRichiesta = today + " 08:30:00",
 				Lines = { new Backend.OrderLine { Id = "40", IdProdotto = "7", Nome = "Degustazione di vini", Qta = 2, Prezzo = 15m, DataServizio = today } },
@@ -152,7 +141,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void TheDaysAttendanceIsRegisteredAndAnAdminOrdersForACustomerByCategoryOrScannedCode()
 		{
-			using var run = Admin();
+			using var run = AppRun.Admin();
 			// the day's attendance, entry then exit
 			run.Shows("tap menu", "row: Gestione Presenza");
 			run.Shows("tap Gestione Presenza", "AdminUsers.PresenzaPage", "button: Registra entrata mattina");

@@ -10,22 +10,11 @@ namespace Prometheus.Tests
 	public class ShopEventsJobTests
 	{
 		/// <summary>Mario logs in; the welcome back he may get is closed.</summary>
-		static void LogInMario(AppRun run)
-		{
-			run.LogIn("mario.rossi@example.com", "mario2024");
-			for (var i = 0; i < 5 && !run.Screen.Contains("== Bentornato"); i++)
-			{
-				Thread.Sleep(1000);
-				run.Do("screen");
-			}
-			if (run.Screen.Contains("== Bentornato")) run.Do("tap Continua la navigazione");
-		}
-
 		[Fact]
 		public void AnInviteLinkAddsTheUserToTheEventWhoseGalleryTakesAPhoto()
 		{
 			using var run = new AppRun();
-			LogInMario(run);
+			run.LogInMario();
 			run.Shows("link https://sampleapp.console.example/evento/30", "Evento non trovato"); // not a guest yet
 			run.Do("tap CHIUDI");
 			run.Shows("link https://sampleapp.console.example/invite/SBAGLIATO", "Il codice dell'invito non è valido");
@@ -61,7 +50,7 @@ namespace Prometheus.Tests
 		{
 			// the table's time to add to its order is over as soon as the first order goes
 			using var run = new AppRun(s => s.MinutiTavolo = 0);
-			LogInMario(run);
+			run.LogInMario();
 			// the table's QR code read by the scanner is its /tavolo/ link
 			run.Shows("link https://sampleapp.console.example/table_qr_code/", "Inquadra il qr code sul tavolo");
 			run.Shows("tap OK", "(Product.QRScannerPage)", "scanner");

@@ -21,17 +21,6 @@ namespace Prometheus.Tests
 		}
 
 		/// <summary>Mario logs in; the welcome back he may get is closed.</summary>
-		static void LogInMario(AppRun run)
-		{
-			run.LogIn("mario.rossi@example.com", "mario2024");
-			for (var i = 0; i < 5 && !run.Screen.Contains("== Bentornato"); i++)
-			{
-				Thread.Sleep(1000);
-				run.Do("screen");
-			}
-			if (run.Screen.Contains("== Bentornato")) run.Do("tap Continua la navigazione");
-		}
-
 		[Fact]
 		public void AddToCartFromAProductPageAsksTheAgeAndTheQuantityThenOpensTheCart()
 		{
@@ -148,7 +137,7 @@ namespace Prometheus.Tests
 		public void CartShowsRowsAndTotalsDropsARowTakesACouponAndConfirmsTheOrder()
 		{
 			using var run = new AppRun(MariosCart);
-			LogInMario(run);
+			run.LogInMario();
 			run.Menu("row: Carrello");
 			run.Do("tap Carrello");
 			Until(run, "Conferma e invia");
@@ -210,7 +199,7 @@ namespace Prometheus.Tests
 			var day = System.DateTime.Today.AddDays(1);
 			// the place is picked in the cart, not taken from the delivery preferences
 			using var run = new AppRun(s => { s.Configuration["show_preference_consegna"] = false; s.Orders.Add(new Backend.ShopOrder { Id = "10", Viewer = "1", Lines = { new Backend.OrderLine { Id = "20", IdProdotto = "4", Nome = "Torta della nonna", Qta = 1, Prezzo = 3.5m } } }); });
-			LogInMario(run);
+			run.LogInMario();
 			run.Menu("row: Carrello");
 			run.Do("tap Carrello");
 			Until(run, "Conferma e invia");
@@ -264,7 +253,7 @@ namespace Prometheus.Tests
 					Lines = { new Backend.OrderLine { Id = "20", IdProdotto = "6", Nome = "Analcolico alla frutta", Qta = 1, Prezzo = 5m }, new Backend.OrderLine { Id = "21", IdProdotto = "7", Nome = "Degustazione di vini", Qta = 2, Prezzo = 15m, DataServizio = first.ToString("yyyy-MM-dd") } },
 				});
 			});
-			LogInMario(run);
+			run.LogInMario();
 			run.Menu("row: Carrello");
 			run.Do("tap Carrello");
 			Until(run, "Conferma e invia");
@@ -323,7 +312,7 @@ namespace Prometheus.Tests
 		{
 			var today = System.DateTime.Today;
 			using var run = new AppRun(s => s.Orders.Single(o => o.Id == "2").Lines[0].DataServizio = today.ToString("yyyy-MM-dd"));
-			LogInMario(run);
+			run.LogInMario();
 			run.Menu("row: Calendario");
 			run.Shows("tap Calendario", "(Product.CalendarUserPage)", "button: " + today.Day);
 			Assert.True(run.Called("api_order_list.php:get_reservation_list_for_calendar"));
@@ -354,7 +343,7 @@ namespace Prometheus.Tests
 		public void AFormToPayChoosesAMethodTheCardIsNotPaidAndPayingAtTheShopConfirmsTheOrder()
 		{
 			using var run = new AppRun();
-			LogInMario(run);
+			run.LogInMario();
 			void SendTheForm()
 			{
 				run.Shows("link https://sampleapp.console.example/form/4", "Corso di latte art");
