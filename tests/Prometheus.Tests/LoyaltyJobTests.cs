@@ -145,6 +145,39 @@ namespace Prometheus.Tests
 			lock (run.State) Assert.Equal(2, run.State.Giocate.Count);
 		}
 
+		[Fact]
+		public void AfterTheWelcomePromptTheServersRatingPopupsSendTheStarsChosenAndNoneWithoutAStar()
+		{
+			using var run = new AppRun(s => { s.PromoPopups.Clear(); s.InfoPopups.Clear(); foreach (var p in s.Popups.Where(p => (string)p["type"] is not ("rate_activity" or "prod_rating_popup")).ToList()) s.Popups.Remove(p); }, popups: true);
+			run.LogIn("laura.verdi@example.com", "laura2024");
+			// the login and the configuration that follows it each ask; the server's popups are taken once one is accepted
+			for (var i = 0; i < 6; i++)
+			{
+				if (run.Screen.Contains("Vai alla Community")) run.Do("tap Vai alla Community");
+				System.Threading.Thread.Sleep(1000);
+				run.Do("screen");
+			}
+			run.Menu("row: Preferenze consegna");
+			run.Do("tap Preferenze consegna");
+			run.Do("tap Continua la navigazione");
+			// one popup every two seconds, the product's first (its priority is higher)
+			Until(run, "Dai un voto a Bar Aurora!");
+			run.Shows("tap VOTA", "Seleziona un voto prima di inviarlo.");
+			run.Do("tap OK");
+			run.Do("tap starEmptyR.png");
+			run.Shows("tap VOTA", "Dai un voto a Caffè espresso!");
+			run.Do("tap starEmpty.png");
+			run.Do("type Buonissimo into CommentEntry");
+			run.Do("tap INVIA VOTO");
+			run.Waits(s => s.Ratings.Count == 2, "both ratings");
+			lock (run.State)
+			{
+				Assert.Equal(("rate", 1.0), (run.State.Ratings[0].Action, run.State.Ratings[0].Value));
+				var prodotto = run.State.Ratings[1];
+				Assert.Equal(("rate_product", "901", 1.0, "Buonissimo"), (prodotto.Action, prodotto.Target, prodotto.Value, prodotto.Comment));
+			}
+		}
+
 		static JsonObject Call(HttpClient http, string endpoint, params (string, string)[] p) =>
 			(JsonObject)JsonNode.Parse(http.PostAsync("/baraurora/version_2/" + endpoint, new FormUrlEncodedContent(p.Select(x => new KeyValuePair<string, string>(x.Item1, x.Item2)))).Result.Content.ReadAsStringAsync().Result);
 
