@@ -102,7 +102,7 @@ partial class Api
 		var list = m["movimenti"] as JsonArray ?? (JsonArray)(m["movimenti"] = new JsonArray());
 		list.Insert(0, new JsonObject
 		{
-			["id"] = Guid.NewGuid().ToString("N")[..8], ["data"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), ["id_attivita"] = ActivityId, ["id_cliente"] = u.Id,
+			["id"] = Guid.NewGuid().ToString("N")[..8], ["data"] = Now(), ["id_attivita"] = ActivityId, ["id_cliente"] = u.Id,
 			["causale"] = causale, ["variazione"] = Euro(value), ["note"] = note, ["name_modified"] = nameModified,
 			["id_transfer"] = giftCode == null ? null : "0", ["gift_code"] = giftCode,
 		});

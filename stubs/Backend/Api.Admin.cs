@@ -41,7 +41,6 @@ partial class Api
 	}
 
 	static string Euro(decimal v) => v.ToString("0.00", CultureInfo.InvariantCulture).Replace('.', ',');
-	static string AdminNow() => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 	string AdminName => U == null ? null : U.Nome + " " + U.Cognome;
 
 	/// <summary>The customers of the business: its users who are not admins.</summary>
@@ -180,19 +179,19 @@ partial class Api
 					Iscritto(u)["valore_credito"] = (CreditOf(u) + change).ToString("0.00", CultureInfo.InvariantCulture);
 					CreditMovementList(u).Insert(0, new JsonObject
 					{
-						["id"] = S.NewAdminId(), ["data"] = AdminNow(), ["id_attivita"] = ActivityId, ["id_cliente"] = u.Id, ["causale"] = remove ? "SCARICO" : "CARICO",
+						["id"] = S.NewAdminId(), ["data"] = Now(), ["id_attivita"] = ActivityId, ["id_cliente"] = u.Id, ["causale"] = remove ? "SCARICO" : "CARICO",
 						["variazione"] = change.ToString("0.00", CultureInfo.InvariantCulture), ["note"] = Get("note"), ["name_modified"] = AdminName, ["stornato"] = "0",
 					});
 				}
 				if (dovuto > 0)
-					card.Spese.Add(new Spending { Id = S.NewAdminId(), Importo = dovuto, Data = AdminNow(), Note = Get("note"), NameModified = AdminName });
+					card.Spese.Add(new Spending { Id = S.NewAdminId(), Importo = dovuto, Data = Now(), Note = Get("note"), NameModified = AdminName });
 				return CreditReply(u);
 			case "undo_movimento":
 				var owner = AdminCustomers.FirstOrDefault(x => CreditMovementList(x).Any(m => m?["id"]?.ToString() == Get("id_movimento")));
 				if (owner == null) return Error("Movimento non trovato", "404");
 				var mov = (JsonObject)CreditMovementList(owner).First(m => m?["id"]?.ToString() == Get("id_movimento"));
 				if ((string)mov["stornato"] == "1") return Error("Movimento già stornato", "already_undone");
-				mov["stornato"] = "1"; mov["name_storno"] = AdminName; mov["data_storno"] = AdminNow();
+				mov["stornato"] = "1"; mov["name_storno"] = AdminName; mov["data_storno"] = Now();
 				Iscritto(owner)["valore_credito"] = (CreditOf(owner) - Dec(mov["variazione"])).ToString("0.00", CultureInfo.InvariantCulture);
 				return CreditReply(owner);
 		}
@@ -207,7 +206,7 @@ partial class Api
 		var mov = S.Iscritti.Values.SelectMany(i => i["premi"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(m => m["id"]?.ToString() == Get("id_mov"));
 		if (mov == null) return Error("Premio non trovato", "404");
 		if (!Blank((string)mov["data_ritiro"]) && (string)mov["data_ritiro"] != "0000-00-00 00:00:00") return Error("Premio già consegnato", "already_delivered");
-		mov["data_ritiro"] = AdminNow();
+		mov["data_ritiro"] = Now();
 		return Ok(new() { ["data"] = (string)mov["data_ritiro"] });
 	}
 
@@ -248,7 +247,7 @@ partial class Api
 					var id = (S.Users.Select(x => int.TryParse(x.Id, out var n) ? n : 0).DefaultIfEmpty().Max() + 1).ToString();
 					S.Users.Add(u = new User { Id = id, CustomerCode = "C" + id.PadLeft(5, '0') });
 					S.CustomersCreatedBy[id] = U.Id;
-					S.CardOf(u).DataAssociazione = AdminNow();
+					S.CardOf(u).DataAssociazione = Now();
 				}
 				u.Nome = Get("nome").Trim(); u.Cognome = Get("cognome").Trim(); u.Email = email;
 				foreach (var d in defs)
@@ -273,7 +272,7 @@ partial class Api
 		var sent = S.FormsSent.Select(f => new ReceivedForm
 		{
 			Id = "s" + f.Id, IdForm = f.IdForm, IdCliente = S.FindUser(f.Viewer)?.Id, Valori = f.Valori,
-			Data = S.FormsSentDates.TryGetValue(f.Id, out var d) ? d : S.FormsSentDates[f.Id] = AdminNow(),
+			Data = S.FormsSentDates.TryGetValue(f.Id, out var d) ? d : S.FormsSentDates[f.Id] = Now(),
 		});
 		return S.ReceivedForms.Concat(sent).OrderByDescending(f => f.Data, StringComparer.Ordinal).ToList();
 	}
@@ -340,9 +339,6 @@ partial class Api
 
 	// ---- chats ----
 
-	static string ChatStamp(ChatThread t) => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) is var d && t.Messaggi.Count > 0 && string.CompareOrdinal(d, t.Messaggi[^1].Data) <= 0
-		? DateTime.ParseExact(t.Messaggi[^1].Data, "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture).AddMilliseconds(1).ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) : d;
-
 	string NameOf(string id) => S.FindUser(id) is { } u ? (u.Nome + " " + u.Cognome).Trim() : "Ospite";
 
 	JsonNode Utente(User u) => new JsonObject
@@ -373,7 +369,7 @@ partial class Api
 
 	ChatMessage AddMessage(ChatThread t, string mittente, string recipient, string testo, string tipo = "testo", string file = null)
 	{
-		var m = new ChatMessage { Id = S.NewAdminId(), Data = ChatStamp(t), Mittente = mittente, Recipient = recipient, Testo = testo, Tipo = tipo, File = file };
+		var m = new ChatMessage { Id = S.NewAdminId(), Data = StampAfter(t.Messaggi.Count > 0 ? t.Messaggi[^1].Data : null), Mittente = mittente, Recipient = recipient, Testo = testo, Tipo = tipo, File = file };
 		m.LettoDa.Add(mittente);
 		t.Messaggi.Add(m);
 		return m;

@@ -140,7 +140,7 @@ partial class Api
 				}
 				if (next == null)
 				{
-					S.SurveysCompleted[U.Id + "|" + sid] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+					S.SurveysCompleted[U.Id + "|" + sid] = Now();
 					return Ok(new() { ["domanda"] = null });
 				}
 				return Ok(new() { ["domanda"] = QuestionJson(survey, next) });

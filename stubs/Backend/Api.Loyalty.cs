@@ -7,7 +7,6 @@ namespace Backend;
 partial class Api
 {
 	static int Int(JsonNode n) => int.TryParse(n?.ToString(), out var i) ? i : 0;
-	static string Now() => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
 	/// <summary>The card the user holds, if they joined it.</summary>
 	JsonObject CardOf(User u) => S.Iscritti.TryGetValue(u.Id, out var m) ? m["tessera_fidelity"] as JsonObject : null;

@@ -107,7 +107,7 @@ partial class Api
 				var file = Action == "send_media" ? KeepFile(SentFile) : null;
 				if (Action == "send_message" ? Blank(Get("testo")) : file == null) return Error("Scrivi un messaggio", "empty_message");
 				if (pubblica && Blank(Get("nome_allegato"))) return Error("Per poter inviare l'allegato inserire un nome.", "empty_name");
-				var data = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+				var data = Now();
 				if (pubblica)
 				{
 					var allegati = p.Categorie.FirstOrDefault(c => c.Titolo == "Allegati");
@@ -165,7 +165,7 @@ partial class Api
 			case "new_post":
 				var foto = KeepFile(Get("media[]"));
 				if (Blank(Get("testo")) && foto == null) return Error("Scrivi qualcosa da pubblicare", "empty_post");
-				var post = new PostCommunity { Id = S.NewMessagingId(), Utente = U.Id, Data = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), Testo = Get("testo")?.Trim() };
+				var post = new PostCommunity { Id = S.NewMessagingId(), Utente = U.Id, Data = Now(), Testo = Get("testo")?.Trim() };
 				if (foto != null) post.Immagini.Add(foto);
 				post.VistoDa.Add(U.Id);
 				S.CommunityPosts.Add(post);

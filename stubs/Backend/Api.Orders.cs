@@ -266,7 +266,7 @@ partial class Api
 				var o = OrderOf(Get("id_prenotazione"));
 				if (o == null) return Error("Ordine non trovato", "404");
 				if (Blank(Get("testo"))) return Error("Scrivi il testo dell'aggiornamento", "missing_text");
-				var t = new TrackingEntry { Id = S.NewOrdersId(), Testo = Get("testo").Trim(), Data = AdminNow(), IdUtente = U.Id, SoloOperatori = Get("solo_operatori") is { } so && so.Contains("SI", StringComparison.OrdinalIgnoreCase) };
+				var t = new TrackingEntry { Id = S.NewOrdersId(), Testo = Get("testo").Trim(), Data = Now(), IdUtente = U.Id, SoloOperatori = Get("solo_operatori") is { } so && so.Contains("SI", StringComparison.OrdinalIgnoreCase) };
 				S.AdminOf(o).Tracking.Add(t);
 				return Ok(new() { ["id_tracking"] = t.Id });
 			case "save_file":

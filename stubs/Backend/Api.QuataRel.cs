@@ -6,7 +6,6 @@ namespace Backend;
 
 partial class Api
 {
-	static string QrNow() => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 
 	/// <summary>The file sent with the request (its part is named after the field).</summary>
 	string QrFile() => P.Keys.FirstOrDefault(k => k.StartsWith("file:"))?[5..];
@@ -122,7 +121,7 @@ partial class Api
 				if (j == null) return Error("Servizio non trovato", "404");
 				if (j.IdCliente == U.Id) return Error("Non puoi candidarti come co-host del tuo immobile", "own_job");
 				if (j.Candidature.Any(c => c.IdUtente == U.Id)) return Error("Ti sei già candidato per questo servizio", "already_joined");
-				j.Candidature.Add(new QuataRelCandidatura { IdUtente = U.Id, Data = QrNow() });
+				j.Candidature.Add(new QuataRelCandidatura { IdUtente = U.Id, Data = Now() });
 				return Ok();
 			case "decline":
 				if (j == null || !j.Candidature.Any(c => c.IdUtente == U.Id)) return Error("Candidatura non trovata", "404");
@@ -134,11 +133,11 @@ partial class Api
 				if (tipo == null) return Error("Servizio non trovato", "404");
 				return Ok(new() { ["quatarel"] = QrJobJson(j, tipo) });
 			case "consegna_chiavi":
-				if (tipo == "HOST" && j.IdCohost1 != "0" && j.Consegna == QuataRelJob.NoTime) { j.Consegna = QrNow(); return Ok(); }
+				if (tipo == "HOST" && j.IdCohost1 != "0" && j.Consegna == QuataRelJob.NoTime) { j.Consegna = Now(); return Ok(); }
 				if (tipo == "COHOST1" && j.Consegna != QuataRelJob.NoTime && !j.HasKeys) { j.ConfermaConsegna = "1"; return Ok(); }
 				return Error("Operazione non consentita", "not_allowed");
 			case "riconsegna_chiavi":
-				if (tipo == "COHOST1" && j.HasKeys && QrOver(j) && j.Riconsegna == QuataRelJob.NoTime) { j.Riconsegna = QrNow(); return Ok(); }
+				if (tipo == "COHOST1" && j.HasKeys && QrOver(j) && j.Riconsegna == QuataRelJob.NoTime) { j.Riconsegna = Now(); return Ok(); }
 				if (tipo == "HOST" && j.Riconsegna != QuataRelJob.NoTime && j.ConfermaRiconsegna == "0") { j.ConfermaRiconsegna = "1"; j.Stato = "evasa"; return Ok(); }
 				return Error("Operazione non consentita", "not_allowed");
 			case "checkin_conferma":
@@ -199,7 +198,7 @@ partial class Api
 					v = Get("id_utente") == j.IdCohost1 ? j.VotoHost : j.Storico.FirstOrDefault(x => x.IdUtente == Get("id_utente"))?.VotoHost;
 				if (v == null) return Error("Operazione non consentita", "not_allowed");
 				if (v.Data != QuataRelJob.NoTime) return Error("Hai già espresso il tuo voto", "already_voted");
-				v.Voto = voto.ToString(); v.Commento = Get("commento"); v.Data = QrNow();
+				v.Voto = voto.ToString(); v.Commento = Get("commento"); v.Data = Now();
 				return Ok();
 			case "deact_cohost":
 			case "switch_cohost":
@@ -247,9 +246,7 @@ partial class Api
 			case "send_message":
 				if (tipo is "EXCOHOST1") return Error("La chat è in sola lettura", "read_only");
 				if (Blank(Get("testo"))) return Error("Scrivi un messaggio", "empty");
-				var last = j.Chat.Select(m => m.Data).DefaultIfEmpty("").Max(StringComparer.Ordinal);
-				var stamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
-				if (string.CompareOrdinal(stamp, last) <= 0) stamp = DateTime.Parse(last, CultureInfo.InvariantCulture).AddMilliseconds(1).ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+				var stamp = StampAfter(j.Chat.Select(m => m.Data).DefaultIfEmpty("").Max(StringComparer.Ordinal));
 				var msg = new ChatMessage { Id = (j.Chat.Count + 1).ToString(), Data = stamp, Mittente = U.Id, Recipient = "iscritto", Testo = Get("testo").Trim() };
 				msg.LettoDa.Add(U.Id);
 				j.Chat.Add(msg);

@@ -205,7 +205,7 @@ partial class Api
 				var order = new ShopOrder
 				{
 					Id = (S.Orders.Select(o => int.Parse(o.Id)).Max() + 1).ToString(), Viewer = Viewer, Stato = "confermato",
-					DataRichiesta = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), IdPagamento = Get("id_pagamento"), Coupon = cart.Coupon, Sconto = cart.Sconto,
+					DataRichiesta = Now(), IdPagamento = Get("id_pagamento"), Coupon = cart.Coupon, Sconto = cart.Sconto,
 					Destinatario = cart.Destinatario, Indirizzo = cart.Indirizzo, DataConsegna = cart.DataConsegna, IdFascia = cart.IdFascia,
 					Lines = chosen,
 				};
@@ -453,7 +453,7 @@ partial class Api
 		if (form["prezzo"] is not { } prezzo || U == null) return reply;
 		var o = new ShopOrder
 		{
-			Id = (S.Orders.Select(x => int.Parse(x.Id)).DefaultIfEmpty().Max() + 1).ToString(), Viewer = Viewer, Stato = "inviata", DataRichiesta = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+			Id = (S.Orders.Select(x => int.Parse(x.Id)).DefaultIfEmpty().Max() + 1).ToString(), Viewer = Viewer, Stato = "inviata", DataRichiesta = Now(),
 			Lines = { new OrderLine { Id = NextLineId(), IdProdotto = "", Nome = (string)form["titolo"], Qta = 1, Prezzo = prezzo.GetValue<decimal>() } },
 		};
 		S.Orders.Add(o);

@@ -157,7 +157,7 @@ partial class Api
 	{
 		var s = S.TavoloDi(Viewer);
 		if (s == null || (int?)reply["success"] != 1) return reply;
-		var aperto = s.Chiusura == null || string.CompareOrdinal(s.Chiusura, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)) > 0;
+		var aperto = s.Chiusura == null || string.CompareOrdinal(s.Chiusura, Now()) > 0;
 		if (Action == "confirm_order" && (string)reply["id_prenotazioni_pagamenti"] is { } id)
 		{
 			s.Ordini.Add(id);

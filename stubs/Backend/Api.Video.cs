@@ -84,7 +84,7 @@ partial class Api
 			case "start_live":
 				if (!U.CanLive) return Error("Non sei abilitato alle dirette", "not_enabled");
 				if (d != null && !host) return Error("È già in corso una diretta", "live_running");
-				if (d == null) S.Dirette.Add(d = new Diretta { Id = S.NewVideoId(), IdHost = U.Id, Token = Guid.NewGuid().ToString("N"), Inizio = BackendState.VideoNow() });
+				if (d == null) S.Dirette.Add(d = new Diretta { Id = S.NewVideoId(), IdHost = U.Id, Token = Guid.NewGuid().ToString("N"), Inizio = Now() });
 				var live = LiveReply(d);
 				live["rtmp"] = S.Video.RtmpUrl.Count > 0;
 				live["rtmp_url"] = new JsonArray(S.Video.RtmpUrl.Select(u => (JsonNode)u).ToArray());
@@ -97,7 +97,7 @@ partial class Api
 				return LiveReply(d);
 			case "stay_up":
 				if (!host) return Error("Nessuna diretta in corso", "no_live");
-				d.UltimoStayUp = BackendState.VideoNow();
+				d.UltimoStayUp = Now();
 				return LiveReply(d);
 			case "stop_live":
 				if (!host) return Error("Nessuna diretta in corso", "no_live");

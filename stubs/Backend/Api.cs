@@ -34,6 +34,10 @@ partial class Api
 	static JsonObject InvalidLogin() => Error("invalid_token", "invalid_login");
 	JsonObject UnknownAction() => Error("unknown action " + Action, "unknown_action");
 	static bool Blank(string s) => string.IsNullOrWhiteSpace(s);
+	static string Now() => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+	/// <summary>A chat message's time: now to the millisecond, or just after the last message's, so the order of a quick exchange is kept.</summary>
+	static string StampAfter(string last) => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) is var d && !string.IsNullOrEmpty(last) && string.CompareOrdinal(d, last) <= 0
+		? DateTime.Parse(last, CultureInfo.InvariantCulture).AddMilliseconds(1).ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) : d;
 	static JsonArray Array(IEnumerable<JsonNode> items) => new(items.ToArray());
 
 	public JsonObject Handle(string endpoint) => endpoint switch

@@ -174,6 +174,4 @@ public partial class BackendState
 			foreach (var ch in channels) RtmMembership(client, ch, "member_left");
 		}
 	}
-
-	public static string VideoNow() => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 }
