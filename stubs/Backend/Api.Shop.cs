@@ -109,14 +109,14 @@ partial class Api
 		if (BadToken) return InvalidLogin();
 		var cart = S.Cart(Viewer);
 		if (cart == null || cart.Lines.Count == 0) return Error("Il carrello è vuoto", "need_refresh");
-		if (Get("id_provincia_consegna") is { } prov && Of(S.Province, prov) == null) return Error("Provincia non trovata", "404");
+		if (Get("id_provincia_consegna") is { } prov && ById(S.Province, prov) == null) return Error("Provincia non trovata", "404");
 		cart.Destinatario = Get("destinatario_consegna"); cart.Indirizzo = Get("indirizzo_consegna"); cart.Note = Get("note");
 		cart.IdProvincia = Blank(Get("id_provincia_consegna")) ? null : Get("id_provincia_consegna");
 		cart.IdComune = Blank(Get("id_comune_consegna")) ? null : Get("id_comune_consegna");
 		cart.IdCap = Blank(Get("id_cap_consegna")) ? null : Get("id_cap_consegna");
 		// a town of another province, a postcode of another town: not kept
-		if ((string)Of(S.Comuni, cart.IdComune)?["id_root"] != cart.IdProvincia) cart.IdComune = null;
-		if ((string)Of(S.CapConsegna, cart.IdCap)?["id_root"] != cart.IdComune) cart.IdCap = null;
+		if ((string)ById(S.Comuni, cart.IdComune)?["id_root"] != cart.IdProvincia) cart.IdComune = null;
+		if ((string)ById(S.CapConsegna, cart.IdCap)?["id_root"] != cart.IdComune) cart.IdCap = null;
 		return Ok(new() { ["opzioni_destinazione"] = Destinazione(cart) });
 	}
 
@@ -196,7 +196,7 @@ partial class Api
 					cart.Destinatario = Get("opzione_destinatario_consegna") ?? cart.Destinatario;
 					cart.Indirizzo = Get("opzione_indirizzo_consegna") ?? cart.Indirizzo;
 					// the postcode picked, one of the town's
-					if (Of(S.CapConsegna, Get("opzione_id_cap_consegna")) is { } cap && (cart.IdComune == null || (string)cap["id_root"] == cart.IdComune)) cart.IdCap = (string)cap["id"];
+					if (ById(S.CapConsegna, Get("opzione_id_cap_consegna")) is { } cap && (cart.IdComune == null || (string)cap["id_root"] == cart.IdComune)) cart.IdCap = (string)cap["id"];
 					if (Blank(cart.Indirizzo)) return Error("Indica l'indirizzo di consegna", "missing_address");
 				}
 				var ids = (Get("products") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToHashSet();
@@ -331,7 +331,6 @@ partial class Api
 		return Ok(new() { ["id_prenotazione"] = cart.Id, ["count"] = CartCount().ToString() });
 	}
 
-	JsonObject Of(JsonArray list, string id) => list.OfType<JsonObject>().FirstOrDefault(x => (string)x["id"] == id);
 	JsonObject Select(string id, string nome, JsonArray list, JsonObject chosen) => new()
 	{
 		["id"] = id, ["opzione"] = nome, ["selezione"] = "select", ["obbligatorio"] = "1",
@@ -339,9 +338,9 @@ partial class Api
 	};
 	JsonArray Campi(string idCap, string idComune, string idProvincia)
 	{
-		var cap = Of(S.CapConsegna, idCap);
-		var comune = Of(S.Comuni, idComune ?? (string)cap?["id_root"]);
-		var provincia = Of(S.Province, idProvincia ?? (string)comune?["id_root"]);
+		var cap = ById(S.CapConsegna, idCap);
+		var comune = ById(S.Comuni, idComune ?? (string)cap?["id_root"]);
+		var provincia = ById(S.Province, idProvincia ?? (string)comune?["id_root"]);
 		return new JsonArray(Select("id_provincia_consegna", "Provincia", S.Province, provincia), Select("id_comune_consegna", "Comune", S.Comuni, comune), Select("id_cap_consegna", "CAP", S.CapConsegna, cap));
 	}
 
@@ -357,7 +356,7 @@ partial class Api
 			case "get_destinazioni":
 				return Ok(new() { ["opzioni_destinazione"] = Campi(Get("id_cap_consegna"), Get("id_comune_consegna"), Get("id_provincia_consegna")) });
 			case "save_consegna":
-				if (Of(S.CapConsegna, Get("id_cap")) == null) return Error("Scegli il CAP di consegna", "missing_cap");
+				if (ById(S.CapConsegna, Get("id_cap")) == null) return Error("Scegli il CAP di consegna", "missing_cap");
 				S.PreferenzeConsegna[Viewer] = Get("id_cap");
 				return Ok(new() { ["id_cap"] = Get("id_cap") });
 		}

@@ -10,7 +10,7 @@ partial class Api
 
 	ShopOrder ConfirmedOrder(string id) => S.Orders.FirstOrDefault(o => o.Id == id && o.Stato != "carrello");
 
-	string NomeDi(string viewer) => S.Users.FirstOrDefault(u => u.Id == viewer) is { } u ? (u.Nome + " " + u.Cognome).Trim() : null;
+	string NomeDi(string viewer) => S.FindUser(viewer) is { } u ? (u.Nome + " " + u.Cognome).Trim() : null;
 
 	/// <summary>verify_code: the invitation and the event it is to; activate_link: the user joins its participants (active=1) or leaves them.</summary>
 	JsonObject UserInviteEvent()
@@ -80,7 +80,7 @@ partial class Api
 		switch (Action)
 		{
 			case "get":
-				var host = S.Users.FirstOrDefault(u => u.Id == order.Viewer);
+				var host = S.FindUser(order.Viewer);
 				return Ok(new()
 				{
 					["evento"] = new JsonObject
@@ -88,7 +88,7 @@ partial class Api
 						["prodotto"] = line.Nome, ["nome_utente"] = host?.Nome, ["cognome_utente"] = host?.Cognome,
 						["data_servizio"] = line.DataServizio ?? Day(order.DataRichiesta), ["orario"] = ev.Orario ?? order.DataRichiesta?.Substring(11, 5),
 						["campi"] = ev.Campi.DeepClone(),
-						["invitati"] = Array(Invitati(order).Select(v => S.Users.FirstOrDefault(u => u.Id == v)).Where(u => u != null)
+						["invitati"] = Array(Invitati(order).Select(S.FindUser).Where(u => u != null)
 							.Select(u => (JsonNode)new JsonObject { ["id"] = u.Id, ["nome_utente"] = u.Nome, ["cognome_utente"] = u.Cognome })),
 					},
 				});
