@@ -107,7 +107,7 @@ partial class Api
 			["spese"] = Array(card.Spese.OrderByDescending(x => x.Data, StringComparer.Ordinal).Select(x => (JsonNode)new JsonObject
 			{
 				["id"] = x.Id, ["data"] = x.Data, ["id_attivita"] = ActivityId, ["id_cliente"] = u.Id, ["id_utente"] = u.Id,
-				["spesa"] = x.Importo.ToString("0.00", CultureInfo.InvariantCulture), ["note"] = x.Note, ["name_modified"] = x.NameModified, ["numero"] = x.Id, ["punti"] = "0",
+				["spesa"] = x.Importo.ToString("0.00", CultureInfo.InvariantCulture), ["note"] = x.Note, ["name_modified"] = x.NameModified, ["numero"] = x.Id, ["punti"] = x.Punti.ToString(),
 			})),
 		};
 	}
@@ -152,7 +152,7 @@ partial class Api
 		decimal.TryParse((s ?? "").Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out v) && v >= 0;
 
 	/// <summary>check: the customer of a typed code; modifica_credito: adds (mode add) or takes (remove) value from the credit and records the spend
-	/// (importo_dovuto); taking more than the balance asks first (alert) unless skip_check; undo_movimento: reverses a movement.</summary>
+	/// (importo_dovuto), with the points it earns on the customer's card; taking more than the balance asks first (alert) unless skip_check; undo_movimento: reverses a movement.</summary>
 	JsonObject CustomerCredit()
 	{
 		if (U == null) return InvalidLogin();
@@ -183,9 +183,28 @@ partial class Api
 						["variazione"] = change.ToString("0.00", CultureInfo.InvariantCulture), ["note"] = Get("note"), ["name_modified"] = AdminName, ["stornato"] = "0",
 					});
 				}
+				int? guadagnati = null, netti = null;
 				if (dovuto > 0)
-					card.Spese.Add(new Spending { Id = S.NewAdminId(), Importo = dovuto, Data = Now(), Note = Get("note"), NameModified = AdminName });
-				return CreditReply(u);
+				{
+					var spesa = new Spending { Id = S.NewAdminId(), Importo = dovuto, Data = Now(), Note = Get("note"), NameModified = AdminName };
+					card.Spese.Add(spesa);
+					// the card the customer holds earns a point for every euro_punti euros spent, as far as the business's points availability goes
+					if (CardOf(u) is { } tessera && Dec(tessera["euro_punti"]) is > 0 and var euroPunti)
+					{
+						guadagnati = (int)Math.Floor(dovuto / euroPunti);
+						netti = spesa.Punti = Math.Min(guadagnati.Value, S.PuntiDisponibili ?? int.MaxValue);
+						S.PuntiDisponibili -= netti;
+						tessera["punti"] = (Int(tessera["punti"]) + spesa.Punti).ToString();
+						var movs = Iscritto(u)["tessera_fidelity_movimenti"] as JsonArray ?? (JsonArray)(Iscritto(u)["tessera_fidelity_movimenti"] = new JsonArray());
+						movs.Insert(0, new JsonObject { ["data"] = spesa.Data, ["id_amico"] = "0", ["id_tessera"] = tessera["id"]?.DeepClone(), ["punti"] = netti.ToString(), ["spesa"] = dovuto.ToString("0.00", CultureInfo.InvariantCulture), ["note"] = Get("note"), ["vis_spesa"] = true });
+					}
+				}
+				var reply = CreditReply(u);
+				if (netti != null)
+				{
+					reply["punti_guadagnati"] = guadagnati.ToString(); reply["punti_guadagnati_netti"] = netti.ToString(); reply["punti_disponibili"] = S.PuntiDisponibili?.ToString();
+				}
+				return reply;
 			case "undo_movimento":
 				var owner = AdminCustomers.FirstOrDefault(x => CreditMovementList(x).Any(m => m?["id"]?.ToString() == Get("id_movimento")));
 				if (owner == null) return Error("Movimento non trovato", "404");

@@ -53,7 +53,8 @@ partial class Api
 	{
 		var a = S.AdminOf(o);
 		var cliente = S.FindUser(o.Viewer);
-		double tot = Money(o.Totale);
+		double tot = Money(o.Totale), netto = Money(o.DaPagare);
+		var luogo = Campi(o.IdCap, o.IdComune, o.IdProvincia);
 		var metodo = S.PaymentMethods.OfType<JsonObject>().FirstOrDefault(m => (string)m["id"] == o.IdPagamento);
 		return new JsonObject
 		{
@@ -61,13 +62,15 @@ partial class Api
 			["data_richiesta"] = o.DataRichiesta, ["data_inserimento"] = o.DataRichiesta,
 			["stato_testo"] = a.StatoTesto, ["letto"] = a.Letto ? "1" : "0", ["background_colore"] = a.Letto ? "#FFFFFF" : "#F8F8FA", ["cambio_stato"] = 1, ["show_price"] = true, ["can_edit_campi"] = true,
 			["num_prodotti"] = o.Lines.Count, ["prezzo"] = tot.ToString(CultureInfo.InvariantCulture), ["totale"] = tot, ["totale_dapagare"] = tot,
+			["coupon"] = o.Coupon, ["sconto_coupon_netto"] = Money(o.ScontoCoupon), ["totale_dapagare_netto_agg"] = netto,
 			["pagato"] = o.Pagato ? "1" : "0", ["saldato"] = o.Pagato, ["vis_pagamenti"] = true, ["metodo"] = (string)metodo?["metodo"],
 			["pagamenti"] = new JsonArray(new JsonObject
 			{
-				["id"] = o.Id, ["pagato"] = o.Pagato ? "1" : "0", ["importo"] = tot.ToString(CultureInfo.InvariantCulture), ["id_metodo"] = o.IdPagamento,
+				["id"] = o.Id, ["pagato"] = o.Pagato ? "1" : "0", ["importo"] = netto.ToString(CultureInfo.InvariantCulture), ["id_metodo"] = o.IdPagamento,
 				["metodo"] = (string)metodo?["metodo"] ?? "Pagamento in sede", ["gateway"] = (string)metodo?["gateway"], ["data"] = o.DataRichiesta,
 			}),
 			["consegna"] = o.Indirizzo != null ? 1 : 0, ["destinatario_consegna"] = o.Destinatario, ["indirizzo_consegna"] = o.Indirizzo, ["data_consegna"] = o.DataConsegna,
+			["provincia_consegna"] = (string)luogo[0]["valore"], ["comune_consegna"] = (string)luogo[1]["valore"], ["cap_consegna"] = (string)luogo[2]["valore"],
 			["iscritto"] = cliente == null ? null : AdminCustomerJson(cliente),
 			["prodotti"] = Array(o.Lines.Select(l => AdminLineJson(o, l))),
 			["edit_tracking"] = true, ["is_agente"] = 0,

@@ -75,15 +75,17 @@ partial class Api
 	{
 		double tot = Money(o.Totale);
 		bool consegna = o.Lines.Any(l => S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.Consegna);
+		var luogo = Campi(o.IdCap, o.IdComune, o.IdProvincia);
 		return new JsonObject
 		{
 			["id"] = o.Id, ["id_attivita"] = ActivityId, ["id_cliente"] = U?.Id, ["stato"] = o.Stato, ["pagato"] = o.Pagato ? "1" : "0",
 			["data_richiesta"] = o.DataRichiesta, ["data_inserimento"] = o.DataRichiesta,
 			["prodotti"] = Array(o.Lines.Select(l => LineJson(o, l))),
-			["prezzo"] = tot, ["totale"] = tot, ["totale_dapagare"] = tot, ["totale_dapagare_siva"] = tot, ["totale_dapagare_netto"] = tot, ["totale_dapagare_netto_agg"] = tot,
-			["vis_prezzo"] = true, ["vis_coupon"] = true, ["coupon"] = o.Coupon, ["sconto_coupon"] = o.Sconto, ["id_pagamento"] = o.IdPagamento, ["costo_pagamento"] = "0", ["costo_spedizione_peso"] = "0", ["da_confermare"] = o.Stato == "carrello" && o.Lines.Count > 0, ["reload"] = false,
+			["prezzo"] = tot, ["totale"] = tot, ["totale_dapagare"] = tot, ["totale_dapagare_siva"] = tot, ["totale_dapagare_netto"] = tot, ["totale_dapagare_netto_agg"] = Money(o.DaPagare),
+			["vis_prezzo"] = true, ["vis_coupon"] = true, ["coupon"] = o.Coupon, ["sconto_coupon"] = o.Sconto, ["sconto_coupon_netto"] = Money(o.ScontoCoupon), ["id_pagamento"] = o.IdPagamento, ["costo_pagamento"] = "0", ["costo_spedizione_peso"] = "0", ["da_confermare"] = o.Stato == "carrello" && o.Lines.Count > 0, ["reload"] = false,
 			["metodi_pagamento"] = S.PaymentMethods.DeepClone(), ["opzioni"] = new JsonArray(), ["opzioni_destinazione"] = consegna ? Destinazione(o) : new JsonArray(),
 			["consegna"] = consegna ? 1 : 0, ["destinatario_consegna"] = o.Destinatario, ["indirizzo_consegna"] = o.Indirizzo, ["data_consegna"] = o.DataConsegna,
+			["provincia_consegna"] = (string)luogo[0]["valore"], ["comune_consegna"] = (string)luogo[1]["valore"], ["cap_consegna"] = (string)luogo[2]["valore"],
 			["opzioni_consegna"] = new JsonObject { ["id"] = "1", ["scelta_consegna"] = 1, ["fasce_orarie"] = S.FasceConsegna.DeepClone() }, ["portate"] = Array(S.Portate.OfType<JsonObject>().Select(c => (JsonNode)new JsonObject { ["order"] = (string)c["order"], ["name"] = (string)c["name"], ["products"] = Array(o.Lines.Where(l => l.Portata == (string)c["order"]).Select(l => LineJson(o, l))) })),
 			["campi"] = Array(CampiOrdine(o).Select(c => { var f = (JsonObject)c.DeepClone(); f["risposta"] = o.Risposte.GetValueOrDefault((string)c["id"]); return (JsonNode)f; })), ["valori_condizionali_campi"] = new JsonArray(),
 			["show_notify_checkbox"] = o.Lines.Any(l => S.ShopProducts.TryGetValue(l.IdProdotto, out var sp) && sp.PrezzoVariabile), ["notifica_prezzo_changed"] = o.NotificaPrezzo ? "1" : "0",
@@ -374,7 +376,7 @@ partial class Api
 		j["tipo"] = "order"; j["progressivo"] = o.Id; j["saldato"] = o.Pagato; j["vis_pagamenti"] = true;
 		j["pagamenti"] = new JsonArray(new JsonObject
 		{
-			["id"] = o.Id, ["pagato"] = o.Pagato ? "1" : "0", ["importo"] = Money(o.Totale).ToString("0.00", CultureInfo.InvariantCulture), ["costo_metodo"] = 0,
+			["id"] = o.Id, ["pagato"] = o.Pagato ? "1" : "0", ["importo"] = Money(o.DaPagare).ToString("0.00", CultureInfo.InvariantCulture), ["costo_metodo"] = 0,
 			["id_metodo"] = o.IdPagamento, ["metodo"] = (string)met?["metodo"], ["gateway"] = (string)met?["gateway"], ["testo"] = (string)met?["testo"],
 			["choose"] = o.Pagato ? "0" : "1", ["data"] = o.Pagato ? o.DataRichiesta : null,
 		});

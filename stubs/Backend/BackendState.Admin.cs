@@ -16,6 +16,8 @@ public class Spending
 	public string Data { get; set; }
 	public string Note { get; set; }
 	public string NameModified { get; set; }
+	/// <summary>The card points it earned.</summary>
+	public int Punti { get; set; }
 }
 
 public class GiftCard

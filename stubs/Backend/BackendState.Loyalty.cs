@@ -88,6 +88,8 @@ public partial class BackendState
 {
 	/// <summary>The business's current loyalty card (TesseraFidelity shape, without the member's points and number).</summary>
 	public JsonObject TesseraFidelity { get; set; }
+	/// <summary>The points the business may still give on its cards (null: no limit).</summary>
+	public int? PuntiDisponibili { get; set; }
 	public List<PremioCatalogo> PremiCatalogo { get; set; } = new();
 	/// <summary>Catalogue prizes served per page of get_list.</summary>
 	public int PremiPerPagina { get; set; } = 10;

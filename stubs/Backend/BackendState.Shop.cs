@@ -73,6 +73,10 @@ public class ShopOrder
 	public string IdComune { get; set; }
 	public string IdProvincia { get; set; }
 	public decimal Totale => Lines.Sum(l => l.Prezzo * l.Qta);
+	/// <summary>The coupon's discount on the lines, to the cent as the cart shows it.</summary>
+	public decimal ScontoCoupon => Math.Round(Totale * Sconto / 100, 2);
+	/// <summary>What the order costs once its coupon is taken off.</summary>
+	public decimal DaPagare => Totale - ScontoCoupon;
 }
 
 public partial class BackendState

@@ -61,6 +61,15 @@ namespace Prometheus.Tests
 			run.Do("type " + code + " into CodeEntry");
 			run.Shows("tap Invia", "Registrazione effettuata con successo");
 			run.Waits(s => s.RegistrationCodes.Count == 0 && s.Sessions.ContainsValue(s.Users.Single(u => u.Email == "luca@example.com").Id), "the confirmed user's session");
+			// the required account fields, sent: the form and its loader go
+			run.Shows("tap OK", "Completa la registrazione");
+			run.Shows("tap INVIA", "Compilare tutti i campi obbligatori");
+			run.Do("tap OK");
+			run.Do("type 3339876543 into telefono");
+			run.Do("tap INVIA");
+			run.Shows("tap Conferma", "Benvenuto al Bar Aurora");
+			Assert.DoesNotContain("loading:", run.Screen);
+			lock (run.State) Assert.Equal("3339876543", run.State.Users.Single(u => u.Email == "luca@example.com").Fields["11"]);
 		}
 
 		[Fact]

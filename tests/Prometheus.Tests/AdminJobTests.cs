@@ -109,12 +109,20 @@ namespace Prometheus.Tests
 			run.Do("tap Storna Causale: Addebito manuale");
 			run.Shows("tap Storna", "5,00 €");
 			lock (run.State) Assert.Equal(5m, Credit(run.State, "3"));
+			// a customer without the card: the spend is kept, no points
+			run.Do("tap REGISTRA SPESA");
+			run.Do("type 6000 into ImportoEntry");
+			run.Do("tap Registra");
+			run.Shows("tap Continua", "5,00 €");
+			Assert.DoesNotContain("disponibilità punti", run.Screen);
+			lock (run.State) Assert.Equal(0, run.State.CustomerCards.Single(c => c.IdCliente == "3").Spese.Single(x => x.Importo == 60m).Punti);
 		}
 
 		[Fact]
-		public void ASpendPaidPartlyInCashTopsUpTheCreditAndAPrizeIsHandedOverOnce()
+		public void ASpendPaidPartlyInCashTopsUpTheCreditSpendsEarnCardPointsWithinTheAvailabilityAndAPrizeIsHandedOverOnce()
 		{
-			using var run = AppRun.Admin();
+			// the business may give 50 more points
+			using var run = AppRun.Admin(s => s.PuntiDisponibili = 50);
 			run.Do("tap Lista Clienti");
 			run.Do("tap Mario Rossi");
 			run.Do("answer Gestione Spesa/Credito Cliente");
@@ -122,12 +130,21 @@ namespace Prometheus.Tests
 			run.Do("type 1200 into Importo dovuto");
 			run.Shows("tap 20", "Variazione: € 8.00", "Buono spesa residuo: € 33.00");
 			run.Do("tap AGGIORNA BUONO SPESA");
-			run.Shows("tap Continua", "33,00 €");
+			run.Shows("tap Continua", "La tua attuale disponibilità punti è 38");
+			run.Shows("tap Continua", "33,00 €", "Tessera: Aurora Card Punti: 132");
 			lock (run.State)
 			{
 				Assert.Equal(33m, Credit(run.State, "1"));
 				Assert.Contains(run.State.CustomerCards.Single(c => c.IdCliente == "1").Spese, x => x.Importo == 12m);
 			}
+			// a spend past the availability earns what is left of it
+			run.Do("tap REGISTRA SPESA");
+			run.Do("type 6000 into ImportoEntry");
+			run.Do("tap Registra");
+			run.Shows("tap Continua", "sarebbero 60 ma causa la tua disponibilità limitata sono stati accreditati solo 38 punti. La tua attuale disponibilità punti è 0");
+			run.Shows("tap Continua", "Tessera: Aurora Card Punti: 170");
+			run.Shows("tap MOVIMENTI TESSERA PUNTI", "row: Punti: 38 | Importo spesa: € 60.00");
+			lock (run.State) Assert.Equal("170", (string)run.State.Iscritti["1"]["tessera_fidelity"]["punti"]);
 			run.Shows("tap PREMI VINTI", "Cornetto omaggio");
 			run.Do("tap Cornetto omaggio");
 			run.Do("tap Consegna");

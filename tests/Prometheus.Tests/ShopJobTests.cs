@@ -204,6 +204,10 @@ namespace Prometheus.Tests
 			run.Do("tap Carrello");
 			Until(run, "Conferma e invia");
 			run.Sees("row: INDIRIZZO DI CONSEGNA", "row: Destinatario", "row: Indirizzo");
+			run.Do("tap Coupon");
+			run.Do("type AURORA10 into codice");
+			run.Do("tap Salva");
+			Until(run, "TOTALE DA PAGARE:\nlabel: € 3.15");
 			run.Do("tap Pagamento in sede");
 			run.Do("toggle Dichiaro di aver preso visione e di accettare il trattamento dei dati da parte di Aurora S.r.l.");
 			// no address yet
@@ -237,6 +241,9 @@ namespace Prometheus.Tests
 				Assert.Equal(("confermato", "Mario Rossi", "Via Verdi 3, Roma", day.ToString("yyyy-MM-dd"), "2"), (order.Stato, order.Destinatario, order.Indirizzo, order.DataConsegna, order.IdFascia));
 				Assert.Equal(("1", "12", "103"), (order.IdProvincia, order.IdComune, order.IdCap));
 			}
+			// the order keeps the coupon's discount and the place's names
+			run.Do("tap CHIUDI");
+			run.Shows("link sampleapp://open?action=get_order&id=11", "CAP\nlabel: 00054\nlabel: COMUNE\nlabel: Fiumicino\nlabel: PROVINCIA\nlabel: Roma", "€ 3.50 - € 0.35 € 3.15", "Importo € 3.15");
 		}
 
 		[Fact]

@@ -613,6 +613,7 @@ namespace Prometheus.User
 
 
                     // normal flow
+                    firstThemeMissingFieldsPage.IsLoading = false;
                     if (IsModal)
                     {
                         if (showAlert)
