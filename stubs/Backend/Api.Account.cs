@@ -99,8 +99,7 @@ partial class Api
 	{
 		var m = Membership(u);
 		m["valore_credito"] = Euro(Num(m["valore_credito"]) + value);
-		var list = m["movimenti"] as JsonArray ?? (JsonArray)(m["movimenti"] = new JsonArray());
-		list.Insert(0, new JsonObject
+		CreditMovementList(u).Insert(0, new JsonObject
 		{
 			["id"] = Guid.NewGuid().ToString("N")[..8], ["data"] = Now(), ["id_attivita"] = ActivityId, ["id_cliente"] = u.Id,
 			["causale"] = causale, ["variazione"] = Euro(value), ["note"] = note, ["name_modified"] = nameModified,

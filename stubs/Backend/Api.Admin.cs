@@ -47,12 +47,7 @@ partial class Api
 	IEnumerable<User> AdminCustomers => S.Users.Where(u => !u.IsAdmin);
 
 	/// <summary>The customer's membership (the account's iscritto: credit balance and its movements), made on first use.</summary>
-	JsonObject Iscritto(User u)
-	{
-		if (!S.Iscritti.TryGetValue(u.Id, out var m))
-			S.Iscritti[u.Id] = m = new JsonObject { ["gestione_credito"] = true, ["valore_credito"] = "0.00", ["movimenti"] = new JsonArray() };
-		return m;
-	}
+	JsonObject Iscritto(User u) => Membership(u);
 
 	static decimal Dec(JsonNode n) => decimal.TryParse(n?.ToString().Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out var d) ? d : 0;
 	decimal CreditOf(User u) => Dec(Iscritto(u)["valore_credito"]);
@@ -69,6 +64,7 @@ partial class Api
 	}
 
 	JsonArray PrizeList(User u) => Iscritto(u)["premi"] as JsonArray ?? (JsonArray)(Iscritto(u)["premi"] = new JsonArray());
+	JsonArray CardMovementList(User u) => Iscritto(u)["tessera_fidelity_movimenti"] as JsonArray ?? (JsonArray)(Iscritto(u)["tessera_fidelity_movimenti"] = new JsonArray());
 
 	/// <summary>A prize won, still to hand over until its pick-up date is set.</summary>
 	static JsonNode PrizeJson(JsonNode m)
@@ -195,8 +191,7 @@ partial class Api
 						netti = spesa.Punti = Math.Min(guadagnati.Value, S.PuntiDisponibili ?? int.MaxValue);
 						S.PuntiDisponibili -= netti;
 						tessera["punti"] = (Int(tessera["punti"]) + spesa.Punti).ToString();
-						var movs = Iscritto(u)["tessera_fidelity_movimenti"] as JsonArray ?? (JsonArray)(Iscritto(u)["tessera_fidelity_movimenti"] = new JsonArray());
-						movs.Insert(0, new JsonObject { ["data"] = spesa.Data, ["id_amico"] = "0", ["id_tessera"] = tessera["id"]?.DeepClone(), ["punti"] = netti.ToString(), ["spesa"] = dovuto.ToString("0.00", CultureInfo.InvariantCulture), ["note"] = Get("note"), ["vis_spesa"] = true });
+						CardMovementList(u).Insert(0, new JsonObject { ["data"] = spesa.Data, ["id_amico"] = "0", ["id_tessera"] = tessera["id"]?.DeepClone(), ["punti"] = netti.ToString(), ["spesa"] = dovuto.ToString("0.00", CultureInfo.InvariantCulture), ["note"] = Get("note"), ["vis_spesa"] = true });
 					}
 				}
 				var reply = CreditReply(u);

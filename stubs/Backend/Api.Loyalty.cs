@@ -56,11 +56,8 @@ partial class Api
 				int cost = Int(prize.Soglia) * qta, points = Int(mine["punti"]);
 				if (cost > points) return Error("Punti insufficienti per questo premio", "no_points");
 				mine["punti"] = (points - cost).ToString();
-				var membership = S.Iscritti[U.Id];
-				var movs = membership["tessera_fidelity_movimenti"] as JsonArray ?? (JsonArray)(membership["tessera_fidelity_movimenti"] = new JsonArray());
-				movs.Insert(0, new JsonObject { ["data"] = Now(), ["id_tessera"] = mine["id"]?.DeepClone(), ["punti"] = (-cost).ToString(), ["note"] = qta + " x " + prize.Nome, ["vis_spesa"] = false });
-				var premi = membership["premi"] as JsonArray ?? (JsonArray)(membership["premi"] = new JsonArray());
-				premi.Insert(0, new JsonObject
+				CardMovementList(U).Insert(0, new JsonObject { ["data"] = Now(), ["id_tessera"] = mine["id"]?.DeepClone(), ["punti"] = (-cost).ToString(), ["note"] = qta + " x " + prize.Nome, ["vis_spesa"] = false });
+				PrizeList(U).Insert(0, new JsonObject
 				{
 					["id"] = Guid.NewGuid().ToString("N")[..8], ["data"] = Now(), ["id_attivita"] = ActivityId, ["id_cliente"] = U.Id,
 					["causale"] = "PREMIO_TESSERA", ["variazione"] = "0", ["note"] = qta + " x " + prize.Nome, ["premio"] = PrizeJson(prize),
@@ -243,9 +240,7 @@ partial class Api
 				{
 					var note = Blank(won.PremioTesto) ? "Buono vinto" : won.PremioTesto;
 					if (Num(won.Premio) > 0) AddMovement(U, Num(won.Premio), "PREMIO_WIN", note);
-					var m = Membership(U);
-					var premi = m["premi"] as JsonArray ?? (JsonArray)(m["premi"] = new JsonArray());
-					premi.Insert(0, new JsonObject { ["id"] = "w" + play.Id, ["data"] = Now(), ["id_attivita"] = ActivityId, ["id_cliente"] = U.Id, ["causale"] = "PREMIO_WIN", ["variazione"] = won.Premio, ["note"] = note });
+					PrizeList(U).Insert(0, new JsonObject { ["id"] = "w" + play.Id, ["data"] = Now(), ["id_attivita"] = ActivityId, ["id_cliente"] = U.Id, ["causale"] = "PREMIO_WIN", ["variazione"] = won.Premio, ["note"] = note });
 				}
 				return Ok();
 		}
