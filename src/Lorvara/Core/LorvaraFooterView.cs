@@ -61,14 +61,14 @@ namespace Lorvara.Core
 
                     labelStackLayout.Children.Add(label);
 
-                    // Children are appended, never cleared on this path. Setting Title twice on a
-                    // reused cell stacks a second label row under the first.
+                    // Previous children are cleared before the new label row is appended, so a
+                    // reused cell shows only the current title.
+                    _content.Children.Clear();
                     _content.Children.Add(labelStackLayout);
                 }
                 else
                 {
-                    // This path only runs off Android with a blank title. It is also the only
-                    // place old labels are removed.
+                    // This path only runs off Android with a blank title.
                     _content.Children.Clear();
                     _content.Padding = new Thickness(0,5,0,5);
                     _content.Spacing = 0;
