@@ -61,8 +61,9 @@ namespace Lorvara.Core
 
                     labelStackLayout.Children.Add(label);
 
-                    // Appended without clearing, so a second Title assignment on the same cell
-                    // adds another row.
+                    // Cleared before appending, so a second Title assignment on the same cell
+                    // replaces the row.
+                    _content.Children.Clear();
                     _content.Children.Add(labelStackLayout);
                 }
                 else
