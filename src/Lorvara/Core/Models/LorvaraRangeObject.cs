@@ -92,9 +92,14 @@ namespace Lorvara.Core.Models
                 // A null value throws NullReferenceException from Split.
                 var values = value.Split(DelimiterChar);
 
-                // Exactly one delimiter is required. "10-20" sets both parts, while "-5-10", "" or
-                // "5" throw. Negative numbers therefore cannot round-trip.
-                if (values.Count() == 2)
+                // "" clears both parts; otherwise exactly one delimiter is required. "10-20" sets both
+                // parts, while "-5-10" or "5" throw. Negative numbers therefore cannot round-trip.
+                if (value.Length == 0)
+                {
+                    FirstValue = string.Empty;
+                    SecondValue = string.Empty;
+                }
+                else if (values.Count() == 2)
                 {
                     FirstValue = values[0];
                     SecondValue = values[1];
