@@ -17,7 +17,8 @@ namespace Lorvara.Core
         /// TwoWay, so a picked time flows back to the bound source.
         /// </summary>
         public static readonly BindableProperty NullableTimeProperty =
-            BindableProperty.Create<NullableTimePicker, TimeSpan?>(p => p.NullableTime, default(TimeSpan?), BindingMode.TwoWay);
+            BindableProperty.Create<NullableTimePicker, TimeSpan?>(p => p.NullableTime, default(TimeSpan?), BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((NullableTimePicker)bindable).UpdateTime());
 
         public TimeSpan? NullableTime
         {
@@ -31,7 +32,7 @@ namespace Lorvara.Core
 
         /// <summary>
         /// The first time the value is empty, Format is saved and replaced with the quoted
-        /// placeholder, so the text shows in place of a time. Format and Time are restored only
+        /// placeholder, so the text shows in place of a time. Format is restored only
         /// once that has happened.
         /// </summary>
         public void UpdateTime()
@@ -41,9 +42,9 @@ namespace Lorvara.Core
                 if (_format != null)
                 {
                     Format = _format;
-                    Time = NullableTime.Value;
-                    TextColor = Color.Black;
                 }
+                Time = NullableTime.Value;
+                TextColor = Color.Black;
             }
             else
             {
@@ -55,8 +56,9 @@ namespace Lorvara.Core
         }
 
         /// <summary>
-        /// Bindings set NullableTimeProperty through SetValue and bypass the setter, so the display
-        /// is refreshed here.
+        /// Bindings set NullableTimeProperty through SetValue and bypass the setter; the
+        /// property-changed callback refreshes the display then. A value that stays null raises no
+        /// change, so the placeholder is applied here.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
