@@ -404,7 +404,8 @@ namespace Prometheus.Activity
 
                     helper2.OnError += (s, ev) =>
                     {
-                        throw ev;
+                        lgPage.IsLoading = false;
+                        Prometheus.DisplayUnknownError();
                     };
                 }
                 else
@@ -877,7 +878,8 @@ namespace Prometheus.Activity
 
                     helper2.OnError += (s, ev) =>
                     {
-                        throw ev;
+                        lgPage.IsLoading = false;
+                        Prometheus.DisplayUnknownError();
                     };
                 }
                 else
