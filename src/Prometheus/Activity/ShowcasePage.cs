@@ -46,6 +46,7 @@ namespace Prometheus.Activity
                 Title = title
             };
             showcasePage.ChatButtonClicked += (sender, e) => {
+                if (Configs.CurrentActivity == null) return;
                 ChatHelper.LoadChatPage(Configs.CurrentActivity.Sedi);
             };
             // Returns silently when no IPhoneService is registered on the platform.
@@ -92,7 +93,7 @@ namespace Prometheus.Activity
             showcasePage.GalleryImageClicked += (sender, eventArgs) => {
                 ControllerPage.OpenModalPage(Instantiator.GetThemedPage<GalleryPage>(eventArgs.Element.Gallery));
             };
-            // Any exception here is swallowed, so a failed cast or a null CurrentActivity leaves
+            // Any exception here is swallowed, so a failed cast leaves
             // Configs unchanged and FirstResponderIsLoading still set.
             showcasePage.SuccessfullyLoadActivity += (sender, eventArgs) => {
                 try
@@ -100,7 +101,7 @@ namespace Prometheus.Activity
                     // Equality is checked before CurrentActivity is overwritten, because the
                     // comparison needs the old value. The menu is refreshed only outside appeal
                     // mode and only when the loaded activity differs.
-                    bool reloadMenu = !Configs.IsAppeal && !(Configs.CurrentActivity.Equals(((ActivityEventArgs)eventArgs).Activity));
+                    bool reloadMenu = !Configs.IsAppeal && !object.Equals(Configs.CurrentActivity, ((ActivityEventArgs)eventArgs).Activity);
 
                     Configs.CurrentActivity = ((ActivityEventArgs)eventArgs).Activity;
                     
