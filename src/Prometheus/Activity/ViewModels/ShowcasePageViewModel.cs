@@ -41,6 +41,7 @@ namespace Prometheus.Activity.ViewModels
             Title = Resources.Strings.Get("Showcase");
             
             ChatButtonCommand = new Command(() => {
+                if (Configs.CurrentActivity == null) return;
                 ChatHelper.LoadChatPage(Configs.CurrentActivity.Sedi);
             });
             
