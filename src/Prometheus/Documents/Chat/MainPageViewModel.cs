@@ -557,8 +557,8 @@ namespace Prometheus.Documents.Chat
         /// <summary>
         /// A blank name stops before anything is sent or disabled. Otherwise it asks whether to
         /// publish and posts a multipart body, with action and parameters in the query string.
-        /// Exceptions are swallowed, and the media button and spinner are restored afterwards in
-        /// every case.
+        /// A failed send or an exception shows an error, and the media button and spinner are
+        /// restored afterwards in every case.
         /// </summary>
         public void UploadImage(byte[] upfilebytes, string filename)
         {
@@ -638,11 +638,16 @@ namespace Prometheus.Documents.Chat
                         OutGoingText = null;
                         LoadMessages();
                     }
+                    else
+                    {
+                        await Prometheus.DisplayError("Invio dell'allegato non riuscito.", null);
+                    }
                    
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await Prometheus.DisplayUnknownError(ex);
                 }
 
 

@@ -931,9 +931,14 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
                             ChatPage.Assegnato = deserializedResponse.utenti_assegnati;
                             LoadMessages();
                         }
+                        else
+                        {
+                            await Prometheus.DisplayError("Invio del file non riuscito, riprova.");
+                        }
             }
-            catch (Exception) 
+            catch (Exception ex) 
             {
+                await Prometheus.DisplayUnknownError(ex);
             }
             // The media button is re-enabled and its spinner toggled off whether the upload
             // succeeded, failed or threw.

@@ -756,16 +756,21 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
                     var result = JsonConvert.DeserializeObject<Core.Entities.SendResponse>(jsonString);
 
                     // On success the list is reloaded to show the new media. On failure or an
-                    // exception, nothing is shown to the user, and the button and spinner are
-                    // still restored below.
+                    // exception an error is shown, and the button and spinner are still restored
+                    // below.
                     if (result.Success == 1)
                     {
                         LoadMessages();
                         OutGoingText = null;
                     }
+                    else
+                    {
+                        await Prometheus.DisplayError("Invio dell'allegato non riuscito.");
+                    }
                 }
                 catch (Exception ex)
                 {
+                    await Prometheus.DisplayUnknownError(ex);
                 }
 
                 ChatPage.MediaButtonEneabled = true;
