@@ -457,6 +457,7 @@ namespace Prometheus.Admin.Customers.Core
 
 				} else {
 					ImportoDovutoEntry.Text = "";
+					_skip2 = false;
 
 					// Clearing the due amount in this configuration also clears the derived cash
 					// amount.
