@@ -61,7 +61,7 @@ namespace Prometheus.Admin.Customers.Core
                     _index = value;
                 }
 
-                if (_oldIndex != _index)
+                if (_oldIndex != _index && buttonTabList.Count > 0)
                 {
                     IndexChanged();
                 }
