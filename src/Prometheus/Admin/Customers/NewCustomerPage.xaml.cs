@@ -531,6 +531,10 @@ namespace Prometheus.Admin.Customers
                     {
                         bool visibile = false;
                         ILorvaraListViewItem campo_form = FormListView.GetItemByTag("campo_" + campo.Id);
+                        if (campo_form == null)
+                        {
+                            continue;
+                        }
                         ILorvaraListViewItem intestazione_form = FormListView.GetItemByTag("intestazione_" + campo.Id);
                         ILorvaraListViewItem intestazione_big_form = FormListView.GetItemByTag("intestazione_big_" + campo.Id);
                         if (campi_mostrati != null && campi_mostrati.Count > 0)
@@ -614,8 +618,8 @@ namespace Prometheus.Admin.Customers
                         // per submit.
                         _submitMissingField(false);
                     } else {
-                        // This branch clears Prometheus.AppIsLoading rather than the page's
-                        // IsLoading, which is left true here.
+                        // This branch clears Prometheus.AppIsLoading, which is also the page's
+                        // IsLoading.
                         Prometheus.AppIsLoading = false;
 
                         if (response.Error == "") {
@@ -646,7 +650,7 @@ namespace Prometheus.Admin.Customers
                         // Deletions for this picker are posted before its first file is read; a
                         // null list means no delete request is sent.
                         if (filenames != null) {
-                            helper.JsonPost<SaveCustomerHttpResponse>("api_azienda_new_customer.php", new Dictionary<string, string> {
+                            new HttpHelper().JsonPost<SaveCustomerHttpResponse>("api_azienda_new_customer.php", new Dictionary<string, string> {
                                 { "action", "modify_files" },
                             }, new Dictionary<string, string> {
                                 {"filenames", filenames },
@@ -689,6 +693,7 @@ namespace Prometheus.Admin.Customers
                                     // answered for the previous one.
                                     _submitMissingField(false);
                                 } else {
+                                    IsLoading = false;
                                     if (response.Error == "") {
                                         await Prometheus.DisplayUnknownError();
                                     } else {
