@@ -195,9 +195,10 @@ namespace Prometheus.Admin.Reservation
             
             http.OnError += (object sender, Exception e) =>
             {
-                // Clears IsLoading, not IsLoadingMore, so the shared AppIsLoading flag set at the
-                // start stays true after a failed request.
+                // Clears IsLoading and IsLoadingMore, so the shared AppIsLoading flag set at the
+                // start does not stay true after a failed request.
                 IsLoading = false;
+                IsLoadingMore = false;
 
                 Prometheus.DisplayUnknownError(e);
             };
