@@ -782,7 +782,7 @@ namespace Prometheus.Admin.Reservation.Core
             if (selectedStato == null)
                 return;
 
-            if (CurrentProd.stato_testo.ToLower() != selectedStato.ToLower())
+            if (CurrentProd.stato_testo?.ToLower() != selectedStato.ToLower())
             {
                 bool answer = await Prometheus.DisplayAlert("Cambio di stato",
                     "Confermi l'operazione?",
