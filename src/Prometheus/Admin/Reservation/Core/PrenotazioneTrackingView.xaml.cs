@@ -108,7 +108,7 @@ namespace Prometheus.Admin.Reservation.Core {
             }
         }
         /// <summary>
-        /// On success the owner is notified to reload; loading is only cleared on the error path,
+        /// On success the owner is notified to reload; loading is only cleared on the failure paths,
         /// so the handler that reloads must clear it.
         /// </summary>
         private void deleteFile (string id_tracking, string file) {
@@ -126,6 +126,7 @@ namespace Prometheus.Admin.Reservation.Core {
                 if (response.Success == 1) {                  
                     FileDeletedSuccessfully?.Invoke(this, null);
                 } else {
+                    Prometheus.AppIsLoading = false;
                     if (string.IsNullOrWhiteSpace(response.Error))
                         await Prometheus.DisplayUnknownError();
                     else
