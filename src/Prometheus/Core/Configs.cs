@@ -2592,7 +2592,7 @@ namespace Prometheus.Core
             {
                 changed = true;
             }
-            else
+            else if (DashboardColors != null)
             {
                 changed |= !DashboardColors.Equals(response.DashboardColors);
             }
@@ -2782,6 +2782,7 @@ namespace Prometheus.Core
             // Every writable string property of the dashboard colours is made a valid hex colour
             // before saving. A missing '#' is added, e.g. "FF0000" becomes "#FF0000", and values
             // Color.FromHex rejects become "#333333".
+            if (response.DashboardColors != null)
             foreach (PropertyInfo info in response.DashboardColors.GetType().GetProperties())
             {
                 object oVal = info.GetValue(response.DashboardColors, null);
