@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 namespace Prometheus.Core.Entities {
-	public class Answer {
+	public class Answer : INotifyPropertyChanged {
 		public string id { get; set; }
 		public string id_domanda { get; set; }
 		public string id_risposta { get; set; }
