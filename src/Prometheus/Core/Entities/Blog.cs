@@ -71,7 +71,7 @@ namespace Prometheus.Core.Entities {
 			if (this.testo != o.testo) equals = false;
 			if (this.titolo != o.titolo) equals = false;
 			if (this.nome_categoria != o.nome_categoria) equals = false;
-			if (!this.utente.Equals(o.utente)) equals = false;
+			if (!object.Equals(this.utente, o.utente)) equals = false;
 			// Images must match in count and order. Both null is equal, exactly one null is not.
 			if (this.immagini != null && o.immagini != null) {
 				if (this.immagini.Count != o.immagini.Count) equals = false;
