@@ -130,7 +130,7 @@ namespace Prometheus.Core.Entities
 		}
 		/// <summary>
 		/// Image lookup order: the explicit Source first, then the on-disk cache, then a download.
-		/// A downloaded image is saved to disk before returning, so the next read comes from the
+		/// A downloaded image is saved to disk once it arrives, so the next read comes from the
 		/// cache.
 		/// </summary>
 		public ImageSource DinamicSource
@@ -148,10 +148,18 @@ namespace Prometheus.Core.Entities
 						return ImageSource.FromStream(() => new MemoryStream(existing));
 					} else {
 						var client = new HttpClient();
-						var contentsTask = client.GetByteArrayAsync(this.Previewbox.Replace(" ", "%20"));
-						var contents = contentsTask.Result;
-						manager.SavePictureToDisk(namefile, contents);
-						return ImageSource.FromStream(() => new MemoryStream(contents));
+						string url = this.Previewbox.Replace(" ", "%20");
+						return new StreamImageSource {
+							Stream = async token => {
+								try {
+									var contents = await client.GetByteArrayAsync(url);
+									manager.SavePictureToDisk(namefile, contents);
+									return new MemoryStream(contents);
+								} catch (Exception) {
+									return null;
+								}
+							}
+						};
 					}
 				}
 			}
@@ -192,9 +200,9 @@ namespace Prometheus.Core.Entities
 				properties = type.GetProperties();
 				foreach (PropertyInfo prop in properties)
 				{
-					object propValue = prop.GetValue(objToCopy);
-					if (prop.GetSetMethod() != null)
+					if (prop.GetSetMethod() != null && prop.Name != nameof(Data))
 					{
+						object propValue = prop.GetValue(objToCopy);
 						prop.SetValue(obj, propValue);
 					}
 				}
