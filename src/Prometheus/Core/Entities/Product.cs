@@ -620,7 +620,7 @@ namespace Prometheus.Core.Entities
         public bool ammissibile { get; set; }
 
         /// <summary>
-        /// Current-culture parse; null or non-numeric prezzo counts as 0 so option prices can be
+        /// Invariant-culture parse; null or non-numeric prezzo counts as 0 so option prices can be
         /// summed without guarding.
         /// </summary>
         public double Prezzo
@@ -629,7 +629,7 @@ namespace Prometheus.Core.Entities
             {
                 try
                 {
-                    return double.Parse(prezzo);
+                    return double.Parse(prezzo, CultureInfo.InvariantCulture);
                 }catch
                 {
                     return 0;
