@@ -80,9 +80,11 @@ namespace Prometheus.Core.Entities
             hash.Add(testo);
             hash.Add(titolo);
             hash.Add(visibilita);
-            // categorie adds the list's own hash, which its elements do not determine, so
-            // identical contents held in different list instances hash differently.
-            hash.Add(categorie);
+            // categorie adds the hash of each of its elements, so identical contents held in
+            // different list instances hash the same.
+            if (categorie != null)
+                foreach (DocumentoCategoria categoria in categorie)
+                    hash.Add(categoria);
             return hash.ToHashCode();
         }
     }
