@@ -127,6 +127,11 @@ namespace Prometheus.DemoCode
                     }
                     isLoadingTemplates = false;
                 };
+
+                helper.OnError += (sender, e) =>
+                {
+                    isLoadingTemplates = false;
+                };
             }
             catch (WebException)
             {
