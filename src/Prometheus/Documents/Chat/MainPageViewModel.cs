@@ -275,11 +275,11 @@ namespace Prometheus.Documents.Chat
 
 
 						// see if we need to load more
-						if (messaggi.messages.Count < messaggi.limit_number)
+						if (messaggi.messages.Count < messaggi.limit_number && !parameters.ContainsKey("last_message"))
 						{
 							_canLoadMore = false;
 						}
-						else
+						else if (!parameters.ContainsKey("last_message"))
 						{
 							_canLoadMore = true;
 
@@ -437,7 +437,7 @@ namespace Prometheus.Documents.Chat
 					var mediaOptions = new StoreCameraMediaOptions
 					{
 						Directory = "Receipts",
-						Name = $"{DateTime.UtcNow}.jpg",
+						Name = $"{DateTime.UtcNow:yyyyMMdd_HHmmss}.jpg",
                         CompressionQuality = 92,
                         PhotoSize = PhotoSize.Medium,
                         SaveMetaData = true,
@@ -453,7 +453,7 @@ namespace Prometheus.Documents.Chat
 					var mediaOptions = new StoreVideoOptions
 					{
 						Directory = "Videos",
-						Name = $"{DateTime.UtcNow}.mp4",
+						Name = $"{DateTime.UtcNow:yyyyMMdd_HHmmss}.mp4",
 						Quality = VideoQuality.Low
 					};
 					mediaFile = await CrossMedia.Current.TakeVideoAsync(mediaOptions);
