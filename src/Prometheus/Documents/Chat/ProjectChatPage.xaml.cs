@@ -118,10 +118,10 @@ namespace Prometheus.Documents.Chat
                 // Each appearance starts a new five-second poll; the timer keeps running only
                 // while the callback returns true, so clearing updatemessages on disappear stops
                 // it after its next tick.
-                DidAppear += (sender, args) => { updatemessages = true;
+                DidAppear += (sender, args) => { updatemessages = true; var generation = ++pollGeneration;
                     // The timer callback reads updatemessages at each tick, so a poll started
                     // before disappearing still runs once more before it stops.
-                    Device.StartTimer(TimeSpan.FromSeconds(5), () => { context.LoadMessages(); return updatemessages; });
+                    Device.StartTimer(TimeSpan.FromSeconds(5), () => { context.LoadMessages(); return updatemessages && generation == pollGeneration; });
                 };
 
                 DidDisappear += (sender, args) => { updatemessages = false; };
@@ -137,6 +137,7 @@ namespace Prometheus.Documents.Chat
         }
 
         bool updatemessages = false;
+        int pollGeneration = 0;
 
         public void LoadMessages()
         {
