@@ -128,6 +128,7 @@ namespace Android.App
 		{
 			readonly Notification notification = new Notification();
 			public Builder(Context context) { }
+			public Builder(Context context, string channelId) { }
 			public Builder SetContentTitle(string title) { notification.Extras.PutString(ExtraTitle, title); return this; }
 			public Builder SetContentText(string text) { notification.Extras.PutString(ExtraText, text); return this; }
 			public Builder SetAutoCancel(bool autoCancel) => this;

@@ -15,6 +15,8 @@ namespace Prometheus.Droid
         /// </summary>
         public static MainApplication MainApplication;
 
+        private const string ScheduledChannelId = "scheduled_notifications";
+
         public bool DeleteScheduled(string deviceId)
         {
             return MainActivity.DeleteScheduledNotification(deviceId);
@@ -42,7 +44,17 @@ namespace Prometheus.Droid
         private Android.App.Notification GetNotification(String title, String content)
         {
             // Built from MainActivity.Instance, so that activity must exist when scheduling.
-            Android.App.Notification.Builder builder = new Android.App.Notification.Builder(MainActivity.Instance);
+            Android.App.Notification.Builder builder;
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
+            {
+                Android.App.NotificationManager manager = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.App.Application.NotificationService);
+                manager.CreateNotificationChannel(new Android.App.NotificationChannel(ScheduledChannelId, new Java.Lang.String("Scheduled notifications"), Android.App.NotificationImportance.Default));
+                builder = new Android.App.Notification.Builder(MainActivity.Instance, ScheduledChannelId);
+            }
+            else
+            {
+                builder = new Android.App.Notification.Builder(MainActivity.Instance);
+            }
             builder.SetContentTitle(title);
             builder.SetContentText(content);
             // Auto-cancel removes the notification once it is tapped.
