@@ -40,6 +40,7 @@ namespace Prometheus.Droid.Services.Media
                 _dataSource = value;
                 // SetDataSource is valid only in the Idle state, so assigning a second source here
                 // needs a Reset first.
+                Reset();
                 SetDataSource(value);
             }
 
