@@ -59,6 +59,8 @@ namespace Prometheus.Droid.UI.Widgets
                                                                 Android.Graphics.Bitmap.CreateScaledBitmap(((Android.Graphics.Drawables.BitmapDrawable)imgFromDrawable).Bitmap,
                                                                 10, 10, true));
                             Control.SetBackgroundDrawable(imageBG);
+                            Control.RequestLayout();
+                            return;
 
                         }
 
