@@ -23,6 +23,8 @@ namespace Prometheus.Droid
 			base.OnElementChanged (e);
 
 			_xwebView = e.NewElement as Valsaria.UI.Widgets.WebView;
+			if (_xwebView == null)
+				return;
 			_webView = Control;
 			ValsariaWebViewClient viewClient = new ValsariaWebViewClient (this);
 			_webView.SetWebViewClient (viewClient);
@@ -73,6 +75,7 @@ namespace Prometheus.Droid
 						}
 
 						ValsariaWebViewRenderer._calculatingSize = true;
+						try {
 						int attempts = 10;
 						view.Visibility = ViewStates.Visible;
 						// ContentHeight stays 0 until the content is laid out. This polls at most
@@ -86,7 +89,9 @@ namespace Prometheus.Droid
 
 						if (_renderer._xwebView.ContentSizeChanged != null)
 							_renderer._xwebView.ContentSizeChanged (_renderer._xwebView, new EventArgs ());
-						ValsariaWebViewRenderer._calculatingSize = false;
+						} finally {
+							ValsariaWebViewRenderer._calculatingSize = false;
+						}
 					}
 				} catch {
 				}
