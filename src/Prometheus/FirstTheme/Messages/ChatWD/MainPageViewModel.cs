@@ -591,7 +591,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
                     var mediaOptions = new StoreCameraMediaOptions
                     {
                         Directory = "Receipts",
-                        Name = $"{DateTime.UtcNow}.jpg",
+                        Name = $"{DateTime.UtcNow:yyyyMMdd_HHmmss}.jpg",
                         CompressionQuality = 92,
                         PhotoSize = PhotoSize.Medium,
                         SaveMetaData = true,
@@ -607,7 +607,7 @@ namespace Prometheus.FirstTheme.Messages.ChatWD
                     var mediaOptions = new StoreVideoOptions
                     {
                         Directory = "Videos",
-                        Name = $"{DateTime.UtcNow}.mp4",
+                        Name = $"{DateTime.UtcNow:yyyyMMdd_HHmmss}.mp4",
                         Quality = VideoQuality.Low,
                     };
                     mediaFile = await CrossMedia.Current.TakeVideoAsync(mediaOptions);
