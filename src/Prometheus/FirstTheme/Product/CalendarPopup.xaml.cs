@@ -447,6 +447,13 @@ namespace Prometheus.FirstTheme.Product
                     GiornoSelected = ((GridButton)sender).Date;
 
 
+                    foreach (var child in CalendarGrid.Children)
+                    {
+                        var gridButton = child as GridButton;
+                        if (gridButton != null && gridButton.Selected)
+                            gridButton.Selected = false;
+                    }
+
                     ((GridButton)sender).Selected = true;
                 };
 
