@@ -357,8 +357,9 @@ namespace Prometheus.FirstTheme.Product
                     case "privacy":
                         {
                             var privacyView = GetPrivacyView();
-                            // This view is created but never added to the form.
+                            // This view is shown as a custom row of the form.
                             var field = new LorvaraCustomViewObject { CustomView = privacyView };
+                            FormListView.AddToForm(field);
                             break;
                         }
                     case "signature":
@@ -368,9 +369,10 @@ namespace Prometheus.FirstTheme.Product
                             drowPad.Title = missingField.Name;
                             drowPad.Value = "Signature";
                             drowPad.Tag = "campo_" + missingField.Id;
-                            // The signature pad is queued for upload but never added to the form.
+                            // The signature pad is queued for upload and added to the form.
                             var field = new LorvaraCustomViewObject { CustomView = drowPad };
                             fileFields.Add(drowPad);
+                            FormListView.AddToForm(field);
 
                             break;
                         }
@@ -452,9 +454,10 @@ namespace Prometheus.FirstTheme.Product
                 // dependents.
                 if (missingField.Hide != null && missingField.Hide == true){                    
                     bool campoTrovato = false;
-                    // Assumes every hidden field has a row with this tag; a field type that adds
-                    // no row would leave item null.
+                    // A field whose row carries no such tag has no item here and is skipped.
                     var item = FormListView.GetItemByTag("campo_" + missingField.Id);
+                    if (item == null)
+                        continue;
 
                     if (listidcampi != null && listidcampi.Count > 0)
                     {
@@ -541,10 +544,16 @@ namespace Prometheus.FirstTheme.Product
 
 								SendFiles();
 							} else if ( response.ErrorMessage == "" ) {
+								IsLoading = false;
 								await Prometheus.DisplayUnknownError();
 							} else {
+								IsLoading = false;
 								await Prometheus.DisplayError(response.ErrorMessage);
 							}
+						};
+						tempHttpHelper.OnError += async (sender, e) => {
+							IsLoading = false;
+							await Prometheus.DisplayUnknownError(e);
 						};
 					} else {
 						fileFields.Remove(tempFilePicker);
