@@ -257,12 +257,14 @@ namespace Prometheus.FirstTheme.Product.Chat
                     var res = response.response;
                     if (res.Success == 1)
                     {
+                        bool pageLoad = FirstLoad || _isLoadingMore;
                         FirstLoad = false;
                         ChatPage.Title = res.project_name;
 
-                        // Drops the loader placeholder at the end of the list before new rows are
-                        // added. A new one is appended below only if another page may exist.
-                        if (Messages.Count > 0 && Messages[Messages.Count - 1].isLoader)
+                        // On the first load or while paging, drops the loader placeholder at the
+                        // end of the list before new rows are added. A new one is appended below
+                        // only if another page may exist.
+                        if (pageLoad && Messages.Count > 0 && Messages[Messages.Count - 1].isLoader)
                         {
                             Messages.Remove(Messages[Messages.Count - 1]);
                         }
@@ -303,17 +305,17 @@ namespace Prometheus.FirstTheme.Product.Chat
                         // A short page marks the end. Example: limit 20 and 12 received means no
                         // more pages. Exactly 20 received still shows the loader, even if the next
                         // page is empty.
-                        if(res.messages.Count < res.limit_number)
+                        if(pageLoad && res.messages.Count < res.limit_number)
                         {
                             _canLoadMore = false;
                         }
-                        else
+                        else if (pageLoad)
                         {
                             _canLoadMore = true;
                         }
                     
                         
-                        if (_canLoadMore)
+                        if (pageLoad && _canLoadMore)
                         {
                             // This will add a loader tag to the bottom of the messages and display it only if the load limit is reached, to ensure the loader doesn't simply keep appearing
                             Messaggio msg = new Messaggio() { isLoader = true };
@@ -469,7 +471,7 @@ namespace Prometheus.FirstTheme.Product.Chat
                 else if (action == global::Prometheus.Resources.Strings.Get("PhotoFromCamera"))
                 {
                     Plugin.Media.Abstractions.StoreCameraMediaOptions storeCameraMediaOptions =
-                            new Plugin.Media.Abstractions.StoreCameraMediaOptions { Directory = "Receipts", Name = string.Format("{0}.jpg", DateTime.UtcNow), CompressionQuality = 92, PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium, SaveMetaData = true };
+                            new Plugin.Media.Abstractions.StoreCameraMediaOptions { Directory = "Receipts", Name = string.Format("{0:yyyyMMdd_HHmmss}.jpg", DateTime.UtcNow), CompressionQuality = 92, PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium, SaveMetaData = true };
 
                     mediaFile = await CrossMedia.Current.TakePhotoAsync(storeCameraMediaOptions);
                 }
@@ -480,7 +482,7 @@ namespace Prometheus.FirstTheme.Product.Chat
                 else if (action == global::Prometheus.Resources.Strings.Get("VideoFromCamera"))
                 {
                     Plugin.Media.Abstractions.StoreVideoOptions storeVideoOptions =
-                            new Plugin.Media.Abstractions.StoreVideoOptions { Directory = "Videos", Name = string.Format("{0}.mp4", DateTime.UtcNow), Quality = Plugin.Media.Abstractions.VideoQuality.Low };
+                            new Plugin.Media.Abstractions.StoreVideoOptions { Directory = "Videos", Name = string.Format("{0:yyyyMMdd_HHmmss}.mp4", DateTime.UtcNow), Quality = Plugin.Media.Abstractions.VideoQuality.Low };
 
                     mediaFile = await CrossMedia.Current.TakeVideoAsync(storeVideoOptions);
                 }
@@ -642,14 +644,19 @@ namespace Prometheus.FirstTheme.Product.Chat
                         OutGoingText = null;
                         LoadMessages();
                     }
+                    else
+                    {
+                        await Prometheus.DisplayError("Invio dell'allegato non riuscito.");
+                    }
 
 
 
 
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await Prometheus.DisplayUnknownError(ex);
                 }
 
                 ChatPage.MediaButtonEneabled = true;
