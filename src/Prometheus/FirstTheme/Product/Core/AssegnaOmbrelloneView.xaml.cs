@@ -89,7 +89,7 @@ namespace Prometheus.FirstTheme.Product.Core
                     index = i + 1;
 
                 if (string.IsNullOrWhiteSpace(value))
-                    value = Ombrelloni[i].ombrellone;
+                    value = !string.IsNullOrWhiteSpace(Ombrelloni[i].id) ? Ombrelloni[i].id : (i + 1).ToString();
 
                 string content = value;
 
