@@ -140,7 +140,7 @@ namespace Prometheus.FirstTheme.Product.Core
                     TxtPaybond.IsVisible = true;
                     ImgPaybond.Source = CurrentPrenotazione.image_paybond;
                     var paybondValue = CurrentPrenotazione.sconto_paybond.Value;
-                    DaPagareAgg = daPagareTemp - paybondValue;
+                    DaPagareAgg -= paybondValue;
                     TxtPaybond.Text = "- " + paybondValue.NumberFormat();
                     TxtPaybond.TextColor = Configs.MainColors[0];
                 }
