@@ -72,11 +72,11 @@ namespace Prometheus.FirstTheme.Product.Core
 			RemovePrenotazioneBtn.Text = "\uF056";
 
 			CurrentProdotto = currentProdotto;
-			// Assigning through the property runs LoadView, so CurrentProdotto must already be set
-			// before this line.
-			CurrentVariante = currentVariante;
 			_newbookpage = page;
 			VisQtaPrenotazione = qtaPrenotazione;
+			// Assigning through the property runs LoadView, so CurrentProdotto, the page and the
+			// booking flag must already be set before this line.
+			CurrentVariante = currentVariante;
 
 			if (_newbookpage != null)
 			{
@@ -118,9 +118,9 @@ namespace Prometheus.FirstTheme.Product.Core
 				giacenza = QtaPrenotazione;
 			}
 
-			// When availability isn't checked, -1 is passed instead of a stock figure. -1 is also
-			// MaxQuantita's value before any server response.
-			if (_currentVariante.verifica_disponibilita == "0")
+			// When availability isn't checked outside booking mode, -1 is passed instead of a
+			// stock figure. -1 is also MaxQuantita's value before any server response.
+			if (_currentVariante.verifica_disponibilita == "0" && !VisQtaPrenotazione)
 			{
 				giacenza = -1;
 			}
