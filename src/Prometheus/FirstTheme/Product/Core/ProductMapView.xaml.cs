@@ -34,14 +34,14 @@ namespace Prometheus.FirstTheme.Product.Core
             try
             {
                 var bounds = ProdMap.ICustomMapRenderer.CustomMapVisibleRegionBounds();
-                routeBoundsDict["top_left_lat"] = bounds.TopLeftCorner.Latitude.ToString();
-                routeBoundsDict["top_left_lng"] = bounds.TopLeftCorner.Longitude.ToString();
-                routeBoundsDict["bottom_left_lat"] = bounds.BottomLeftCorner.Latitude.ToString();
-                routeBoundsDict["bottom_left_lng"] = bounds.BottomLeftCorner.Longitude.ToString();
-                routeBoundsDict["top_right_lat"] = bounds.TopRightCorner.Latitude.ToString();
-                routeBoundsDict["top_right_lng"] = bounds.TopRightCorner.Longitude.ToString();
-                routeBoundsDict["bottom_right_lat"] = bounds.BottomRightCorner.Latitude.ToString();
-                routeBoundsDict["bottom_right_lng"] = bounds.BottomRightCorner.Longitude.ToString();
+                routeBoundsDict["top_left_lat"] = bounds.TopLeftCorner.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                routeBoundsDict["top_left_lng"] = bounds.TopLeftCorner.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                routeBoundsDict["bottom_left_lat"] = bounds.BottomLeftCorner.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                routeBoundsDict["bottom_left_lng"] = bounds.BottomLeftCorner.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                routeBoundsDict["top_right_lat"] = bounds.TopRightCorner.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                routeBoundsDict["top_right_lng"] = bounds.TopRightCorner.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                routeBoundsDict["bottom_right_lat"] = bounds.BottomRightCorner.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                routeBoundsDict["bottom_right_lng"] = bounds.BottomRightCorner.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
