@@ -732,12 +732,12 @@ namespace Prometheus.FirstTheme.Product
         private int indiceField { get; set; }
 
         /// <summary>
-        /// Once validation has passed, later confirms skip CheckFields, so a second tap resends
-        /// without checking the fields again.
+        /// Every confirm runs CheckFields, so a second tap checks the fields again before
+        /// resending.
         /// </summary>
         private void SendFiles()
         {
-            if (checkPassed || FormListView.CheckFields())
+            if (FormListView.CheckFields())
             {
                 checkPassed = true;
                 IsLoading = true;
