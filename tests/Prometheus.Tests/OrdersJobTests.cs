@@ -83,22 +83,13 @@ namespace Prometheus.Tests
 			run.Shows("tap Calendario", "Reservation.CalendarPage");
 			run.Shows("tap " + System.DateTime.Today.Day, "Reservation.ReservationListPage", "row: Ordine #4-1-1 | Nominativo: Rossi Mario", "n.2 Degustazione di vini in data");
 			run.Do("back");
-			// tomorrow blocked in the agenda (its dates are asked first), then refused to a customer's booking
+			// tomorrow blocked in the agenda (the day tapped is the block's first and last), then refused to a customer's booking
 			var day = System.DateTime.Today.AddDays(1);
 			bool next = day.Month != System.DateTime.Today.Month;
 			if (next) run.Do("tap rightArrow.png");
 			run.Do("tap " + day.Day);
-			run.Shows("tap Blocca", "Product.NewBloccoPage", "Data fine | Seleziona...");
+			run.Shows("tap Blocca", "Product.NewBloccoPage", "Data inizio | " + day.ToString("d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture), "Data fine | " + day.ToString("d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture));
 			run.Do("type Chiuso per inventario into Motivazione");
-			run.Shows("tap INVIA", "Compilare tutti i campi obbligatori");
-			run.Do("tap Chiudi");
-			run.Do("tap Data inizio");
-			if (next) run.Do("tap rightArrow1.png");
-			run.Do("tap " + day.Day);
-			run.Do("tap SELEZIONA");
-			run.Do("tap Data fine");
-			run.Do("tap " + day.Day);
-			run.Do("tap SELEZIONA");
 			run.Shows("tap INVIA", "row: Blocco Agenda | Nominativo: Bianchi Giulia | Motivazione: Chiuso per inventario | Dal: " + day.ToString("dd/MM/yyyy"));
 			using (var guest = new AppRun(run))
 			{

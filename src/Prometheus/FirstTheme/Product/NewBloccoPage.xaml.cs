@@ -309,6 +309,11 @@ namespace Prometheus.FirstTheme.Product
 			};
 			EndingDate.IsEnabled = true;
 
+			if (FromCalendarDate.HasValue)
+			{
+				SelectedEndingDate = FromCalendarDate;
+			}
+
 			title = "";
 			title = global::Prometheus.Resources.Strings.Get("EndingDate");
 
