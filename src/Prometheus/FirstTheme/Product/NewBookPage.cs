@@ -1087,12 +1087,18 @@ namespace Prometheus.FirstTheme.Product
                             }
                             else if (response.ErrorMessage == "")
                             {
+                                IsLoading = false;
                                 await Prometheus.DisplayUnknownError(null);
                             }
                             else
                             {
+                                IsLoading = false;
                                 await Prometheus.DisplayError(response.ErrorMessage);
                             }
+                        };
+                        http.OnError += async (s, e) => {
+                            IsLoading = false;
+                            await Prometheus.DisplayUnknownError(e);
                         };
 
 
