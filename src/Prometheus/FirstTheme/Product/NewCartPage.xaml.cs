@@ -1397,7 +1397,7 @@ namespace Prometheus.FirstTheme.Product
                 {
                     if (pp_uuid[1] != "0")
                     {
-                        CurrentOrder.sconto_paybond = Double.Parse(pp_uuid[1].Replace(".", ","));
+                        CurrentOrder.sconto_paybond = Double.Parse(pp_uuid[1].Replace(",", "."), CultureInfo.InvariantCulture);
                     }
                     CurrentOrder.paybond = pp_uuid[0];
                 }
@@ -1442,7 +1442,7 @@ namespace Prometheus.FirstTheme.Product
                     }
                     if (pp_uuid[2] != "0")
                     {
-                        CurrentOrder.importo_coupon = Double.Parse(pp_uuid[2].Replace(".", ","));
+                        CurrentOrder.importo_coupon = Double.Parse(pp_uuid[2].Replace(",", "."), CultureInfo.InvariantCulture);
                     }
                     CurrentOrder.coupon = pp_uuid[0];
                 }
@@ -1614,7 +1614,7 @@ namespace Prometheus.FirstTheme.Product
 
             //metodi di pagamento se sono nel tavolo e sto modificando il carrello!
             bool paymentViewLoaded = false;
-            if (CurrentOrder.da_confermare && !string.IsNullOrEmpty(CurrentOrder.sessione_tavolo) && CurrentOrder.metodi_pagamento != null && !string.IsNullOrWhiteSpace(CurrentOrder.metodi_pagamento[0].Method))
+            if (CurrentOrder.da_confermare && !string.IsNullOrEmpty(CurrentOrder.sessione_tavolo) && CurrentOrder.metodi_pagamento != null && CurrentOrder.metodi_pagamento.Count > 0 && !string.IsNullOrWhiteSpace(CurrentOrder.metodi_pagamento[0].Method))
             {
                 if (CurrentOrder.vis_prezzo || CurrentOrder.vis_prezzo_nascosto)
                 {
@@ -1655,7 +1655,7 @@ namespace Prometheus.FirstTheme.Product
                     paymentViewLoaded = true;
                 }
             }
-            else if ((CurrentOrder.metodi_pagamento != null) && (!string.IsNullOrWhiteSpace(CurrentOrder.metodi_pagamento[0].Method)))
+            else if ((CurrentOrder.metodi_pagamento != null) && (CurrentOrder.metodi_pagamento.Count > 0) && (!string.IsNullOrWhiteSpace(CurrentOrder.metodi_pagamento[0].Method)))
             {
                 if (CurrentOrder.vis_prezzo || CurrentOrder.vis_prezzo_nascosto)
                 {
@@ -1810,6 +1810,9 @@ namespace Prometheus.FirstTheme.Product
 
             this.NotifyField.IsVisible = CurrentOrder.show_notify_checkbox;
             this.NotifyField.IsToggled = CurrentOrder.notifica_prezzo_changed == "1";
+            if (!this._notifyHandlerAdded)
+            {
+            this._notifyHandlerAdded = true;
             NotifyField.Toggled += (object sender, ToggledEventArgs args) =>
             {
                 if (this._skipUpdate)
@@ -1838,6 +1841,7 @@ namespace Prometheus.FirstTheme.Product
                         });
                 }
             };
+            }
             if (!string.IsNullOrWhiteSpace(this._requestedNotValue))
             {
                 if (this._requestedNotValue == "1" || this._requestedNotValue == "0")
@@ -1851,6 +1855,7 @@ namespace Prometheus.FirstTheme.Product
 
         private string _requestedNotValue = null;
         private bool _skipUpdate = false;
+        private bool _notifyHandlerAdded = false;
 
         void NotifyValueChanged(bool newVal)
         {
@@ -2223,6 +2228,7 @@ namespace Prometheus.FirstTheme.Product
                 }
                 else
                 {
+                    IsLoading = false;
                     await Prometheus.DisplayAlert(Strings.Get("Error"), response.Error, Strings.Get("Close"), Valsaria.Utils.AlertKind.Error);
                     if (response.ErrorCode == "need_refresh")
                     {
@@ -2375,7 +2381,7 @@ namespace Prometheus.FirstTheme.Product
                 //questi sarebbero i campi opzionali e li aggiungo ai campi post::
                 if (FormListView != null)
                 {
-                    if (CurrentOrder.opzioni.Count > 0)
+                    if (CurrentOrder.opzioni != null && CurrentOrder.opzioni.Count > 0)
                     {
                         if (FormListView.CheckFields())
                         {
@@ -2606,7 +2612,7 @@ namespace Prometheus.FirstTheme.Product
 
             //facebook
             var paysWithEcommerce = false;
-            if (SelectedPaymentMethod != null && SelectedPaymentMethod.HasEcommerce && CurrentOrder != null && CurrentOrder.totale_dapagare_netto_agg > 0)
+            if (SelectedPaymentMethod != null && SelectedPaymentMethod.HasEcommerce && string.IsNullOrWhiteSpace(SelectedActivityId) && CurrentOrder != null && CurrentOrder.totale_dapagare_netto_agg > 0)
             {
                 paysWithEcommerce = true;
             }
@@ -2752,6 +2758,7 @@ namespace Prometheus.FirstTheme.Product
 
         void HandlePayment(Dictionary<string, string> getParams, Dictionary<string, string> postParams)
         {
+            IsLoading = false;
 
             if (SelectedPaymentMethod == null || !SelectedPaymentMethod.HasEcommerce || !string.IsNullOrWhiteSpace(SelectedActivityId))
             {
