@@ -359,10 +359,11 @@ namespace Prometheus.FirstTheme.Product {
                                 }
 
                             }
-                            PaymentRadioView = new RadioButtonView(myPaymentViews);
+                            RadioButtonView radioView = new RadioButtonView(myPaymentViews);
+                            PaymentRadioView = radioView;
                             PaymentRadioView.ValueChanged += (object sender, System.EventArgs args) => {
-                                if (PaymentDictionary != null && PaymentDictionary.ContainsKey(PaymentRadioView.GetValueSelected())) {
-                                    SelectedPaymentMethod = PaymentDictionary[PaymentRadioView.GetValueSelected()];
+                                if (PaymentDictionary != null && PaymentDictionary.ContainsKey(radioView.GetValueSelected())) {
+                                    SelectedPaymentMethod = PaymentDictionary[radioView.GetValueSelected()];
                                 }
                             };
 
@@ -489,7 +490,7 @@ namespace Prometheus.FirstTheme.Product {
                             if (response.pagamento == "Stripe") {
 
                                 //STRIPE
-                                int price = (int)(total * 100);
+                                int price = (int)Math.Round(total * 100);
                                 // A zero or negative amount pushes no page, so the user stays here
                                 // with no message.
                                 if (price > 0) {
@@ -500,7 +501,7 @@ namespace Prometheus.FirstTheme.Product {
                                 }
                             } else if (response.pagamento == "Satispay") {
                                 //Satispay
-                                int price = (int)(total * 100);
+                                int price = (int)Math.Round(total * 100);
                                 if (price > 0) {
                                     var paymentPage = new SatispayPage("order", price, "", "", payedExtraData);
                                     paymentPage.Invita = false;
@@ -522,7 +523,7 @@ namespace Prometheus.FirstTheme.Product {
                                     await ControllerPage.PushNewPage(page);
                                 }
                             } else if (response.pagamento == "Paypal") {
-                                int price = (int)(total * 100);
+                                int price = (int)Math.Round(total * 100);
                                 if (price > 0) {
                                     //PAYPAL
                                     var paymentPage = new PayPalPaymentPage("order", price, "", "", payedExtraData);
@@ -532,7 +533,7 @@ namespace Prometheus.FirstTheme.Product {
                                 }
                             } else if (response.pagamento == "Braintree") {
                                 //Braintree
-                                int price = (int)(total * 100);
+                                int price = (int)Math.Round(total * 100);
                                 if (price > 0) {
                                     var paymentPage = new Braintree3DPage("order", price, "", "", payedExtraData);
                                     paymentPage.Invita = false;
@@ -543,12 +544,14 @@ namespace Prometheus.FirstTheme.Product {
                         }
 
                     } else {
+                        Prometheus.AppIsLoading = false;
                         await Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Error"), response.Error, Valsaria.Resources.Strings.Get("Close"), AlertKind.Error);
                     }
                 };
-                // Only the caller's loading flag is cleared here; Prometheus.AppIsLoading, set
-                // before the request, is left as it is on this path and on the failed-result path.
+                // The caller's loading flag and Prometheus.AppIsLoading, set before the request,
+                // are both cleared here.
                 helper.OnError += async (sender, e) => {
+                    Prometheus.AppIsLoading = false;
                     if (FromPage != null) {
                         FromPage.IsLoading = false;
                     }
