@@ -19,6 +19,7 @@ namespace Prometheus.FirstTheme.Product.Payments
     public partial class ClearPayPaymentPage : BaseContentPage
     {
         private bool _check_payment;
+        private bool _checkRunning;
 
         public int AmmountToPayInCents { get; set; }
         public string Mode { get; set; }
@@ -188,10 +189,12 @@ namespace Prometheus.FirstTheme.Product.Payments
         /// </summary>
         private async void CheckIfPaymentSuccess()
         {
-            if (!_check_payment)
+            if (!_check_payment || _checkRunning)
             {
                 return;
             }
+
+            _checkRunning = true;
 
             Prometheus.AppIsLoading = true;
             await Task.Delay(500);
@@ -206,6 +209,7 @@ namespace Prometheus.FirstTheme.Product.Payments
                 var response = evt.response;
 
                 Prometheus.AppIsLoading = false;
+                _checkRunning = false;
 
                 // With Success == 1 but not paid, nothing is shown and _check_payment stays true,
                 // so the check is repeated later.
@@ -246,6 +250,7 @@ namespace Prometheus.FirstTheme.Product.Payments
             helper.OnError += async (s, ev) =>
             {
                 Prometheus.AppIsLoading = false;
+                _checkRunning = false;
 
                 await Prometheus.DisplayUnknownError(ev);
                 PaymentCompleted?.Invoke(this, new EventArgs());
