@@ -48,6 +48,7 @@ namespace Prometheus.FirstTheme.Product.Payments
         /// DidAppear does nothing.
         /// </summary>
         bool _check_payment = false;
+        bool _checkingPayment = false;
 
         public EventHandler PaymentCompleted { get; set; }
 
@@ -213,9 +214,10 @@ namespace Prometheus.FirstTheme.Product.Payments
         /// </summary>
         private async void CheckIfPaymentSuccess()
         {
-            if (!_check_payment)
+            if (!_check_payment || _checkingPayment)
                 return;
 
+            _checkingPayment = true;
             Prometheus.AppIsLoading = true;
             // Short wait, likely letting the server record the gateway's outcome before it is
             // queried.
@@ -229,6 +231,7 @@ namespace Prometheus.FirstTheme.Product.Payments
                 HttpHelperEventArgs<PaymentPaypalCheckHttpResponse> responseEventArgs = (HttpHelperEventArgs<PaymentPaypalCheckHttpResponse>)e;
                 PaymentPaypalCheckHttpResponse response = responseEventArgs.response;
                 Prometheus.AppIsLoading = false;
+                _checkingPayment = false;
 
                 // An unpaid but successful answer leaves _check_payment set, so a later appearance
                 // checks again.
@@ -267,6 +270,7 @@ namespace Prometheus.FirstTheme.Product.Payments
             http.OnError += async (object s, Exception ev) =>
             {
                 Prometheus.AppIsLoading = false;
+                _checkingPayment = false;
                 await Prometheus.DisplayUnknownError(ev);
                 PaymentCompleted?.Invoke(this, new EventArgs());
                 _check_payment = false;
