@@ -185,6 +185,7 @@ namespace Prometheus.FirstTheme.Product.Payments
 			{
 				return;
 			}
+			_check_payment = false;
 			Prometheus.AppIsLoading = true;
 			await Task.Delay(500);
 			var helper = new global::Prometheus.Core.Utils.HttpHelper();
@@ -197,7 +198,7 @@ namespace Prometheus.FirstTheme.Product.Payments
 				Prometheus.AppIsLoading = false;
 				if (response.Success == 1)
 				{
-					// If pagato is false the flag stays set and the check repeats the next time
+					// If pagato is false the flag is set again and the check repeats the next time
 					// the page appears.
 					if (response.pagato)
 					{
@@ -214,6 +215,10 @@ namespace Prometheus.FirstTheme.Product.Payments
 							PaymentCompleted?.Invoke(this, new EventArgs());
 						});
 						_check_payment = false;
+					}
+					else
+					{
+						_check_payment = true;
 					}
 				}
 				else
