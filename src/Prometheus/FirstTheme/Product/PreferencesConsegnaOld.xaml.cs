@@ -189,11 +189,11 @@ namespace Prometheus.FirstTheme.Product
                     // part was added.
                     if (!string.IsNullOrWhiteSpace(response.id_fascia))
                     {
-                        IdFascia = response.id_fascia + "#";
+                        IdFascia = response.id_fascia;
                     }
                     if (!string.IsNullOrWhiteSpace(response.orario))
                     {
-                        IdFascia +=  response.orario;
+                        IdFascia += "#" + response.orario;
                     }
                     if (!string.IsNullOrWhiteSpace(response.id_comune))
                     {
@@ -305,8 +305,7 @@ namespace Prometheus.FirstTheme.Product
 
         /// <summary>
         /// A change of town clears the selected slot and date and loads the delivery days for the
-        /// new town. The global loading flag is left set when the request fails at the network
-        /// level.
+        /// new town. The global loading flag is cleared whether the request succeeds or fails.
         /// </summary>
         void RicaricaGiorni(string comune) 
         {
@@ -327,6 +326,7 @@ namespace Prometheus.FirstTheme.Product
                 {
                     OpzioniConsegna = response.opzioni_consegna;
                     SelectedStartingDate = null;
+                    ReloadCalendars();
                     IdFascia = null;
                     ricaricaHour();
                     Prometheus.AppIsLoading = false;
@@ -340,6 +340,7 @@ namespace Prometheus.FirstTheme.Product
 
             request.OnError += async (sender, e) =>
             {
+                Prometheus.AppIsLoading = false;
                 await Prometheus.DisplayUnknownError(e);
             };
         }
