@@ -35,6 +35,8 @@ namespace Prometheus.FirstTheme.User.Core
 		{
 			InitializeComponent ();
 
+			Iscritto = iscritto;
+
 			nomeUtenteLabelTitle.Text = Strings.Get("CourseEnrolmentFor", null) + ": " + Configs.Utente.Nome + " " + Configs.Utente.Cognome;
 			nomeUtenteLabelTitle.TextColor = Configs.MainColors [0];
 
