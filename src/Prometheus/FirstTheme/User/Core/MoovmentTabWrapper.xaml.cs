@@ -132,7 +132,7 @@ namespace Prometheus.FirstTheme.User.Core
             this.Separator2.BackgroundColor = Core.Configs.MainColors[0];
             this.MovContainer.Children.Clear();
 
-            if (userData.movimenti != null && userData.movimenti.Count > 0)
+            if (userData != null && userData.movimenti != null && userData.movimenti.Count > 0)
             {
                 foreach (var mov in userData.movimenti)
                 {
@@ -166,6 +166,7 @@ namespace Prometheus.FirstTheme.User.Core
             if (Iscritto.ActualCredit <= 0)
             {
                 await Prometheus.DisplayWarning(Strings.Get("alert_buono"));
+                return;
             }
 
             var line1 = Strings.Get("crea_coupon");
@@ -186,6 +187,7 @@ namespace Prometheus.FirstTheme.User.Core
                 await Prometheus.DisplayWarning(
                     Strings.Get("alert_buono")
                 );
+                return;
             }
 
             var line1 = Strings.Get("crea_coupon_4");
