@@ -219,7 +219,7 @@ namespace Prometheus.FirstTheme.User.Core
             // A newer card is offered only when the member holds a card and the activity's current
             // card has a different id. It then shows the new card's name, description and its own
             // catalogue button.
-            if(this._hasTessera && this._iscritto.tessera_fidelity_activity != null && this._iscritto.tessera_fidelity.id != this._iscritto.tessera_fidelity_activity.id){
+            if(this._hasTessera && this._iscritto != null && this._iscritto.tessera_fidelity_activity != null && this._iscritto.tessera_fidelity.id != this._iscritto.tessera_fidelity_activity.id){
                 this.TesseraName.IsVisible = true;
                 this.TesseraName.Text = "Nuova Tessera: " + this._iscritto.tessera_fidelity_activity.nome.ToUpper();
 
@@ -237,7 +237,7 @@ namespace Prometheus.FirstTheme.User.Core
             // The join button is hidden when the activity has no current card, or when the member
             // already holds that same card. It also stays visible when the member holds no card
             // but the activity has one.
-            if(this._iscritto.tessera_fidelity_activity == null || (this._hasTessera && this._iscritto.tessera_fidelity.id == this._iscritto.tessera_fidelity_activity.id)){
+            if(this._iscritto == null || this._iscritto.tessera_fidelity_activity == null || (this._hasTessera && this._iscritto.tessera_fidelity.id == this._iscritto.tessera_fidelity_activity.id)){
                 this.JoinButton.IsEnabled = false;
                 this.JoinButton.IsVisible = false;
             }else{
