@@ -574,7 +574,7 @@ namespace Prometheus.FirstTheme.User
                     };
                     if (missingField.Answers != null && missingField.Filenames != null)
                     {
-                        for (int i = 0; i < missingField.Answers.Count; i++)
+                        for (int i = 0; i < missingField.Answers.Count && i < missingField.Filenames.Count; i++)
                         {
                             // The cell value encodes files as "server;original," per file;
                             // FileDelete removes exactly that segment. For example
