@@ -279,6 +279,13 @@ namespace Prometheus.FirstTheme.User
                 api.JsonPost<Valsaria.Utils.HttpResponse>("api_user_delete.php", new Dictionary<string, string>(), new Dictionary<string, string>());
                 api.OnResult += async (object sender, EventArgs e) =>
                 {
+                    var _event = (Valsaria.Utils.HttpHelperEventArgs<Valsaria.Utils.HttpResponse>)e;
+                    if (_event.response.Success != 1)
+                    {
+                        tcs.TrySetResult(true);
+                        await Prometheus.DisplayError(_event.response.Error);
+                        return;
+                    }
                     await Prometheus.DisplayAlert("Operazione Completata", "Il tuo account è stato cancellato", "Chiudi");
                     tcs.TrySetResult(true);
 
