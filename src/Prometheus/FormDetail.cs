@@ -25,6 +25,7 @@ namespace Prometheus {
 		Form _form { get; set; }
 		String _pageType { get; set; }
 		String _pageIdElemento { get; set; }
+		MissingField _addedPrivacy { get; set; }
 		public string from_id_form_iscritto { get; set; }
 		public FormDetail(Form form, String? pageType = null, String? pageIdElemento = null) {
 			_form = form;
@@ -98,11 +99,12 @@ namespace Prometheus {
 			}
 			
 			//store privacy data
-			if (string.IsNullOrEmpty(loadform)) {
+			if (string.IsNullOrEmpty(loadform) && (_addedPrivacy == null || !_form.campi.Contains(_addedPrivacy))) {
 				// Added only for a new form. A reopened draft keeps the list it already has, and
 				// skipping the add there avoids a second privacy field. Because the list belongs
-				// to _form, each new-form open still appends another one.
+				// to _form, it is added only once to each list.
 				_form.campi.Add(fieldPrivacy);
+				_addedPrivacy = fieldPrivacy;
                             
 			}
 
@@ -285,7 +287,7 @@ namespace Prometheus {
 								string[] range = answer.Split("-");
 								if (range.Length > 1) {
 									field.AnswerStartingValue = range[0];
-									field.AnswerStartingValue = range[1];
+									field.AnswerEndingValue = range[1];
 								}
 							} else {
 								if (field.Type != "file" &&
