@@ -13,7 +13,7 @@ namespace Prometheus.Media
     /// View model for the paged media grid; pages are requested from the server one at a time as
     /// the grid scrolls, guarded by IsBusy.
     /// </summary>
-    public class MediaGridPageViewModel
+    public class MediaGridPageViewModel : System.ComponentModel.INotifyPropertyChanged
     {
         bool isBusy = false;
 
