@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Prometheus.Core;
@@ -564,9 +565,7 @@ namespace Prometheus.Navigation
                     };
 
                     Prometheus._currentInstance.ShowPopup((IPopup)loginPageToPush);
-                    return new Task(() =>
-                    {
-                    });
+                    return Task.FromResult(0);
                 }
                 catch
                 {
@@ -574,9 +573,7 @@ namespace Prometheus.Navigation
                         Strings.Get("LoggedInError"),
                         Strings.Get("Close"),
                         AlertKind.Error);
-                    return new Task(() =>
-                    {
-                    });
+                    return Task.FromResult(0);
                 }
             }
 
@@ -802,7 +799,8 @@ namespace Prometheus.Navigation
 
             // This must be set before any helper runs, because every static navigation call goes
             // through _controllerPage. Building the root again also replaces any custom controller
-            // without clearing _mainControllerPage.
+            // and clears _mainControllerPage.
+            _mainControllerPage = null;
             _controllerPage = cp;
             cp.GoToShowcasePage += (sender, e) =>
             {
@@ -865,7 +863,7 @@ namespace Prometheus.Navigation
                                 popup.Priority,
                                 popup.Parameters.Title,
                                 popup.Parameters.Text,
-                                popup.Parameters?.Images?[0].AbsolutePath,
+                                popup.Parameters?.Images?.FirstOrDefault()?.AbsolutePath,
                                 popup.Buttons, "")
                             .GetThemedPopup();
                         break;
@@ -875,7 +873,7 @@ namespace Prometheus.Navigation
                         break;
                     case "prod_popup":
                         popupContent = new PopupProd(popup.Priority, popup.Parameters.Title, popup.Parameters.Text,
-                            popup.Parameters.Images[0].BigPreview, popup.Buttons).GetThemedPopup();
+                            popup.Parameters.Images?.FirstOrDefault()?.BigPreview, popup.Buttons).GetThemedPopup();
                         break;
                     case "prod_rating_popup":
                         popupContent = new ProductRatingPopup(popup.Priority, popup.Buttons, popup.Parameters.ReceivedResProd)
