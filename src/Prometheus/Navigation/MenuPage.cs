@@ -530,17 +530,17 @@ namespace Prometheus.Navigation
                                                     act_dictionary[key] = fav;
                                                 }
                                             }
-                                            var sel = Xamarin.Forms.Application.Current.MainPage.DisplayActionSheet("Scegli a quale attività associare il nuovo ordine", "Chiudi", null, act_dictionary.Keys.ToArray()).Result;
-                                            // Cancel returns the "Chiudi" label, which is never a
-                                            // key, so dismissing the sheet returns null and no
-                                            // page opens.
-                                            if(act_dictionary.ContainsKey(sel)) {
-                                                selectedActivity = act_dictionary[sel];
-                                            }
-                                            else {
-                                                return null;
-                                            }
-                                            break;
+                                            Device.BeginInvokeOnMainThread(async () => {
+                                                var sel = await Xamarin.Forms.Application.Current.MainPage.DisplayActionSheet("Scegli a quale attività associare il nuovo ordine", "Chiudi", null, act_dictionary.Keys.ToArray());
+                                                // Cancel returns the "Chiudi" label, which is never a
+                                                // key, so dismissing the sheet opens no page.
+                                                if(sel != null && act_dictionary.ContainsKey(sel)) {
+                                                    ControllerPage.IsPresented = false;
+                                                    ControllerPage.PushNewRootPage(new ChooseProductPage(act_dictionary[sel], "categoria", ""));
+                                                    ShowAdminActivities = true;
+                                                }
+                                            });
+                                            return null;
                                     }
                                     return new ChooseProductPage(selectedActivity, "categoria", "");
                                 }),
@@ -666,9 +666,9 @@ namespace Prometheus.Navigation
                             });
                         }
 
-                        // These entries read AdminActivities[0], while the order entries above
-                        // check the list for null and for zero items.
-                        if (!string.IsNullOrWhiteSpace(Configs.AdminActivities[0].LiveEditApp))
+                        // These entries read AdminActivities[0] only when the list holds at least
+                        // one item.
+                        if (Configs.AdminActivities != null && Configs.AdminActivities.Count > 0 && !string.IsNullOrWhiteSpace(Configs.AdminActivities[0].LiveEditApp))
                         {
                             menuItems.Add(new MenuListItem
                             {
@@ -678,7 +678,7 @@ namespace Prometheus.Navigation
                                 ShowAdminActivities = true
                             });
                         }
-                        if (!string.IsNullOrWhiteSpace(Configs.AdminActivities[0].NuovaAzienda))
+                        if (Configs.AdminActivities != null && Configs.AdminActivities.Count > 0 && !string.IsNullOrWhiteSpace(Configs.AdminActivities[0].NuovaAzienda))
                         {
                             // "external" opens the link in the system browser. Any other mode
                             // opens it in an in-app WebViewPage.
@@ -703,7 +703,7 @@ namespace Prometheus.Navigation
                                 });
                             }
                         }
-                        if (!string.IsNullOrWhiteSpace(Configs.AdminActivities[0].NuovoIscritto))
+                        if (Configs.AdminActivities != null && Configs.AdminActivities.Count > 0 && !string.IsNullOrWhiteSpace(Configs.AdminActivities[0].NuovoIscritto))
                         {
                             if(Configs.AdminActivities[0].ModeNuovoIscritto == "external") {
                                 menuItems.Add(new MenuListItem
@@ -726,7 +726,7 @@ namespace Prometheus.Navigation
                                 });
                             }
                         }
-                        if (!string.IsNullOrWhiteSpace(Configs.AdminActivities[0].LiveEditProdotti))
+                        if (Configs.AdminActivities != null && Configs.AdminActivities.Count > 0 && !string.IsNullOrWhiteSpace(Configs.AdminActivities[0].LiveEditProdotti))
                         {
                             menuItems.Add(new MenuListItem
                             {
@@ -1500,7 +1500,7 @@ namespace Prometheus.Navigation
 
                 // Entering a project code is offered only to retailers who manage demos, outside
                 // demo mode and when Flag is off.
-                if (!Configs.Flag && Configs.IsRetailer && !Configs.IsDemo && Configs.CanManageDemos && Configs.CurrentActivity.HasCodiceProgetto)
+                if (!Configs.Flag && Configs.IsRetailer && !Configs.IsDemo && Configs.CanManageDemos && Configs.CurrentActivity != null && Configs.CurrentActivity.HasCodiceProgetto)
                 {
                     menuItems.Add(new MenuListItem
                     {
@@ -1683,8 +1683,8 @@ namespace Prometheus.Navigation
             if (item != null) {
 
                 // The factory can return null, as the order entries do when the configuration is
-                // in error, the activity list is empty or the action sheet is dismissed. Then
-                // nothing is pushed and the drawer stays open.
+                // in error, the activity list is empty or the action sheet opens the page itself.
+                // Then nothing is pushed here and the drawer stays open.
                 if (item.GetPageToPush() != null) {
                     Page nPage = item.GetPageToPush()();
                     if (nPage != null) {
