@@ -74,8 +74,8 @@ namespace Prometheus.Popups
         }
 
         /// <summary>
-        /// No OnError handler is attached here, so a failed request is handled only by whatever
-        /// HttpHelper does without one, and the loading flag may stay set.
+        /// Asks for the code to be sent again to Email; a failed request clears the loading flag
+        /// and shows an error.
         /// </summary>
         public async void SendCode() {
             try
@@ -101,6 +101,11 @@ namespace Prometheus.Popups
                     {
                         Prometheus.DisplayAlert(global::Prometheus.Resources.Strings.Get("Attention"), "Si è verificato un errore", "OK", AlertKind.Error);
                     }
+                };
+                model.OnError += (sender, e) =>
+                {
+                    Prometheus.AppIsLoading = false;
+                    Prometheus.DisplayUnknownError();
                 };
             }
             catch (HttpResponseException ex)
@@ -158,6 +163,11 @@ namespace Prometheus.Popups
                     {
                         Prometheus.DisplayAlert(global::Prometheus.Resources.Strings.Get("Attention"), "Codice non valido", "OK", AlertKind.Error);
                     }
+                };
+                model.OnError += (sender, e) =>
+                {
+                    Prometheus.AppIsLoading = false;
+                    Prometheus.DisplayUnknownError();
                 };
             }
             catch (HttpResponseException ex)
