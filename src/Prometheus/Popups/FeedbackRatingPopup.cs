@@ -83,10 +83,14 @@ namespace Prometheus.Popups
                 param["action"] = "rate_agente";
                 param["comment"] = Comment;
                 param["id_agente"] = IdUsername;
-                // The loading flag is cleared in OnResult and in the catch blocks. No OnError
-                // handler is attached here, so a failed request may leave it on.
+                // The loading flag is cleared in OnResult, in OnError and in the catch blocks.
                 Prometheus.AppIsLoading = true;
                 var helper = new HttpHelper();
+                helper.OnError += (sender, e) =>
+                {
+                    Prometheus.AppIsLoading = false;
+                    Prometheus.DisplayUnknownError();
+                };
                 helper.Get<Valsaria.Utils.HttpResponse>("api_rating.php", param, null, true);
                 
                 helper.OnResult += (sender, e) =>
