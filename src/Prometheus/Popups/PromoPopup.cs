@@ -49,9 +49,13 @@ namespace Prometheus.Popups
                 {
                     PopUpReturned.OnDismiss.Invoke(this, new EventArgs());
                 }
-                // new Uri throws on an empty or malformed Url, and that would escape this click
+                // new Uri throws on an empty or malformed Url, so TryCreate keeps that out of this click
                 // handler.
-                Xamarin.Forms.Device.OpenUri(new Uri(this.Url));
+                Uri uri;
+                if (Uri.TryCreate(this.Url, UriKind.Absolute, out uri))
+                {
+                    Xamarin.Forms.Device.OpenUri(uri);
+                }
                     
             };
             list.Add(btnok);
