@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Prometheus.FirstTheme.Popups;
 using Prometheus.Core;
 using Prometheus.Core.Entities;
@@ -104,16 +105,21 @@ namespace Prometheus.Popups
             try
             {
                 Dictionary<string, string> Params = new Dictionary<string, string>();
-                // Formatted with the current culture, so a half star may be sent with a comma as
+                // Formatted with the invariant culture, so a half star is always sent with a dot as
                 // decimal separator.
-                Params.Add("rating", Rating.ToString());
+                Params.Add("rating", Rating.ToString(CultureInfo.InvariantCulture));
                 Params.Add("action", "rate");
                 Params.Add("id_attivita", ReceivedActivity.Id);
 
 
-                // The loading flag is cleared only in the result handler or in the catch blocks.
+                // The loading flag is cleared in the result and error handlers or in the catch blocks.
                 Prometheus.FirstResponderIsLoading = true;
                 HttpHelper helper = new HttpHelper();
+                helper.OnError += (sender, e) =>
+                {
+                    Prometheus.FirstResponderIsLoading = false;
+                    Prometheus.DisplayUnknownError();
+                };
                 helper.Get<HttpResponse>("api_rating.php", Params);
 
                 // The handler is attached after Get is called, so it relies on the result arriving
