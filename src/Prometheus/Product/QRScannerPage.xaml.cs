@@ -77,8 +77,14 @@ namespace Prometheus.Product
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            // Waits 100 ms after the page appears before creating the scanner view.
+            // Waits 100 ms after the page appears, then creates the scanner view the first time
+            // and resumes scanning on later appearances.
             await System.Threading.Tasks.Task.Delay(100);
+            if (scanView != null)
+            {
+                scanView.IsScanning = true;
+                return;
+            }
             LoadScanner();
         }
 
