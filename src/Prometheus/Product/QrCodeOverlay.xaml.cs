@@ -35,12 +35,12 @@ namespace Prometheus.Product
 
 		/// <summary>
 		/// Animates the bar to zero over 10000 ms, that is 10 seconds. Then it pops the page unless
-		/// AbortProgression was set in the meantime.
+		/// the animation was cancelled or AbortProgression was set in the meantime.
 		/// </summary>
 		public async void ChangeProgress()
 		{
-			await prBar.ProgressTo(0, 10000, Easing.Linear);
-			if (!AbortProgression)
+			bool cancelled = await prBar.ProgressTo(0, 10000, Easing.Linear);
+			if (!cancelled && !AbortProgression)
 			{
 				ControllerPage.PopBack(true);				
 			}
