@@ -215,8 +215,9 @@ namespace Prometheus.Product
                 }
                 else
                 {
-                    // When the page is not modal, the chain just ends with the loading flag still
-                    // set by this method.
+                    // The chain ends here, so the loading flag is cleared before the page is
+                    // closed, or left open when it is not modal.
+                    Prometheus.AppIsLoading = false;
                     if (isModal)
                     {
                         // OnModalClosed must be assigned when isModal is true. It is invoked here
