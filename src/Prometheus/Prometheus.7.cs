@@ -802,20 +802,20 @@ namespace Prometheus
 
                 if (showValuta)
                 {
-                    result = string.Format(global::Prometheus.Core.Configs.Valuta + " " + separator, value);
+                    result = string.Format(System.Globalization.CultureInfo.InvariantCulture, global::Prometheus.Core.Configs.Valuta + " " + separator, value);
                 }
                 else
                 {
-                    result = string.Format(separator, value);
+                    result = string.Format(System.Globalization.CultureInfo.InvariantCulture, separator, value);
                 }
                 // The three replacements go through a placeholder so the comma and point swap
-                // without one overwriting the other. With a culture that groups by comma and uses
-                // a point for decimals, 1234.5 formats to "1,234.50", becomes "1*234.50", then
-                // takes Migliaia for the point and Decimali for the star. With Migliaia "." and
+                // without one overwriting the other. The invariant culture groups by comma and uses
+                // a point for decimals, so 1234.5 formats to "1,234.50", becomes "1*234.50", then
+                // takes Decimali for the point and Migliaia for the star. With Migliaia "." and
                 // Decimali "," that gives "1.234,50".
                 result = result.Replace(",", "*");
-                result = result.Replace(".", global::Prometheus.Core.Configs.Migliaia);
-                result = result.Replace("*", global::Prometheus.Core.Configs.Decimali);
+                result = result.Replace(".", global::Prometheus.Core.Configs.Decimali);
+                result = result.Replace("*", global::Prometheus.Core.Configs.Migliaia);
                 return result;
             }
             catch

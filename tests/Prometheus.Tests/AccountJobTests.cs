@@ -146,11 +146,11 @@ namespace Prometheus.Tests
 			double Credit(string id) { lock (run.State) return run.State.Iscritti.TryGetValue(id, out var m) ? double.Parse((string)m["valore_credito"], System.Globalization.CultureInfo.InvariantCulture) : 0; }
 			var laura = Credit("3");
 			run.Shows("tap TESSERA PUNTI", "120 punti", "Note: Colazioni di aprile", "Note: Aperitivo");
-			run.Shows("tap CREDITI", "label: 40.00", "Credito di benvenuto", "Note: Pranzo");
+			run.Shows("tap CREDITI", "label: 40,00", "Credito di benvenuto", "Note: Pranzo");
 			run.Shows("tap PREMI VINTI", "Note: Caffè omaggio", "Note: Cornetto omaggio");
 			run.Shows("tap GIFT CARD", "Note: Buon compleanno", "Note: Grazie");
-			run.Shows("tap LAVORO", "7.50 €", "Turno mattina");
-			run.Shows("tap BUONO SPESA", "25.00 €", "Note: Ricarica in cassa", "Note: Cappuccino e cornetto");
+			run.Shows("tap LAVORO", "7,50 €", "Turno mattina");
+			run.Shows("tap BUONO SPESA", "25,00 €", "Note: Ricarica in cassa", "Note: Cappuccino e cornetto");
 			run.Do("tap TRASFERISCI TRAMITE QRCODE");
 			run.Do("tap Prosegui");
 			run.Shows("scan C00099", "Cliente non trovato");
@@ -167,7 +167,7 @@ namespace Prometheus.Tests
 			run.Do("type Buon caffe into NoteEntry");
 			run.Do("tap NextStepButton");
 			run.Shows("tap Si, confermo", "Buono spesa trasferito correttamente");
-			run.Shows("tap Chiudi", "15.00 €", "Addebito a Laura Verdi");
+			run.Shows("tap Chiudi", "15,00 €", "Addebito a Laura Verdi");
 			Assert.Equal(15, Credit("1"));
 			Assert.Equal(laura + 10, Credit("3"));
 		}

@@ -105,7 +105,7 @@ namespace Prometheus.Tests
 			run.Do("tap Continua");
 			run.Waits(s => Credit(s, "3") == -5m, "taking 10 euro");
 			run.Sees("-5,00 €");
-			run.Shows("tap MOVIMENTI BUONO SPESA", "Addebito manuale", "€ -10.00");
+			run.Shows("tap MOVIMENTI BUONO SPESA", "Addebito manuale", "€ -10,00");
 			run.Do("tap Storna Causale: Addebito manuale");
 			run.Shows("tap Storna", "5,00 €");
 			lock (run.State) Assert.Equal(5m, Credit(run.State, "3"));
@@ -128,7 +128,7 @@ namespace Prometheus.Tests
 			run.Do("answer Gestione Spesa/Credito Cliente");
 			run.Do("tap CALCOLA SPESA");
 			run.Do("type 1200 into Importo dovuto");
-			run.Shows("tap 20", "Variazione: € 8.00", "Buono spesa residuo: € 33.00");
+			run.Shows("tap 20", "Variazione: € 8,00", "Buono spesa residuo: € 33,00");
 			run.Do("tap AGGIORNA BUONO SPESA");
 			run.Shows("tap Continua", "La tua attuale disponibilità punti è 38");
 			run.Shows("tap Continua", "33,00 €", "Tessera: Aurora Card Punti: 132");
@@ -143,7 +143,7 @@ namespace Prometheus.Tests
 			run.Do("tap Registra");
 			run.Shows("tap Continua", "sarebbero 60 ma causa la tua disponibilità limitata sono stati accreditati solo 38 punti. La tua attuale disponibilità punti è 0");
 			run.Shows("tap Continua", "Tessera: Aurora Card Punti: 170");
-			run.Shows("tap MOVIMENTI TESSERA PUNTI", "row: Punti: 38 | Importo spesa: € 60.00");
+			run.Shows("tap MOVIMENTI TESSERA PUNTI", "row: Punti: 38 | Importo spesa: € 60,00");
 			lock (run.State) Assert.Equal("170", (string)run.State.Iscritti["1"]["tessera_fidelity"]["punti"]);
 			run.Shows("tap PREMI VINTI", "Cornetto omaggio");
 			run.Do("tap Cornetto omaggio");

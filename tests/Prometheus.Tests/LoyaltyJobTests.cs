@@ -59,7 +59,7 @@ namespace Prometheus.Tests
 			run.Shows("tap Chiudi", "20 punti", "Note: 2 x Caffè omaggio");
 
 			// the lottery: a number must be picked and the rules accepted first; number 5 is taken
-			run.Shows(Site + "/lottery/", "Lotteria di Natale", "Premio: € 50.00 sul tuo Buono Spesa", "button: 5 (disabled)", "Lotteria di Pasqua", "Hai Vinto!!");
+			run.Shows(Site + "/lottery/", "Lotteria di Natale", "Premio: € 50,00 sul tuo Buono Spesa", "button: 5 (disabled)", "Lotteria di Pasqua", "Hai Vinto!!");
 			run.Shows("tap Gioca", "Seleziona un numero");
 			run.Do("tap Chiudi");
 			run.Do("tap 7");

@@ -12,7 +12,7 @@ namespace Prometheus.Tests
 			// Laura's order: a coupon, and delivered to Milano
 			using var run = AppRun.Admin(s => { var o = s.Orders.Single(o => o.Id == "3"); o.Coupon = "AURORA10"; o.Sconto = 10; o.Indirizzo = "Via Torino 5"; o.IdCap = "201"; });
 			run.Shows("tap Ordini e Prenotazioni", "row: Ordine #3-3-1 | Nominativo: Verdi Laura", "row: Ordine #2-1-1 | Nominativo: Rossi Mario", "row: Ordine #1-1-1");
-			run.Shows("tap Ordine #3-3-1", "Reservation.ReservationDetailPage", "APERITIVO AURORA", "PAGATO: NO", "CAP\nlabel: 20121\nlabel: COMUNE\nlabel: Milano\nlabel: PROVINCIA\nlabel: Milano", "Importo + € 12.60");
+			run.Shows("tap Ordine #3-3-1", "Reservation.ReservationDetailPage", "APERITIVO AURORA", "PAGATO: NO", "CAP\nlabel: 20121\nlabel: COMUNE\nlabel: Milano\nlabel: PROVINCIA\nlabel: Milano", "Importo + € 12,60");
 			// the whole order
 			run.Do("pick Accettata in StatoPicker");
 			run.Shows("tap Ok", "picker \"Stato\" = Accettata");
@@ -44,7 +44,7 @@ namespace Prometheus.Tests
 			run.Shows("tap Chiudi", "Tavolo servito alle 21");
 			lock (run.State) Assert.True(run.State.OrdiniAdmin["3"].Tracking.Single().MailInviata);
 			// back in the list the order shows paid
-			run.Shows("back", "Verdi Laura | 10/12/2026 20:15 - n.2 Aperitivo Aurora | Consegna a domicilio | TOTALE: Sconto Coupon: TOTALE DA PAGARE: | € 14.00 - € 1.40 € 12.60 | pagamento completo");
+			run.Shows("back", "Verdi Laura | 10/12/2026 20:15 - n.2 Aperitivo Aurora | Consegna a domicilio | TOTALE: Sconto Coupon: TOTALE DA PAGARE: | € 14,00 - € 1,40 € 12,60 | pagamento completo");
 		}
 
 		[Fact]

@@ -37,7 +37,7 @@ namespace Prometheus.Tests
 			run.Do("type 2 into Quantità");
 			run.Do("tap Aggiungi al carrello");
 			Until(run, "(Product.NewCartPage)");
-			run.Sees("label: Aperitivo Aurora", "Quantità: 2", "€ 14.00");
+			run.Sees("label: Aperitivo Aurora", "Quantità: 2", "€ 14,00");
 			lock (run.State) Assert.Equal(2, run.State.Orders.Single(o => o.Stato == "carrello").Lines.Single(l => l.IdProdotto == "5").Qta);
 		}
 
@@ -78,12 +78,12 @@ namespace Prometheus.Tests
 			if (next) run.Do("tap rightArrow1.png");
 			run.Sees("button: " + outDay.Day + " (disabled)", "button: " + day.Day + "\n");
 			run.Do("tap " + day.Day);
-			run.Shows("tap SELEZIONA", "Posti | RemoveBtn | 1 | AddBtn | Totale: | € 15.00");
+			run.Shows("tap SELEZIONA", "Posti | RemoveBtn | 1 | AddBtn | Totale: | € 15,00");
 			run.Shows("tap AddPrenotazioneBtn", "Quantità totale prenotazione (Posti): | RemovePrenotazioneBtn | 2");
 			// two places are all the day has
 			run.Shows("tap AddPrenotazioneBtn", "massima disponibilità");
 			run.Do("tap CHIUDI");
-			run.Shows("tap AddBtn", "Posti | RemoveBtn | 2 | AddBtn | Totale: | € 30.00");
+			run.Shows("tap AddBtn", "Posti | RemoveBtn | 2 | AddBtn | Totale: | € 30,00");
 			run.Shows("tap INVIA", "Articolo Aggiunto al Carrello");
 			run.Shows("tap Vai al Carrello", "(Product.NewCartPage)", "label: Degustazione di vini", "Quantità: 2");
 			lock (run.State)
@@ -141,12 +141,12 @@ namespace Prometheus.Tests
 			run.Menu("row: Carrello");
 			run.Do("tap Carrello");
 			Until(run, "Conferma e invia");
-			run.Sees("label: Caffè espresso", "Quantità: 2", "label: Cappuccino", "TOTALE DA PAGARE:\nlabel: € 4.20");
+			run.Sees("label: Caffè espresso", "Quantità: 2", "label: Cappuccino", "TOTALE DA PAGARE:\nlabel: € 4,20");
 			run.Shows("tap DeleteButton", "Cancella Caffè espresso?");
 			run.Do("tap Cancella");
 			Until(run, "Conferma e invia");
 			Assert.DoesNotContain("Caffè espresso", run.Screen);
-			run.Sees("TOTALE DA PAGARE:\nlabel: € 1.80");
+			run.Sees("TOTALE DA PAGARE:\nlabel: € 1,80");
 			// a coupon that does not exist
 			run.Do("tap Coupon");
 			run.Do("type SBAGLIATO into codice");
@@ -155,7 +155,7 @@ namespace Prometheus.Tests
 			run.Do("type aurora10 into codice");
 			run.Do("tap Salva");
 			Until(run, "Conferma e invia");
-			run.Sees("Codice Coupon: AURORA10", "- € 0.18", "TOTALE DA PAGARE:\nlabel: € 1.62");
+			run.Sees("Codice Coupon: AURORA10", "- € 0,18", "TOTALE DA PAGARE:\nlabel: € 1,62");
 			run.Do("tap Pagamento in sede");
 			run.Do("toggle Dichiaro di aver preso visione e di accettare il trattamento dei dati da parte di Aurora S.r.l.");
 			// the fields the cappuccino's order asks (save_fields, save_file)
@@ -207,7 +207,7 @@ namespace Prometheus.Tests
 			run.Do("tap Coupon");
 			run.Do("type AURORA10 into codice");
 			run.Do("tap Salva");
-			Until(run, "TOTALE DA PAGARE:\nlabel: € 3.15");
+			Until(run, "TOTALE DA PAGARE:\nlabel: € 3,15");
 			run.Do("tap Pagamento in sede");
 			run.Do("toggle Dichiaro di aver preso visione e di accettare il trattamento dei dati da parte di Aurora S.r.l.");
 			// no address yet
@@ -243,7 +243,7 @@ namespace Prometheus.Tests
 			}
 			// the order keeps the coupon's discount and the place's names
 			run.Do("tap CHIUDI");
-			run.Shows("link sampleapp://open?action=get_order&id=11", "CAP\nlabel: 00054\nlabel: COMUNE\nlabel: Fiumicino\nlabel: PROVINCIA\nlabel: Roma", "€ 3.50 - € 0.35 € 3.15", "Importo € 3.15");
+			run.Shows("link sampleapp://open?action=get_order&id=11", "CAP\nlabel: 00054\nlabel: COMUNE\nlabel: Fiumicino\nlabel: PROVINCIA\nlabel: Roma", "€ 3,50 - € 0,35 € 3,15", "Importo € 3,15");
 		}
 
 		[Fact]
@@ -327,7 +327,7 @@ namespace Prometheus.Tests
 			Assert.DoesNotContain("Ordine #1-1-1", run.Screen);
 			run.Shows("tap Ordine #2-1-1", "(Product.OrderDetailPage)", "label: Degustazione di vini", "pagamento incompleto", "PAGATO: NO", "button: PAGA ORA");
 			run.Do("tap Carta di credito - Stripe");
-			run.Shows("tap PAGA ORA", "Paga con Stripe - Carta di credito", "Totale € 60.00");
+			run.Shows("tap PAGA ORA", "Paga con Stripe - Carta di credito", "Totale € 60,00");
 			run.Shows("tap Conferma", "(Payments.Stripe3DPage)", "TOT. € 60.00");
 			run.Shows("tap Paga", "web: http://127.0.0.1:", "/stripe_do_payment.php?id_pagamento=2");
 			// the gateway's page never takes the payment: back in the app, it says so
