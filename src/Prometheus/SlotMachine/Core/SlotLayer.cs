@@ -328,6 +328,12 @@ namespace Prometheus.SlotMachine.Core
             WheelThree.WinningImageSetted = false;
             WheelThree.countAfterWinning = 0;
 
+			WheelData.LoosingBanners.Clear();
+			for (var i = 0; i < WheelData.BannersViewOne.Count && WheelData.LoosingBanners.Count < 3; i++)
+			{
+				WheelData.LoosingBanners.Push(WheelData.BannersViewOne[i]);
+			}
+
             // Raised on the thread the awaited delay resumes on; the parent view forwards it to
             // the main thread.
             GameEnded?.Invoke(this, new EventArgs());
