@@ -7,6 +7,8 @@ namespace Prometheus.UI.Forms.Core
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PickerCell : ViewCellSelectionStyleNone
 	{
+		private XFSelectableListItem boundItem;
+
 		public PickerCell()
 		{
 			InitializeComponent();
@@ -15,15 +17,23 @@ namespace Prometheus.UI.Forms.Core
 			// now.
 			BindingContextChanged += (sender, e) =>
 			{
+				if (boundItem != null)
+				{
+					boundItem.SelectionChanged = null;
+					boundItem = null;
+				}
+
 				// View bind with XFSelectableListItem.
 				if (BindingContext != null && BindingContext is XFSelectableListItem)
 				{
+					var item = (XFSelectableListItem)BindingContext;
+					boundItem = item;
 					// Clear event handler before setting it to avoid duplicate calls
 					((XFSelectableListItem)BindingContext).SelectionChanged = null;
 
 					((XFSelectableListItem)BindingContext).SelectionChanged += (s, ev) =>
 					{
-						CellView.BackgroundColor = ((XFSelectableListItem)BindingContext).Color;
+						CellView.BackgroundColor = item.Color;
 					};
 
 					// Applies the colour at once, because a recycled cell may be bound after the
