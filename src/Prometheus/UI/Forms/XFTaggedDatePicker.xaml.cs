@@ -51,7 +51,7 @@ namespace Prometheus.UI.Forms
         {
             get
             {
-                if (DatePickerView.NullableDate != null) return ((DateTime)DatePickerView.NullableDate).ToString("yyyy-MM-dd");
+                if (DatePickerView.NullableDate != null) return ((DateTime)DatePickerView.NullableDate).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 
                 return null;
             }
