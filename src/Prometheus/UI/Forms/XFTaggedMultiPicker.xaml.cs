@@ -237,6 +237,7 @@ namespace Prometheus.UI.Forms
                     TextSpace.Text           = value;
                     TextSpace.TextColor      = Color.Black;
                     TextSpace.FontAttributes = FontAttributes.None;
+                    UpdateVisibility();
                 }
                 else
                 {
@@ -244,6 +245,8 @@ namespace Prometheus.UI.Forms
                     UpdateVisibility();
                     _popup.SelectedItems = null;
                 }
+
+                _lastValue = Value;
             }
         }
 
@@ -261,6 +264,7 @@ namespace Prometheus.UI.Forms
                     // instance.
                     _popup.SelectedItems = (IList<string>) value;
                     _textSpaceValue      = joinedText.TrimEnd(' ', ',');
+                    _lastValue           = Value;
                 }
             }
         }
