@@ -125,8 +125,7 @@ namespace Prometheus.UI.InstantWin
                     HttpHelperEventArgs<InstantWinHttpResponse> args = (HttpHelperEventArgs<InstantWinHttpResponse>)e;
                     InstantWinHttpResponse response = args.response;
 
-                    // A Success other than 1 leaves IsLoading set, so the page stays in its
-                    // loading state.
+                    // A Success other than 1 clears the loading state and shows the server's error.
                     if (response.Success == 1)
                     {
                         if (response.instant_win != null)
@@ -178,9 +177,9 @@ namespace Prometheus.UI.InstantWin
                                 }
                             }
 
-                            // DateTime.Parse throws on a missing or malformed closing date, and
-                            // nothing inside the handler catches it.
-                            FineLbl.Text = "Chiusura Giocate il: "+DateTime.Parse(response.instant_win.al).ToString("dd/MM/yyyy");
+                            // A missing or malformed closing date leaves the label empty.
+                            DateTime fine;
+                            FineLbl.Text = DateTime.TryParse(response.instant_win.al, out fine) ? "Chiusura Giocate il: "+fine.ToString("dd/MM/yyyy") : "";
                             SendButton.IsVisible = true;
 
                             RegolamentoStack.IsVisible = true;
@@ -200,6 +199,11 @@ namespace Prometheus.UI.InstantWin
                             // IsLoading is not reset on this path.
                             GeneralStack.IsVisible = false;
                         }
+                    }
+                    else
+                    {
+                        IsLoading = false;
+                        await Prometheus.DisplayError(response.Error);
                     }
                 };
 
