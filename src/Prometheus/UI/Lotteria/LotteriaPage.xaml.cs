@@ -68,8 +68,8 @@ namespace Prometheus.UI.Lotteria
                 helper.OnResult += async (object sender, EventArgs e) =>
                 {
                     var response = ((Valsaria.Utils.HttpHelperEventArgs<LotteriaPage.LotteriaNumeriHttpResponse>)e).response;
-                    // When Success is not 1, or lotteria is null, IsLoading is never reset here,
-                    // so the loading state stays on.
+                    // When Success is not 1, or lotteria is null, IsLoading is reset in the else
+                    // branches below, and a failure shows the server's error.
                     if (response.Success == 1)
                     {
                         if (response.lotteria != null)
@@ -251,6 +251,15 @@ namespace Prometheus.UI.Lotteria
 
                             IsLoading = false;
                         }
+                        else
+                        {
+                            IsLoading = false;
+                        }
+                    }
+                    else
+                    {
+                        IsLoading = false;
+                        await Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Error"), response.Error, Valsaria.Resources.Strings.Get("Close"), "", Valsaria.Utils.AlertKind.Error);
                     }
                 };
 
