@@ -35,6 +35,8 @@ namespace Prometheus.UI.Widgets
         {
             int colsNumber = 6;
             ColumnDefinitions.Clear();
+            RowDefinitions.Clear();
+            Children.Clear();
             for (int i = 0; i < colsNumber; i++)
             {
 
