@@ -736,15 +736,14 @@ namespace Prometheus.User
                 }
 
                 var fileFields = firstThemeMissingFieldsPage.fileFields;
-                var index = 0;
                 foreach (ITaggedFileField field in fileFields)
                 {
                     FileByteStream bytes = null;
                     try
                     {
-                        // index grows with every field, so the n-th field is asked for its n-th
-                        // file. Any exception there, such as an out-of-range index, is swallowed.
-                        bytes = field.getIndexFile(index);
+                        // Each field is asked for its own first file. Any exception there, such
+                        // as an out-of-range index, is swallowed.
+                        bytes = field.getIndexFile(0);
 
                         // Only signature images are kept locally. Any other file shows a warning
                         // once per call and is not stored.
@@ -767,9 +766,6 @@ namespace Prometheus.User
                     {
 
                     }
-
-
-                    index++;
                 }
 
                 return savedFiles;
@@ -791,7 +787,7 @@ namespace Prometheus.User
             }
 
             // Applied second, so values already stored win over the new ones for the same key.
-            foreach( var entry in savedFields)
+            foreach( var entry in savedFields ?? new Dictionary<string, string>())
             {
                 toSaveFields[entry.Key] = entry.Value;
             }
@@ -956,6 +952,7 @@ namespace Prometheus.User
                 string tag = (string)sender;
                 string key = "closing_fields_files_saved_" + id_prenotazione + "_" + indice;
                 var savedFile = UserPreferences.JsonGet<Dictionary<string, FileByteStream>>(key);
+                if (savedFile == null) return;
 
                 // Removes only the "campo_"-prefixed entry for this tag and writes the dictionary
                 // back.
