@@ -104,12 +104,13 @@ namespace Prometheus.User
 						completionCallBack(response);
 					}
 
-					// IsLoading is cleared only on success; after a server error the loader stays
-					// on behind the alert.
+					// IsLoading is cleared after the callback; a server error clears it before
+					// the alert.
 					IsLoading = false;
 				}
 				else
 				{
+					IsLoading = false;
 					await Prometheus.DisplayAlert(Valsaria.Resources.Strings.Get("Error"), response.Error, Valsaria.Resources.Strings.Get("Close"), AlertKind.Error);
 				}
 			};
