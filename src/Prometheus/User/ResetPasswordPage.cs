@@ -60,6 +60,11 @@ namespace Prometheus.User
                 currentPage.IsLoading = true;
                 // The catch only covers exceptions thrown while starting the request; failures
                 // reported later through the result handler are handled there.
+                http.OnError += async delegate
+                {
+                    currentPage.IsLoading = false;
+                    await Prometheus.DisplayUnknownError();
+                };
                 http.Post<HttpResponse>("api_user_reset_password.php", get, post);
 
                 http.OnResult += async delegate(object sender, EventArgs e)
