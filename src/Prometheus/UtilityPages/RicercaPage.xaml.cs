@@ -143,9 +143,8 @@ namespace Prometheus.UtilityPages
             {
                 if (!string.IsNullOrEmpty(Configs.UrlRicerca))
                 {
-                    // The search text is appended to UrlRicerca exactly as typed, with no
-                    // encoding.
-                    WebViewPage w = new WebViewPage(txt, Configs.UrlRicerca + txt, false);
+                    // The search text is URL-encoded and then appended to UrlRicerca.
+                    WebViewPage w = new WebViewPage(txt, Configs.UrlRicerca + Uri.EscapeDataString(txt), false);
                     ControllerPage.PushNewPage(w);
                 }
                 else
