@@ -432,6 +432,7 @@ namespace Prometheus.UtilityPages
             this.ListView.ClearAll();
 
             var list = new List<ILorvaraListViewSection>();
+            ((List<ILorvaraListViewItem>)this.Section.DataSource).Clear();
             list.Add(this.Section);
             this.ListView.Sections = list;
 
