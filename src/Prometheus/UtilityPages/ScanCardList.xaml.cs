@@ -109,6 +109,7 @@ namespace Prometheus.UtilityPages
 			{
 
 				IsLoadingMore = true;
+				loadingItems = true;
 				var http = new HttpHelper();
 
 				var values = new Dictionary<string, string>();
@@ -131,6 +132,7 @@ namespace Prometheus.UtilityPages
 					var response = args.response;
 
 					IsLoadingMore = false;
+					loadingItems = false;
 					// A non-empty page turns lazy loading on. An empty page turns it off and sets
 					// CanLoadMore false, so scrolling stops asking for more until a Refresh or an
 					// empty search resets it.
@@ -166,6 +168,7 @@ namespace Prometheus.UtilityPages
 				http.OnError += (sender, e) => {
 
 					IsLoadingMore = false;
+					loadingItems = false;
 					Prometheus.DisplayUnknownError(e);
 				};
 			});
@@ -218,7 +221,7 @@ namespace Prometheus.UtilityPages
 		/// <summary>
 		/// Builds a dynamic action sheet. Labels for phones, e-mails and sites map to handlers in
 		/// ConvertAction, and each handler removes its prefix from the chosen label to recover the
-		/// value. Dictionary.Add throws on a duplicate label, such as the same number listed twice.
+		/// value. A duplicate label, such as the same number listed twice, keeps a single handler.
 		/// Fixed entries fall through to the switch, and Chiudi or a dismissal matches nothing.
 		/// </summary>
 		async void OpenMenuCliente(CardData client)
@@ -231,7 +234,7 @@ namespace Prometheus.UtilityPages
 				foreach (var phone in client.phones)
 				{
 					menuItems.Add("Chiama " + phone.number);
-					ConvertAction.Add("Chiama " + phone.number, (action) => Chiama(action));
+					ConvertAction["Chiama " + phone.number] = (action) => Chiama(action);
 				}
 			}
 			if (client.emails != null && client.emails.Count > 0)
@@ -239,7 +242,7 @@ namespace Prometheus.UtilityPages
 				foreach (var email in client.emails)
 				{
 					menuItems.Add("Scrivi a " + email.address);
-					ConvertAction.Add("Scrivi a " + email.address, (action) => EmailA(action));
+					ConvertAction["Scrivi a " + email.address] = (action) => EmailA(action);
 				}
 			}
 			if (client.websites != null && client.websites.Count > 0)
@@ -247,12 +250,12 @@ namespace Prometheus.UtilityPages
 				foreach (var site in client.websites)
 				{
 					menuItems.Add("Apri " + site.url);
-					ConvertAction.Add("Apri " + site.url, (action) => ApriSito(action));
+					ConvertAction["Apri " + site.url] = (action) => ApriSito(action);
 				}
 			}
 			menuItems.Add("Elimina");
 			var action = await DisplayActionSheet("Scegli un'opzione", "Chiudi", null, menuItems.ToArray());
-			if (ConvertAction.ContainsKey(action))
+			if (action != null && ConvertAction.ContainsKey(action))
 			{
 				ConvertAction[action](action);
 				return;
@@ -436,7 +439,7 @@ namespace Prometheus.UtilityPages
 				var options = new Plugin.Media.Abstractions.StoreCameraMediaOptions
 				{
 					Directory = "Receipts",
-					Name = $"{DateTime.UtcNow}.jpg",
+					Name = $"{DateTime.UtcNow:yyyyMMdd_HHmmss_fff}.jpg",
 					CompressionQuality = 92,
 					PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
 					SaveMetaData = true
