@@ -207,9 +207,6 @@ namespace Prometheus.Videocall.Utils
 
                         Xamarin.Forms.Page openPage = new DynamicBlockPage(null, "homelivevideo", "0", "", true).GetThemedPage();
                         ControllerPage.PushNewRootPage(openPage);
-                        // onError is invoked a second time in this branch, after the root page has
-                        // been replaced, so callers here receive two error notifications.
-                        onError?.Invoke(ex);
                     }
                 };
 
