@@ -333,6 +333,7 @@ namespace Prometheus.Videocall.ViewModels
                                     {
                                         InClosing = false;
                                         DontAskProssimo = false;
+                                        LeaveRtm();
 
                                         risposto = true;
                                         StartCallTaskExecute = false;
@@ -356,6 +357,7 @@ namespace Prometheus.Videocall.ViewModels
                                 }
                                 else
                                 {
+                                    LeaveRtm();
                                     risposto = true;
                                     StartCallTaskExecute = false;
                                     if (_agoraService != null)
@@ -409,6 +411,7 @@ namespace Prometheus.Videocall.ViewModels
             {
                 if (IsAdmin)
                 {
+                    var testo = this.outgoingText;
                     HttpHelper helper = new HttpHelper();
                     helper.OnResult += async (sender, e) =>
                     {
@@ -422,16 +425,15 @@ namespace Prometheus.Videocall.ViewModels
                                 _agoraRtmService.SendToChannel(AgoraConsts.CurrentVideoLive.RtmChannelName, new AgoraRtmMessage
                                 {
                                     MessageType = AgoraRtmMessageType.MESSAGE_APPROVED.ToString(),
-                                    Message = this.outgoingText,
+                                    Message = testo,
                                     UserAccountName = response.user_display_name,
                                     Image = response.immagine
                                 });
                                 OutGoingText = "";
                             });
-                            // The reply is handed to the view with the sent text added. By then
-                            // outgoingText is read before or after the queued clear, depending on
-                            // timing with the main thread.
-                            response.message = this.outgoingText;
+                            // The reply is handed to the view with the sent text added, as it was
+                            // when the message was posted.
+                            response.message = testo;
                             OnChatMessageSend?.Invoke(this, response);
                         }
                         else
@@ -738,6 +740,15 @@ namespace Prometheus.Videocall.ViewModels
             });
         }
 
+        private void LeaveRtm()
+        {
+            if (_agoraRtmService != null)
+            {
+                _agoraRtmService.LeaveChannel(AgoraConsts.CurrentVideoLive.RtmChannelName);
+                _agoraRtmService.Logout();
+            }
+        }
+
         private void _agoraRtmService_OnGetMembers(bool success, int userCount)
         {
             
@@ -785,6 +796,7 @@ namespace Prometheus.Videocall.ViewModels
                     Prometheus.AppIsLoading = false;
                     if (response.Success == 1)
                     {
+                        LeaveRtm();
                         if (_agoraService != null)
                         {
                             _agoraService.EndSession();
