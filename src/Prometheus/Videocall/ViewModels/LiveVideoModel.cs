@@ -339,8 +339,7 @@ namespace Prometheus.Videocall.ViewModels
 		/// <summary>
 		/// Ends the current one-to-one call, asking first unless the wait timeout cleared
 		/// AskEndCall. CloseClicked guards against reentry; it is reset when the host cancels or
-		/// when the next caller is taken. If the call closes with nobody queued, CloseClicked stays
-		/// true, so later EndCall calls return at once.
+		/// once the call has been closed.
 		/// </summary>
 		public async void EndCall()
 		{
@@ -379,13 +378,14 @@ namespace Prometheus.Videocall.ViewModels
 				{
 					if (SettingCorrente.InAttesa != null && SettingCorrente.InAttesa.Count > 0) {
 						bool rispondi = await Prometheus.DisplayAlert("Hai altri Clienti in coda", "Vuoi passare al Cliente successivo?", "Si", "No, chiudi", AlertKind.Success);
-						if (rispondi)
+						if (rispondi && SettingCorrente.InAttesa != null && SettingCorrente.InAttesa.Count > 0)
 						{
 							PassaAlProssimo();
 							CloseClicked = false;
 						}
 					}
 				}
+				CloseClicked = false;
 			}
 			else
 			{
@@ -779,7 +779,7 @@ namespace Prometheus.Videocall.ViewModels
 					if (SettingCorrente.InAttesa != null && SettingCorrente.InAttesa.Count > 0)
 					{
 						bool rispondi = await Prometheus.DisplayAlert("Hai altri Clienti in coda", "Vuoi passare al Cliente successivo?", "Si", "No, chiudi", AlertKind.Success);
-						if (rispondi)
+						if (rispondi && SettingCorrente.InAttesa != null && SettingCorrente.InAttesa.Count > 0)
 						{
 							PassaAlProssimo();
 						}
@@ -860,7 +860,7 @@ namespace Prometheus.Videocall.ViewModels
 					if (SettingCorrente.InAttesa != null && SettingCorrente.InAttesa.Count > 0)
 					{
 						bool rispondi = await Prometheus.DisplayAlert("Hai altri Clienti in coda", "Vuoi passare al Cliente successivo?", "Si", "No, chiudi", AlertKind.Success);
-						if (rispondi)
+						if (rispondi && SettingCorrente.InAttesa != null && SettingCorrente.InAttesa.Count > 0)
 						{
 							PassaAlProssimo();
 						}
@@ -919,7 +919,7 @@ namespace Prometheus.Videocall.ViewModels
 				}else{
 					if (SettingCorrente.InAttesa != null && SettingCorrente.InAttesa.Count > 0) {
 						bool rispondi = await Prometheus.DisplayAlert("Chiamata rifiutata", "Vuoi passare al Cliente successivo?", "Si", "No, chiudi", AlertKind.Success);
-						if (rispondi)
+						if (rispondi && SettingCorrente.InAttesa != null && SettingCorrente.InAttesa.Count > 0)
 						{
 							PassaAlProssimo();
 						}
@@ -1030,7 +1030,7 @@ namespace Prometheus.Videocall.ViewModels
 							// prompt.
 							PopUpRispondiDisplayed = true;
 							bool rispondi = await Prometheus.DisplayAlert("Hai Clienti in coda", "Vuoi rispondere?", "Si", "No, chiudi", AlertKind.Success);
-							if (rispondi)
+							if (rispondi && SettingCorrente.InAttesa != null && SettingCorrente.InAttesa.Count > 0)
 							{
 								PassaAlProssimo();
 							}
@@ -1087,7 +1087,7 @@ namespace Prometheus.Videocall.ViewModels
 							stayUpCounter2 = 0;
 							WaitTaskExecute = false;
 							AskEndCall = false;
-							EndCall();
+							Device.BeginInvokeOnMainThread(() => EndCall());
 						}
 					}
 
