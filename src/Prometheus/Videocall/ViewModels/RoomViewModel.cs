@@ -296,6 +296,7 @@ namespace Prometheus.Videocall.ViewModels
                 else if (!PartecipaLive && await Prometheus.DisplayAlert("Conferma la chiamata", "La chiamata sarà inoltrata a un nostro operatore", "Conferma", "Annulla", AlertKind.Undefined))
                 {
                     // Chiamata
+                    TentativiChiamata = 0;
                     IsWaitingtoCall = true;
                     BtnPartecipa = "Richiesta Inviata - Annulla";
                     if (PartecipaLive)
@@ -893,10 +894,10 @@ namespace Prometheus.Videocall.ViewModels
                     if (StartChiamaExecute && !risposto)
                     {
                         TentativiChiamata += 1;
-                        // With no call id yet, PrimoGiro is set again. The request below then goes
-                        // out on every tick: with no id it asks for a new call, with an id it
-                        // follows up on that call.
-                        if (string.IsNullOrEmpty(IdCallPartecipa)) {
+                        // On the first tick of a callback with no call id, PrimoGiro is set. The
+                        // request below asks for a new call once, then follows up on every tick
+                        // after an id arrives.
+                        if (string.IsNullOrEmpty(IdCallPartecipa) && TentativiChiamata == 1) {
                             PrimoGiro = true;
                         }
                         // The response handlers run later on the main thread, so a response can
