@@ -149,6 +149,7 @@ namespace Prometheus.Videocall.ViewModels {
         /// is the only way that loop exits.
         /// </summary>
         private CancellationTokenSource tokenSource2 = new CancellationTokenSource();
+        private int _pingTaskStarted;
 
         /// <summary>
         /// Media service events are wired here, but RTM is created later in Init. Any handler that
@@ -586,6 +587,12 @@ namespace Prometheus.Videocall.ViewModels {
                     if (response.Success == 1)
                     {
                         
+                        if (_agoraRtmService != null)
+                        {
+                            _agoraRtmService.OnMemberLeft -= _agoraRtmService_OnMemberLeft;
+                            _agoraRtmService.LeaveChannel(AgoraConsts.CurrentVideoLive.RtmChannelName);
+                            _agoraRtmService.Logout();
+                        }
                         if (_agoraService != null)
                         {
                             _agoraService.EndSession();
@@ -778,7 +785,7 @@ namespace Prometheus.Videocall.ViewModels {
 
         /// <summary>
         /// The first non-null message of any type counts as the handshake and starts pinging.
-        /// StartPingTask may already have been started from OnJoinChannel, so two loops can run.
+        /// StartPingTask may already have been started from OnJoinChannel; only one loop runs.
         /// </summary>
         private async void _agoraRtmService_OnMessageReceived(string user, AgoraRtmMessage message) {
             if (message != null) {
@@ -827,6 +834,9 @@ namespace Prometheus.Videocall.ViewModels {
         /// users.
         /// </summary>
         private void StartPingTask() {
+            if (Interlocked.Exchange(ref _pingTaskStarted, 1) == 1) {
+                return;
+            }
             var ct = tokenSource2.Token;
             var task = Task.Run(async () => {
                 ct.ThrowIfCancellationRequested();
@@ -937,6 +947,11 @@ namespace Prometheus.Videocall.ViewModels {
                                             DontAskProssimo = false;
                                             risposto = true;
                                             StartCallTaskExecute = false;
+                                            if (_agoraRtmService != null) {
+                                                _agoraRtmService.OnMemberLeft -= _agoraRtmService_OnMemberLeft;
+                                                _agoraRtmService.LeaveChannel(AgoraConsts.CurrentVideoLive.RtmChannelName);
+                                                _agoraRtmService.Logout();
+                                            }
                                             if (_agoraService != null) {
                                                 _agoraService.EndSession();
                                             }
@@ -956,6 +971,11 @@ namespace Prometheus.Videocall.ViewModels {
                                     else {
                                         risposto = true;
                                         StartCallTaskExecute = false;
+                                        if (_agoraRtmService != null) {
+                                            _agoraRtmService.OnMemberLeft -= _agoraRtmService_OnMemberLeft;
+                                            _agoraRtmService.LeaveChannel(AgoraConsts.CurrentVideoLive.RtmChannelName);
+                                            _agoraRtmService.Logout();
+                                        }
                                         if (_agoraService != null) {
                                             _agoraService.EndSession();
                                         }
