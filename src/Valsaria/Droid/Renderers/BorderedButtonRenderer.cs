@@ -61,11 +61,13 @@ namespace Valsaria.Droid.Renderers
                                 var myDrawable = new BitmapDrawable(this.Resources, Android.Graphics.Bitmap.
                                                       CreateScaledBitmap(((BitmapDrawable)currentDrawable).Bitmap, 10, 10, true));
                                 Control.SetBackgroundDrawable(myDrawable);
+                                Control.RequestLayout();
+                                return;
                             }
                         }
 
-                    // Runs on every property change after the image branch, and sets the
-                    // background that stays.
+                    // Runs on property changes where the image branch set no background, and
+                    // sets the background that stays.
                     var gradientDrawable = new GradientDrawable();
                     gradientDrawable.SetColor(this.Element.BackgroundColor.ToAndroid());
                     //Corner radius
