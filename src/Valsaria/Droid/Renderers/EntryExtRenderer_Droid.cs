@@ -16,6 +16,7 @@ namespace Valsaria.Droid.Renderers
     /// </summary>
     public class EntryExtRenderer_Droid : EntryRenderer
     {
+        private System.EventHandler<Android.Widget.TextView.EditorActionEventArgs> _editorActionHandler;
         public EntryExtRenderer_Droid(Android.Content.Context context) : base(context)
         {
         }
@@ -35,10 +36,13 @@ namespace Valsaria.Droid.Renderers
                 Control.ImeOptions = entryExt.ReturnKeyType.GetValueFromDescription();
                 Control.SetImeActionLabel(entryExt.ReturnKeyType.ToString(), Control.ImeOptions);
                 // Any editor action raises Completed on the element, whichever key produced it.
-                Control.EditorAction += (s, ev) =>
+                if (_editorActionHandler != null)
+                    Control.EditorAction -= _editorActionHandler;
+                _editorActionHandler = (s, ev) =>
                 {
                     entryExt.InvokeCompleted();
                 };
+                Control.EditorAction += _editorActionHandler;
                 // Only a true value changes the background. False leaves the current one in place.
                 if (entryExt.ClearBackGround)
                 {
@@ -60,10 +64,13 @@ namespace Valsaria.Droid.Renderers
 
                 Control.ImeOptions = entryExt.ReturnKeyType.GetValueFromDescription();
                 Control.SetImeActionLabel(entryExt.ReturnKeyType.ToString(), Control.ImeOptions);
-                Control.EditorAction += (s, ev) =>
+                if (_editorActionHandler != null)
+                    Control.EditorAction -= _editorActionHandler;
+                _editorActionHandler = (s, ev) =>
                 {
                     entryExt.InvokeCompleted();
                 };
+                Control.EditorAction += _editorActionHandler;
             }
             if (e.PropertyName == "ClearBackGround")
             {
