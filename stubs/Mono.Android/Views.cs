@@ -42,6 +42,7 @@ namespace Android.Views
         public int PaddingBottom { get; private set; }
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
+        public void Invalidate() { }
         public virtual void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
         public void SetBackgroundDrawable(Drawable background) => Background = background;
         public virtual void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);

@@ -31,6 +31,11 @@ namespace Valsaria.Droid.Renderers
             // A move from an old element builds no new Shape.
             if (e.OldElement != null || this.Element == null)
             {
+                if (this.Control != null && this.Element != null)
+                {
+                    this.Control.ShapeView = this.Element;
+                    this.Control.Invalidate();
+                }
                 return;
             }
             // The Shape gets the screen density as well as the element, e.g. 2.0 on an xhdpi
