@@ -27,6 +27,17 @@ namespace Valsaria.Droid.Renderers
 
         }
 
+        protected override void OnElementChanged(ElementChangedEventArgs<Valsaria.UI.Widgets.StripeView> e)
+        {
+            base.OnElementChanged(e);
+            FormsView = e.NewElement;
+            if (Control == null && e.NewElement != null)
+            {
+                e.NewElement.renderer = this;
+                SetNativeControl(new Stripe.StripeView(Context));
+            }
+        }
+
         /// <summary>
         /// Callers cannot await this method. The result arrives either as FormsView.token being set
         /// or as OnError being raised. Exceptions are caught here, so none escape.
