@@ -34,7 +34,8 @@ namespace Valsaria.Droid.Renderers
             _xwebView = e.NewElement as VideoWebView;
 
             _webView = Control;
-            // Requires NewElement to be a VideoWebView. Null or any other type throws here.
+            // Subscribes only when NewElement is a VideoWebView.
+            if (_xwebView != null)
             _xwebView.PauseHandler += (sender, ev) =>
             {
                 // Nothing in this renderer calls OnResume afterwards.
