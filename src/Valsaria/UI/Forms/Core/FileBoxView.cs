@@ -106,7 +106,7 @@ namespace Valsaria.UI.Forms.Core
 					NumberFiles = pickerMediaFiles.Count;
                 }
 
-                foreach (var file in pickerMediaFiles)
+                foreach (var file in pickerMediaFiles ?? Enumerable.Empty<PickerMediaFile>())
 				{
 					var path = file.Path;
 					var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
