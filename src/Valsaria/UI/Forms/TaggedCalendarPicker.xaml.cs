@@ -61,10 +61,11 @@ namespace Valsaria.UI.Forms
 
 		public bool IsEnabled
 		{
-			get => _IsEnabled;
+			get => base.IsEnabled;
 			set
 			{
 				_IsEnabled = value;
+				base.IsEnabled = value;
 				if (value == true)
 					TappableArea.BackgroundColor = Color.White;
 				else TappableArea.BackgroundColor = Color.FromHex("#f9f9f9");
