@@ -50,10 +50,10 @@ namespace Valsaria.UI.Forms
         }
 
         /// <summary>
-        /// This hides the inherited IsEnabled. Setting it through this type has no effect on input
-        /// or taps.
+        /// This hides the inherited IsEnabled and forwards to it. When false, taps and focus do not
+        /// open the popup.
         /// </summary>
-        public bool IsEnabled { get; set; }
+        public bool IsEnabled { get => base.IsEnabled; set => base.IsEnabled = value; }
 
         public bool IsRequired
         {
@@ -209,6 +209,8 @@ namespace Valsaria.UI.Forms
             {
                 // Unfocus first, so focus does not stay on this view while the popup is open.
                 this.Unfocus();
+                if (!IsEnabled)
+                    return;
                 _popup.OnAppeared(this, new EventArgs());
                 controllerPage.ShowPopup(_popup);
             };
@@ -216,6 +218,8 @@ namespace Valsaria.UI.Forms
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += (sender, args) =>
             {   
+                if (!IsEnabled)
+                    return;
                 _popup.OnAppeared(this, new EventArgs());
                 // Only the tap path skips the popup's showing restrictions and sets the
                 // translucent background. The focus path does not.
