@@ -46,7 +46,7 @@ namespace Valsaria.UI.Forms
         public FieldType Type { get; set; }
 
         /// <summary>
-        /// The getter joins with '-', but the setter splits on ';'. So "3;7" sets the fields, and
+        /// The getter joins with '-'. The setter splits on ';' if present, else on '-'. So "3;7" sets the fields, and
         /// reading back gives "3-7". When both fields are blank the getter returns "", not "-".
         /// </summary>
         public string Value
@@ -59,9 +59,16 @@ namespace Valsaria.UI.Forms
             }
             set
             {
-                // The input must contain exactly one ';'. Anything else, including "", throws. A
+                // "" clears both fields. Otherwise the input must contain exactly one ';', or exactly
+                // one '-' when there is no ';'. Anything else throws. A
                 // null value throws before the check is reached.
-                var values = value.Split(';');
+                if (value == "")
+                {
+                    StartRangeField.Text = "";
+                    EndRangeField.Text = "";
+                    return;
+                }
+                var values = value.Split(value.IndexOf(';') >= 0 ? ';' : '-');
                 if (values.Length == 2)
                 {
                     StartRangeField.Text = values[0];
