@@ -107,8 +107,8 @@ namespace Valsaria.UI.Pages
         }
 
         /// <summary>
-        /// Only a LoadingPage can show popups; otherwise this returns null rather than a Task, so
-        /// awaiting the result then throws.
+        /// Only a LoadingPage can show popups; otherwise this returns an already completed Task
+        /// and nothing is shown.
         /// </summary>
         public Task ShowPopup(IPopup popupToShow)
         {
@@ -119,7 +119,7 @@ namespace Valsaria.UI.Pages
                     return loadingPage.Delegate.ShowPopup(popupToShow);
             }
 
-            return null;
+            return Task.FromResult(0);
         }
 
         /// <summary>
