@@ -13,7 +13,12 @@ namespace Valsaria.UI.Pages.ViewModels
 		// These two lines are the implementation of the INotifyPropertyChanged interface
 		// The event is raised anytime we want to update a member and with this method (setBackingStore)
 		public event PropertyChangedEventHandler PropertyChanged;
-		public bool IsLoading { get; set; }
+		private bool isLoading;
+		public bool IsLoading
+		{
+			get { return isLoading; }
+			set { SetProperty(ref isLoading, value); }
+		}
 		protected void SetProperty<T>(ref T backingStore, T value, [CallerMemberName]string propertyName ="", Action onChanged = null)
 		{
 			if (EqualityComparer<T>.Default.Equals(backingStore, value))
