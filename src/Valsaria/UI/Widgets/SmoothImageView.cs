@@ -27,8 +27,8 @@ namespace Valsaria.UI.Widgets
         private StackLayout _androidLoader { get; set; }
 
         /// <summary>
-        /// Once filled from disk this buffer is never cleared, so later loads on the same instance
-        /// reuse it even if the URL changes.
+        /// Once filled from disk this buffer is kept for later loads of the same URL and cleared
+        /// when a load asks for a different URL.
         /// </summary>
         byte[] _imageByteArray { get; set; }
 
@@ -114,6 +114,11 @@ namespace Valsaria.UI.Widgets
         {
             try
             {
+                if (_source != imageUrl)
+                {
+                    _imageByteArray = null;
+                    _source = imageUrl;
+                }
                 var filename = GetFilenameFromUrl(imageUrl);
 
                 if(_imageByteArray == null)
@@ -153,6 +158,11 @@ namespace Valsaria.UI.Widgets
         {
             try
             {
+                if (_source != imageUrl)
+                {
+                    _imageByteArray = null;
+                    _source = imageUrl;
+                }
                 var filename = GetFilenameFromUrl(imageUrl);
 
                 if(_imageByteArray == null)
@@ -250,7 +260,7 @@ namespace Valsaria.UI.Widgets
                     });
                 }
 
-            });
+            }).ContinueWith(t => SetImage(_imageByteArray, errorImageFileName), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public EventHandler ImageLoaded { get; set; }
@@ -572,7 +582,7 @@ namespace Valsaria.UI.Widgets
                     var control = (SmoothImageView)bindable;
                     if (((string)newValue).StartsWith("http") || ((string)newValue).StartsWith("www."))
                     {
-                        control.LoadImageWithLoader((string)newValue);
+                        control.LoadImageWithLoader(((string)newValue).StartsWith("www.") ? "http://" + (string)newValue : (string)newValue);
                     }
                     else
                     {
