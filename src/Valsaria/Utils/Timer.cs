@@ -62,6 +62,7 @@ namespace Valsaria.Utils
             {
                 DateTime time = DateTime.UtcNow;
                 IsRunning = true;
+                HaveToStop = false;
                 _startingTimestamp = time.TimeStamp();
                 Device.StartTimer(TimeSpan.FromMilliseconds(_interval), _tickCallback);
                 Start?.Invoke(this, time);
