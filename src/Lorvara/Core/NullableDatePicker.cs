@@ -14,7 +14,8 @@ namespace Lorvara.Core
         private string _format;
 
         public static readonly BindableProperty NullableDateProperty =
-            BindableProperty.Create<NullableDatePicker, DateTime?>(p => p.NullableDate, default(DateTime?), BindingMode.TwoWay);
+            BindableProperty.Create<NullableDatePicker, DateTime?>(p => p.NullableDate, default(DateTime?), BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((NullableDatePicker)bindable).UpdateDate());
 
         public DateTime? NullableDate
         {
@@ -37,9 +38,9 @@ namespace Lorvara.Core
                 if (_format != null)
                 {
                     Format = _format;
-                    Date = NullableDate.Value;
-                    TextColor = Color.Black;
                 }
+                Date = NullableDate.Value;
+                TextColor = Color.Black;
             }
             else
             {
