@@ -545,7 +545,7 @@ namespace Prometheus
 
                 string repositoryId = values[1].Replace("/", "");
 
-                ChatHelper.LoadChatPage(Configs.CurrentActivity.Sedi, repositoryId,false);
+                ChatHelper.LoadChatPage(Configs.CurrentActivity?.Sedi, repositoryId,false);
 
                 return;
             }
@@ -635,7 +635,7 @@ namespace Prometheus
 
                 string repositoryId = values[1].Replace("/", "");
 
-                ChatHelper.LoadChatPage(Configs.CurrentActivity.Sedi, repositoryId, true);
+                ChatHelper.LoadChatPage(Configs.CurrentActivity?.Sedi, repositoryId, true);
 
                 return;
             }
