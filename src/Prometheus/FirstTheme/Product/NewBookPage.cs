@@ -2455,6 +2455,7 @@ namespace Prometheus.FirstTheme.Product
                     {
                         bool camposhow = false;
                         ILorvaraListViewItem viewitem = _FormListView.GetItemByTag("campo_" + missingField.Id);
+                        if (viewitem == null) continue;
 
                         if(campiToShow != null && campiToShow.Count > 0)
                         {

@@ -950,6 +950,7 @@ namespace Prometheus.FirstTheme.User
 					{
 						bool _shouldBevisible = false;
 						var campoItem = FormListView.GetItemByTag("campo_" + val.Id);
+						if (campoItem == null) continue;
 						var intestazioneItem = FormListView.GetItemByTag("intestazione_" + val.Id);
 						var intestazioneBigItem = FormListView.GetItemByTag("intestazione_big_" + val.Id);
 						
@@ -984,8 +985,8 @@ namespace Prometheus.FirstTheme.User
 						}
 						
 						// A field that gets hidden also loses its value, so hidden answers are
-						// never submitted. This throws if a Hide field has no row, for example one
-						// with an unknown type.
+						// never submitted. A Hide field with no row, for example one with an
+						// unknown type, is skipped above.
 						if (!_shouldBevisible && campoItem.IsVisible == true) {
 							campoItem.IsVisible = false;
 			    			campoItem.IsEnabled = false;
