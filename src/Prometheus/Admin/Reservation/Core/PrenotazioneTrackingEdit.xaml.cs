@@ -228,12 +228,12 @@ namespace Prometheus.Admin.Reservation.Core {
                     // told before any new upload.
                     string deletedFiles = field.GetDeletedFields();
                     if (deletedFiles != null) {
-                        helper.JsonPost<SendFieldsHttpResponse>(api, new Dictionary<string, string>() { { "action", "modify_files" } }, new Dictionary<string, string>() {
+                        new HttpHelper().JsonPost<SendFieldsHttpResponse>(api, new Dictionary<string, string>() { { "action", "modify_files" } }, new Dictionary<string, string>() {
                             { "filenames", deletedFiles },
                             { "id_campo", field.Tag }
                         });
                         // A short pause between the deletion post and the upload that follows on
-                        // the same helper; nothing waits for the deletion result.
+                        // its own helper; nothing waits for the deletion result.
                         await Task.Delay(100);
                     } 
                     KeyValuePair<string, FileByteStream> filePickerSelectedFile = new KeyValuePair<string, FileByteStream>();
