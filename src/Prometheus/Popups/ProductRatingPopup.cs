@@ -104,9 +104,14 @@ namespace Prometheus.Popups
 
 
                 // Uses AppIsLoading, not FirstResponderIsLoading as the venue popup does; it is
-                // reset in the result handler and in every catch.
+                // reset in the result and error handlers and in every catch.
                 Prometheus.AppIsLoading = true;
                 HttpHelper helper = new HttpHelper();
+                helper.OnError += (sender, e) =>
+                {
+                    Prometheus.AppIsLoading = false;
+                    Prometheus.DisplayUnknownError();
+                };
                 helper.Get<HttpResponse>("api_rating.php", Params);
 
                 helper.OnResult += (sender, e) =>
