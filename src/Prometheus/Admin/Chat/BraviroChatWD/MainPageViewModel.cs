@@ -336,12 +336,13 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
 
                         // A page shorter than limit_number is the last one. For example, limit 20
                         // with 12 returned means no more older pages, so no loader row is added at
-                        // the bottom.
-                        if (res.messages.Count < res.limit_number)
+                        // the bottom. A refresh sent with last_message leaves _canLoadMore as it
+                        // was.
+                        if (res.messages.Count < res.limit_number && !otherparams.ContainsKey("last_message"))
                         {
                             _canLoadMore = false;
                         }
-                        else{
+                        else if (!otherparams.ContainsKey("last_message")){
                             _canLoadMore = true;
                         }
 
@@ -773,7 +774,7 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
                 {
                     StoreCameraMediaOptions cameraMediaStorageOptions = new StoreCameraMediaOptions
                     {
-                        Directory = "Receipts", Name = $"{DateTime.UtcNow}.jpg", CompressionQuality = 92,
+                        Directory = "Receipts", Name = $"{DateTime.UtcNow:yyyyMMdd_HHmmss}.jpg", CompressionQuality = 92,
                         PhotoSize = PhotoSize.Medium, SaveMetaData = true
                     };
                     mediaFile = await CrossMedia.Current.TakePhotoAsync(cameraMediaStorageOptions);
@@ -786,7 +787,7 @@ namespace Prometheus.Admin.Chat.BraviroChatWD
                 {
                     StoreVideoOptions storeVideoOptions = new StoreVideoOptions
                     {
-                        Directory = "Videos", Name = $"{DateTime.UtcNow}.mp4", Quality = VideoQuality.Low
+                        Directory = "Videos", Name = $"{DateTime.UtcNow:yyyyMMdd_HHmmss}.mp4", Quality = VideoQuality.Low
                     };
                     mediaFile = await CrossMedia.Current.TakeVideoAsync(storeVideoOptions);
                 }
