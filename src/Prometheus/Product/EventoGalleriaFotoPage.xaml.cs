@@ -191,7 +191,7 @@ namespace Prometheus.Product {
                 else if (action == Strings.Get("PhotoFromCamera", null)) {
                     var options = new StoreCameraMediaOptions {
                         Directory = "Receipts",
-                        Name = $"{DateTime.UtcNow}.jpg",
+                        Name = $"{DateTime.UtcNow:yyyyMMdd_HHmmss}.jpg",
                         CompressionQuality = 92,
                         PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
                         SaveMetaData = true,

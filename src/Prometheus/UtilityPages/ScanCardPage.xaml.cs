@@ -80,7 +80,7 @@ namespace Prometheus.UtilityPages
                     var storeOptions = new StoreCameraMediaOptions()
                     {
                         Directory = "Receipts",
-                        Name = string.Format("{0}.jpg", DateTime.UtcNow),
+                        Name = string.Format("{0:yyyyMMdd_HHmmss}.jpg", DateTime.UtcNow),
                         CompressionQuality = 92,
                         PhotoSize = PhotoSize.Medium,
                         SaveMetaData = true

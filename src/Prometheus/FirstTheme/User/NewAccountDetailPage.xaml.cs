@@ -887,7 +887,7 @@ namespace Prometheus.FirstTheme.User
                     var storeCameraMediaOptions = new Plugin.Media.Abstractions.StoreCameraMediaOptions()
                     {
                         Directory = "Receipts",
-                        Name = string.Format("{0}.jpg", DateTime.UtcNow),
+                        Name = string.Format("{0:yyyyMMdd_HHmmss}.jpg", DateTime.UtcNow),
                         CompressionQuality = 92,
                         PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
                         SaveMetaData = true,
@@ -904,7 +904,7 @@ namespace Prometheus.FirstTheme.User
                     var storeVideoOptions = new Plugin.Media.Abstractions.StoreVideoOptions()
                     {
                         Directory = "Videos",
-                        Name = string.Format("{0}.mp4", DateTime.UtcNow),
+                        Name = string.Format("{0:yyyyMMdd_HHmmss}.mp4", DateTime.UtcNow),
                         Quality = Plugin.Media.Abstractions.VideoQuality.Low
 
                     };

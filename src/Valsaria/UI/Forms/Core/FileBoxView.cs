@@ -244,7 +244,7 @@ namespace Valsaria.UI.Forms.Core
                         var bcs = new StoreCameraMediaOptions
                         {
                             Directory = "Receipts",
-                            Name = String.Format("{0}.jpg", DateTime.UtcNow),
+                            Name = String.Format("{0:yyyyMMdd_HHmmss}.jpg", DateTime.UtcNow),
                             CompressionQuality = 92,
                             PhotoSize = PhotoSize.Medium,
                             SaveMetaData = true,
@@ -298,7 +298,7 @@ namespace Valsaria.UI.Forms.Core
                         var bcs = new StoreVideoOptions
                         {
                             Directory = "Videos",
-                            Name = String.Format("{0}.mp4", DateTime.UtcNow),
+                            Name = String.Format("{0:yyyyMMdd_HHmmss}.mp4", DateTime.UtcNow),
                             Quality = VideoQuality.Low
                         };
                         var video = await CrossMedia.Current.TakeVideoAsync(bcs);
