@@ -46,6 +46,7 @@ namespace Prometheus.FirstTheme.Product.Chat
         MainPageViewModel ViewModel => (MainPageViewModel)BindingContext;
 
         bool updatemessages = false;
+        int pollGeneration = 0;
 
         public QuatarelChatPage(string id, bool canWrite)
         {
@@ -73,7 +74,8 @@ namespace Prometheus.FirstTheme.Product.Chat
             DidAppear += (sender, args) =>
             {
                 updatemessages = true;
-                Device.StartTimer(TimeSpan.FromSeconds(5), () => { ViewModel.LoadMessages(); return updatemessages; });
+                var generation = ++pollGeneration;
+                Device.StartTimer(TimeSpan.FromSeconds(5), () => { ViewModel.LoadMessages(); return updatemessages && generation == pollGeneration; });
             };
             DidDisappear += (sender, args) => { updatemessages = false; };
         }
