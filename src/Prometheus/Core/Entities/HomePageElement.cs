@@ -50,7 +50,7 @@ namespace Prometheus.Core.Entities {
 			if (this.index != o.index) equals = false;
 			if (this.posizione != o.posizione) equals = false;
 			if (this.tipo != o.tipo) equals = false;
-			if (!this.banner.Equals(o.banner)) equals = false;
+			if (!object.Equals(this.banner, o.banner)) equals = false;
 			return equals;
 		}
 	}
