@@ -57,8 +57,13 @@ namespace Prometheus.Core.Entities
 
         public override int GetHashCode()
         {
-            // documenti adds the list's own hash, not one built from its items.
-            return HashCode.Combine(cancellato, documenti, id, id_attivita, testo, titolo, visibilita);
+            // documenti adds the hash of each of its documents, so identical contents held in
+            // different list instances hash the same.
+            HashCode hashDocumenti = new HashCode();
+            if (documenti != null)
+                foreach (Documento documento in documenti)
+                    hashDocumenti.Add(documento);
+            return HashCode.Combine(cancellato, hashDocumenti.ToHashCode(), id, id_attivita, testo, titolo, visibilita);
         }
     }
 }
