@@ -129,7 +129,7 @@ namespace Prometheus.Droid
 
             PendingIntent pendingIntent = PendingIntent.GetActivity(this, pendingIntentId++, resultIntent, PendingIntentFlags.OneShot);
 
-            Android.App.Notification.Builder builder = new Android.App.Notification.Builder(this)
+            Android.App.Notification.Builder builder = ((int)Build.VERSION.SdkInt >= 26 ? new Android.App.Notification.Builder(this, channelId) : new Android.App.Notification.Builder(this))
                         .SetAutoCancel(true)
                         .SetContentIntent(pendingIntent)
                         .SetContentTitle(title)
@@ -139,6 +139,10 @@ namespace Prometheus.Droid
             Android.App.Notification notification = builder.Build();
 
             NotificationManager manager = GetSystemService(Android.Content.Context.NotificationService) as NotificationManager;
+            // From API 26 the notification is posted on the default channel, created here too
+            // in case the other overload has not run yet.
+            if ((int)Build.VERSION.SdkInt >= 26)
+                manager.CreateNotificationChannel(new NotificationChannel(channelId, new Java.Lang.String(channelName), NotificationImportance.Default) { Description = channelDescription });
 
             MD5 md5 = MD5.Create();
             byte[] hashBytes = md5.ComputeHash(Encoding.UTF8.GetBytes(idNotification));
