@@ -196,8 +196,14 @@ namespace Valsaria.UI.Widgets
                     _button.HorizontalOptions = LayoutOptions.Center;
                     _button.Clicked += (sender, e) =>
                     {
-                        // The button stays selected; no earlier selection is cleared here.
+                        // The earlier selection is cleared, so only this button stays selected.
                         if (DaySelected != null) { DaySelected(this, new CalendarEventArgs(((GridButton)sender).Date)); }
+                        foreach (var child in CalendarGrid.Children)
+                        {
+                            var gridButton = (child as StackLayout)?.Children[0] as GridButton;
+                            if (gridButton != null && gridButton.Selected)
+                                gridButton.Selected = false;
+                        }
                         ((GridButton)sender).Selected = true;
                     };
                     _button.IsEnabled = IsDayAvailabe(DaysOfTheMonth[i]);
