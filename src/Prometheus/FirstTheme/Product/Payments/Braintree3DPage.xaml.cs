@@ -20,8 +20,8 @@ namespace Prometheus.FirstTheme.Product.Payments
     {
         /// <summary>
         /// Gates CheckIfPaymentSuccess: it is set once a payment page has been opened and cleared
-        /// after the server gives a final answer, so later appearances of this page do not query
-        /// again.
+        /// while a check runs and after the server gives a final answer, so overlapping checks and
+        /// later appearances of this page do not query again.
         /// </summary>
         private bool _check_payment;
 
@@ -304,6 +304,7 @@ namespace Prometheus.FirstTheme.Product.Payments
                 return;
             }
 
+            _check_payment = false;
             Prometheus.AppIsLoading = true;
             await Task.Delay(500);
 
@@ -320,7 +321,7 @@ namespace Prometheus.FirstTheme.Product.Payments
 
                 Prometheus.AppIsLoading = false;
 
-                // Success == 1 with pagato false leaves _check_payment set, so the next DidAppear
+                // Success == 1 with pagato false sets _check_payment again, so the next DidAppear
                 // or Pay tap asks again.
                 if (response.Success == 1)
                 {
@@ -348,6 +349,10 @@ namespace Prometheus.FirstTheme.Product.Payments
 
                         _check_payment = false;
 
+                    }
+                    else
+                    {
+                        _check_payment = true;
                     }
                 }
                 else
