@@ -20,7 +20,7 @@ namespace Valsaria.UI.Forms
         public FieldType Type { get; set; }
         public string Value {
             // Always yyyy-MM-dd, so 5 March 2024 reads as "2024-03-05" whatever the culture.
-            get { return DatePickerView.Date.ToString("yyyy-MM-dd"); }
+            get { return DatePickerView.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture); }
             set {
 				// Non-null input must match yyyy-MM-dd exactly or ParseExact throws; null selects
 				// the current date.
