@@ -385,6 +385,7 @@ namespace Prometheus.FirstTheme.Product
             // deleting anything.
             var ConfirmDeleteButtonsView = new ConfirmDeleteButtonsView("Indietro", null, false);
             ConfirmDeleteButtonsView.Confirm += delegate {
+                checkPassed = false;
                 SendFiles();
             };
             ConfirmDeleteButtonsView.Delete += delegate {
@@ -499,7 +500,8 @@ namespace Prometheus.FirstTheme.Product
 
         /// <summary>
         /// Uploads the queued files one at a time by calling itself again after each success, then
-        /// sends the answers. checkPassed stops the form being validated again on each call.
+        /// sends the answers. checkPassed, cleared on each confirm, stops the form being validated
+        /// again on the calls that follow, as uploading empties the file pickers.
         /// </summary>
         void SendFiles()
 		{
