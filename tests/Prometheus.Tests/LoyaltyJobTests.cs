@@ -143,6 +143,11 @@ namespace Prometheus.Tests
 			run.Do("toggle Chiusura Giocate il: 31/12/2026");
 			run.Shows("tap Gioca", "Non hai giocate disponibili");
 			lock (run.State) Assert.Equal(2, run.State.Giocate.Count);
+			// an instant win the server does not know shows its error, and the page takes input again
+			run.Relaunch(push.Replace("\"1\"", "\"9\""));
+			Until(run, "Gioco non trovato");
+			run.Do("tap Chiudi");
+			Assert.DoesNotContain("loading:", run.Screen);
 		}
 
 		[Fact]

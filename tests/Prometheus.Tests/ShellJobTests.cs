@@ -88,7 +88,7 @@ namespace Prometheus.Tests
 			{
 				Assert.Contains("Cappuccino e cornetto a 3 euro", popups.Screen); // on the first screen, printed once the app is quiet
 				popups.Shows("tap Chiudi", "Spritz a 4 euro");
-				popups.Do("tap Chiudi");
+				popups.Shows("tap Apri", "== "); // a promo without a link opens nothing
 				Assert.DoesNotContain("popup", popups.Screen);
 			}
 
