@@ -71,6 +71,11 @@ namespace Prometheus.Tests
 			run.Relaunch("{\"type\":\"go_to_lottery\",\"title_it\":\"Lotteria\",\"message_it\":\"Si gioca\"}");
 			Until(run, "Hai Giocato il Numero: 7");
 			Assert.DoesNotContain("button: Gioca", run.Screen);
+			// with no draw running the page shows the server's error and takes input again
+			lock (run.State) run.State.Lotteria = null;
+			run.Shows(Site + "/lottery/", "Nessuna lotteria in corso");
+			run.Do("tap Chiudi");
+			Assert.DoesNotContain("loading:", run.Screen);
 		}
 
 		[Fact]
