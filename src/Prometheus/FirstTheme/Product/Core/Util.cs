@@ -4,7 +4,7 @@ using Valsaria.Utils;
 namespace Prometheus.FirstTheme.Product.Core
 {
     /// <summary>
-    /// Shorthands for the app-wide helpers in Prometheus.7.cs.
+    /// Shorthands for the app-wide helpers in Prometheus.AlertsAndLoading.cs.
     /// </summary>
     public static class Util
     {
