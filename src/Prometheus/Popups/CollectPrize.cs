@@ -62,11 +62,11 @@ namespace Prometheus.Popups
 
             List<Xamarin.Forms.Button> Buttons = new List<Xamarin.Forms.Button>();
 
-            Xamarin.Forms.Button buttonCart = new Xamarin.Forms.Button();
-            buttonCart.Text = "Ritira il Premio";   
-            buttonCart.BackgroundColor = Color.FromHex("#32a852");
-            buttonCart.TextColor = Color.FromHex("#ffffff");
-            buttonCart.Clicked += (sender, e) => 
+            Xamarin.Forms.Button buttonCollect = new Xamarin.Forms.Button();
+            buttonCollect.Text = "Ritira il Premio";   
+            buttonCollect.BackgroundColor = Color.FromHex("#32a852");
+            buttonCollect.TextColor = Color.FromHex("#ffffff");
+            buttonCollect.Clicked += (sender, e) => 
             {
                 // In this view the quantity is text, so it is parsed here; for example "3" with
                 // Quanti 5 is sent, "7" shows the maximum 5, and "abc" or "0" asks for a quantity.
@@ -79,7 +79,7 @@ namespace Prometheus.Popups
                         if (qta <= Quanti) {
                             // The raw text, not the parsed number, is sent to the server, so a
                             // value like " 3" is passed on exactly as typed.
-                            AddCart(IdPremio, Premio, quanti);
+                            RedeemPrize(IdPremio, Premio, quanti);
                         } else {
                             Prometheus.DisplayAlert(global::Prometheus.Resources.Strings.Get("Attention"), "La Quantità massima che puoi ritirare è " + Quanti, "OK", AlertKind.Error);
                         }
@@ -92,7 +92,7 @@ namespace Prometheus.Popups
                     Prometheus.DisplayAlert(global::Prometheus.Resources.Strings.Get("Attention"), "Specifica la Quantità", "OK", AlertKind.Error);
                 }
             };
-            Buttons.Add(buttonCart);
+            Buttons.Add(buttonCollect);
 
 
             Xamarin.Forms.Button buttonAnnulla = new Xamarin.Forms.Button();
@@ -113,10 +113,10 @@ namespace Prometheus.Popups
         }
 
         /// <summary>
-        /// Despite its name this redeems a prize; it does not touch the cart. The parameters hide
-        /// the properties of the same names.
+        /// Redeems a prize; it does not touch the cart. The parameters hide the properties of the
+        /// same names.
         /// </summary>
-        public async void AddCart(String IdPremio, String Premio, String qta)
+        public async void RedeemPrize(String IdPremio, String Premio, String qta)
         {
             Prometheus.AppIsLoading = true;
             var model = new HttpHelper();
