@@ -44,30 +44,29 @@ namespace Prometheus.Popups
             var theme = Configs.CurrentTheme;
 
             List<global::Prometheus.FirstTheme.Popups.MyBorderedButton> Buttons = new List<global::Prometheus.FirstTheme.Popups.MyBorderedButton>();
-            global::Prometheus.FirstTheme.Popups.MyBorderedButton buttonCart = new global::Prometheus.FirstTheme.Popups.MyBorderedButton();
-            buttonCart.Text = "Invia";
-            buttonCart.Clicked += (sender, e) =>
+            global::Prometheus.FirstTheme.Popups.MyBorderedButton buttonSend = new global::Prometheus.FirstTheme.Popups.MyBorderedButton();
+            buttonSend.Text = "Invia";
+            buttonSend.Clicked += (sender, e) =>
             {
                 string codice = ((global::Prometheus.FirstTheme.Popups.ConfirmRegPopup) PopUpReturned).Code;
                 if (!String.IsNullOrWhiteSpace(codice)) {
-                    SendRating(codice);
+                    ValidateCode(codice);
                 }
                 else
                 {
                     Prometheus.DisplayAlert(global::Prometheus.Resources.Strings.Get("Attention"), "Specifica un codice", "OK", AlertKind.Error);
                 }
             };
-            Buttons.Add(buttonCart);
+            Buttons.Add(buttonSend);
 
-            global::Prometheus.FirstTheme.Popups.MyBorderedButton buttonAnnulla = new global::Prometheus.FirstTheme.Popups.MyBorderedButton();
-            // Despite the variable name, this button resends the code; this dialog has no cancel
-            // button.
-            buttonAnnulla.Text = "Reinvia Codice";
-            buttonAnnulla.Clicked += (sender, e) =>
+            global::Prometheus.FirstTheme.Popups.MyBorderedButton buttonResend = new global::Prometheus.FirstTheme.Popups.MyBorderedButton();
+            // This button resends the code; this dialog has no cancel button.
+            buttonResend.Text = "Reinvia Codice";
+            buttonResend.Clicked += (sender, e) =>
             {
                 SendCode();
             };
-            Buttons.Add(buttonAnnulla);
+            Buttons.Add(buttonResend);
 
             PopUpReturned = new global::Prometheus.FirstTheme.Popups.ConfirmRegPopup(Buttons, Email);
             return PopUpReturned;
@@ -121,9 +120,9 @@ namespace Prometheus.Popups
         }
 
         /// <summary>
-        /// Validates the emailed code; the name says rating, but only the code check is done.
+        /// Validates the emailed code.
         /// </summary>
-        public async void SendRating(string Code)
+        public async void ValidateCode(string Code)
         {
             try
             {
