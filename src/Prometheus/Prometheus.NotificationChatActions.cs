@@ -57,14 +57,14 @@ namespace Prometheus
         /// processa la notifica e apre popup a richiamare la chiamata
         /// </summary>
         /// <param name="UserInfo"></param>
-        /// <param name="ckk"></param>
+        /// <param name="app"></param>
         /// <param name="title2"></param>
         /// <param name="message2"></param>
         /// <param name="id_utente"></param>
         /// <param name="device"></param>
         /// <param name="call_id_cancel"></param>
         /// <returns></returns>
-        private async void CallinCancel(Dictionary<string, string> UserInfo, Prometheus ckk, string title2, string message2, string id_utente, string device, string call_id_cancel)
+        private async void CallinCancel(Dictionary<string, string> UserInfo, Prometheus app, string title2, string message2, string id_utente, string device, string call_id_cancel)
         {
             // This is async void, so anything thrown here would escape to the synchronization
             // context; the catch keeps a failed popup or navigation from ending the process.
@@ -72,9 +72,9 @@ namespace Prometheus
             {
                 // Any text popup still open is closed first, so it does not stay stacked under the
                 // call-back alert.
-                if(ckk.callTxtPopup != null && ckk.callTxtPopup.Opened)
+                if(app.callTxtPopup != null && app.callTxtPopup.Opened)
                 {
-                    CloseTxtAlert(ckk.callTxtPopup);
+                    CloseTxtAlert(app.callTxtPopup);
                 }
 
                 // Same id as last time means this call was already offered; a new id is stored
@@ -131,17 +131,17 @@ namespace Prometheus
         /// processa la nofifica della chat community - utenti e apre la schermata della chat
         /// </summary>
         /// <param name="UserInfo"></param>
-        /// <param name="ckk"></param>
+        /// <param name="app"></param>
         /// <param name="idChatCommunity"></param>
         /// <param name="nomeVisualizzatoCommunity"></param>
-        private async void CommunityUtentePushMessageActions(Dictionary<string, string> UserInfo, Prometheus ckk,
+        private async void CommunityUtentePushMessageActions(Dictionary<string, string> UserInfo, Prometheus app,
             string idChatCommunity, string nomeVisualizzatoCommunity)
         {
             // The list is refreshed right away, before the alert, so new messages show even if the
             // user declines.
-            if (ckk.PageOnScreen is CommunityPrivateChatList)
+            if (app.PageOnScreen is CommunityPrivateChatList)
             {
-                ((CommunityPrivateChatList)ckk.PageOnScreen).Refresh();
+                ((CommunityPrivateChatList)app.PageOnScreen).Refresh();
                 CurrentApplicationStatus = AppStatus.Active;
                 AppStatusWhenPush = AppStatus.Active;
             }
@@ -158,7 +158,7 @@ namespace Prometheus
             if (alert)
             {
                 //se l'utente aveva aperto la chat  - lo faccio ritornare indietro
-                if (ckk.PageOnScreen is IChatPage)
+                if (app.PageOnScreen is IChatPage)
                 {
                     // An open chat is popped first, so the new chat is not pushed on top of a
                     // different conversation.
@@ -180,21 +180,21 @@ namespace Prometheus
         /// apre la chat wd utente da azienda nonstro staff
         /// </summary>
         /// <param name="UserInfo"></param>
-        /// <param name="ckk"></param>
+        /// <param name="app"></param>
         /// <param name="idAttivita"></param>
         /// <param name="senderName"></param>
         /// <param name="idIscritto"></param>
         /// <param name="sessioneIscritto"></param>
         /// <param name="assegnabile"></param>
         private async void UtenteNostroStaffPushMessageActions(
-            Dictionary<string, string> UserInfo, Prometheus ckk,
+            Dictionary<string, string> UserInfo, Prometheus app,
             string idAttivita, string senderName, string idIscritto, string sessioneIscritto, List<Utente> assegnabile)
         {
             // The list is updated before the alert, so it reflects the push even if the user
             // closes the alert.
-            if (ckk.PageOnScreen is BraviroChatList)
+            if (app.PageOnScreen is BraviroChatList)
             {
-                ((BraviroChatList)ckk.PageOnScreen).UpdateMessageList();
+                ((BraviroChatList)app.PageOnScreen).UpdateMessageList();
                 CurrentApplicationStatus = AppStatus.Active;
                 AppStatusWhenPush = AppStatus.Active;
             }
@@ -210,7 +210,7 @@ namespace Prometheus
             if (alert)
             {
                 //se l'utente aveva aperto la chat  - lo faccio ritornare indietro
-                if (ckk.PageOnScreen is IChatPage)
+                if (app.PageOnScreen is IChatPage)
                 {
                     Navigation.ControllerPage.PopBack(true);
                 }
@@ -239,19 +239,19 @@ namespace Prometheus
         /// apre la chat admin staff-staff wd v2
         /// </summary>
         /// <param name="UserInfo"></param>
-        /// <param name="ckk"></param>
+        /// <param name="app"></param>
         /// <param name="idChat"></param>
         /// <param name="idAttivitaChat"></param>
         /// <param name="nomeVisualizzato"></param>
         /// <param name="users"></param>
-        private async void AdminPushMessageActions(Dictionary<string, string> UserInfo, Prometheus ckk,
+        private async void AdminPushMessageActions(Dictionary<string, string> UserInfo, Prometheus app,
             string idChat, string idAttivitaChat, string nomeVisualizzato, List<Utente> users)
         {
             // The admin chat list is updated before asking, so it stays current whatever the user
             // answers.
-            if (ckk.PageOnScreen is BraviroAdminChatList)
+            if (app.PageOnScreen is BraviroAdminChatList)
             {
-                ((BraviroAdminChatList)ckk.PageOnScreen).UpdateMessageList();
+                ((BraviroAdminChatList)app.PageOnScreen).UpdateMessageList();
                 CurrentApplicationStatus = AppStatus.Active;
                 AppStatusWhenPush = AppStatus.Active;
             }
@@ -267,7 +267,7 @@ namespace Prometheus
             if (alert)
             {
                 //se l'utente aveva aperto la chat  - lo faccio ritornare indietro
-                if (ckk.PageOnScreen is IChatPage)
+                if (app.PageOnScreen is IChatPage)
                 {
                     Navigation.ControllerPage.PopBack(true);
                 }
@@ -294,10 +294,10 @@ namespace Prometheus
         /// apertura di un cliente scheda in admin
         /// </summary>
         /// <param name="UserInfo"></param>
-        /// <param name="ckk"></param>
+        /// <param name="app"></param>
         /// <param name="id_iscritto"></param>
         /// <param name="admin_activity_id"></param>
-        private async void CustomerOpen(Dictionary<string, string> UserInfo, Prometheus ckk, string id_iscritto, string admin_activity_id)
+        private async void CustomerOpen(Dictionary<string, string> UserInfo, Prometheus app, string id_iscritto, string admin_activity_id)
         {
             // Throws when title_it or message_it is missing from the payload.
             string title2 = UserInfo["title_it"];
@@ -340,9 +340,9 @@ namespace Prometheus
         /// apertura di una pagina in admin
         /// </summary>
         /// <param name="UserInfo"></param>
-        /// <param name="ckk"></param>
+        /// <param name="app"></param>
         /// <param name="detailPage"></param>
-        private async void OpenDetailPage(Dictionary<string, string> UserInfo, Prometheus ckk, Page detailPage)
+        private async void OpenDetailPage(Dictionary<string, string> UserInfo, Prometheus app, Page detailPage)
         {
             // Throws when title_it or message_it is missing; detailPage is built by the caller
             // whether or not the user confirms.
@@ -355,7 +355,7 @@ namespace Prometheus
 
             if (alert)
             {
-                if (ckk.PageOnScreen is IChatPage)
+                if (app.PageOnScreen is IChatPage)
                 {
                     Navigation.ControllerPage.PopBack(true);
                 }
@@ -380,9 +380,9 @@ namespace Prometheus
         /// apertura wd presenze in hrview
         /// </summary>
         /// <param name="UserInfo"></param>
-        /// <param name="ckk"></param>
+        /// <param name="app"></param>
         /// <param name="detailPagePresenza"></param>
-        private async void OpenDetailPagePresenza(Dictionary<string, string> UserInfo, Prometheus ckk, Page detailPagePresenza)
+        private async void OpenDetailPagePresenza(Dictionary<string, string> UserInfo, Prometheus app, Page detailPagePresenza)
         {
 
             // Throws when title_it or message_it is missing from the payload.
@@ -395,7 +395,7 @@ namespace Prometheus
 
             if (alert)
             {
-                if (ckk.PageOnScreen is IChatPage)
+                if (app.PageOnScreen is IChatPage)
                 {
                     Navigation.ControllerPage.PopBack(true);
                 }
