@@ -51,7 +51,7 @@ namespace Prometheus.Droid
             }
         }
 
-        private void mnk(object sender, System.EventArgs ev)
+        private void OnPropertiesChanged(object sender, System.EventArgs ev)
         {
             UpdateView();
         }
