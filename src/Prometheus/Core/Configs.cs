@@ -2096,11 +2096,11 @@ namespace Prometheus.Core
                 {
                     Prometheus.IsDisplayingFormsAlert = false;
 					// Declining while the Landing page is on screen sends the user to
-					// GoProfessionisti2 instead of continuing the prompt chain.
+					// GoProfessionisti instead of continuing the prompt chain.
 					var page = Prometheus.GetPageOnScreen();
 					if (page is global::Prometheus.Rentato.Landing)
 					{
-						((global::Prometheus.Rentato.Landing)page).GoProfessionisti2();
+						((global::Prometheus.Rentato.Landing)page).GoProfessionisti();
 					}
 					else
 					{

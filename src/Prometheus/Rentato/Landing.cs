@@ -12,7 +12,7 @@ namespace Prometheus.Rentato
         /// <summary>
         /// Switches the customer type to professional and opens its page, as the menu's Renta switch does.
         /// </summary>
-        public void GoProfessionisti2()
+        public void GoProfessionisti()
         {
             global::Prometheus.Core.Configs.TipoCliente = "1";
             global::Prometheus.Core.Configs.AsyncInitialize(new Dictionary<string, string>());
