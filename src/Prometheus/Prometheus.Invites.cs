@@ -259,19 +259,15 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				code
 			}
 		});
-		HttpHelper httpHelper = helper;
 		// The lambda captures code, so the handler knows which invite the response belongs to.
-		EventHandler value = (object sender, EventArgs args) => CorrectInvite(code, sender, args);
-		httpHelper.OnResult = (EventHandler)Delegate.Combine(httpHelper.OnResult, value);
-		HttpHelper httpHelper2 = helper;
-		EventHandler<Exception> value2 = delegate(object sender, Exception e)
+		helper.OnResult += (object sender, EventArgs args) => CorrectInvite(code, sender, args);
+		helper.OnError += delegate(object sender, Exception e)
 		{
 			// Every error path clears the loading flag before showing the message. Otherwise the
 			// spinner would stay up.
 			AppIsLoading = false;
 			DisplayUnknownError(e);
 		};
-		httpHelper2.OnError = (EventHandler<Exception>)Delegate.Combine(httpHelper2.OnError, value2);
 	}
 
 	public static void Invite(string code)
@@ -301,11 +297,10 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				"1"
 			}
 		});
-		HttpHelper httpHelper = helper;
-		EventHandler value = async delegate(object _, EventArgs e)
+		helper.OnResult += async delegate(object _, EventArgs e)
 		{
 			AppIsLoading = false;
-			HttpHelperEventArgs<InviteUserHttpResponse> args = (HttpHelperEventArgs<InviteUserHttpResponse>)(object)e;
+			HttpHelperEventArgs<InviteUserHttpResponse> args = (HttpHelperEventArgs<InviteUserHttpResponse>)e;
 			InviteUserHttpResponse response = args.response;
 			if (response.Success == 1)
 			{
@@ -321,14 +316,11 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				await DisplayError(response.Error);
 			}
 		};
-		httpHelper.OnResult = (EventHandler)Delegate.Combine(httpHelper.OnResult, value);
-		HttpHelper httpHelper2 = helper;
-		EventHandler<Exception> value2 = delegate(object sender, Exception e)
+		helper.OnError += delegate(object sender, Exception e)
 		{
 			AppIsLoading = false;
 			DisplayUnknownError(e);
 		};
-		httpHelper2.OnError = (EventHandler<Exception>)Delegate.Combine(httpHelper2.OnError, value2);
 	}
 
 	/// <summary>
@@ -356,11 +348,10 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				code
 			}
 		});
-		HttpHelper httpHelper = helper;
-		EventHandler value = async delegate(object _, EventArgs e)
+		helper.OnResult += async delegate(object _, EventArgs e)
 		{
 			AppIsLoading = false;
-			HttpHelperEventArgs<VerifyLinkHttpResponse> args = (HttpHelperEventArgs<VerifyLinkHttpResponse>)(object)e;
+			HttpHelperEventArgs<VerifyLinkHttpResponse> args = (HttpHelperEventArgs<VerifyLinkHttpResponse>)e;
 			VerifyLinkHttpResponse response = args.response;
 			if (response.Success == 1)
 			{
@@ -386,14 +377,11 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				await DisplayError(response.Error);
 			}
 		};
-		httpHelper.OnResult = (EventHandler)Delegate.Combine(httpHelper.OnResult, value);
-		HttpHelper httpHelper2 = helper;
-		EventHandler<Exception> value2 = delegate(object sender, Exception e)
+		helper.OnError += delegate(object sender, Exception e)
 		{
 			AppIsLoading = false;
 			DisplayUnknownError(e);
 		};
-		httpHelper2.OnError = (EventHandler<Exception>)Delegate.Combine(httpHelper2.OnError, value2);
 	}
 
 	public static void ActivateCoupon(string code)
@@ -417,11 +405,10 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				code
 			}
 		});
-		HttpHelper httpHelper = helper;
-		EventHandler value = async delegate(object _, EventArgs e)
+		helper.OnResult += async delegate(object _, EventArgs e)
 		{
 			AppIsLoading = false;
-			HttpHelperEventArgs<VerifyLinkHttpResponse> args = (HttpHelperEventArgs<VerifyLinkHttpResponse>)(object)e;
+			HttpHelperEventArgs<VerifyLinkHttpResponse> args = (HttpHelperEventArgs<VerifyLinkHttpResponse>)e;
 			VerifyLinkHttpResponse response = args.response;
 			if (response.Success == 1)
 			{
@@ -435,14 +422,11 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				await DisplayError(response.Error);
 			}
 		};
-		httpHelper.OnResult = (EventHandler)Delegate.Combine(httpHelper.OnResult, value);
-		HttpHelper httpHelper2 = helper;
-		EventHandler<Exception> value2 = delegate(object sender, Exception e)
+		helper.OnError += delegate(object sender, Exception e)
 		{
 			AppIsLoading = false;
 			DisplayUnknownError(e);
 		};
-		httpHelper2.OnError = (EventHandler<Exception>)Delegate.Combine(httpHelper2.OnError, value2);
 	}
 
 	/// <summary>
@@ -707,11 +691,10 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				id_table
 			}
 		});
-		HttpHelper httpHelper = helper;
-		EventHandler value = async delegate(object _, EventArgs e)
+		helper.OnResult += async delegate(object _, EventArgs e)
 		{
 			AppIsLoading = false;
-			HttpHelperEventArgs<UserTavoliHttpResponse> args = (HttpHelperEventArgs<UserTavoliHttpResponse>)(object)e;
+			HttpHelperEventArgs<UserTavoliHttpResponse> args = (HttpHelperEventArgs<UserTavoliHttpResponse>)e;
 			UserTavoliHttpResponse response = args.response;
 			if (response.Success == 1)
 			{
@@ -740,13 +723,10 @@ public partial class Prometheus : Application, ILogoutManager, IPopupHelper, Web
 				await DisplayAlert(Valsaria.Resources.Strings.Get("Error"), response.Error, "Ok", AlertKind.Error);
 			}
 		};
-		httpHelper.OnResult = (EventHandler)Delegate.Combine(httpHelper.OnResult, value);
-		HttpHelper httpHelper2 = helper;
-		EventHandler<Exception> value2 = delegate(object sender, Exception e)
+		helper.OnError += delegate(object sender, Exception e)
 		{
 			AppIsLoading = false;
 			DisplayUnknownError(e);
 		};
-		httpHelper2.OnError = (EventHandler<Exception>)Delegate.Combine(httpHelper2.OnError, value2);
 	}
 }
