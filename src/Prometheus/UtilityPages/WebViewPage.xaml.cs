@@ -69,10 +69,10 @@ namespace Prometheus.UtilityPages {
 			IsSilentlyLoading = showLoader;
 			// The toolbar starts hidden. Without a keyboard service it never becomes visible.
 			toolBar.IsVisible = false;
-			// Combine adds this handler and keeps any already attached.
-			webView.CurrentChanged = (EventHandler)System.Delegate.Combine(webView.CurrentChanged, new EventHandler(delegate(object s, EventArgs args) {
+			// += adds this handler and keeps any already attached.
+			webView.CurrentChanged += delegate(object s, EventArgs args) {
 				CurrentUrlChanged2?.Invoke(s, new EventArgs());
-			}));
+			};
 			IKeyboardService keyboardService = DependencyService.Get<IKeyboardService>();
 			if(keyboardService != null) {
 				keyboardService.KeyboardIsShown += delegate {
