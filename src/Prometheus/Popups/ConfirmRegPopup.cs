@@ -127,9 +127,8 @@ namespace Prometheus.Popups
             try
             {
                 Dictionary<string, string> query_params = new Dictionary<string, string>();
-                // Casting to object before ToString does not change the text sent; the code is
-                // always non-blank here, because the click handler checks it first.
-                query_params["code"] = ((object) Code).ToString();
+                // The code is always non-blank here, because the click handler checks it first.
+                query_params["code"] = Code;
                 query_params["action"] = "validate_code";
                 
                 Prometheus.AppIsLoading = true;
