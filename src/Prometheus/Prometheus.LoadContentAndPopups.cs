@@ -304,8 +304,7 @@ namespace Prometheus
             if (parts.Length > 0)
             {
                 string token = parts[parts.Length-1];
-                string clear_token = token.Replace("/", "");
-                return clear_token;
+                return token.Replace("/", "");
             }
             return null;
         }

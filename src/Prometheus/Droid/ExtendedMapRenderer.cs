@@ -140,8 +140,7 @@ namespace Prometheus.Droid
     public int ZoomLevelInt()
     {
       // Truncates toward zero, so zoom 13.9 reports 13.
-      var _ZoomLevelInt_NewValue = (int)map.CameraPosition.Zoom;
-      return _ZoomLevelInt_NewValue;
+      return (int)map.CameraPosition.Zoom;
     }
 
     public void ZoomLevelCheckIfChanged()

@@ -337,13 +337,11 @@ namespace Prometheus.Core.Entities
             {
                 try
                 {
-                    var parsed = DateTime.Parse(data_consegna);
-                    return parsed;
+                    return DateTime.Parse(data_consegna);
                 }
                 catch (Exception)
                 {
-                    var now = DateTime.Today;
-                    return now;
+                    return DateTime.Today;
                 }
             }
         }

@@ -259,9 +259,7 @@ namespace Valsaria.UI.Pages
 			// Dismissing the popup removes this popup page and ends isShowingPopup; the handler is
 			// appended so any earlier OnDismiss handlers still run.
 			popupToShow.OnDismiss += (sender, args) => { isShowingPopup = false; PopupNavigation.RemovePageAsync(ppPage); };
-			Task a = PopupNavigation.PushAsync(ppPage);
-
-			return a;
+			return PopupNavigation.PushAsync(ppPage);
 		}
 		#endregion ShowPopup
 

@@ -63,8 +63,7 @@ namespace Prometheus.FirstTheme.User.Core
         /// </summary>
         public bool IsValueValid()
         {
-            var accepted = CommunityAccepted;
-            return accepted;
+            return CommunityAccepted;
         }
 
         /// <summary>
