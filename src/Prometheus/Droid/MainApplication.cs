@@ -92,7 +92,7 @@ namespace Prometheus.Droid
 
             // Channels are required from API 26. Creating a channel whose id already exists only
             // updates its name and description, so this call is repeated on every notification.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 Java.Lang.String name = new Java.Lang.String(channelName);
 
@@ -129,7 +129,7 @@ namespace Prometheus.Droid
 
             PendingIntent pendingIntent = PendingIntent.GetActivity(this, pendingIntentId++, resultIntent, PendingIntentFlags.OneShot);
 
-            Android.App.Notification.Builder builder = ((int)Build.VERSION.SdkInt >= 26 ? new Android.App.Notification.Builder(this, channelId) : new Android.App.Notification.Builder(this))
+            Android.App.Notification.Builder builder = (Build.VERSION.SdkInt >= BuildVersionCodes.O ? new Android.App.Notification.Builder(this, channelId) : new Android.App.Notification.Builder(this))
                         .SetAutoCancel(true)
                         .SetContentIntent(pendingIntent)
                         .SetContentTitle(title)
@@ -141,7 +141,7 @@ namespace Prometheus.Droid
             NotificationManager manager = GetSystemService(Android.Content.Context.NotificationService) as NotificationManager;
             // From API 26 the notification is posted on the default channel, created here too
             // in case the other overload has not run yet.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 manager.CreateNotificationChannel(new NotificationChannel(channelId, new Java.Lang.String(channelName), NotificationImportance.Default) { Description = channelDescription });
 
             MD5 md5 = MD5.Create();

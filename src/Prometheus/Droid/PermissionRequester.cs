@@ -16,7 +16,7 @@ namespace Prometheus.Droid
         {
             // Runtime permissions exist from API 23. Below that they are granted at install, so
             // the location service is started straight away.
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 Permission permissionStatusFile = MainActivity.Instance.CheckSelfPermission(Android.Manifest.Permission.ReadExternalStorage);
                 Permission permissionStatusFileWrite = MainActivity.Instance.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage);
