@@ -54,9 +54,9 @@ namespace Valsaria.Droid.Renderers
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            // These property names are literal strings, so renaming the properties on EntryExt
-            // stops these updates without any error.
-            if (e.PropertyName == "ReturnKeyType")
+            // The property names are EntryExt's constants, the ones its bindable properties are
+            // registered with.
+            if (e.PropertyName == EntryExt.ReturnKeyPropertyName)
             {
                 var entryExt = sender as EntryExt;
                 if (entryExt == null)
@@ -72,7 +72,7 @@ namespace Valsaria.Droid.Renderers
                 };
                 Control.EditorAction += _editorActionHandler;
             }
-            if (e.PropertyName == "ClearBackGround")
+            if (e.PropertyName == EntryExt.ClearBackGroundPropertyName)
             {
                 var entryExt = sender as EntryExt;
                 if (entryExt == null)
