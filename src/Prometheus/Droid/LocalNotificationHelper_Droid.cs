@@ -15,8 +15,6 @@ namespace Prometheus.Droid
         /// </summary>
         public static MainApplication MainApplication;
 
-        private const string ScheduledChannelId = "scheduled_notifications";
-
         public bool DeleteScheduled(string deviceId)
         {
             return MainActivity.DeleteScheduledNotification(deviceId);
@@ -44,17 +42,9 @@ namespace Prometheus.Droid
         private Android.App.Notification GetNotification(String title, String content)
         {
             // Built from MainActivity.Instance, so that activity must exist when scheduling.
-            Android.App.Notification.Builder builder;
-            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
-            {
-                Android.App.NotificationManager manager = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.App.Application.NotificationService);
-                manager.CreateNotificationChannel(new Android.App.NotificationChannel(ScheduledChannelId, new Java.Lang.String("Scheduled notifications"), Android.App.NotificationImportance.Default));
-                builder = new Android.App.Notification.Builder(MainActivity.Instance, ScheduledChannelId);
-            }
-            else
-            {
-                builder = new Android.App.Notification.Builder(MainActivity.Instance);
-            }
+            // From API 26 it is posted on the app's default channel.
+            MainApplication.CreateDefaultChannel((Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.App.Application.NotificationService));
+            Android.App.Notification.Builder builder = Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O ? new Android.App.Notification.Builder(MainActivity.Instance, MainApplication.channelId) : new Android.App.Notification.Builder(MainActivity.Instance);
             builder.SetContentTitle(title);
             builder.SetContentText(content);
             // Auto-cancel removes the notification once it is tapped.

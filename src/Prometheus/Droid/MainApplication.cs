@@ -64,7 +64,7 @@ namespace Prometheus.Droid
         /// </summary>
         private int pendingIntentId = 0;
 
-        const string channelId = "default";
+        internal const string channelId = "default";
         const string channelName = "Default";
         NotificationManager manager;
         const string channelDescription = "The default channel for local notifications.";
@@ -90,8 +90,20 @@ namespace Prometheus.Droid
 
             manager = (NotificationManager)Android.App.Application.Context.GetSystemService(Android.App.Application.NotificationService);
 
-            // Channels are required from API 26. Creating a channel whose id already exists only
-            // updates its name and description, so this call is repeated on every notification.
+            CreateDefaultChannel(manager);
+
+            Android.Util.Log.Debug("notification", "Notify MainApplication ShowLocalNotification(2)");
+            // messageId increases each time, so no notification from this method replaces an
+            // earlier one.
+            manager.Notify(messageId++, notification);
+        }
+
+        /// <summary>
+        /// Channels are required from API 26. Creating a channel whose id already exists only
+        /// updates its name and description, so this call is repeated on every notification.
+        /// </summary>
+        internal static void CreateDefaultChannel(NotificationManager manager)
+        {
             if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 Java.Lang.String name = new Java.Lang.String(channelName);
@@ -105,11 +117,6 @@ namespace Prometheus.Droid
 
                 manager.CreateNotificationChannel(channel);
             }
-
-            Android.Util.Log.Debug("notification", "Notify MainApplication ShowLocalNotification(2)");
-            // messageId increases each time, so no notification from this method replaces an
-            // earlier one.
-            manager.Notify(messageId++, notification);
         }
 
         List<string> shownLocalNotifications = new List<string>();
@@ -139,10 +146,7 @@ namespace Prometheus.Droid
             Android.App.Notification notification = builder.Build();
 
             NotificationManager manager = GetSystemService(Android.Content.Context.NotificationService) as NotificationManager;
-            // From API 26 the notification is posted on the default channel, created here too
-            // in case the other overload has not run yet.
-            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
-                manager.CreateNotificationChannel(new NotificationChannel(channelId, new Java.Lang.String(channelName), NotificationImportance.Default) { Description = channelDescription });
+            CreateDefaultChannel(manager);
 
             MD5 md5 = MD5.Create();
             byte[] hashBytes = md5.ComputeHash(Encoding.UTF8.GetBytes(idNotification));
