@@ -728,7 +728,6 @@ namespace Prometheus.FirstTheme.Product
             }
         }
 
-        private bool checkPassed { get; set; }
         private int indiceField { get; set; }
 
         /// <summary>
@@ -739,7 +738,6 @@ namespace Prometheus.FirstTheme.Product
         {
             if (FormListView.CheckFields())
             {
-                checkPassed = true;
                 IsLoading = true;
 
                 SendOrder();

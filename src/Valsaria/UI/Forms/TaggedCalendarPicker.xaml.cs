@@ -57,14 +57,12 @@ namespace Valsaria.UI.Forms
 
 
 		public EventHandler? ShowCalendar { get; set; }
-		private bool _IsEnabled { get; set; }
 
 		public bool IsEnabled
 		{
 			get => base.IsEnabled;
 			set
 			{
-				_IsEnabled = value;
 				base.IsEnabled = value;
 				if (value == true)
 					TappableArea.BackgroundColor = Color.White;
