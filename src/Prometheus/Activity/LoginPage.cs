@@ -332,9 +332,10 @@ namespace Prometheus.Activity
 
                         if (ok)
                         {
-                            MenuPage.ShowAdminActivities = true;
                             var admin = new AdminPage();
                             ControllerPage.PushNewRootPage(admin);
+                            // Set after the push, which clears it.
+                            MenuPage.ShowAdminActivities = true;
 
                         }
                         else
@@ -538,9 +539,10 @@ namespace Prometheus.Activity
                             }
                             if (ok)
                             {
-                                MenuPage.ShowAdminActivities = true;
                                 var admin = new AdminPage();
                                 ControllerPage.PushNewRootPage(admin);
+                                // Set after the push, which clears it.
+                                MenuPage.ShowAdminActivities = true;
                             }
                             else
                             {
@@ -677,8 +679,8 @@ namespace Prometheus.Activity
         }
 
         /// <summary>
-        /// Sends the social profile to the server and applies the returned session, then completes
-        /// the login through CompleteSocialLogin.
+        /// Sends the social profile to the server and applies the returned session, then offers the
+        /// admin panel or the community and checks the missing fields.
         /// </summary>
         public async void SocialLoginWithSKD(LoginKind loginKind, UserFB loggedUser, BaseContentPage lgPage)
         {
@@ -807,9 +809,10 @@ namespace Prometheus.Activity
                         }
                         if (ok)
                         {
-                            MenuPage.ShowAdminActivities = true;
                             var admin = new AdminPage();
                             ControllerPage.PushNewRootPage(admin);
+                            // Set after the push, which clears it.
+                            MenuPage.ShowAdminActivities = true;
                         }
                         else
                         {
@@ -840,12 +843,6 @@ namespace Prometheus.Activity
                                 ControllerPage.ReturnToRootPage();
                             }
                         }
-
-
-                        // The stored token is sent on to the regular login endpoint together with
-                        // any referral codes. This runs after the admin/community navigation has
-                        // already been chosen.
-                        this.CompleteSocialLogin(Configs.Token, lgPage);
 
                     }
 
