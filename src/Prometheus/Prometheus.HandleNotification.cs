@@ -53,10 +53,10 @@ public partial class Prometheus
         PageOnScreen = GetPageOnScreen();
         this.UserInfo = UserInfo;
 
-        // During an admin video call every push is dropped, and the status is not set to
-        // ProcessingPush. The "new_call" branch below handles a live admin call only because, once
-        // that call ends, it is no longer blocked here.
-        if (AgoraConsts.VideoCallType == Videocall.VideoCallType.Admin && AgoraConsts.VideoCallInProgress)
+        // During an admin video call every push but "new_call" is dropped, and the status is not
+        // set to ProcessingPush. The "new_call" branch below closes the live admin call and opens
+        // the new one.
+        if (type != "new_call" && AgoraConsts.VideoCallType == Videocall.VideoCallType.Admin && AgoraConsts.VideoCallInProgress)
         {
             return;
         }
@@ -673,7 +673,7 @@ public partial class Prometheus
                 // The type comparison uses the themed page's runtime type, built from a fresh
                 // MessagesPage. If they match, the list is refreshed and the notification popup
                 // below is still shown.
-                if (PageOnScreen.GetType() == messagesPage.GetType())
+                if (PageOnScreen != null && PageOnScreen.GetType() == messagesPage.GetType())
                 {
                     ((Valsaria.UI.Pages.IRefreshablePage)PageOnScreen).Refresh();
                     CurrentApplicationStatus = AppStatus.Active;

@@ -25,7 +25,7 @@ namespace Prometheus.Tests
 		[Fact]
 		public void AnAdminsLiveIsWatchedAViewerAsksToSpeakIsTakenFromTheQueueAndChatsThenTheLiveEnds()
 		{
-			using var host = Admin();
+			using var host = Admin(s => s.Users[1].DisponibileChiamate = true);
 			using var viewer = new AppRun(host);
 			// no live on air: the room does not open, the live's home page does
 			viewer.Do("tap menu");
@@ -35,6 +35,8 @@ namespace Prometheus.Tests
 			// the on_air push only marks the menu's live row (it blinks): the page stays
 			viewer.Shows("push {\"type\":\"on_air\"}", "Le nostre dirette");
 
+			// the panel opened at login brings the admin's menu
+			host.MenuHeader("GIULIA BIANCHI");
 			host.Shows("tap Trasmetti in Diretta", "Avvia la diretta");
 			host.Shows("tap Avvia la diretta", "Views.LiveVideo", "call: joined diretta_1");
 			host.Waits(s => s.DirettaInCorso?.IdStream == "1" && s.DirettaInCorso.Quality == "480p", "set_stream");
@@ -56,6 +58,15 @@ namespace Prometheus.Tests
 			host.Shows("tap Chiudi", "Views.LiveVideo");
 
 			viewer.LogIn("mario.rossi@example.com", "mario2024");
+			// a call during the live reaches the host, who declines it
+			viewer.MenuHeader("MARIO ROSSI");
+			viewer.Shows("tap Chiamaci", "Stai chiamando Giulia Bianchi");
+			string call;
+			lock (host.State) call = host.State.VideoCalls.Last().Id;
+			host.Shows("push {\"type\":\"new_call\",\"call_id\":\"" + call + "\",\"mode\":\"start\",\"title_it\":\"Videochiamata\",\"message_it\":\"Mario Rossi ti sta chiamando\"}", "Mario Rossi ti sta chiamando");
+			host.Do("tap Rifiuta");
+			viewer.Waits(s => s.VideoCalls.Single(c => c.Id == call).Stato == "annullata", "the busy call hung up");
+			Until(viewer, "MARIO ROSSI");
 			viewer.MenuHeader("MARIO ROSSI");
 			viewer.Shows("tap Diretta", "Views.RoomPage", "Aperitivo in diretta");
 			// the host's pings bring the request and call-to-action buttons
