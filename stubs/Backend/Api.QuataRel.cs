@@ -69,7 +69,7 @@ partial class Api
 			["nome_cohost1"] = c1?.Nome, ["cognome_cohost1"] = c1?.Cognome, ["nome_cohost2"] = c2?.Nome, ["cognome_cohost2"] = c2?.Cognome,
 			["tipo_quatarel"] = tipo, ["backup"] = j.Backup,
 			["cohost1"] = QrCohost(j, j.IdCohost1, j.DataServizio, j.DataServizioFine, j.VotoHost, j.DeactFrom1),
-			["cohost2"] = QrCohost(j, j.IdCohost2, j.DataServizio, j.DataServizioFine, new QuataRelVoto(), j.DeactFrom2, j.SwitchFrom),
+			["cohost2"] = j.IdCohost2 == "0" ? null : QrCohost(j, j.IdCohost2, j.DataServizio, j.DataServizioFine, new QuataRelVoto(), j.DeactFrom2, j.SwitchFrom),
 			["history_cohost1"] = Array(j.Storico.Select(x => (JsonNode)QrCohost(j, x.IdUtente, x.Dal, x.Al, x.VotoHost))),
 			["history_cohost2"] = new JsonArray(),
 			["consegna_chiavi"] = new JsonObject

@@ -70,7 +70,13 @@ namespace Prometheus.Tests
 			laura.Do("tap Seleziona...");
 			laura.Do("tap " + System.DateTime.Now.Day);
 			laura.Do("tap SELEZIONA");
-			laura.Shows("tap Conferma", "COHOST1: Disabilitazione programmata per il " + today);
+			// a later day, chosen once the picker shows one
+			var later = System.DateTime.Now.AddDays(1);
+			laura.Do("tap Data:");
+			if (later.Month != System.DateTime.Now.Month) laura.Do("tap rightArrow1.png");
+			laura.Do("tap " + later.Day);
+			laura.Do("tap SELEZIONA");
+			laura.Shows("tap Conferma", "COHOST1: Disabilitazione programmata per il " + later.ToString("dd/MM/yyyy"));
 			laura.Shows("tap APRI LA CHAT", "(Chat.QuatarelChatPage)");
 			laura.Do("type Chiavi nella cassetta into Nuovo Messaggio");
 			laura.Do("tap sendButton");

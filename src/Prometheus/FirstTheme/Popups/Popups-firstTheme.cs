@@ -204,10 +204,10 @@ namespace Prometheus.FirstTheme.Popups
 
         void ReloadCalendars()
         {
-            // Each call builds a new calendar whose latest selectable day is the current
-            // selection, or unbounded while nothing is selected. The result handler goes back
-            // through SelectedStartingDate, so every pick rebuilds the calendar again.
-            this.CalendarStart = new CalendarPopup(null, null, null, null, minimumValidDate: DateTime.Today, maximumValidDate: SelectedStartingDate);
+            // Each call builds a new calendar that shows the current selection as its selected
+            // day. The result handler goes back through SelectedStartingDate, so every pick
+            // rebuilds the calendar again.
+            this.CalendarStart = new CalendarPopup(null, null, null, null, minimumValidDate: DateTime.Today, dayselected: SelectedStartingDate);
             this.CalendarStart.OnResult += (object s, OnPopupResultEventArgs<DateTime> a) =>
             {
                 DateTime newVal = a.Result;

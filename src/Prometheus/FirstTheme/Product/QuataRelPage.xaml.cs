@@ -198,13 +198,13 @@ namespace Prometheus.FirstTheme.Product
 
             // This mirrors the COHOST1 block for the second co-host.
             DeactCohost2Lbl.IsVisible = true;
-            if (Quatarel.cohost2.deact_from != "0000-00-00" && Quatarel.tipo_quatarel == "COHOST2")
+            if (Quatarel.cohost2 != null && Quatarel.cohost2.deact_from != "0000-00-00" && Quatarel.tipo_quatarel == "COHOST2")
             {
                 string dataString1 = "dd/MM/yyyy";
                 var date_in1 = DateTime.Parse(Quatarel.cohost2.deact_from);
                 DeactCohost2Lbl.Text = "COHOST2: Disabilitazione programmata per il " + date_in1.ToString(dataString1);
             }
-            else if (Quatarel.cohost2.problem_from != "0000-00-00" && Quatarel.tipo_quatarel == "COHOST2")
+            else if (Quatarel.cohost2 != null && Quatarel.cohost2.problem_from != "0000-00-00" && Quatarel.tipo_quatarel == "COHOST2")
             {
                 string dataString1 = "dd/MM/yyyy";
                 var date_in1 = DateTime.Parse(Quatarel.cohost2.problem_from);
