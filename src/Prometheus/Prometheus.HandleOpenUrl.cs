@@ -147,7 +147,7 @@ namespace Prometheus
 
             if (values.Length > 1)
             {
-                string url = values[1];
+                string url = Url.Substring(Url.Length - values[1].Length);
 
                 Device.OpenUri(new Uri(url));
 
@@ -163,7 +163,7 @@ namespace Prometheus
             if (values.Length > 1)
             {
 
-                string url = values[1];
+                string url = Url.Substring(Url.Length - values[1].Length);
 
                 var webview = new WebViewPage("", url, false, false, false)
                 {

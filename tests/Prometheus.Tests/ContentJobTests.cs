@@ -172,13 +172,13 @@ namespace Prometheus.Tests
 			run.Shows("link https://sampleapp.console.example/qr_code/tavolo4", "Prenota un tavolo", "web: https://baraurora.console.example/prenota");
 			run.Shows("link https://sampleapp.console.example/qr_code/nessuno", "Codice QR non valido");
 			run.Do("tap CHIUDI");
-			run.Shows("link https://sampleapp.console.example/open_uri_internal/https://baraurora.console.example/menu", "web: https://baraurora.console.example/menu");
+			run.Shows("link https://sampleapp.console.example/open_uri_internal/https://baraurora.console.example/Menu?Tavolo=A4", "web: https://baraurora.console.example/Menu?Tavolo=A4");
 			// links inside the page go to the dialer, mail and messages
 			run.Shows("web tel:061234567", "» dial 061234567");
 			run.Shows("web mailto:info@baraurora.example.com", "» email info@baraurora.example.com");
 			run.Shows("web sms:3331234567", "» sms 3331234567");
 			run.Shows("web https://baraurora.console.example/contatti", "web: https://baraurora.console.example/contatti");
-			run.Shows("link https://sampleapp.console.example/open_uri/https://baraurora.console.example/eventi", "» open https://baraurora.console.example/eventi (browser)");
+			run.Shows("link https://sampleapp.console.example/open_uri/https://baraurora.console.example/Eventi", "» open https://baraurora.console.example/Eventi (browser)");
 			run.Shows("link https://sampleapp.console.example/call_phone/061234567", "» dial 061234567");
 			lock (run.State)
 				Assert.Equal(new[] { "banner|1", "banner|2", "qr|tavolo4" }, run.State.Impressions.Select(v => v.Substring(0, v.LastIndexOf('|'))));
