@@ -71,8 +71,9 @@ namespace Prometheus.Messages
                         testo_1.Text = response.testo_1.ToUpper();
                         BtnMenuText.Text = response.testo_2;
                         // Takes the first agent's full name as the title for the "chat with all"
-                        // page, so an empty agent list throws here.
-                        Attivita = response.agenti[0].nome_cognome;
+                        // page; with no agents the title stays as it was.
+                        if (response.agenti.Count > 0)
+                            Attivita = response.agenti[0].nome_cognome;
                         // Without menu colours both text and background fall back to white.
                         BtnMenuText.MainColor = Configs.CurrentMenuColors != null ? Configs.CurrentMenuColors.AppMenuHeaderTesto : Color.White;
                         BtnMenuText.BackgroundColor = Configs.CurrentMenuColors != null ? Configs.CurrentMenuColors.AppMenuHeaderSfondo : Color.White;
