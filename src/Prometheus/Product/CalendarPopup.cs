@@ -34,7 +34,7 @@ namespace Prometheus.Product
 				{
 					startFrom = DateTime.Today;
 				}
-				return new global::Prometheus.FirstTheme.Product.CalendarPopup(null, null, null, null,DateTime.Today,null,null);
+				return new global::Prometheus.FirstTheme.Product.CalendarPopup(festivita, null, null, null,startFrom,null,null);
 			}
 			else
 			{
