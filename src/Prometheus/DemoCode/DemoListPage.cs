@@ -71,6 +71,11 @@ namespace Prometheus.DemoCode
                     }
 
                 };
+                helper.OnError += (sender, e) =>
+                {
+                    (DemoList as LoadingPage).IsLoading = false;
+                    Prometheus.DisplayUnknownError(e);
+                };
             }
             catch (Exception e)
             {

@@ -75,12 +75,16 @@ namespace Prometheus.FirstTheme.Product
                     else
                         this.DisplayAlert("Errore", res.ErrorMessage, "Chiudi");
                 };
+                hh.OnError += (sender, e) => {
+                    this.IsLoading = false;
+                    this.DisplayAlert("Ops...","Non riesco a contattare il server, riprova più tardi.","Chiudi");
+                };
 
                
             }catch( Exception ) 
             {
-                // This catches only exceptions thrown while starting the request, not failures
-                // reported later through OnResult.
+                // This catches only exceptions thrown while starting the request; failures
+                // reported later come through OnError.
                 this.IsLoading = false;
                 this.DisplayAlert("Ops...","Non riesco a contattare il server, riprova più tardi.","Chiudi");
 
