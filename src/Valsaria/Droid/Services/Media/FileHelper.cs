@@ -41,14 +41,15 @@ namespace Valsaria.Droid.Services.Media
                 {
                     string id = DocumentsContract.GetDocumentId(uri);
                     List<string> contentUriPrefixesToTry = new List<string>() { "content://downloads/public_downloads", "content://downloads/my_downloads", "content://downloads/all_downloads"};
-                    // Prefixes are tried in order and the first non-null path wins. A query
-                    // failure is logged and the next prefix is tried. If none match, execution
-                    // falls through to the generic content-scheme query further down.
+                    // Prefixes are tried in order and the first non-null path wins. An id that
+                    // is not a number, or a query failure, is logged and the next prefix is tried.
+                    // If none match, execution falls through to the generic content-scheme query
+                    // further down.
                     foreach (string contentUriPrefix in contentUriPrefixesToTry)
                     {
-                       Uri contentUri = ContentUris.WithAppendedId(Uri.Parse(contentUriPrefix), (long)Java.Lang.Long.ValueOf(id));
                        try
                        {
+                            Uri contentUri = ContentUris.WithAppendedId(Uri.Parse(contentUriPrefix), (long)Java.Lang.Long.ValueOf(id));
                             string url = getDataColumn(context, contentUri, null, null);
                             if (url != null)
                                 return url;
