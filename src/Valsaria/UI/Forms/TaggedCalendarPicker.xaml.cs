@@ -119,6 +119,7 @@ namespace Valsaria.UI.Forms
 			}
 			set
 			{
+				var oldValue = Value;
 				if (!string.IsNullOrWhiteSpace(value))
 				{
 					// The placeholder is set to "" before the text, because the Placeholder setter
@@ -135,6 +136,7 @@ namespace Valsaria.UI.Forms
 					// the text and italic grey styling.
 					Placeholder = _initialPlaceholder;
 				}
+				OnValueChanged?.Invoke(this, new OnValueChangedEventArgs() { OldValue = oldValue, NewValue = Value });
 			}
 		}
 
