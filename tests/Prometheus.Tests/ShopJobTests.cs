@@ -70,7 +70,8 @@ namespace Prometheus.Tests
 		public void BookingAsksACodeThenADayOutOfTheOutOnesAndPlacesWithinTheStockIntoTheCart()
 		{
 			var (outDay, day, next) = BookingDays();
-			using var run = new AppRun(s => { s.ShopProducts["7"].GiorniOut = new() { outDay.ToString("yyyy-MM-dd") }; s.ShopProducts["7"].Giacenza = 2; });
+			// (the seed's own tasting booking, on a fixed day, is taken off so that no day's places are already taken)
+			using var run = new AppRun(s => { s.ShopProducts["7"].GiorniOut = new() { outDay.ToString("yyyy-MM-dd") }; s.ShopProducts["7"].Giacenza = 2; s.Orders.ForEach(o => o.Lines.RemoveAll(l => l.IdProdotto == "7")); });
 			run.Shows("link https://sampleapp.console.example/order/7", "Degustazione di vini", "codice di prenotazione");
 			// no code: a new booking
 			run.Shows("tap continua", "Data | Seleziona...", "SCEGLI UN OPERATORE");
