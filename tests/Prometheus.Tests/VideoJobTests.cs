@@ -14,6 +14,9 @@ namespace Prometheus.Tests
 			run.Sees(text);
 		}
 
+		/// <summary>The push that tells the staff of Mario's call <paramref name="id"/>.</summary>
+		static string CallPush(string id) => "push {\"type\":\"new_call\",\"call_id\":\"" + id + "\",\"mode\":\"start\",\"title_it\":\"Videochiamata\",\"message_it\":\"Mario Rossi ti sta chiamando\"}";
+
 		static AppRun Admin(System.Action<Backend.BackendState> seed = null)
 		{
 			var run = new AppRun(seed);
@@ -63,7 +66,7 @@ namespace Prometheus.Tests
 			viewer.Shows("tap Chiamaci", "Stai chiamando Giulia Bianchi");
 			string call;
 			lock (host.State) call = host.State.VideoCalls.Last().Id;
-			host.Shows("push {\"type\":\"new_call\",\"call_id\":\"" + call + "\",\"mode\":\"start\",\"title_it\":\"Videochiamata\",\"message_it\":\"Mario Rossi ti sta chiamando\"}", "Mario Rossi ti sta chiamando");
+			host.Shows(CallPush(call), "Mario Rossi ti sta chiamando");
 			host.Do("tap Rifiuta");
 			viewer.Waits(s => s.VideoCalls.Single(c => c.Id == call).Stato == "annullata", "the busy call hung up");
 			Until(viewer, "MARIO ROSSI");
@@ -131,10 +134,9 @@ namespace Prometheus.Tests
 				customer.Shows("tap Chiamaci", "Views.CallPage", "Stai chiamando Giulia Bianchi");
 				lock (admin.State) return admin.State.VideoCalls.Last().Id;
 			}
-			string Push(string id) => "push {\"type\":\"new_call\",\"call_id\":\"" + id + "\",\"mode\":\"start\",\"title_it\":\"Videochiamata\",\"message_it\":\"Mario Rossi ti sta chiamando\"}";
 
 			var first = Call();
-			admin.Shows(Push(first), "Mario Rossi ti sta chiamando", "Apri", "Rifiuta");
+			admin.Shows(CallPush(first), "Mario Rossi ti sta chiamando", "Apri", "Rifiuta");
 			admin.Shows("tap Apri", "Views.AdminCall", "call: joined chiamata_" + first);
 			admin.Waits(s => s.CallStreams.ContainsKey(first), "set_stream_call");
 			Assert.True(admin.Called("api_videocall_utils.php:check_call"));
@@ -145,12 +147,12 @@ namespace Prometheus.Tests
 			Until(customer, "La chiamata è terminata");
 			customer.Waits(s => s.Calls.Count(c => c == "api_videocall_utils.php:stop_call") == 2, "both ends stopping the call");
 			// a push of the ended call shows nothing
-			admin.Do(Push(first));
+			admin.Do(CallPush(first));
 			Assert.DoesNotContain("Mario Rossi ti sta chiamando", admin.Screen);
 
 			// declined: the customer's call page hangs up
 			var second = Call();
-			admin.Shows(Push(second), "Rifiuta");
+			admin.Shows(CallPush(second), "Rifiuta");
 			admin.Do("tap Rifiuta");
 			Assert.True(admin.Called("api_videocall_utils.php:call_busy"));
 			customer.Waits(s => s.VideoCalls.Single(c => c.Id == second).Stato == "annullata", "the busy call hung up");
@@ -158,7 +160,7 @@ namespace Prometheus.Tests
 
 			// missed: the customer hangs up while the admin's popup is open; end_call offers to call back
 			var third = Call();
-			admin.Shows(Push(third), "Rifiuta");
+			admin.Shows(CallPush(third), "Rifiuta");
 			customer.Do("tap Riaggancia");
 			admin.Shows("push {\"type\":\"end_call\",\"call_id\":\"" + third + "\",\"id_utente\":\"1\",\"device\":\"\",\"title_it\":\"Chiamata persa\",\"message_it\":\"Mario Rossi ha riagganciato\"}", "Chiamata persa", "Richiama");
 			admin.Shows("tap Richiama", "Views.CallPage", "Stai chiamando Mario Rossi");
