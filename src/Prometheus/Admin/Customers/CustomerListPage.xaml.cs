@@ -115,7 +115,7 @@ namespace Prometheus.Admin.Customers
 
                         var actSelected = await DisplayActionSheet("Scegli a quale attività associare il nuovo cliente", "Chiudi", null, actDic.Keys.ToArray());
 
-                        if (actDic.ContainsKey(actSelected))
+                        if (actSelected != null && actDic.ContainsKey(actSelected))
                         {
                             idAttivita = actDic[actSelected];
                         }
@@ -574,8 +574,8 @@ namespace Prometheus.Admin.Customers
 
             var source = await DisplayActionSheet("Scegli il cliente o una delle aziende collegate", "Chiudi", null, actions.ToArray());
 
-            // Closing the sheet returns null, and ContainsKey throws on a null key.
-            if (ClientIdAssociation.ContainsKey(source))
+            // Closing the sheet returns null, which opens nothing.
+            if (source != null && ClientIdAssociation.ContainsKey(source))
             {
                 var client_sel = ClientIdAssociation[source];
                 OpenMenuCliente(client_sel, client);
@@ -598,7 +598,7 @@ namespace Prometheus.Admin.Customers
 
             var source = await DisplayActionSheet("Scegli il cliente o una delle aziende collegate", "Chiudi", null, actions.ToArray());
 
-            if (ClientIdAssociation.ContainsKey(source))
+            if (source != null && ClientIdAssociation.ContainsKey(source))
             {
                 var client_sel = ClientIdAssociation[source];
                 // The parent is always the selected customer; selectedFiglio is set only when a
