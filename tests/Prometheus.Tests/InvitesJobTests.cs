@@ -97,6 +97,16 @@ namespace Prometheus.Tests
 			run.Shows("answer Tutte le tue Demo", "Trattoria Sole | DEMO103");
 			run.Do("tap Cancella");
 			run.Waits(s => s.Demos.All(d => d.Codice != "DEMO103"), "the demo deleted");
+			// with the server gone, a new demo shows the error and leaves no loader
+			run.Do("link https://sampleapp.console.example/new_demo/");
+			run.Do("type Trattoria Luna into Nome");
+			run.Do("pick Ristorante in Tipo Attività");
+			run.Do("type luna@example.com into Email");
+			run.Do("pick Moderno in Template App");
+			run.Do("pick Negozio in Template Sito Web");
+			run.Backend.StopAsync().Wait();
+			run.Shows("tap CREA DEMO", "Si è verificato un errore sconosciuto");
+			Assert.DoesNotContain("loading:", run.Screen);
 		}
 	}
 }

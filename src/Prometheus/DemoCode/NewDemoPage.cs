@@ -110,6 +110,11 @@ namespace Prometheus.DemoCode
                         await Prometheus.DisplayError(response.Error);
                     }
                 };
+                helper.OnError += async (sender, e) =>
+                {
+                    Prometheus.FirstResponderIsLoading = false;
+                    await Prometheus.DisplayUnknownError(e);
+                };
 
             }
             catch (HttpResponseException r)
