@@ -174,9 +174,10 @@ namespace Prometheus.FirstTheme.Product
             Cohost1Lbl.Text = Quatarel.nome_cohost1 + " " + Quatarel.cognome_cohost1;
             Cohost2Lbl.Text = Quatarel.nome_cohost2 + " " + Quatarel.cognome_cohost2;
 
-            // "0000-00-00" is the server's "no date set" value, so Parse is only reached for real
-            // dates. A scheduled deactivation outranks an admin request, and each line is shown
-            // only when the viewer holds that co-host role.
+            // "0000-00-00" is the server's "no date set" value (for cohost2's deactivation "" too,
+            // as below), so Parse is only reached for real dates. A scheduled deactivation
+            // outranks an admin request, and each line is shown only when the viewer holds that
+            // co-host role.
             // a reload shows again a line an earlier load hid
             DeactCohost1Lbl.IsVisible = true;
             if (Quatarel.cohost1.deact_from != "0000-00-00" && Quatarel.tipo_quatarel == "COHOST1")
@@ -198,7 +199,7 @@ namespace Prometheus.FirstTheme.Product
 
             // This mirrors the COHOST1 block for the second co-host.
             DeactCohost2Lbl.IsVisible = true;
-            if (Quatarel.cohost2 != null && Quatarel.cohost2.deact_from != "0000-00-00" && Quatarel.tipo_quatarel == "COHOST2")
+            if (Quatarel.cohost2 != null && Quatarel.cohost2.deact_from != "0000-00-00" && Quatarel.cohost2.deact_from != "" && Quatarel.tipo_quatarel == "COHOST2")
             {
                 string dataString1 = "dd/MM/yyyy";
                 var date_in1 = DateTime.Parse(Quatarel.cohost2.deact_from);
