@@ -139,9 +139,9 @@ namespace Prometheus.Messages
             {
                 SearchActive = true;
                 DataSourceFiltered = new ObservableCollection<Agenti>();
-                // The filter rebuilds a new collection on every keystroke; it throws if typing
-                // starts before DataSource has loaded.
-                for (var i = 0; i < DataSource.Count; i++)
+                // The filter rebuilds a new collection on every keystroke; before DataSource has
+                // loaded it finds nothing.
+                for (var i = 0; DataSource != null && i < DataSource.Count; i++)
                 {
                     // Matches a case-insensitive substring of the first name only, so surnames are
                     // not searched.
