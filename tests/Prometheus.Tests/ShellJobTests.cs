@@ -13,9 +13,12 @@ namespace Prometheus.Tests
 			using var run = new AppRun(s => { s.Failing.Add("api_activity_profile.php"); s.Configuration["id_template_menu_app"] = "3"; });
 			run.Sees("FirstLoadPage");
 			Assert.True(run.Called("api_app_configuration.php"));
-			lock (run.State) run.State.Failing.Clear();
+			// a retry that fails too: the next one loads the business once
+			run.Shows("tap " + global::Prometheus.Resources.Strings.Get("Retry", "it"), "FirstLoadPage");
+			run.Waits(s => s.Calls.Count(c => c == "api_activity_profile.php") == 2, "the failed retry");
+			lock (run.State) { run.State.Failing.Clear(); run.State.Calls.Clear(); }
 			run.Shows("tap " + global::Prometheus.Resources.Strings.Get("Retry", "it"), "Bar Aurora", "Benvenuto al Bar Aurora");
-			Assert.True(run.Called("api_activity_profile.php"));
+			lock (run.State) Assert.Single(run.State.Calls, c => c == "api_activity_profile.php");
 			// the menu follows the configured menu theme
 			run.Shows("tap menu", "(MenuThirdTheme.MenuPage)");
 		}

@@ -84,12 +84,13 @@ namespace Prometheus.Navigation
                     button.IsEnabled = true;
                     this.Title = "Ops...";
                     // A new Clicked handler is added on every load error, so after n failures one
-                    // tap runs n handlers; the _errorOccurred check and disabling the button keep
-                    // a tap from retrying more than once.
+                    // tap runs n handlers; the first one clears _errorOccurred, so a tap retries
+                    // only once.
                     button.Clicked += (s,ev) => 
                     {
                         if (_errorOccurred)
                         {
+                            _errorOccurred = false;
                             loader.Opacity = 1;
                             ShowcasePage.LoadActivityAsync();
                             button.IsEnabled = false;
