@@ -130,6 +130,7 @@ namespace Prometheus.UI.Forms
             }
             set
             {
+                var oldValue = Value;
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     // The placeholder is cleared before the text is set, because setting
@@ -147,6 +148,7 @@ namespace Prometheus.UI.Forms
                     // the grey hint text.
                     Placeholder = _initialPlaceholder;
                 }
+                OnValueChanged?.Invoke(this, new OnValueChangedEventArgs() { OldValue = oldValue, NewValue = Value });
             }
         }
 
