@@ -84,10 +84,10 @@ namespace Valsaria.Droid.Services.Media
 
                     string selection = "_id=?";
                     // The part of the document id after the colon is the media row id matched by
-                    // "_id=?".
+                    // "_id=?". A type other than image, video or audio has no table to query.
                     string[] selectionArgs = new string[] { split[1] };
 
-                    return getDataColumn(context, contentUri, selection, selectionArgs);
+                    return contentUri == null ? null : getDataColumn(context, contentUri, selection, selectionArgs);
                 }
             }
             // MediaStore (and general)
