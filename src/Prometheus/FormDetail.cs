@@ -18,7 +18,7 @@ namespace Prometheus {
 	/// <summary>
 	/// Opens a form: shows the description page when the form has text, otherwise goes straight to
 	/// the fields page. Saved drafts are indexed per form id, and each draft's values are stored
-	/// under its own name.
+	/// under the form id and its name.
 	/// </summary>
 	public class FormDetail : IThemedPage {
 		public LoadingPage page { get; set; }
@@ -126,6 +126,8 @@ namespace Prometheus {
 
 					IPopup popUpToRegister = new FormsPopup(elenco_form).GetThemedPopup();
 					popUpToRegister.isBlocking = false;
+					// The fields page holds popups back, and this one the user asked for.
+					popUpToRegister.SkipPopUpShowingRestrictions = true;
 					((IPopupHelper)Application.Current).RegisterPopup(popUpToRegister);
 					popUpToRegister.OnDismiss += (s, a) => {
 						//Scelgo una lista
@@ -252,7 +254,7 @@ namespace Prometheus {
 								string[] range = answer.Split("-");
 								if (range.Length > 1) {
 									field.AnswerStartingValue = range[0];
-									field.AnswerStartingValue = range[1];
+									field.AnswerEndingValue = range[1];
 								}
 							} else {
 								if (field.Type != "file" &&
@@ -273,8 +275,10 @@ namespace Prometheus {
 
 		private List<MissingField> SetSavedForm(string nome, List<MissingField> fields) {
 
-			// The draft name is used directly as the preference key for its field values.
-			var saved_fields_res = UserPreferences.JsonGet<Dictionary<String, string>>(nome);
+			// The draft's values go into copies of the fields, so the form's own fields stay
+			// empty for a new form or another draft.
+			fields = Newtonsoft.Json.JsonConvert.DeserializeObject<List<MissingField>>(Newtonsoft.Json.JsonConvert.SerializeObject(fields));
+			var saved_fields_res = UserPreferences.JsonGet<Dictionary<String, string>>("form_bozza_" + _form.id + "_" + nome);
 			if (fields != null && fields.Count > 0 && saved_fields_res != null) {
 				foreach (var field in fields) {
 					if (saved_fields_res.ContainsKey(string.Format("campo_{0}", field.Id))) {
@@ -347,9 +351,9 @@ namespace Prometheus {
 				}
 			}
 
-			// Field values are stored under the draft name, so two forms with the same draft name
-			// share that storage.
-			UserPreferences.JsonSave(nome, dic);
+			// Field values are stored under the form id and the draft name, so two forms may use
+			// the same draft name.
+			UserPreferences.JsonSave("form_bozza_" + _form.id + "_" + nome, dic);
 		}
 
 		void HandleClearCurrentFieldsState () {
@@ -366,7 +370,7 @@ namespace Prometheus {
 		void HandleClearCurrentForm (string nome, bool cleanAll = false) {
 			Dictionary<String, String> Params = new Dictionary<string, string>();
 			
-			UserPreferences.JsonSave(nome, Params);
+			UserPreferences.JsonSave("form_bozza_" + _form.id + "_" + nome, Params);
 			if (cleanAll) {
 				String key = _form.id;
 				var stored = UserPreferences.JsonGet<Dictionary<int, string>>(key);

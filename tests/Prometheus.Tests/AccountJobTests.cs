@@ -275,8 +275,10 @@ namespace Prometheus.Tests
 		{
 			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "preventivo-" + System.Guid.NewGuid().ToString("N") + ".pdf");
 			System.IO.File.WriteAllText(file, "preventivo");
-			// the total field (30650) is computed under this white label
-			using var run = new AppRun(s => s.Configuration["whitelabel"] = "GARDARO");
+			// the total field (30650) is computed under this white label; two forms of 16 fields, which may be saved as drafts
+			static System.Text.Json.Nodes.JsonNode Long(string id, string testo) => System.Text.Json.Nodes.JsonNode.Parse("{\"id\":\"" + id + "\",\"titolo\":\"Ordine " + id + "\",\"testo\":\"" + testo + "\",\"campi\":["
+				+ string.Join(",", Enumerable.Range(1, 16).Select(i => "{\"id\":\"" + id + i.ToString("00") + "\",\"campo\":\"voce" + i + "\",\"tipo\":\"text\",\"obbligatorio\":\"0\"}")) + "]}");
+			using var run = new AppRun(s => { s.Configuration["whitelabel"] = "GARDARO"; s.Forms.Add(Long("8", "Ordina per il tuo locale.")); s.Forms.Add(Long("9", "")); });
 			run.LogIn("mario.rossi@example.com", "mario2024");
 			run.Shows("link https://sampleapp.console.example/form/3", "Preventivo rinfresco", "lo calcoliamo mentre scrivi");
 			run.Shows("tap APRI", "(User.MissingFieldsPage)", "row: referente *", "row: richieste", "menu * | ›", "extra | ›",
@@ -301,6 +303,43 @@ namespace Prometheus.Tests
 			run.Waits(s => s.FormsSent.Any(f => f.IdForm == "3" && f.Valori["51"] == "Mario" && f.Valori["53"] == "Buffet" && f.Valori["30650"] == "500.00"), "the form sent with its total");
 			run.Waits(s => s.FormFiles.Values.Any(v => v.Contains(System.IO.Path.GetFileName(file))), "the file sent");
 			System.IO.File.Delete(file);
+
+			// a draft is saved by name, the same name on another form is a draft of its own, and the list reopens it
+			run.Do("tap CHIUDI");
+			run.Shows("link https://sampleapp.console.example/form/8", "Ordina per il tuo locale.");
+			void Save(string value)
+			{
+				run.Do("type " + value + " into voce1");
+				run.Do("tap Salva");
+				run.Shows("answer Bozza", "I dati sono stati salvati correttamente");
+				run.Do("tap CHIUDI");
+			}
+			run.Do("tap APRI");
+			Save("Cento cornetti");
+			run.Do("link https://sampleapp.console.example/form/9");
+			Save("Torta nuziale");
+			run.Do("link https://sampleapp.console.example/form/8");
+			run.Do("tap APRI");
+			run.Shows("tap List", "link: Bozza");
+			run.Do("tap Bozza");
+			// back on the form's text, a new form starts empty
+			run.Shows("back", "Ordina per il tuo locale.");
+			void Send()
+			{
+				run.Do("toggle Dichiaro");
+				run.Do("tap INVIA");
+				run.Shows("tap Conferma", "La tua richiesta è stata inviata");
+				run.Do("tap CHIUDI");
+			}
+			run.Do("tap APRI");
+			Send();
+			run.Waits(s => s.FormsSent.Any(f => f.IdForm == "8" && string.IsNullOrEmpty(f.Valori["801"])), "the new form sent empty");
+			run.Do("link https://sampleapp.console.example/form/8");
+			run.Do("tap APRI");
+			run.Do("tap List");
+			run.Do("tap Bozza");
+			Send();
+			run.Waits(s => s.FormsSent.Any(f => f.IdForm == "8" && f.Valori["801"] == "Cento cornetti"), "the draft sent");
 		}
 			[Fact]
 		public void MovementReasonsPutTheGiftCouponBeforeThePlainTransferAndCreditReadsEitherDecimalMark()
