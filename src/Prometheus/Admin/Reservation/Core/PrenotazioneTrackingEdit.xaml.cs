@@ -189,6 +189,8 @@ namespace Prometheus.Admin.Reservation.Core {
                 // uploads that follow.
                 Dictionary<string, string> fields = FieldsToDictionary();
                 fields["id_prenotazione"] = IdPrenotazione;
+                // A failed upload of an earlier submit leaves its file action behind.
+                queryParams.Remove("action");
                 HttpHelper helper = new HttpHelper();
                 helper.JsonPost<SendFieldsHttpResponse>(api, queryParams, fields);
                 // Handlers are attached after the request call, which assumes HttpHelper raises
@@ -244,8 +246,8 @@ namespace Prometheus.Admin.Reservation.Core {
                     }catch(Exception e) { }
                     
                     if (filePickerSelectedFile.Value != null) {
-                        // Sets the action on the shared queryParams, so it stays set for every
-                        // later request that uses this dictionary.
+                        // Sets the action on the shared queryParams, so it stays set for the
+                        // later uploads until a new submit takes it off.
                         queryParams["action"] = "save_file";
                         helper.MultipartPost<SendFieldsHttpResponse>(api, queryParams, filePickerSelectedFile);
                         helper.OnResult += async (sender, e) => {
