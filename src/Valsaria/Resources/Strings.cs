@@ -35,9 +35,9 @@ namespace Valsaria.Resources
             // goes to English.
             if (_trans.ContainsKey(lang))
             {
-                // What counts is that the key exists, not its text. An entry stored as "" is
-                // returned as is and does not fall back, so Get("Answer", "es") returns "".
-                if (_trans[lang].ContainsKey(key))
+                // An entry stored as "" is not translated yet and falls back like a missing
+                // one, so Get("Answer", "es") returns the English text.
+                if (_trans[lang].ContainsKey(key) && _trans[lang][key] != "")
                 {
                     return _trans[lang][key];
                 }
