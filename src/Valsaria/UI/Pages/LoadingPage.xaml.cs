@@ -238,11 +238,10 @@ namespace Valsaria.UI.Pages
 
 		public Task ShowPopup(IPopup popupToShow)
 		{
-			// Returns null rather than a Task when popups are blocked, so callers awaiting the
-			// result must check it first.
+			// Returns a completed Task and shows nothing when popups are blocked.
 			if (!CanShowPopup && !popupToShow.SkipPopUpShowingRestrictions)
 			{
-				return null;
+				return Task.FromResult(0);
 			}
 
 			// a few comments about following code:
