@@ -273,12 +273,17 @@ namespace Prometheus {
 			return fields;
 		}
 
+		/// <summary>
+		/// The preference key of a draft's values: the form id and the draft name.
+		/// </summary>
+		string ChiaveBozza(string nome) => "form_bozza_" + _form.id + "_" + nome;
+
 		private List<MissingField> SetSavedForm(string nome, List<MissingField> fields) {
 
 			// The draft's values go into copies of the fields, so the form's own fields stay
 			// empty for a new form or another draft.
 			fields = Newtonsoft.Json.JsonConvert.DeserializeObject<List<MissingField>>(Newtonsoft.Json.JsonConvert.SerializeObject(fields));
-			var saved_fields_res = UserPreferences.JsonGet<Dictionary<String, string>>("form_bozza_" + _form.id + "_" + nome);
+			var saved_fields_res = UserPreferences.JsonGet<Dictionary<String, string>>(ChiaveBozza(nome));
 			if (fields != null && fields.Count > 0 && saved_fields_res != null) {
 				foreach (var field in fields) {
 					if (saved_fields_res.ContainsKey(string.Format("campo_{0}", field.Id))) {
@@ -353,7 +358,7 @@ namespace Prometheus {
 
 			// Field values are stored under the form id and the draft name, so two forms may use
 			// the same draft name.
-			UserPreferences.JsonSave("form_bozza_" + _form.id + "_" + nome, dic);
+			UserPreferences.JsonSave(ChiaveBozza(nome), dic);
 		}
 
 		void HandleClearCurrentFieldsState () {
@@ -370,7 +375,7 @@ namespace Prometheus {
 		void HandleClearCurrentForm (string nome, bool cleanAll = false) {
 			Dictionary<String, String> Params = new Dictionary<string, string>();
 			
-			UserPreferences.JsonSave("form_bozza_" + _form.id + "_" + nome, Params);
+			UserPreferences.JsonSave(ChiaveBozza(nome), Params);
 			if (cleanAll) {
 				String key = _form.id;
 				var stored = UserPreferences.JsonGet<Dictionary<int, string>>(key);
